@@ -1,3 +1,4 @@
+using System.Net;
 using System.Security.Cryptography;
 using MeldeRio.Windows.Core.Companion;
 using MeldeRio.Windows.Core.Crypto;
@@ -23,11 +24,11 @@ internal sealed class CompanionHost : TimeProvider, ILanPairingStore, IDeviceKey
     public TimeSpan Shift { get; set; }
 
     public LanCompanion Create(TimeSpan? deadAfter = null) => new(
-        new LanOptions("Desk", "desk.local", PreferredPort: 0, BindAddress: System.Net.IPAddress.Loopback, DeadAfter: deadAfter),
+        new LanOptions("Desk", "desk.local", PreferredPort: 0, BindAddress: IPAddress.Loopback, DeadAfter: deadAfter),
         this, this, new FileDedupeStateStore(new LocalFiles(_dir.FullName), NullCompanionLog.Instance), this, this,
         new NullLanAdvertiser(), NullCompanionLog.Instance, this);
 
-    public override DateTimeOffset GetUtcNow() => System.GetUtcNow() + Shift;
+    public override DateTimeOffset GetUtcNow() => TimeProvider.System.GetUtcNow() + Shift;
 
     public LanPairingState? Load() => Stored;
     public void Save(LanPairingState state) => Stored = state;

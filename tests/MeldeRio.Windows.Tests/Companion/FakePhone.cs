@@ -40,7 +40,9 @@ internal sealed class FakePhone(LanQrPayload qr) : IAsyncDisposable
         WebSocketReceiveResult result;
         do
         {
-            result = await _socket.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), timeout.Token);
+            // A receive the desktop cancels aborts the socket, so its side may end without a close frame.
+            try { result = await _socket.ReceiveAsync(new ArraySegment<byte>(buffer, length, buffer.Length - length), timeout.Token); }
+            catch (WebSocketException) { return null; }
             if (result.MessageType == WebSocketMessageType.Close) return null;
             length += result.Count;
         } while (!result.EndOfMessage);
