@@ -42,8 +42,8 @@ internal class Program
 		}
 		string hostPath = Path.Combine(AppContext.BaseDirectory, StringTable.ClientFileName());
 		var perm = MeldeRio.Windows.Core.Island.IslandHookClient.Send(ev,
-			MeldeRio.Windows.Core.Island.IslandProtocol.PipeName(), hostPath, MeldeRio.Windows.Core.Island.IslandProtocol.PermissionWait, log: log);
-		if (ev.Kind == MeldeRio.Windows.Core.Island.HookEventKind.Permission && perm != null)
+			MeldeRio.Windows.Core.Island.IslandProtocol.PipeName(), hostPath, MeldeRio.Windows.Core.Island.IslandProtocol.PermissionWait, trace: log);
+		if (ev.Kind == MeldeRio.Windows.Core.Island.HookEventKind.PermissionRequest && perm != null)
 		{
 			// Answers take precedence over the plain decision. A null output prints nothing, so
 			// the assistant falls back to its own behaviour.

@@ -28,7 +28,7 @@ public static class PairingCrypto
             // The salt mixes in pairId and K_pair, so the same ECDH key pair gives a different
             // content key for each pairing.
             var salt = BuildSalt(pairId, pairingKey);
-            var info = Encoding.UTF8.GetBytes(ProtocolConstants.HkdfInfo);
+            var info = Encoding.UTF8.GetBytes(ProtocolConstants.ContentKeyInfo);
             return HKDF.DeriveKey(HashAlgorithmName.SHA256, rawSecret,
                 32, salt, info);
         }
@@ -54,7 +54,7 @@ public static class PairingCrypto
     {
         EnsurePairingKey(pairingKey);
         // The separator after pairId keeps the text boundary from running into the key bytes.
-        var prefix = Encoding.UTF8.GetBytes(ProtocolConstants.HkdfSaltPrefix + pairId + ProtocolConstants.DomainSeparatorPair);
+        var prefix = Encoding.UTF8.GetBytes(ProtocolConstants.PairSaltPrefix + pairId + ProtocolConstants.DomainSeparatorPair);
         // The hash input is the prefix bytes followed by all 32 key bytes; it holds the secret, so
         // it is wiped after hashing.
         var material = new byte[prefix.Length + pairingKey.Length];

@@ -34,7 +34,7 @@ public sealed class DedupeState
         var cutoff = now - ProtocolConstants.DedupeRetention;
         // The keys are copied with ToList before removal because a Dictionary cannot be modified
         // while it is being enumerated.
-        foreach (var stale in _applied.Where(static entry => entry.Value < cutoff).Select(static entry => entry.Key).ToList())
+        foreach (var stale in _applied.Where(entry => entry.Value < cutoff).Select(static entry => entry.Key).ToList())
         {
             _applied.Remove(stale);
         }

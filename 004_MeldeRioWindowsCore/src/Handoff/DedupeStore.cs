@@ -8,7 +8,7 @@ namespace MeldeRio.Windows.Core.Handoff;
 /// </summary>
 public interface IDedupeStateStore
 {
-    DedupeSnapshot Load();
+    DedupeSnapshot? Load();
     void Save(DedupeSnapshot snapshot);
     void Delete();
 }

@@ -16,9 +16,9 @@ public sealed class ClipboardWriteException : Exception
 
 /// <summary>
 /// Reason is optional and defaults to null, so a result can be built from an outcome and its ack
-/// alone.
+/// alone. A Failed result has no ack: nothing is sent, so the sender retries.
 /// </summary>
 public sealed record HandoffResult(
     HandoffOutcome Outcome,
-    AckFrame Ack,
+    AckFrame? Ack = null,
     DiscardReason? Reason = null);

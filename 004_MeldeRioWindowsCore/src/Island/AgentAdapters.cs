@@ -50,14 +50,8 @@ public static class AgentHookPayload
         }
 
         var kindName = Str(obj, "hook_event_name");
-        // Codex emits lifecycle hooks with TitleCase names ("SessionStart",
-        // "Stop", …); map them onto Island's camelCase vocabulary so both
-        // agents drive the same island state. PermissionRequest already
-        // matches its CC spelling.
-        if (kindName == "Stop") kindName = "sessionEnd";
-        else if (kindName == "SessionStart") kindName = "sessionStarted";
-        // Parsing is case-sensitive, so only the exact enum member names and the two rewrites
-        // above are accepted.
+        // Both agents send TitleCase event names ("SessionStart", "Stop", "PermissionRequest", …),
+        // which are the enum member names. Parsing is case-sensitive, so only those are accepted.
         if (!System.Enum.TryParse<HookEventKind>(kindName, out var kind))
             return null;                                                      // fail-open, never allow-by-accident
 

@@ -50,7 +50,7 @@ public sealed class AgentHookInstaller
         var expected = BuildHandler(0);
         // Coverage is checked by event name only. Any one of our handlers under an event counts,
         // whatever its timeout or async flag.
-        var eventsCovered = _target.Events.All(e => ours.Any(h => h.Event == e.Event));
+        var eventsCovered = _target.Events.All(e => ours.Any(h => h.Event == e.Name));
         var commandsMatch = ours.All(h =>
             string.Equals(h.Handler["command"]?.GetValue<string>(),
                           expected["command"]?.GetValue<string>(),

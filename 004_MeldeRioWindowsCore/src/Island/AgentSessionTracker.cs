@@ -186,7 +186,7 @@ public sealed class AgentSessionTracker : IIslandEventSink
                 ProjectName: session.ProjectName,
                 ToolName: message.ToolName ?? "tool",
                 ToolInput: message.ToolInput ?? string.Empty,
-                Truncated: message.ToolInputTruncated,
+                ToolInputTruncated: message.ToolInputTruncated,
                 HostWindow: message.HostWindow != 0 ? message.HostWindow : session.HostWindow,
                 ReceivedAt: now);
             _pending.Add((request, outcome));
@@ -202,7 +202,7 @@ public sealed class AgentSessionTracker : IIslandEventSink
     }
 
     /// <summary>Answers a pending request, by id. False if nothing by that id is waiting.</summary>
-    public bool Resolve(string requestId, PermissionReply reply) => Remove(requestId, reply);
+    public bool Resolve(string requestId, PermissionReply? reply) => Remove(requestId, reply);
 
     /// <summary>
     /// Releases every pending request, with the same answer as a lost session — there

@@ -58,7 +58,7 @@ public static class ClaudeUsage
         var week = Window(root, "seven_day", now);
         // Null when neither window is present and still open, so the caller sees no data instead
         // of an empty entry.
-        return five is null && week is null ? null : new AgentUsage("Claude", five, week);
+        return five is null && week is null ? null : new AgentUsage(AgentIds.Claude, five, week);
     }
 
     static UsageWindow? Window(JsonElement root, string name, DateTimeOffset now)

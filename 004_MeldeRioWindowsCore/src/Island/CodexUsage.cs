@@ -26,7 +26,7 @@ public static class CodexUsage
         IEnumerable<string> files;
         try { files = RecentRollouts(Path.Combine(codexHome, "sessions")); }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { return null; }
-        (DateTimeOffset stamp, AgentUsage usage)? best = null;
+        (DateTimeOffset stamp, AgentUsage? usage)? best = null;
         foreach (var file in files)
         {
             try
@@ -47,7 +47,7 @@ public static class CodexUsage
     /// Walks backwards one line at a time from each "rate_limits" marker; the first line that
     /// parses with payload, limits and timestamp decides, so older events are never consulted.
     /// </summary>
-    internal static (DateTimeOffset stamp, AgentUsage usage)? LastLimits(string text, DateTimeOffset now)
+    internal static (DateTimeOffset stamp, AgentUsage? usage)? LastLimits(string text, DateTimeOffset now)
     {
         for (int end = text.Length; end > 0;)
         {
@@ -83,7 +83,7 @@ public static class CodexUsage
                         else week = found.window;
                     }
                 }
-                return (parsedStamp, five is null && week is null ? null : new AgentUsage("Codex", five, week));
+                return (parsedStamp, five is null && week is null ? null : new AgentUsage(AgentIds.Codex, five, week));
             }
             catch (JsonException) { }
             catch (InvalidOperationException) { }

@@ -1,6 +1,5 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using MeldeRio.Windows.Core.Providers;
 
 namespace MeldeRio.Windows.Core.Island;
 

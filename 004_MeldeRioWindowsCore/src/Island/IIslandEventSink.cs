@@ -7,5 +7,5 @@ public interface IIslandEventSink
     /// The hook waits on this reply, so the cancellation token bounds how long a prompt can block
     /// the agent.
     /// </summary>
-    Task<PermissionReply> OnPermissionRequest(HookMessage message, CancellationToken cancellationToken);
+    Task<PermissionReply?> OnPermissionRequest(HookMessage message, CancellationToken cancellationToken);
 }

@@ -27,8 +27,9 @@ public static class IslandHookClient
                 System.IO.Pipes.PipeOptions.CurrentUserOnly);
             pipe.Connect((int)ConnectTimeout.TotalMilliseconds);
             // The pipe name alone is not trusted: the server process image must match the expected
-            // executable before any payload is written.
-            if (!ServerIsExpected(pipe, expectedServerPath, trace)) return null;
+            // executable before any payload is written. The check is a Win32 one; elsewhere the
+            // current-user-only pipe is all there is.
+            if (OperatingSystem.IsWindows() && !ServerIsExpected(pipe, expectedServerPath, trace)) return null;
             var line = Utf8Lines.Encoding.GetBytes(message.ToJsonLine());
             // Local guard too: an oversized payload is never sent to the server.
             if (line.Length > IslandProtocol.MaxMessageBytes) return null;
@@ -36,8 +37,9 @@ public static class IslandHookClient
             pipe.Flush();
             trace?.Invoke($"island hook wrote {message.Kind}; payloadBytes={line.Length}");
             // Non-permission events expect no reply; waiting for drain keeps the message from
-            // being lost when the process exits right after.
-            if (message.Kind != HookEventKind.PermissionRequest) { pipe.WaitForPipeDrain(); return null; }
+            // being lost when the process exits right after (Windows only: a socket keeps what was
+            // written after close).
+            if (message.Kind != HookEventKind.PermissionRequest) { if (OperatingSystem.IsWindows()) pipe.WaitForPipeDrain(); return null; }
             using var wait = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
             wait.CancelAfter(permissionWait);
             // Blocks up to permissionWait; a timeout throws OperationCanceledException and ends

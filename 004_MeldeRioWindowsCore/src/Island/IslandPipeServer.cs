@@ -1,5 +1,6 @@
 using System.IO.Pipes;
 using System.Security.Principal;
+using System.Text;
 using Microsoft.Win32.SafeHandles;
 
 using MeldeRio.Windows.Core.Diagnostics;
@@ -119,7 +120,7 @@ public sealed class IslandPipeServer(string pipeName, IIslandEventSink sink, ICo
             return;
         }
 
-        PermissionReply reply;
+        PermissionReply? reply;
         try { reply = await request.ConfigureAwait(false); }
         catch (OperationCanceledException) { reply = PermissionDecision.AskInAgent; }
 

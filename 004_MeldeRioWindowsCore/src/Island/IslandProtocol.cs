@@ -16,8 +16,8 @@ public static class IslandProtocol
 
     /// <summary>
     /// Suffixing with the user SID gives each login a separate pipe; the user name is the fallback
-    /// only when no SID is available.
+    /// only when no SID is available (and off Windows, where there is none).
     /// </summary>
     public static string PipeName(string? userSid = null) =>
-        @"\\.\pipe\MeldeRio.Island." + (userSid ?? WindowsIdentity.GetCurrent().User?.Value ?? Environment.UserName);
+        @"\\.\pipe\MeldeRio.Island." + (userSid ?? (OperatingSystem.IsWindows() ? WindowsIdentity.GetCurrent().User?.Value : null) ?? Environment.UserName);
 }

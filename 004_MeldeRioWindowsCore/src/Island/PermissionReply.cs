@@ -14,6 +14,9 @@ public sealed record PermissionReply(PermissionDecision Decision, string? Answer
     /// answers.
     /// </summary>
     public static implicit operator PermissionReply(PermissionDecision decision) => new(decision);
+
+    /// <summary>Hands the request back to the terminal: the agent asks there.</summary>
+    public static PermissionReply Pass { get; } = new(PermissionDecision.AskInAgent);
 }
 
 /// <summary>

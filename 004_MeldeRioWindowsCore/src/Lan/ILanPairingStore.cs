@@ -5,7 +5,7 @@ namespace MeldeRio.Windows.Core.Lan;
 /// </summary>
 public interface ILanPairingStore
 {
-    LanPairingState Load();
+    LanPairingState? Load();
     void Save(LanPairingState state);
     void Delete();
 }

@@ -28,7 +28,7 @@ public sealed class LanFileOffer
     public bool FromFriend { get; init; }
 
     /// <summary>When the offer's QR stops being accepted.</summary>
-    public DateTimeOffset? ExpiresAt { get; init; }
+    public DateTimeOffset? ExpiresAt { get; internal set; }
 
     /// <summary>The sender's avatar.</summary>
     public string? SenderAvatar { get; init; }
@@ -86,13 +86,13 @@ public sealed class LanFileOffer
     }
 
     /// <summary>Optional per-name path reservation for the save, set with <see cref="AcceptAsync"/>.</summary>
-    internal Func<string, string>? Reserve { get; private set; }
+    internal Func<string, string>? Reserve { get; set; }
 
     /// <summary>Decline the offer.</summary>
     public void Decline() => _decision.TrySetResult(false);
 
     /// <summary>Await the user's answer; <c>false</c> when none comes within <paramref name="timeout"/>.</summary>
-    internal async Task<bool> WaitAsync(TimeSpan timeout, CancellationToken token)
+    internal async Task<bool> WaitAsync(TimeSpan timeout, CancellationToken token = default)
     {
         try
         {

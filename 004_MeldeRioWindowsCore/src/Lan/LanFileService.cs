@@ -9,7 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using MeldeRio.Windows.Core.Diagnostics;
 using MeldeRio.Windows.Core.Protocol;
-using MeldeRio.Windows.Core.Security;
 using MeldeRio.Windows.Core.Storage;
 
 namespace MeldeRio.Windows.Core.Lan;
@@ -187,7 +186,7 @@ public sealed class LanFileService(
                 Avatar);
             await WriteLineAsync(tls, offer, timeout.Token).ConfigureAwait(false);
             if (!ReadOk(await ReadLineAsync(tls, timeout.Token).ConfigureAwait(false)))
-                return new LanSendResult(peer, LanSendStatus.Declined, files.Count);
+                return LanSendResult.Declined;
             var buffer = ArrayPool<byte>.Shared.Rent(ChunkBytes);
             try
             {
@@ -200,7 +199,7 @@ public sealed class LanFileService(
                         // reads exactly the announced byte count and would otherwise lose sync.
                         using var input = new FileStream(file.FullName, FileMode.Open, FileAccess.Read, FileShare.None, ChunkBytes, true);
                         if (input.Length != file.Length)
-                            return new LanSendResult(peer, LanSendStatus.Failed, files.Count);
+                            return LanSendResult.Failed;
                         var left = file.Length;
                         while (left > 0)
                         {
@@ -216,45 +215,45 @@ public sealed class LanFileService(
                             left -= read; sent += read; progress?.Report(total == 0 ? 1 : (double)sent / total);
                         }
                     }
-                    catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { return new LanSendResult(peer, LanSendStatus.Failed, files.Count); }
+                    catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { return LanSendResult.Failed; }
                 }
             }
             finally { ArrayPool<byte>.Shared.Return(buffer); }
             // After the last byte the receiver answers ok only once every file has been saved, so
             // Accepted means stored, not merely sent.
-            return new LanSendResult(peer, ReadOk(await ReadLineAsync(tls, timeout.Token).ConfigureAwait(false)) ? LanSendStatus.Accepted : LanSendStatus.Failed, files.Count);
+            return ReadOk(await ReadLineAsync(tls, timeout.Token).ConfigureAwait(false)) ? LanSendResult.Delivered : LanSendResult.Failed;
         }
-        catch (MessageProtocolException ex)
+        catch (ProtocolException ex)
         {
             _log.Warn("LAN transfer was rejected", ex);
-            return new LanSendResult(peer, LanSendStatus.Failed, 0);
+            return LanSendResult.Failed;
         }
         catch (Exception ex) when (ex is IOException or SocketException or JsonException or ArgumentException)
         {
             _log.Warn("LAN transfer could not be sent", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            return LanSendResult.Failed;
         }
         catch (AuthenticationException ex)
         {
             _log.Warn("LAN transfer could not authenticate the receiver", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            return LanSendResult.Failed;
         }
         catch (OperationCanceledException ex)
         {
-            _log.Info("LAN transfer attempt timed out", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            _log.Warn("LAN transfer attempt timed out", ex);
+            return LanSendResult.Failed;
         }
         catch (Exception ex)
         {
             _log.Warn("LAN transfer failed unexpectedly", ex);
             // Any other exception still returns a result instead of throwing to the caller.
-            return new LanSendResult(peer, LanSendStatus.Failed, 0);
+            return LanSendResult.Failed;
         }
     }
 
     // Send one text message to a named peer. It uses the same
     // authenticated channel as file offers.
-    public async Task<LanSendResult> SendTextAsync(LanPeer peer, string text, CancellationToken token)
+    public async Task<LanSendResult> SendTextAsync(LanPeer peer, string text, CancellationToken token = default)
     {
         try
         {
@@ -264,32 +263,32 @@ public sealed class LanFileService(
             var offer = new OfferMessage(1, _name, [], Avatar, text);
             await WriteLineAsync(tls, offer, timeout.Token).ConfigureAwait(false);
             var ok = ReadOk(await ReadLineAsync(tls, timeout.Token).ConfigureAwait(false));
-            return new LanSendResult(peer, ok ? LanSendStatus.Accepted : LanSendStatus.Declined, 0);
+            return ok ? LanSendResult.Delivered : LanSendResult.Declined;
         }
-        catch (MessageProtocolException ex)
+        catch (ProtocolException ex)
         {
             _log.Warn("LAN text message was rejected", ex);
-            return new LanSendResult(peer, LanSendStatus.Failed, 0);
+            return LanSendResult.Failed;
         }
         catch (Exception ex) when (ex is IOException or SocketException or JsonException or ArgumentException)
         {
             _log.Warn("LAN text message could not be sent", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            return LanSendResult.Failed;
         }
         catch (AuthenticationException ex)
         {
             _log.Warn("LAN text message could not authenticate the receiver", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            return LanSendResult.Failed;
         }
         catch (OperationCanceledException ex)
         {
-            _log.Info("LAN text message timed out", ex);
-            return new LanSendResult(peer, LanSendStatus.Unreachable, 0);
+            _log.Warn("LAN text message timed out", ex);
+            return LanSendResult.Failed;
         }
         catch (Exception ex)
         {
             _log.Warn("LAN text message failed unexpectedly", ex);
-            return new LanSendResult(peer, LanSendStatus.Failed, 0);
+            return LanSendResult.Failed;
         }
     }
 
@@ -311,6 +310,7 @@ public sealed class LanFileService(
     {
         using var owned = client; using var timeout = CancellationTokenSource.CreateLinkedTokenSource(token); timeout.CancelAfter(IdleTimeout);
         SslStream? tls = null;
+        LanFileOffer? offer = null;
         try
         {
             // Connections arriving while receiving is off are closed before the TLS handshake, so
@@ -332,7 +332,7 @@ public sealed class LanFileService(
                 CertificateRevocationCheckMode = X509RevocationMode.NoCheck
             }, timeout.Token).ConfigureAwait(false);
             var line = await ReadLineAsync(tls, timeout.Token).ConfigureAwait(false);
-            var offer = ParseOffer(line);
+            offer = ParseOffer(line);
             if (offer is null)
             {
                 _log.Warn("Invalid LAN offer rejected");
@@ -357,18 +357,19 @@ public sealed class LanFileService(
             bool accepted;
             // The decision wait uses the outer token, not the idle one, so only shutdown or the
             // explicit wait period ends it. A timeout counts as a decline.
-            try { OfferReceived?.Invoke(offer); accepted = await offer.Decision.Task.WaitAsync(wait, token).ConfigureAwait(false); }
+            try { OfferReceived?.Invoke(offer); accepted = await offer.WaitAsync(wait, token).ConfigureAwait(false); }
             catch (TimeoutException) { accepted = false; }
             finally { Interlocked.Decrement(ref _waiting); }
             await WriteLineAsync(tls, new OkMessage(accepted), token).ConfigureAwait(false);
             if (!accepted || offer.Text is not null) return;
             // Text offers end after the decision. File offers then read the raw bytes that follow
             // the ok line directly on the same stream.
-            await ReceiveFilesAsync(tls, offer, timeout).ConfigureAwait(false);
+            offer.Complete(await ReceiveFilesAsync(tls, offer, timeout).ConfigureAwait(false));
             await WriteLineAsync(tls, new OkMessage(true), token).ConfigureAwait(false);
         }
         catch (Exception ex) when (ex is AuthenticationException or IOException or JsonException or SocketException or OperationCanceledException) { _log.Warn("LAN exchange failed", ex); }
-        finally { tls?.Dispose(); }
+        // An offer that ends any other way completes with nothing saved, so AcceptAsync never hangs.
+        finally { offer?.Complete([]); tls?.Dispose(); }
     }
 
     private async Task<IReadOnlyList<string>> ReceiveFilesAsync(Stream input, LanFileOffer offer, CancellationTokenSource idle)

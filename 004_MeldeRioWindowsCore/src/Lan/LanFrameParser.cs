@@ -19,7 +19,8 @@ public static class LanFrameParser
         JsonElement el = document.RootElement;
         // The type is read as optional so that a missing or non-string type falls through to
         // UnknownLanFrame rather than failing the whole frame.
-        string? type = JsonFields.GetString(el, "type");
+        string? type = el.ValueKind == JsonValueKind.Object && el.TryGetProperty("type", out JsonElement typeEl)
+            && typeEl.ValueKind == JsonValueKind.String ? typeEl.GetString() : null;
         return type switch
         {
             "pair_claim" => new PairClaimFrame(

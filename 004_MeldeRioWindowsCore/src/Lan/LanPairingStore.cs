@@ -36,7 +36,7 @@ public sealed class DpapiLanPairingStore : ILanPairingStore
     /// </summary>
     public LanPairingState? Load()
     {
-        byte[]? blob = _files.ReadAllBytesOrNull(StorageNames.LanPairing);
+        byte[]? blob = _files.ReadAllBytesOrNull(LocalFiles.LanPairingFileName);
         if (blob is null)
         {
             return null;
@@ -74,7 +74,7 @@ public sealed class DpapiLanPairingStore : ILanPairingStore
             // The plaintext JSON holds ContentKey, so it is zeroed in the finally whether
             // protection or the atomic write succeeds or fails.
             byte[] protectedBlob = DpapiProtector.Protect(plain, Purpose);
-            _files.WriteAllBytesAtomic(StorageNames.LanPairing, protectedBlob);
+            _files.WriteAllBytesAtomic(LocalFiles.LanPairingFileName, protectedBlob);
         }
         finally
         {
@@ -82,5 +82,5 @@ public sealed class DpapiLanPairingStore : ILanPairingStore
         }
     }
 
-    public void Delete() => _files.Delete(StorageNames.LanPairing);
+    public void Delete() => _files.Delete(LocalFiles.LanPairingFileName);
 }

@@ -29,6 +29,10 @@ public static class ProtocolConstants
     public const string PairSaltPrefix = "melderio-pair-v1|";
     public const string ContentKeyInfo = "melderio-clipboard-content-key-v1";
     public const string KeyProofLabel = "melderio-pair-proof-v1";
+    /// <summary>Ends the pairId in the pairing salt.</summary>
+    public const string DomainSeparatorPair = "|";
+    /// <summary>Stands between the fields of the key-proof transcript.</summary>
+    public const string DomainSeparator = "|";
     public static readonly TimeSpan EventTtl = TimeSpan.FromSeconds(120);
     public static readonly TimeSpan ClockSkewTolerance = TimeSpan.FromSeconds(300);
     public static readonly TimeSpan DedupeRetention = TimeSpan.FromMinutes(10);

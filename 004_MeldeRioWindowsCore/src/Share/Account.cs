@@ -17,11 +17,11 @@ namespace MeldeRio.Windows.Core.Share;
 /// <param name="ShowInvite">Whether the friends UI offers to email a sign-in link.</param>
 /// <param name="Uid">The account's uid, or <c>null</c> if unknown.</param>
 public sealed record AccountStatus(
-    string Email,
+    string? Email,
     bool SignedIn,
     bool Premium,
     DateTimeOffset? PeriodEnd,
-    string DeviceToken,
+    string? DeviceToken,
     DateTimeOffset? DeviceTokenExpiresAt,
     string? Name = null,
     string? Avatar = null,

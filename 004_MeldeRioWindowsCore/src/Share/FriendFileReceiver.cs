@@ -41,7 +41,7 @@ public static class FriendFileReceiver
             };
             // Settling at once marks the text offer as already resolved, since no download
             // follows.
-            offer.SettleAsync();
+            _ = offer.SettleAsync();
             return offer;
         }
         catch (ShareException ex)
@@ -105,9 +105,9 @@ public static class FriendFileReceiver
         }
         finally
         {
-            // Completes the offer on every path; saved stays null unless the file was moved into
+            // Completes the offer on every path; nothing is saved unless the file was moved into
             // place.
-            offer.Complete(saved);
+            offer.Complete(saved ?? []);
         }
     }
 }

@@ -296,7 +296,7 @@ public sealed partial class FriendsClient : IAsyncDisposable {
     // An empty comment text is treated the same as a missing one, and the whole comment is
     // dropped.
     if (from == null || text == null || text.Length == 0 || Time(c, "at") is not { } at) return null;
-    return new StoryComment(id, from, Str(c, "appId"), Str(c, "displayName"), text, at);
+    return new StoryComment(id, from, Str(c, "appId"), Str(c, "displayName"), text, at, Long(c, "photoAt") ?? 0);
   }
 
   /// A numeric field read as an int64; null when absent or not one.
@@ -366,9 +366,9 @@ public sealed partial class FriendsClient : IAsyncDisposable {
 
   private static FriendFileOffer? File(JsonElement f) {
     var code = Str(f, "code");
-    var fromName = Str(f, "fromName");
-    if (code == null || fromName == null || Time(f, "at") is not { } at) return null;
-    return new FriendFileOffer(code, fromName, Str(f, "appId") ?? "file",
+    var from = Str(f, "from");
+    if (code == null || from == null || Time(f, "at") is not { } at) return null;
+    return new FriendFileOffer(from, code, Str(f, "appId") ?? "file",
         f.TryGetProperty("size", out var sz) && sz.ValueKind == JsonValueKind.Number &&
           sz.TryGetInt64(out var n) ? n : 0,
         at, Str(f, "target") == "text");

@@ -5,13 +5,13 @@ namespace MeldeRio.Windows.Core.Share;
 /// <summary>
 /// 好友事件推送。
 /// </summary>
-public abstract record FriendsMessage;
+public abstract partial record FriendsMessage;
 
 /// <summary>评论被删除。</summary>
-public sealed record CommentRemoved(string Uid, long Id) : FriendsMessage;
+public sealed record CommentRemoved(string Uid, long CommentId) : FriendsMessage;
 
 /// <summary>我发表的评论被好友拒绝。</summary>
-public sealed record CommentRefused(string Code, string Uid, string Nonce) : FriendsMessage;
+public sealed record CommentRefused(string Code, string Uid, string? Nonce) : FriendsMessage;
 
 /// <summary>收到好友表情（图片）。</summary>
 public sealed record StickerReceived(string From, FriendSticker Sticker) : FriendsMessage;

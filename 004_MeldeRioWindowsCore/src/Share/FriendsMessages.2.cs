@@ -1,21 +1,4 @@
-using System.Text.Json.Serialization;
-
 namespace MeldeRio.Windows.Core.Share;
-
-/// <summary>
-/// Messages carried over the hub's side socket.
-/// </summary>
-[JsonPolymorphic(TypeDiscriminatorPropertyName = "t")]
-[JsonDerivedType(typeof(FriendsHello), "hello")]
-public abstract record FriendsMessage
-{
-    /// <summary>
-    /// Stamped when the record is built, so a sender sets it at creation. When incoming JSON has no
-    /// value for it, the initializer keeps the time of deserialization instead of the time the
-    /// message was sent.
-    /// </summary>
-    public DateTimeOffset At { get; init; } = DateTimeOffset.UtcNow;
-}
 
 /// <summary>Welcome: the friends and their pending pictures / files.</summary>
 public sealed record FriendsHello(
@@ -37,13 +20,11 @@ public sealed record FriendsHello(
 public sealed record StoryComment(
     long Id,
     string Uid,
-    string Name,
-    string Avatar,
+    string? Name,
+    string? Avatar,
     string Text,
-    DateTimeOffset At);
-
-/// <summary>Someone opened your picture.</summary>
-public sealed record StoryOpened(string Uid, string Name, string Avatar);
+    DateTimeOffset At,
+    long PhotoAtMs = 0);
 
 /// <summary>Your phone answered — carries the phone's name.</summary>
 public sealed record PhoneSeen(string Name) : FriendsMessage;
@@ -57,9 +38,6 @@ public enum NudgeKind
     Want,
     Miss,
 }
-
-/// <summary>A nudge from someone on your friend list.</summary>
-public sealed record NudgeReceived(string Uid, string Name, string Avatar, NudgeKind Kind);
 
 /// <summary>A story's comments, when the board asks for them.</summary>
 public sealed record CommentsLoaded(string Uid, bool Gone, IReadOnlyList<StoryComment> Comments) : FriendsMessage;

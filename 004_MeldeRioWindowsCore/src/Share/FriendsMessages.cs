@@ -4,7 +4,7 @@ namespace MeldeRio.Windows.Core.Share;
 /// One friend on the Friend list.
 /// </summary>
 public sealed record FriendInfo(
-    string Uid, string Name, string? Avatar, string? Status, DateTimeOffset? StatusAt,
+    string Uid, string? Name, string? Avatar, string? Status, DateTimeOffset? StatusAt,
     bool Photo = false, bool Video = false, FriendGarden? Garden = null)
 {
     /// <summary>Whether a status was reported, so "not reported" reads differently from empty.</summary>
@@ -23,4 +23,4 @@ public sealed record FriendSticker(string Pet, string Face, DateTimeOffset At);
 /// <summary>
 /// A message from a friend, received on the Windows device.
 /// </summary>
-public abstract record FriendsMessage;
+public abstract partial record FriendsMessage;

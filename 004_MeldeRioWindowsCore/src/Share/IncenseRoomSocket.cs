@@ -27,8 +27,8 @@ public static partial class IncenseCodes
         var link = LinkPattern().Match(input);
         var bare = (link.Success
                 ? link.Groups[1].Value
-                : input.Replace("-", string.Empty, StringComparison.Ordinal)
-                    .Replace("CBC-", string.Empty, StringComparison.Ordinal).Trim())
+                : input.Trim().Replace("CBC-", string.Empty, StringComparison.OrdinalIgnoreCase)
+                    .Replace("-", string.Empty, StringComparison.Ordinal))
             .ToUpperInvariant();
         // Only the 30 characters of Alphabet count, so codes with 0, 1, I, L, O or U are rejected.
         // For example, "abc-def" becomes "ABCDEF" and is accepted.

@@ -7,9 +7,9 @@ public sealed record IncenseRoomRow(string Code, string Name, bool Admin, int Pe
 
 public sealed record IncenseRoomList(IReadOnlyList<IncenseRoomRow> Rooms, DateTimeOffset Now, TimeSpan Burn);
 
-public sealed record IncenseStick(long Id, string Uid, DateTimeOffset LitAt, string Wish);
+public sealed record IncenseStick(long Id, string Uid, DateTimeOffset LitAt, string? Wish);
 
-public sealed record IncensePerson(string Uid, string Name, string Avatar, int Sticks, DateTimeOffset LastAt);
+public sealed record IncensePerson(string Uid, string? Name, string? Avatar, int Sticks, DateTimeOffset LastAt);
 
 public abstract record RoomMessage;
 

@@ -107,7 +107,7 @@ public sealed class ShareClient
     /// cleaned up. What comes back is the link that goes in front of the polit.
     /// </summary>
     public async Task<Uri> UploadAsync(
-        byte[] image, string contentType, CancellationToken cancellationToken, IProgress<double>? progress = null)
+        byte[] image, string contentType, CancellationToken cancellationToken = default, IProgress<double>? progress = null)
     {
         var token = await GetIdTokenAsync(cancellationToken).ConfigureAwait(false);
 
@@ -152,7 +152,7 @@ public sealed class ShareClient
     /// Uploads a file for another PC. What comes back is a code to type there and the link it
     /// points at; both run out together.
     /// </summary>
-    public async Task<SentFile> SendFileAsync(string path, IProgress<double>? progress, CancellationToken cancellationToken)
+    public async Task<SentFile> SendFileAsync(string path, IProgress<double>? progress = null, CancellationToken cancellationToken = default)
     {
         // The file goes up without loading: a capped film does not fit in a byte[].
         await using var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 81920, useAsync: true);
@@ -179,7 +179,7 @@ public sealed class ShareClient
 
     /// <summary>A ready-made message for the other PC: the code to type and the page the text is on,
     /// with the exact copy that was handed over.</summary>
-    public async Task<SentFile> SendTextAsync(string text, CancellationToken cancellationToken)
+    public async Task<SentFile> SendTextAsync(string text, CancellationToken cancellationToken = default)
     {
         // A text is a document, not a photo, and not a byte stream: it goes up as its own kind.
         using var content = new ByteArrayContent(Encoding.UTF8.GetBytes(text))
@@ -199,7 +199,7 @@ public sealed class ShareClient
 
     /// <summary>A ready-made message someone has sent this PC, as text. Held only up to the limit a
     /// text can be.</summary>
-    public async Task<string> ReadTextAsync(Uri url, CancellationToken cancellationToken)
+    public async Task<string> ReadTextAsync(Uri url, CancellationToken cancellationToken = default)
     {
         using var buffer = new MemoryStream();
         await DownloadAsync(url, buffer, cancellationToken, received =>
@@ -407,7 +407,7 @@ public sealed class ShareClient
     // --- share capability: someone sent this PC something -------------------
 
     /// <summary>Looks up the file behind a code typed here. Gone or expired is <c>null</c>.</summary>
-    public async Task<SharedFile?> FindFileAsync(string code, CancellationToken cancellationToken)
+    public async Task<SharedFile?> FindFileAsync(string code, CancellationToken cancellationToken = default)
     {
         using var request = new HttpRequestMessage(HttpMethod.Get, new Uri(_origin, "api/receive/" + Uri.EscapeDataString(code)));
         using var response = await SendAsync(request, cancellationToken).ConfigureAwait(false);

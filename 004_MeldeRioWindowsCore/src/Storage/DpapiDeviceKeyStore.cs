@@ -27,7 +27,7 @@ public sealed class DpapiDeviceKeyStore : IDeviceKeyStore
 
     public ECDiffieHellman GetOrCreate()
     {
-        var blob = files.ReadAllBytesOrNull(Pairing.KeyFile);
+        var blob = files.ReadAllBytesOrNull(LocalFiles.DeviceKeyFileName);
         if (blob is not null)
         {
             byte[]? pkcs8 = null;
@@ -56,7 +56,7 @@ public sealed class DpapiDeviceKeyStore : IDeviceKeyStore
         var exported = P256Keys.ExportPrivateKeyPkcs8(key);
         try
         {
-            files.WriteAllBytesAtomic(Pairing.KeyFile, DpapiProtector.Protect(exported, Purpose));
+            files.WriteAllBytesAtomic(LocalFiles.DeviceKeyFileName, DpapiProtector.Protect(exported, Purpose));
         }
         finally
         {
@@ -66,5 +66,5 @@ public sealed class DpapiDeviceKeyStore : IDeviceKeyStore
         return key;
     }
 
-    public void Delete() => files.Delete(Pairing.KeyFile);
+    public void Delete() => files.Delete(LocalFiles.DeviceKeyFileName);
 }

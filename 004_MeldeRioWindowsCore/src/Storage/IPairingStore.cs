@@ -7,7 +7,7 @@ namespace MeldeRio.Windows.Core.Storage;
 /// </summary>
 public interface IPairingStore
 {
-    PairingState Load();
+    PairingState? Load();
     void Save(PairingState state);
     void Delete();
 }

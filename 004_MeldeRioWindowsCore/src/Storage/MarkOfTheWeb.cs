@@ -17,6 +17,8 @@ public static class MarkOfTheWeb
     public static void Apply(string path, Uri? source = null)
     {
         // The 3-line shape SmartScreen honours. ZoneId=3 is the Internet zone.
+        // Alternate data streams are NTFS's; elsewhere the name would make a second, visible file.
+        if (!OperatingSystem.IsWindows()) return;
         var content = "[ZoneTransfer]\r\nZoneId=3\r\n"
                       + (source is null ? string.Empty : "ReferrerUrl=" + source.AbsoluteUri + "\r\n");
         try

@@ -1,0 +1,11 @@
+namespace MeldeRio.Windows.Core.Lan;
+
+/// <summary>
+/// Domain labels that open the LAN authenticator MACs of <see cref="LanCrypto"/> (section 8.3).
+/// </summary>
+internal static class CbProtocol
+{
+    public const string LanAccepted = "AcceptedMac";
+    public const string LanServerHello = "ServerHello";
+    public const string LanClientReady = "ClientReady";
+}
