@@ -503,7 +503,7 @@ public sealed class LanCompanion : ICompanion
                 switch (await ReceiveAsync(socket, silence.Token).ConfigureAwait(false))
                 {
                     case MessageFrameFromPhone message:
-                        await ApplyAsync(message.Envelope, pairing, session.Token).ConfigureAwait(false);
+                        await ApplyAsync(socket, message.Envelope, pairing, session.Token).ConfigureAwait(false);
                         break;
                     case PingFrame:
                         await socket.SendAsync(LanFrameWriter.Pong(), session.Token).ConfigureAwait(false);
@@ -535,14 +535,22 @@ public sealed class LanCompanion : ICompanion
         }
     }
 
-    /// <summary>A clipboard message from the phone, timed by this machine's clock (there is no relay).</summary>
-    private async Task ApplyAsync(ClipboardEnvelope envelope, LanPairingState pairing, CancellationToken cancellationToken)
+    /// <summary>
+    /// A clipboard message from the phone, timed by this machine's clock (there is no relay). The
+    /// processor's ack goes back to the phone; a failed write has none, so the phone retries.
+    /// </summary>
+    private async Task ApplyAsync(ILanSocket socket, ClipboardEnvelope envelope, LanPairingState pairing,
+        CancellationToken cancellationToken)
     {
         long now = _time.GetUtcNow().ToUnixTimeMilliseconds();
         PairingState state = new(string.Empty, pairing.PairId, string.Empty, pairing.SenderDeviceId, [],
             pairing.SenderDisplayName, pairing.ContentKey, pairing.PairedAt);
         HandoffResult result = await _processor.ProcessAsync(new MessageFrame(now, now, envelope), state, cancellationToken)
             .ConfigureAwait(false);
+        if (result.Ack is { } ack)
+        {
+            await socket.SendAsync(ack.ToJson(), cancellationToken).ConfigureAwait(false);
+        }
         if (result.Outcome is not (HandoffOutcome.Applied or HandoffOutcome.Failed))
         {
             return;

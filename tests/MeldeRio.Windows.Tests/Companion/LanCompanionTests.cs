@@ -47,6 +47,7 @@ public sealed class LanCompanionTests
 
         await phone.SendAsync(phone.Message("from the phone"));
         Assert.Equal("from the phone", await host.Clipboard.Task.WaitAsync(Wait));
+        Assert.Equal("applied", (await phone.ReceiveAsync())!.Value.GetProperty("status").GetString());
 
         Assert.True(await companion.SendTextAsync("from the desktop", default));
         var message = (await phone.ReceiveAsync())!.Value;
