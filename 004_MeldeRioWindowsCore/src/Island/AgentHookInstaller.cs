@@ -138,9 +138,9 @@ public sealed class AgentHookInstaller
     /// </summary>
     internal static string ShellCommand(string executable, params string[] arguments)
     {
-        // The short-path lookup only runs for paths with a space. A short path that still contains
-        // a space falls through to the quoting below.
-        var program = executable.Contains(' ') ? ShortPath(executable) ?? executable : executable;
+        // The short-path lookup only runs for paths with a space, and only on Windows. A short path
+        // that still contains a space falls through to the quoting below.
+        var program = executable.Contains(' ') && OperatingSystem.IsWindows() ? ShortPath(executable) ?? executable : executable;
         if (program.Contains(' '))
             program = '"' + program + '"';
         return program + ' ' + string.Join(' ', arguments);

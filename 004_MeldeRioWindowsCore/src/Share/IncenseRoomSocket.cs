@@ -27,9 +27,11 @@ public static partial class IncenseCodes
         var link = LinkPattern().Match(input);
         var bare = (link.Success
                 ? link.Groups[1].Value
-                : input.Trim().Replace("CBC-", string.Empty, StringComparison.OrdinalIgnoreCase)
-                    .Replace("-", string.Empty, StringComparison.Ordinal))
+                : input.Replace("-", string.Empty, StringComparison.Ordinal).Trim())
             .ToUpperInvariant();
+        // A pasted code may carry the "CBC-" prefix: with the dashes gone it is the first three of
+        // nine characters, so a code that itself starts with CBC stays whole.
+        if (bare.Length == 9 && bare.StartsWith("CBC", StringComparison.Ordinal)) bare = bare[3..];
         // Only the 30 characters of Alphabet count, so codes with 0, 1, I, L, O or U are rejected.
         // For example, "abc-def" becomes "ABCDEF" and is accepted.
         return bare.Length == 6 && bare.All(Alphabet.Contains) ? bare : null;
