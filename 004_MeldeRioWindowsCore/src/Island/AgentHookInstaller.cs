@@ -50,7 +50,7 @@ public sealed class AgentHookInstaller
         var expected = BuildHandler(0);
         // Coverage is checked by event name only. Any one of our handlers under an event counts,
         // whatever its timeout or async flag.
-        var eventsCovered = _target.Events.All(e => ours.Any(h => h.Event == e.Event));
+        var eventsCovered = _target.Events.All(e => ours.Any(h => h.Event == e.Name));
         var commandsMatch = ours.All(h =>
             string.Equals(h.Handler["command"]?.GetValue<string>(),
                           expected["command"]?.GetValue<string>(),
@@ -138,9 +138,9 @@ public sealed class AgentHookInstaller
     /// </summary>
     internal static string ShellCommand(string executable, params string[] arguments)
     {
-        // The short-path lookup only runs for paths with a space. A short path that still contains
-        // a space falls through to the quoting below.
-        var program = executable.Contains(' ') ? ShortPath(executable) ?? executable : executable;
+        // The short-path lookup only runs for paths with a space, and only on Windows. A short path
+        // that still contains a space falls through to the quoting below.
+        var program = executable.Contains(' ') && OperatingSystem.IsWindows() ? ShortPath(executable) ?? executable : executable;
         if (program.Contains(' '))
             program = '"' + program + '"';
         return program + ' ' + string.Join(' ', arguments);
