@@ -86,7 +86,7 @@ public sealed class PdfToWordTool : IOfficeTool
         if (size > MaxEncryptedBytes)
         {
             throw new OfficeException(OfficeErrorKind.Unsupported, input,
-                detail: $"Encrypted PDF editing, compression and merging support up to " +
+                message: $"Encrypted PDF editing, compression and merging support up to " +
                         $"{MaxEncryptedBytes >> 20} MiB. Open larger encrypted PDFs in View.");
         }
 

@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.Office.Engines;
 /// <summary>
 /// Chooses whether a workbook converts as a whole or only its active sheet.
 /// </summary>
-public enum ExcelScope { WholeWorkbook, ActiveSheet }
+public enum ExcelScope { Workbook, ActiveSheet }
 
 public enum PowerPointLayout { Slides, NotesPages, Handouts }
 

@@ -33,17 +33,17 @@ public class EngineLocator : IDisposable
     }
 
     private readonly object _gate = new();
-    private readonly Dictionary<OfficeFamily, IConversionEngine> _choices = new();
+    private readonly Dictionary<OfficeFamily, IConversionEngine?> _choices = new();
     private readonly Dictionary<string, IConversionEngine> _libreOffices = new(StringComparer.OrdinalIgnoreCase);
 
-    public virtual IConversionEngine Best(OfficeFamily family)
+    public virtual IConversionEngine? Best(OfficeFamily family)
     {
         lock (_gate)
         {
             ObjectDisposedException.ThrowIf(_disposed, this);
             // Each family's result is cached, so probes run again only after Refresh.
             if (_choices.TryGetValue(family, out var cached)) return cached;
-            IConversionEngine engine;
+            IConversionEngine? engine;
             if (_officeProbe(family))
             {
                 // One Microsoft Office engine instance is shared across all families.
@@ -58,12 +58,11 @@ public class EngineLocator : IDisposable
                     _libreOfficePath = _libreOfficeProbe();
                     _libreOfficeProbed = true;
                 }
-                // When no LibreOffice path is found, null is cached and returned even though the
-                // return type is non-nullable.
-                engine = null!;
+                // When no LibreOffice path is found, null is cached and returned.
+                engine = null;
                 // Engines are keyed by path without case, so a later Refresh that finds the same
                 // install reuses the engine.
-                if (_libreOfficePath is { } path && !_libreOffices.TryGetValue(path, out engine!))
+                if (_libreOfficePath is { } path && !_libreOffices.TryGetValue(path, out engine))
                     _libreOffices.Add(path, engine = _createLibreOffice(path));
             }
             _choices.Add(family, engine);

@@ -22,6 +22,8 @@ public sealed class LibreOfficeEngine : IConversionEngine, IDisposable
 
     public string Name => "LibreOffice";
 
+    public bool CanConvert(string extension) => OfficeFormats.FamilyOf(extension) is not null;
+
     public Task ToPdfAsync(string input, string output, PdfConvertOptions options, CancellationToken token)
     {
         ArgumentNullException.ThrowIfNull(options);
@@ -180,6 +182,8 @@ public sealed class LibreOfficeEngine : IConversionEngine, IDisposable
 
     private static string? ReadInstallPath(RegistryHive hive, RegistryView view)
     {
+        // There is no registry off Windows, so no install path is found there.
+        if (!OperatingSystem.IsWindows()) return null;
         try
         {
             using var root = RegistryKey.OpenBaseKey(hive, view);

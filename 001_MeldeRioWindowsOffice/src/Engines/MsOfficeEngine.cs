@@ -587,7 +587,7 @@ public sealed partial class MsOfficeEngine : IConversionEngine, IDisposable
             Token = token;
             Completion = new(TaskCreationOptions.RunContinuationsAsynchronously);
             Released = new(TaskCreationOptions.RunContinuationsAsynchronously);
-            _dialogs = new(() => Input);
+            _dialogs = new(OfficeDialogMonitor.VisibleWindows);
         }
 
         public string Input { get; private set; }

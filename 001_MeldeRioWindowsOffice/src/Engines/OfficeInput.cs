@@ -65,6 +65,47 @@ internal static class OfficeInput
         finally { Marshal.FinalReleaseComObject(stream); }
     }
 
+    /// <summary>
+    /// Refuses an input the engines would stall on or misread. A compound file (the legacy formats,
+    /// and OOXML wrapped by encryption) is opened with ole32: encryption gives PasswordRequired,
+    /// a legacy workbook is checked record by record. A zip package must open. Anything else
+    /// passes.
+    /// </summary>
+    internal static void Validate(string path, OfficeFamily family)
+    {
+        var magic = new byte[8];
+        int length;
+        using (var file = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            length = file.ReadAtLeast(magic, magic.Length, false);
+            if (length >= 4 && magic.AsSpan(0, 4).SequenceEqual("PK\x03\x04"u8))
+            {
+                file.Position = 0;
+                // A package that does not open, or has no content types part, is damaged.
+                using var zip = new ZipArchive(file, ZipArchiveMode.Read);
+                if (zip.GetEntry("[Content_Types].xml") is null) throw new InvalidDataException();
+                return;
+            }
+        }
+        if (length < 8 || !magic.AsSpan().SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 })) return;
+        // Mode 0x20 is STGM_READ | STGM_SHARE_DENY_WRITE, which the callers' open handle allows.
+        Marshal.ThrowExceptionForHR(StgOpenStorage(path, null, 0x20, IntPtr.Zero, 0, out var storage));
+        try
+        {
+            if (ReadStream(storage, "EncryptionInfo", 1) is not null || ReadStream(storage, "EncryptedPackage", 1) is not null)
+                throw new OfficeException(OfficeErrorKind.PasswordRequired, path);
+            if (family == OfficeFamily.Excel) ValidateWorkbook(storage, path);
+            else if (family == OfficeFamily.Word && ReadStream(storage, "WordDocument", 12) is { } fib)
+            {
+                // The FIB's flags word at offset 10 has fEncrypted in bit 8.
+                if (fib.Length < 12) throw new InvalidDataException();
+                if ((BinaryPrimitives.ReadUInt16LittleEndian(fib.AsSpan(10)) & 0x0100) != 0)
+                    throw new OfficeException(OfficeErrorKind.PasswordRequired, path);
+            }
+        }
+        finally { Marshal.FinalReleaseComObject(storage); }
+    }
+
     static void ValidateBiffRecord(ushort id, byte sheetType, string path)
     {
         // Record 0x2F is FilePass, present only when the workbook is encrypted.

@@ -2,7 +2,7 @@ using System.Text.RegularExpressions;
 namespace MeldeRio.Windows.Office.Excel;
 
 /// One source file of a merge preview: its path, sheet count and encoding.
-public sealed record ExcelPreviewFile(string Path, int Sheets, string Encoding);
+public sealed record ExcelPreviewFile(string Path, int Sheets, string? Encoding);
 
 /// A header column that a source file lacks.
 public sealed record ExcelMissingColumn(string File, string Column);

@@ -33,7 +33,7 @@ public sealed class SpreadsheetReader : IDisposable
     public bool IsCsv => _csv is not null;
 
     /// Detected encoding name, uppercased; set for csv sources only.
-    public string EncodingName { get; private set; }
+    public string? EncodingName { get; private set; }
 
     /// Current sheet name, or the file name without extension for csv.
     public string? Name => _excel?.Name ?? Path.GetFileNameWithoutExtension(_path);
@@ -53,6 +53,11 @@ public sealed class SpreadsheetReader : IDisposable
 
     /// Merged ranges of the current sheet; empty for a csv source.
     public IReadOnlyList<CellRange> MergedCells => _excel?.MergeCells ?? Array.Empty<CellRange>();
+
+    /// Column widths of the current sheet in Excel character units, 0 for a hidden column; empty
+    /// for a csv source.
+    public IReadOnlyList<double> ColumnWidths =>
+        _excel is null ? Array.Empty<double>() : Enumerable.Range(0, _excel.FieldCount).Select(_excel.GetColumnWidth).ToArray();
 
     /// Open a source for streaming, positioned on the first visible sheet.
     public static async Task<SpreadsheetReader> OpenAsync(string path, EngineLocator? engines = null, CancellationToken token = default)

@@ -32,6 +32,8 @@ sealed class OfficeFontResolver : IFontResolver
             return new FontResolverInfo(AnnotationFace);
         }
 
+        // Installed fonts are looked up in the registry, which exists only on Windows.
+        if (!OperatingSystem.IsWindows()) return null;
         var style = (isBold ? " Bold" : string.Empty) + (isItalic ? " Italic" : string.Empty);
         using var registry = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\Fonts");
         // A request with no style tries both the bare family name and "Family Regular", since

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using MeldeRio.Windows.Office.Jobs;
-using PDFiumCore;
-using MeldeRio.Windows.Office.Pdf.Signing;
 
 namespace MeldeRio.Windows.Office.Pdf;
 

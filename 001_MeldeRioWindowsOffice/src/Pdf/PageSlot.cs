@@ -5,7 +5,7 @@ namespace MeldeRio.Windows.Office.Pdf;
 /// <summary>
 /// Placement of an edited page taken from a source document.
 /// </summary>
-public sealed record PageSlot(string Source, int SourceIndex, int Rotation, SizeF Size)
+public sealed record PageSlot(string? Source, int SourceIndex, int Rotation, SizeF Size)
 {
     public int OriginalRotation { get; init; }
     public PointF Origin { get; init; }

@@ -158,9 +158,9 @@ public static class PdfCompressor
         }
 
         progress?.Invoke(0);
-        // At level None no placements are collected, so the loop below does no image work and only
+        // At level Light no placements are collected, so the loop below does no image work and only
         // compaction and Flate settings change the file.
-        Dictionary<PdfDictionary, Placement> placements = level == PdfCompressionLevel.None
+        Dictionary<PdfDictionary, Placement> placements = level == PdfCompressionLevel.Light
             ? []
             : PdfFile.Guard(input, () => Placements(document, ct));
         long sinceGc = 0;

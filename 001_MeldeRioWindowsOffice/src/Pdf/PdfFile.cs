@@ -82,7 +82,7 @@ internal sealed partial class PdfFile : IDisposable
         // Save runs on a worker thread because PdfSharp writes synchronously; closeStream false
         // leaves the output open for the caller.
         try { await Task.Run(() => document.Save(output, closeStream: false)).ConfigureAwait(false); }
-        catch (UnauthorizedAccessException ex) when (!string.IsNullOrEmpty(document.SecuritySettings.DocumentOpenPassword))
-        { throw OfficeError.Invalid(source, "PDF.EncryptePPTXFailed", ex); }
+        catch (UnauthorizedAccessException ex) when (document.SecuritySettings.IsEncrypted)
+        { throw new OfficeException(OfficeErrorKind.Unsupported, source, ex); }
     }
 }

@@ -5,4 +5,4 @@ public enum PdfCompressionLevel { Light, Medium, Strong }
 /// <summary>
 /// EachPage splits into single pages; the other modes depend on the number or ranges given.
 /// </summary>
-public enum SplitPdfMode { EveryNPages, Ranges, EachPage }
+public enum SplitPdfMode { EveryN, Ranges, EachPage }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PDFiumCore;
 
 namespace MeldeRio.Windows.Office.Pdf;
 

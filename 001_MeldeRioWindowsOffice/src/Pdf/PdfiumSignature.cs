@@ -1,4 +1,3 @@
-using PDFiumCore;
 
 namespace MeldeRio.Windows.Office.Pdf;
 

@@ -8,5 +8,5 @@ public sealed record MergeWordOptions
     /// <summary>
     /// Never defaulted here, so it is null unless the creator sets it.
     /// </summary>
-    public string FileName { get; init; }
+    public string? FileName { get; init; }
 }
