@@ -1,0 +1,128 @@
+using System.Globalization;
+using System.Text;
+using DocumentFormat.OpenXml.Packaging;
+using ExcelDataReader;
+using MeldeRio.Windows.Office.Excel;
+using MeldeRio.Windows.Office.Jobs;
+using MeldeRio.Windows.Office.Signatures;
+using MeldeRio.Windows.Office.Word;
+
+namespace MeldeRio.Windows.Tests.Office;
+
+/// <summary>The Excel and Word merges, CSV sniffing and signature inspection.</summary>
+public sealed class OfficeJobTests : OfficeTestBase
+{
+    private static List<object?[]> Rows(string xlsx, out int sheets)
+    {
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        using var stream = File.OpenRead(xlsx);
+        using var reader = ExcelReaderFactory.CreateReader(stream);
+        sheets = reader.ResultsCount;
+        var rows = new List<object?[]>();
+        while (reader.Read()) rows.Add(Enumerable.Range(0, reader.FieldCount).Select(reader.GetValue).ToArray());
+        return rows;
+    }
+
+    [Fact]
+    public async Task MergeExcel_StacksXlsxAndCsvRowsUnderOneHeader()
+    {
+        var xlsx = OfficeFiles.Xlsx(InFolder("north.xlsx"), ["Name", "City"], ["Ana", "Lyon"]);
+        var csv = InFolder("south.csv");
+        File.WriteAllText(csv, "Name;City\nBo;Nice\nCy;Pau\n");
+
+        var job = await RunAsync("merge-excel", [xlsx, csv], new MergeExcelOptions { Mode = ExcelMergeMode.StackRows });
+
+        Assert.Equal(JobStatus.Done, job.Status);
+        Assert.Equal(InFolder("north (merged).xlsx"), Assert.Single(job.Outputs));
+        var rows = Rows(job.Outputs[0], out var sheets);
+        Assert.Equal(1, sheets);
+        Assert.Equal(["Source file", "Name", "City"], rows[0]);
+        Assert.Equal(["north.xlsx", "Ana", "Lyon"], rows[1]);
+        Assert.Equal(["south.csv", "Cy", "Pau"], rows[3]);
+        Assert.Equal(4, rows.Count);
+    }
+
+    [Fact]
+    public async Task MergeExcel_KeepSheets_GivesEachSourceItsSheet()
+    {
+        var first = OfficeFiles.Xlsx(InFolder("one.xlsx"), ["A"], ["1"]);
+        var second = OfficeFiles.Xlsx(InFolder("two.xlsx"), ["B"], ["2"]);
+
+        var job = await RunAsync("merge-excel", [first, second], new MergeExcelOptions { Mode = ExcelMergeMode.KeepSheets });
+
+        Assert.Equal(JobStatus.Done, job.Status);
+        Rows(job.Outputs[0], out var sheets);
+        Assert.Equal(2, sheets);
+    }
+
+    [Fact]
+    public async Task MergeWord_JoinsDocxFilesIntoOne()
+    {
+        var first = OfficeFiles.Docx(InFolder("intro.docx"), "First part");
+        var second = OfficeFiles.Docx(InFolder("body.docx"), "Second part");
+
+        var job = await RunAsync("merge-word", [first, second], new MergeWordOptions { Mode = WordMergeMode.PageBreak });
+
+        Assert.Equal(JobStatus.Done, job.Status);
+        Assert.Equal(InFolder("intro (merged).docx"), Assert.Single(job.Outputs));
+        using var merged = WordprocessingDocument.Open(job.Outputs[0], false);
+        var main = merged.MainDocumentPart!;
+        // The later documents travel as altChunk parts that Word expands on open.
+        var text = main.Document.Body!.InnerText + string.Concat(main.AlternativeFormatImportParts.Select(part =>
+        {
+            using var stream = part.GetStream();
+            using var chunk = WordprocessingDocument.Open(stream, false);
+            return chunk.MainDocumentPart!.Document.Body!.InnerText;
+        }));
+        Assert.Contains("First part", text);
+        Assert.Contains("Second part", text);
+    }
+
+    [Fact]
+    public void CsvSniffer_FindsDelimiterAndLegacyEncoding()
+    {
+        var path = InFolder("legacy.csv");
+        Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        File.WriteAllText(path, "Nom;Ville\nRené;Besançon\nZoë;Orléans\n", Encoding.GetEncoding(1252));
+
+        var dialect = CsvSniffer.Detect(path);
+
+        Assert.Equal(';', dialect.Delimiter);
+        Assert.Equal(1252, dialect.Encoding.CodePage);
+    }
+
+    [Fact]
+    public void SignatureInspector_ReportsUnsignedAndSignedFiles()
+    {
+        var unsigned = OfficeFiles.Pdf(InFolder("plain.pdf"), 1);
+        var signed = OfficeFiles.SignedPdf(InFolder("signed.pdf"));
+
+        var none = new PdfSignatureInspector().Inspect(unsigned);
+        var report = new PdfSignatureInspector().Inspect(signed);
+
+        Assert.Equal(SignatureStatus.None, none.Overall);
+        Assert.Empty(none.Signatures);
+        var signature = Assert.Single(report.Signatures);
+        // The digest matches, but a self-signed certificate is not trusted here.
+        Assert.Equal(SignatureStatus.NotTrusted, signature.Status);
+        Assert.Equal(SignatureStatus.NotTrusted, report.Overall);
+    }
+
+    [Fact]
+    public void SpreadsheetDisplay_FormatsWithTheCellsNumberFormat()
+    {
+        var culture = CultureInfo.InvariantCulture;
+        string Show(object? value, string? format) => SpreadsheetDisplay.Format(new SpreadsheetCell(value, format), culture);
+
+        Assert.Equal("1234.5", Show(1234.5, null));
+        Assert.Equal("1,234.50", Show(1234.5, "#,##0.00"));
+        Assert.Equal("(12.00)", Show(-12.0, "0.00;(0.00)"));
+        Assert.Equal("zero", Show(0.0, "0;-0;\"zero\""));
+        Assert.Equal("45%", Show(0.45, "0%"));
+        Assert.Equal("2024-03-07 14:05", Show(new DateTime(2024, 3, 7, 14, 5, 0), "yyyy-mm-dd hh:mm"));
+        Assert.Equal("07 Mar 24", Show(45358.0, "dd mmm yy"));
+        Assert.Equal("2:05 PM", Show(new DateTime(2024, 3, 7, 14, 5, 0), "h:mm AM/PM"));
+        Assert.Equal("TRUE", Show(true, "General"));
+        Assert.Equal("Total: x", Show("x", "0;0;0;\"Total: \"@"));
+    }
+}
