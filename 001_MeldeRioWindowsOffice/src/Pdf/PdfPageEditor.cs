@@ -1,4 +1,3 @@
-using System.Drawing;
 using MeldeRio.Windows.Office.Jobs;
 using MeldeRio.Windows.Office.Pdf.Annotations;
 using PdfSharp.Pdf.IO;
