@@ -106,6 +106,10 @@ public sealed class OfficeJobTests : OfficeTestBase
         // The digest matches, but a self-signed certificate is not trusted here.
         Assert.Equal(SignatureStatus.NotTrusted, signature.Status);
         Assert.Equal(SignatureStatus.NotTrusted, report.Overall);
+        Assert.Equal("Test", signature.Reason);
+        // The widget's area comes back in view space, the size it was drawn at.
+        var area = Assert.IsType<SignatureArea>(signature.Area);
+        Assert.Equal((0, 200.0, 50.0), (area.Page, Math.Round(area.Rect.Width), Math.Round(area.Rect.Height)));
     }
 
     [Fact]
