@@ -1,5 +1,3 @@
-using MeldeRio.Windows.Core;
-
 namespace MeldeRio.Windows.App.Resources;
 
 internal static partial class Strings
