@@ -115,7 +115,7 @@ internal sealed class AppSettings
     public string? PremiumToken { get; set; }
 
     /// <summary>The chosen pet.</summary>
-    public string PetId { get; set; } = MeldeRio.Windows.App.Pet.Pets.DefaultId;
+    public string PetId { get; set; } = Island.PetFaces.DefaultPet;
 
     /// <summary>client/S024: 动态旋律 amounts to nothing while 宠物 is 关闭, and the window says so.</summary>
     public bool PetMusicEnabled { get; set; } = true;
@@ -167,7 +167,7 @@ internal sealed class AppSettings
     public string? MusicThemeCoverTones { get; set; }
 
     /// <summary>The lock-screen skin — client/S010's three; anything else it never wrote is the default.</summary>
-    public string IslandSkin { get; set; } = nameof(MeldeRio.Windows.Core.Localization.AppText.IslandSkinNotch);
+    public string IslandSkin { get; set; } = Island.IslandSkins.NoneId;
 
     /// <summary>On by default: screen clipboard records replace the built-in screenshot history.</summary>
     public bool ClipboardIslandEnabled { get; set; } = true;

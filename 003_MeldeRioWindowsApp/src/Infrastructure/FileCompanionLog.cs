@@ -55,4 +55,13 @@ internal sealed class FileCompanionLog : ICompanionLog
             catch (UnauthorizedAccessException) { }
         }
     }
+
+    /// <summary>The log file's name and the level words its lines start with.</summary>
+    private static class Log
+    {
+        public const string CurrentFile = "melderio.log";
+        public const string Info = "INFO";
+        public const string Warn = "WARN";
+        public const string Error = "ERROR";
+    }
 }

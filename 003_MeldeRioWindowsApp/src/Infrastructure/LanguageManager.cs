@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Windows;
 using MeldeRio.Windows.App.Resources;
 
 namespace MeldeRio.Windows.App.Infrastructure;
