@@ -167,7 +167,7 @@ internal sealed class AppSettings
     public string? MusicThemeCoverTones { get; set; }
 
     /// <summary>The lock-screen skin — client/S010's three; anything else it never wrote is the default.</summary>
-    public string IslandSkin { get; set; } = Island.IslandSkins.NoneId;
+    public string IslandSkin { get; set; } = Island.IslandSkins.None;
 
     /// <summary>On by default: screen clipboard records replace the built-in screenshot history.</summary>
     public bool ClipboardIslandEnabled { get; set; } = true;
