@@ -1,10 +1,5 @@
 namespace MeldeRio.Windows.App.Bookmarks;
 
-using System.IO;
-using System.Text.Json;
-using MeldeRio.Windows.Core.Diagnostics;
-using MeldeRio.Windows.Core.Storage;
-
 /// <summary>
 /// FolderId is null for entries at the root; a folder is removed by DeleteFolder and its entries
 /// move back to the root.
@@ -13,5 +8,5 @@ internal sealed record Bookmark(
     string Id,
     string Path,
     bool IsDirectory,
-    string FolderId,
+    string? FolderId,
     DateTimeOffset AddedAt);

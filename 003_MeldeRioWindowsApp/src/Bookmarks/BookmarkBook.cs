@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using MeldeRio.Windows.Core.Diagnostics;
+using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.Core.Storage;
 
 /// <summary>Akü İmleci'nin kadrolarını ve kümelerinin bulunduğu yer.</summary>
@@ -45,8 +46,8 @@ internal sealed class BookmarkBook
     /// <summary>
     /// A null cap from the plan means there is no limit.
     /// </summary>
-    public bool IsFull => App.Infrastructure.Plan.MaxBookmarks is { } cap && _bookmarks.Count >= cap;
-    public bool FoldersFull => App.Infrastructure.Plan.MaxBookmarkFolders is { } cap && _folders.Count >= cap;
+    public bool IsFull => Plan.MaxBookmarks is { } cap && _bookmarks.Count >= cap;
+    public bool FoldersFull => Plan.MaxBookmarkFolders is { } cap && _folders.Count >= cap;
 
     public static string ColorOf(BookmarkFolder folder) => Colors[folder.ColorIndex % Colors.Count];
 
@@ -109,7 +110,7 @@ internal sealed class BookmarkBook
             // The cap counts both stored entries and entries accepted earlier in this call. Once
             // the cap is reached, every later valid path is counted as refused instead of being
             // added.
-            if (App.Infrastructure.Plan.MaxBookmarks is { } cap && _bookmarks.Count + added.Count >= cap)
+            if (Plan.MaxBookmarks is { } cap && _bookmarks.Count + added.Count >= cap)
             {
                 refused++;
                 continue;

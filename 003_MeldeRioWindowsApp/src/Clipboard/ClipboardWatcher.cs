@@ -1,6 +1,5 @@
 using System.IO;
 using System.Windows.Media.Imaging;
-using MeldeRio.Windows.Core;
 
 namespace MeldeRio.Windows.App.Clipboard;
 

@@ -7,7 +7,7 @@ internal sealed record ChecklistItem(string Text, bool Done);
 internal sealed record Note(
     string Id,
     string Title,
-    string FolderId,
+    string? FolderId,
     string Body,
     IReadOnlyList<ChecklistItem> Checklist,
     DateTimeOffset UpdatedAt,

@@ -13,7 +13,6 @@ using System.Xml;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
-using MeldeRio.Windows.App.Release;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Views;
 using Microsoft.Win32;
@@ -718,11 +717,10 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
             DateTimeOffset.UtcNow,
             remind?.ToUniversalTime(),
             daily);
-        // False means the note book refused the save. The message gives the same limit of 20
-        // pictures used when adding them.
+        // False means the note book is full: a new note is refused at the plan's notes cap.
         if (!book.Save(note, _images.Select(i => i.Png).ToList()))
         {
-            ShowError(Strings.Format(Strings.Note_Limit, 20));
+            ShowError(Strings.Format(Strings.Note_Limit, Plan.MaxNotes));
             return;
         }
 

@@ -1,18 +1,5 @@
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
 using MeldeRio.Windows.App.Clipboard;
-using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Services;
-using MeldeRio.Windows.Core.Activity;
-using MeldeRio.Windows.Core.Diagnostics;
-using MeldeRio.Windows.Core.Paste;
-using MenuItem = System.Windows.Controls.MenuItem;
-using UserControl = System.Windows.Controls.UserControl;
-using Button = System.Windows.Controls.Button;
-using OpenFileDialog = Microsoft.Win32.OpenFileDialog;
-using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 namespace MeldeRio.Windows.App.Notes;
 
