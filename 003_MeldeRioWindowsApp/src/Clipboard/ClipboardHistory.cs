@@ -56,7 +56,7 @@ internal sealed class ClipboardHistory
         }
         else
         {
-            entry = capture with { Id = ++_nextId, Pinned = false, FolderId = null, BundleId = null };
+            entry = capture with { Id = ++_nextId };
         }
         _items.Insert(0, entry);
 
