@@ -97,7 +97,7 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
     /// <summary>
     /// 開く。未保存の内容が別のメモにあるなら捨てない
     /// </summary>
-    public void Open(NoteBook book, Note? note, string folderId)
+    public void Open(NoteBook book, Note? note, string? folderId)
     {
         var same = note is not null && note.Id == _note?.Id;
         // Reopening the same note, or trying to open another while this one has unsaved changes,
@@ -173,7 +173,7 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
         }
     }
 
-    void Load(NoteBook book, Note? note, string folderId)
+    void Load(NoteBook book, Note? note, string? folderId)
     {
         _book = book;
         _note = note;
