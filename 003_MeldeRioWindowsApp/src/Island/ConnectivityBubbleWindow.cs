@@ -153,7 +153,7 @@ internal sealed class ConnectivityBubbleWindow : Window
     /// Plays <paramref name="change"/>. False when a gesture is already running.
     /// </summary>
     public bool Play(ConnectivityChange change) => Play(Icons.Get(
-            change.Kind == ConnectivityKind.Network ? pelbera.byw.acA() : pelbera.byw.aCz()),
+            change.Kind == ConnectivityKind.Wifi ? pelbera.byw.acA() : pelbera.byw.aCz()),
         change.Connected ? ConnectedBrush : DisconnectedBrush,
         merge: change.Connected,
         hold: HoldSeconds);

@@ -13,9 +13,9 @@ internal sealed record FolderRowView(FolderEntry Entry, bool Selected, FolderRow
     /// Exactly one of the three visibilities is Visible for any mode; each compares against a
     /// single mode, so a mode outside the three would collapse all of them.
     /// </summary>
-    public System.Windows.Visibility NormalVisibility => Mode == FolderRowMode.Normal ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-    public System.Windows.Visibility EditVisibility => Mode == FolderRowMode.Editing ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
-    public System.Windows.Visibility ConfirmVisibility => Mode == FolderRowMode.Confirm ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+    public System.Windows.Visibility NormalVisibility => Mode == FolderRowMode.Resting ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+    public System.Windows.Visibility EditVisibility => Mode == FolderRowMode.Renaming ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+    public System.Windows.Visibility ConfirmVisibility => Mode == FolderRowMode.Confirming ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
 
     /// <summary>
     /// Built on each read, so the question tracks the entry's current name and the active UI

@@ -12,9 +12,9 @@ internal static class PetPolicy
     {
         // Checks run in priority order, so a pending approval outranks a question, and a question
         // outranks running work.
-        if (snapshot.Pending.Count > 0 || snapshot.Sessions.Any(s => s.State == AgentSessionState.Blocked)) return PetMood.NeedsApproval;
-        if (snapshot.Sessions.Any(s => s.State == AgentSessionState.Question)) return PetMood.NeedsInput;
-        if (snapshot.Sessions.Any(s => s.State == AgentSessionState.Running)) return PetMood.Working;
+        if (snapshot.Pending.Count > 0 || snapshot.Sessions.Any(s => s.State == AgentSessionState.NeedsApproval)) return PetMood.NeedsApproval;
+        if (snapshot.Sessions.Any(s => s.State == AgentSessionState.NeedsInput)) return PetMood.NeedsInput;
+        if (snapshot.Sessions.Any(s => s.State == AgentSessionState.Working)) return PetMood.Working;
         // A Done session updated 5 seconds ago gives Happy. After 8 seconds it falls through to
         // Sleeping or Listening.
         if (snapshot.Sessions.Any(s => s.State == AgentSessionState.Done && now - s.UpdatedAt < HappyFor)) return PetMood.Happy;

@@ -19,7 +19,7 @@ internal sealed record SessionRow(
     public string Agent => Session.Agent;
 
     /// <summary>Whether the agent is at work — drives the cell's activity marker.</summary>
-    public bool Working => Session.State == AgentSessionState.Active;
+    public bool Working => Session.State == AgentSessionState.Working;
 
     /// <summary>The cell's dismiss tooltip — resolved per row, the way <see cref="UsageGauge.Tip"/>
     /// is per gauge, so the list view stays language-free.</summary>
