@@ -1,6 +1,6 @@
 namespace MeldeRio.Windows.App.Clipboard;
 
-/// <summary>The mouse buttons a long press can be made with.</summary>
+/// <summary>The mouse button of a hooked press.</summary>
 internal enum PressButton
 {
     Left,
