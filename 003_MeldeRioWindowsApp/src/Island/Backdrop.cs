@@ -1,5 +1,4 @@
 using System.Windows.Media.Imaging;
-using MeldeRio.Windows.App.Native;
 
 namespace MeldeRio.Windows.App.Island;
 

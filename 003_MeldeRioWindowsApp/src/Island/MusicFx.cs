@@ -125,7 +125,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         _on += (_target - _on) * Math.Min(1, dt / tau);
         // Beat is zeroed on the local copy before it is stored, so every beat-driven effect below
         // and in Draw sees silence while off or delayed.
-        if (_target == 0 || _delay > 0) frame.Beat = 0;   // 关掉/还没开始时敲击也得静下来
+        if (_target == 0 || _delay > 0) frame = frame with { Beat = 0 };   // 关掉/还没开始时敲击也得静下来
         _frame = frame;
 
         bool fake = frame.Fake;

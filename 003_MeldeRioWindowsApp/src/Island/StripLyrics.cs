@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MeldeRio.Windows.App.Media;
 
 namespace MeldeRio.Windows.App.Island;
 

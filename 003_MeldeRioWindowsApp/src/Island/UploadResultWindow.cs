@@ -8,11 +8,8 @@ using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using MeldeRio.Windows.App.Clipboard;
-using MeldeRio.Windows.App.Native;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Shared.Fonts;
 using MeldeRio.Windows.App.Share;
-using MeldeRio.Windows.App.Shared.Support;
 using MeldeRio.Windows.App.Infrastructure;
 
 namespace MeldeRio.Windows.App.Island;
