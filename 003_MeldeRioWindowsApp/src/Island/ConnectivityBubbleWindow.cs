@@ -5,6 +5,7 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -132,7 +133,7 @@ internal sealed class ConnectivityBubbleWindow : Window
         root.Children.Add(_icon);
         Content = root;
 
-        SourceInitialized += (_, _) => OverlayNative.MakeOverlay(new WindowInteropHelper(this).Handle, shown: true, activate: false);
+        SourceInitialized += (_, _) => OverlayNative.MakeOverlay(new WindowInteropHelper(this).Handle, clickThrough: true, activatable: false);
     }
 
     /// <summary>Fires once when the returning bubble first meets the pet's edge.</summary>

@@ -10,8 +10,8 @@ namespace MeldeRio.Windows.App.Island;
 // Free side: only the classic terraces skin. Premium side: every other skin.
 internal static class IslandSkins
 {
-    public const string None = "none";
-    public const string FreeSkin = "terraces";
+    public const string NoneId = "none";
+    public const string FreeId = "terraces";
 
     public const double MinWidth = 720;
 

@@ -13,6 +13,9 @@ internal sealed class PetFaces
     /// 又不拖着 512 像素整张解码。
     private const int DecodeHeight = 192;
 
+    /// <summary>The pet a new user starts with: the first skin.</summary>
+    public const string DefaultPet = "dove";
+
     public static IReadOnlyList<PetSkin> Skins { get; } =
     [
         // 宝项圈就绾在杯口 137..267 那一圈;再宽就压到嘴。

@@ -180,9 +180,9 @@ internal sealed partial class PhotoZoomWindow
         SourceInitialized += (_, _) =>
         {
             var overlay = new WindowInteropHelper(this).Handle;
-            // The backdrop window is not topmost, and clicks through it are handled by the native
-            // helper.
-            OverlayNative.MakeOverlay(overlay, topmost: false, clickThrough: true);
+            // The window takes focus, so losing it closes the zoom, and its backdrop takes the
+            // click that closes it.
+            OverlayNative.MakeOverlay(overlay, clickThrough: false, activatable: true);
             // Sizing to the island's screen here, before the first layout, gives FitPhoto the real
             // screen size.
             OverlayNative.CoverScreenOf(overlay, new WindowInteropHelper(island).Handle);

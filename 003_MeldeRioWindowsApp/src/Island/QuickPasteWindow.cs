@@ -62,7 +62,7 @@ internal sealed partial class QuickPasteWindow : Window
         Canvas.SetLeft(Card, Room);
         Canvas.SetTop(Card, Room);
         SourceInitialized += (_, _) => OverlayNative.MakeOverlay(new WindowInteropHelper(this).Handle,
-            tool: false, clickThrough: false);
+            clickThrough: false, activatable: false);
     }
 
     public void Open(IReadOnlyList<ClipboardEntry> items, Point cursor)
