@@ -30,6 +30,6 @@ public static class UiStrings
     public const string ActiveBackgroundKey = "BackgroundTertiary";
     public const string ActiveForegroundKey = "AccentPrimary";
     public const string MutedForegroundKey = "TextTertiary";
-    public const string DayButtonStyleKey = "NoteDayButton";
+    public const string DayButtonStyleKey = "IconButton";
     public const string AccentBrushKey = "AccentPrimary";
 }
