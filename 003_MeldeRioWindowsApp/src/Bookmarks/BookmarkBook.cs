@@ -2,7 +2,6 @@ namespace MeldeRio.Windows.App.Bookmarks;
 
 using System.IO;
 using System.Text.Json;
-using System.Text.Json.Serialization;
 using MeldeRio.Windows.Core.Diagnostics;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.Core.Storage;
