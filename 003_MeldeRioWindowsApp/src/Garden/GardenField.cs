@@ -95,7 +95,7 @@ internal sealed class GardenField : Canvas {
         return (x - 26, y + Plot / 14 - 104);
     }
 
-    public void SetGround(string ground, bool fade) {
+    public void SetGround(string ground, bool fade = false) {
         // Comparing the ground key first avoids reloading the sprite and restarting the fade on
         // every redraw.
         if (_groundShown == ground)

@@ -7,6 +7,10 @@ namespace MeldeRio.Windows.App.Garden;
 /// </summary>
 internal sealed class GardenOp
 {
+	/// <summary>The op names WaterGarden records and the relay reads.</summary>
+	public const string Close = "drink", Undo = "undrink", Time = "active", Configure = "settings",
+		NewDay = "start", Start = "new", Pick = "plant";
+
 	/// <summary>
 	/// Each operation gets its own id, so replaying the same operation can be recognised as a
 	/// duplicate.

@@ -39,7 +39,7 @@ internal static class GardenPicture
         // The field is drawn once and frozen at frame 0 with effects off, so the picture never
         // depends on timing.
         var field = new GardenField(20, false);
-        field.SetGround(card.Ground, sun: false);
+        field.SetGround(card.Ground, fade: false);
         // GardenPolicy.Shown receives the card's Premium flag, so a friend's picture follows their
         // premium state rather than this device's.
         field.Draw(card.Plots, card.Current, s => GardenPolicy.Shown(s, card.Premium));
@@ -151,7 +151,7 @@ internal static class GardenPicture
         // The date is docked right before the brand is added, so the brand fills the remaining
         // space on the left.
         DockPanel.SetDock(date, Dock.Right);
-        var logo = new Image { Width = 16, Height = 15, Margin = new Thickness(0, 0, 6, 0), Source = new BitmapImage(new Uri($"ms-appx:///{typeof(GardenPicture).Assembly.GetName().Name}/Assets/Logo.png")) };
+        var logo = new Image { Width = 16, Height = 15, Margin = new Thickness(0, 0, 6, 0), Source = new BitmapImage(new Uri($"pack://application:,,,/{typeof(GardenPicture).Assembly.GetName().Name};component/Assets/Logo.png")) };
         var brand = new StackPanel { Orientation = Orientation.Horizontal };
         brand.Children.Add(logo);
         brand.Children.Add(new TextBlock { Text = Strings.Snap_Brand, FontSize = 12, Foreground = Muted, VerticalAlignment = VerticalAlignment.Center });

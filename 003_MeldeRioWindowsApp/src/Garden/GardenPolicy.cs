@@ -17,26 +17,45 @@ internal static class GardenPolicy
 	/// <summary>The stage a tree blooms at.</summary>
 	public const int Bloomed = 5;
 
-	/// <summary>The species a plot may hold.</summary>
-	public static readonly string[] Species = { "basic", "meadow", Sunset, Custom.SpeciesId };
+	/// <summary>The species a plot may hold; the picker shows them in this order.</summary>
+	public static readonly string[] Species = { BasicSpecies, Xmas, Rose, Peach };
 
 	/// <summary>The plain tree, shown whenever no other tree fits the edition.</summary>
 	public const string BasicSpecies = "basic";
 
+	public const string Xmas = "xmas";
+
+	public const string Rose = "rose";
+
+	public const string Peach = "peach";
+
+	/// <summary>The species the picker starts on.</summary>
+	public const string DefaultSpecies = BasicSpecies;
+
+	/// <summary>The species of a plot nothing grows in.</summary>
+	public const string Empty = "";
+
+	/// <summary>The plain ground.</summary>
 	public const string Meadow = "meadow";
 
+	/// <summary>The premium ground.</summary>
 	public const string Sunset = "sunset";
+
+	/// <summary>Every ground, the plain one first.</summary>
+	public static readonly string[] Grounds = { Meadow, Sunset };
+
+	public static readonly string[] FreeGrounds = { Meadow };
 
 	/// <summary>The wilt a growing tree dies at.</summary>
 	public const int DeadAt = 3;
 
 	public const int CountedAfterSeconds = 3600;
 
-	public static bool IsPremium(string id) => id == Sunset || id == Custom.SpeciesId || id == TreeLibrary.SpecimensId;
+	public static bool IsPremium(string id) => id == Rose || id == Peach || id == Sunset;
 
 	/// <summary>Whether the species or ground may be picked; premium ones need <paramref name="premium"/>.</summary>
 	public static bool CanChoose(string id, bool premium) =>
-		(Array.Exists(Species, s => s == id) || id == Custom.GroundId || id == TreeLibrary.SpecimensId) && (premium || !IsPremium(id));
+		(Array.Exists(Species, s => s == id) || Array.Exists(Grounds, g => g == id)) && (premium || !IsPremium(id));
 
 	/// <summary>What the export shows: the plain tree when the species is unknown or does not fit the edition.</summary>
 	public static string Shown(string species, bool premium) =>
@@ -44,7 +63,7 @@ internal static class GardenPolicy
 
 	/// <summary>The ground the export shows: the premium one only for a premium account, otherwise the plain one.</summary>
 	public static string ShownGround(string ground, bool premium) =>
-		ground == TreeLibrary.SpecimensId && premium ? TreeLibrary.SpecimensId : Custom.GroundId;
+		ground == Sunset && premium ? Sunset : Meadow;
 
 	/// <summary>The day the user's clock counts in, shifted by the hour their day starts.</summary>
 	public static DateOnly DayOf(DateTime local, int dayStartHour) => DateOnly.FromDateTime(local.AddHours(-dayStartHour));
@@ -206,16 +225,16 @@ internal static class GardenPolicy
 	/// <summary>Without a working agent, the silence before a reminder fires.</summary>
 	public static readonly TimeSpan FallbackGap = TimeSpan.FromMinutes(90);
 
-	/// <summary>How the day's drinking stands: Ahead once the goal is reached, Behind when
-	/// <see cref="Thirsty"/>, otherwise OnPace — so the tell agrees with the reminder.</summary>
+	/// <summary>How the day's drinking stands: Goal once the goal is reached, Thirsty when
+	/// <see cref="Thirsty"/>, otherwise Ok — so the tell agrees with the reminder.</summary>
 	public static GardenPace Pace(GardenData data, DateTime local)
 	{
 		GardenSettings settings = data.Settings;
 		int ml = data.Today.Ml;
 		return ml >= settings.GoalMl
-			? GardenPace.Ahead
+			? GardenPace.Goal
 			: Thirsty(ml, Expected(local, settings.DayStartHour, settings.GoalMl), settings.CupMl, settings.GoalMl)
-				? GardenPace.Behind : GardenPace.OnPace;
+				? GardenPace.Thirsty : GardenPace.Ok;
 	}
 
 	/// <summary>What the friend sees of the current page; <paramref name="off"/> tells whether the

@@ -19,6 +19,11 @@ internal static class GardenSprites
 
 	public const double SpriteW = 52, SpriteH = 104;
 
+	public const string Xmas = GardenPolicy.Xmas, Rose = GardenPolicy.Rose, Peach = GardenPolicy.Peach;
+
+	/// <summary>The species shown before any tree has ended.</summary>
+	public const string FirstSpecies = GardenPolicy.BasicSpecies;
+
 	private static readonly Dictionary<string, BitmapSource> Sources = new();
 	private static readonly Dictionary<(string, Look, int, int), ImageSource> Cache = new();
 
@@ -63,7 +68,7 @@ internal static class GardenSprites
 	public static ImageSource FuturePlot() => Frame("plot", Look.Future, 0, 1);
 
 	/// <summary>The ground behind every pot — the premium tile or the plain one.</summary>
-	public static ImageSource Ground(string ground) => Frame(ground == TreeLibrary.SpecimensId ? "ground-sunset" : "ground", Look.Plain, 0, 1);
+	public static ImageSource Ground(string ground) => Frame(ground == GardenPolicy.Sunset ? "ground-sunset" : "ground", Look.Plain, 0, 1);
 
 	/// <summary>The thirsty plant.</summary>
 	public static ImageSource Thirst() => Frame("plot-thirsty", Look.Plain, 0, 1);
@@ -76,7 +81,7 @@ internal static class GardenSprites
 
 	/// <summary>The pot sized to the stage: small up to stage 1, large from stage 5, medium between,
 	/// and its thirsty look when asked.</summary>
-	public static ImageSource Pot(int stage, bool thirsty) => Frame(thirsty ? "pot-thirsty" : "pot", Look.Plain,
+	public static ImageSource Pot(int stage, bool thirsty = false) => Frame(thirsty ? "pot-thirsty" : "pot", Look.Plain,
 		stage <= 1 ? 0 : stage >= 5 ? 2 : 1, 3);
 
 	/// <summary>The empty clay pot.</summary>

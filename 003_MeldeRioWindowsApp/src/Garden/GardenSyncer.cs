@@ -26,6 +26,8 @@ internal sealed class GardenSyncer
     /// </summary>
     private long _rev = -1;
 
+    private const string GardenSyncError = "The relay sent a garden that does not read; it was skipped.";
+
     public GardenSyncer(
         WaterGarden garden,
         Func<bool> connected,
@@ -69,7 +71,7 @@ internal sealed class GardenSyncer
                     remote = GardenWire.TryRead(doc.RootElement);
                     if (remote is null)
                     {
-                        _log.Warn(Lang.GardenSyncError);
+                        _log.Warn(GardenSyncError);
                         // Rev, acks and garden are left untouched, so the same ops stay counted as
                         // sent.
                         break;

@@ -73,7 +73,8 @@ internal static class GardenWire
                 CupMl = s.GetProperty("cupMl").GetInt32(),
                 DayStartHour = s.GetProperty("dayStartHour").GetInt32(),
                 ShareWithFriends = s.GetProperty("shareWithFriends").GetBoolean(),
-                Ground = s.TryGetProperty("ground", out var gr) && gr.GetString() == "custom" ? "custom" : "off",
+                Ground = s.TryGetProperty("ground", out var gr) && Array.IndexOf(GardenPolicy.Grounds, gr.GetString()) >= 0
+                    ? gr.GetString()! : GardenPolicy.FreeGrounds[0],
             },
             Pages = g.GetProperty("pages").EnumerateArray().Select(page =>
                 page.EnumerateArray().Select(p => new Plot
@@ -83,7 +84,7 @@ internal static class GardenWire
                     Wilt = p.GetProperty("wilt").GetInt32(),
                     PlantedOn = ReadDay(p.GetProperty("planted")),
                     EndedOn = ReadDay(p.GetProperty("ended")),
-                    Species = p.GetProperty("species").GetString() ?? "bluebell",
+                    Species = p.GetProperty("species").GetString() ?? GardenPolicy.BasicSpecies,
                 }).ToList()).ToList(),
             CurrentPage = g.GetProperty("currentPage").GetInt32(),
             CurrentPlot = g.GetProperty("currentPlot").GetInt32(),
@@ -122,7 +123,7 @@ internal static class GardenWire
                 o["seconds"] = op.Seconds;
                 o["first"] = op.First?.ToUnixTimeMilliseconds();
                 break;
-            case GardenOp.Settings: o["settings"] = Settings(op.Settings!); break;
+            case GardenOp.Configure: o["settings"] = Settings(op.Settings!); break;
             case GardenOp.NewDay: o["day"] = Day(op.Day); o["goalMl"] = op.GoalMl; o["cupMl"] = op.CupMl; break;
             case GardenOp.Start: o["day"] = Day(op.Day); break;
             case GardenOp.Pick: o["day"] = Day(op.Day); o["species"] = op.Species; break;

@@ -78,6 +78,9 @@ internal sealed class GardenData
     /// empty pots up to the current page size.</summary>
     public const int CurrentVersion = 3;
 
+    /// <summary>The ground a visit shows when the friend's garden came without one.</summary>
+    public const string NoLand = GardenPolicy.Meadow;
+
     /// <summary>
     /// Zero in data written before versions were stored, which marks it as older than
     /// CurrentVersion.
@@ -94,7 +97,7 @@ internal sealed class GardenData
     public int CurrentPage { get; set; }
     public int CurrentPlot { get; set; }
     public GardenToday Today { get; set; } = new();
-    public GardenReport? Report { get; set; }
+    public GardenReport Report { get; set; }
     public List<GardenOp> Pending { get; set; } = [];
     public DateTimeOffset? LastReminderAt { get; set; }
     public int CountedDays { get; set; }
