@@ -26,7 +26,8 @@ internal sealed class GardenSyncer
     /// </summary>
     private long _rev = -1;
 
-    private const string GardenSyncError = "The relay sent a garden that does not read; it was skipped.";
+    /// <summary>The log event for a relay garden that does not read.</summary>
+    private const string GardenSyncError = nameof(GardenSyncError);
 
     public GardenSyncer(
         WaterGarden garden,

@@ -340,7 +340,9 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
             File.WriteAllBytes(tmp, protected_);
             File.Move(tmp, file, true);
         }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException or System.Security.Cryptography.CryptographicException)
+        // DPAPI is Windows-only: elsewhere the garden keeps running in memory and says so in the log.
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or System.Security.Cryptography.CryptographicException
+            or PlatformNotSupportedException)
         {
             log.Warn("Failed to save the garden file.", e);
         }
