@@ -332,7 +332,7 @@ public sealed partial class FriendsClient : IAsyncDisposable {
     // whole snapshot. A negative current is not rejected here.
     return plots.Count > 0 && current < plots.Count && plots.All(p => p != null)
       ? new GardenSnapshot(plots.Cast<GardenPlotView>().ToList(), current, pace, since,
-          Str(g, "ground") == "doctor" ? "doctor" : "normal")
+          Str(g, "ground") ?? "")
       : null;
   }
 
