@@ -267,7 +267,6 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
                     MyStatus = hello.Status, MyStatusAt = hello.StatusAt, MyPhoto = hello.Photo, MyVideo = hello.Video,
                     MyOpeners = hello.Openers ?? [], MyComments = hello.Comments ?? [], Phone = hello.Phone, PhoneName = hello.PhoneName,
                 };
-                foreach (var file in hello.Files) Offer(file);
                 _ = SendGardenAsync();
                 if (_watching.Count > 0) _ = _client.AskActiveAsync();
                 break;
@@ -309,12 +308,12 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
             case FriendGardenChanged garden:
                 state = state with { Friends = state.List.Select(f => f.Uid == garden.Uid ? f with { Garden = garden.Garden } : f).ToList() };
                 break;
-            case FriendFileOffer file:
-                Offer(file);
-                break;
         }
         if (message is FriendsHello or GardenStateReceived) _syncer?.OnMessage(message);
         Publish(state);
+        // Offers are made once the senders are in the list, so they carry their names.
+        if (message is FriendsHello { Files: var files }) foreach (var file in files) Offer(file);
+        if (message is FriendFileOffer offered) Offer(offered);
         Received?.Invoke(message);
     }
 
@@ -323,10 +322,17 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
     {
         var friend = State.List.FirstOrDefault(f => f.Uid == file.From);
         var name = friend?.Name ?? file.From;
-        var offer = file.IsText
-            ? await FriendFileReceiver.OfferTextAsync(_share, file, name, friend?.Avatar, _log)
-            : FriendFileReceiver.Offer(_share, file, name, friend?.Avatar, _reserve, _log);
-        if (offer is not null) FileOffered?.Invoke(offer);
+        try
+        {
+            var offer = file.IsText
+                ? await FriendFileReceiver.OfferTextAsync(_share, file, name, friend?.Avatar, _log)
+                : FriendFileReceiver.Offer(_share, file, name, friend?.Avatar, _reserve, _log);
+            if (offer is not null) FileOffered?.Invoke(offer);
+        }
+        catch (Exception ex) when (ex is HttpRequestException or FriendsException or TaskCanceledException)
+        {
+            _log.Warn("FriendFileOfferFailed", ex);
+        }
     }
 
     /// <summary>What friends see of the garden, sent whenever it changes and on each hello.</summary>
