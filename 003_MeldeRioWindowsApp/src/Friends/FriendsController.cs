@@ -64,7 +64,7 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
         {
             _ = _client.StopAsync();
             _syncer?.SetSignedIn(false);
-            Publish(new FriendsState(Muted: _muted));
+            Publish(new FriendsState(Muted: _muted.ToHashSet()));
             return;
         }
         Publish(State with
