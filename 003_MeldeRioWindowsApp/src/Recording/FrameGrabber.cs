@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Screenshot = MeldeRio.Windows.App.Screenshot.NativeMethods;
+using Native = MeldeRio.Windows.App.Screenshot.NativeMethods;
 
 namespace MeldeRio.Windows.App.Recording;
 
@@ -74,9 +74,9 @@ internal sealed class FrameGrabber : IDisposable
             throw new ArgumentException("The destination cannot hold the frame.", nameof(destination));
         // GDI reads physical pixels only while the thread is per-monitor aware; the previous
         // context is restored so the caller's thread keeps its own scaling.
-        var context = Screenshot.SetThreadDpiAwarenessContext(Screenshot.DpiAwarenessPerMonitorV2);
+        var context = Native.SetThreadDpiAwarenessContext(Native.DpiAwarenessPerMonitorV2);
         try { GrabRealPixels(destination); }
-        finally { Screenshot.SetThreadDpiAwarenessContext(context); }
+        finally { Native.SetThreadDpiAwarenessContext(context); }
     }
 
     private void GrabRealPixels(byte[] destination)
@@ -90,19 +90,19 @@ internal sealed class FrameGrabber : IDisposable
         if (!exact) _graphics.Clear(Color.Black);
         // Screen and bitmap DCs are released in the finally block, because a failed copy throws
         // and would otherwise leak both handles.
-        var screen = Screenshot.GetDC(0);
+        var screen = Native.GetDC(0);
         var hdc = _graphics.GetHdc();
         try
         {
             // BitBlt when the sizes agree, StretchBlt into the fitted rectangle when they do not.
-            var ok = exact ? Screenshot.BitBlt(hdc, 0, 0, Width, Height, screen, source.X, source.Y, Screenshot.SrcCopy | Screenshot.CaptureBlt)
+            var ok = exact ? Native.BitBlt(hdc, 0, 0, Width, Height, screen, source.X, source.Y, Native.SrcCopy | Native.CaptureBlt)
                            : StretchCopy(hdc, target, screen, source);
             if (!ok) throw new Win32Exception();
         }
         finally
         {
             _graphics.ReleaseHdc(hdc);
-            Screenshot.ReleaseDC(0, screen);
+            Native.ReleaseDC(0, screen);
         }
         // The cursor is drawn after the DC is released, since DrawCursor takes its own HDC and
         // GDI+ drawing needs the Graphics free.
@@ -123,19 +123,19 @@ internal sealed class FrameGrabber : IDisposable
     /// <summary>HALFTONE keeps a scaled frame readable; SetBrushOrgEx follows the documented HALFTONE remark.</summary>
     private static bool StretchCopy(nint targetDc, Int32Rect target, nint screenDc, Int32Rect source)
     {
-        Screenshot.SetStretchBltMode(targetDc, Screenshot.HalfTone);
+        Native.SetStretchBltMode(targetDc, Native.HalfTone);
         // The brush origin is reset after the stretch mode is set, in that order.
-        Screenshot.SetBrushOrgEx(targetDc, 0, 0, nint.Zero);
-        return Screenshot.StretchBlt(targetDc, target.X, target.Y, target.Width, target.Height, screenDc, source.X, source.Y, source.Width, source.Height, Screenshot.SrcCopy | Screenshot.CaptureBlt);
+        Native.SetBrushOrgEx(targetDc, 0, 0, nint.Zero);
+        return Native.StretchBlt(targetDc, target.X, target.Y, target.Width, target.Height, screenDc, source.X, source.Y, source.Width, source.Height, Native.SrcCopy | Native.CaptureBlt);
     }
 
     private void DrawCursor(Int32Rect source, Int32Rect target)
     {
-        var info = new Screenshot.CursorInfo { Size = Marshal.SizeOf<Screenshot.CursorInfo>() };
-        if (!Screenshot.GetCursorInfo(ref info) || (info.Flags & Screenshot.CursorShowing) == 0) return;
+        var info = new Native.CursorInfo { Size = Marshal.SizeOf<Native.CursorInfo>() };
+        if (!Native.GetCursorInfo(ref info) || (info.Flags & Native.CursorShowing) == 0) return;
         // A cursor outside the captured area is left out.
         if (info.X < source.X || info.X >= source.X + source.Width || info.Y < source.Y || info.Y >= source.Y + source.Height) return;
-        if (!Screenshot.GetIconInfo(info.Handle, out var icon)) return;
+        if (!Native.GetIconInfo(info.Handle, out var icon)) return;
         try
         {
             // The hotspot is mapped into the fitted target, and the ripple is centred on the same point.
@@ -150,15 +150,15 @@ internal sealed class FrameGrabber : IDisposable
             }
             // The icon goes on after the ripple so the pointer stays on top of it.
             var hdc = _graphics.GetHdc();
-            try { Screenshot.DrawIconEx(hdc, x - icon.XHotspot, y - icon.YHotspot, info.Handle, 0, 0, 0, 0, Screenshot.DiNormal); }
+            try { Native.DrawIconEx(hdc, x - icon.XHotspot, y - icon.YHotspot, info.Handle, 0, 0, 0, 0, Native.DiNormal); }
             finally { _graphics.ReleaseHdc(hdc); }
         }
         finally
         {
             // GetIconInfo hands over its bitmaps, so both must be deleted on every path; a
             // monochrome cursor has no colour bitmap.
-            Screenshot.DeleteObject(icon.MaskBitmap);
-            if (icon.ColorBitmap != 0) Screenshot.DeleteObject(icon.ColorBitmap);
+            Native.DeleteObject(icon.MaskBitmap);
+            if (icon.ColorBitmap != 0) Native.DeleteObject(icon.ColorBitmap);
         }
     }
 

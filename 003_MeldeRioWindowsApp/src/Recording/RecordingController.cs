@@ -2,12 +2,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Windows;
-using MeldeRio.Windows.App.IO;
 using MeldeRio.Windows.App.Island;
-using MeldeRio.Windows.App.Properties;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Screenshot;
-using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Diagnostics;
 
 namespace MeldeRio.Windows.App.Recording;

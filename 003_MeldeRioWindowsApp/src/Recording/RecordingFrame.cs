@@ -35,6 +35,9 @@ internal sealed class RecordingFrame
     /// <summary>SetWindowPos 的 SWP_NOACTIVATE。</summary>
     private const uint SwpNoActivate = 0x0010;
 
+    /// <summary>停止图标所用的符号字体。</summary>
+    private const string SymbolFont = "Segoe Fluent Icons, Segoe MDL2 Assets";
+
     private readonly Window _outline, _controls;
     private readonly Canvas _canvas = new();
     private readonly Dictionary<FrameEdges, FrameworkElement> _handles = [];
@@ -106,7 +109,7 @@ internal sealed class RecordingFrame
             Child = new TextBlock
             {
                 Text = Glyphs.StopSquare,
-                FontFamily = new FontFamily(Fonts.Symbol),
+                FontFamily = new FontFamily(SymbolFont),
                 FontSize = 12,
                 Foreground = Brushes.White,
                 HorizontalAlignment = HorizontalAlignment.Center,

@@ -16,6 +16,15 @@ namespace MeldeRio.Windows.App.Screenshot;
 /// </summary>
 internal static class CaptureExporter
 {
+    /// <summary>The font text marks are drawn in, in the editor and in the file alike.</summary>
+    public const string ImageTypeface = "Segoe UI";
+
+    /// <summary>What a saved or sent capture is by default.</summary>
+    public const string Ext = ".png";
+
+    /// <summary>The save dialog's choice of formats; <see cref="Encode"/> picks by the extension.</summary>
+    public const string SaveFilter = "PNG (*.png)|*.png|JPEG (*.jpg)|*.jpg;*.jpeg";
+
     /// <summary>Flatten a full-screen freeze down to the selected region.</summary>
     public static BitmapSource Render(
         BitmapSource screen, Rect selectionDip, double scale,

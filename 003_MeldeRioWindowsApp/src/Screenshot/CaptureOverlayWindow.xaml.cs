@@ -550,7 +550,7 @@ internal sealed partial class CaptureOverlayWindow : Window
         var brush = new SolidColorBrush(_preferences.Color);
         var box = new TextBox
         {
-            FontFamily = new FontFamily(Typography.FontFamilyPrimary),
+            FontFamily = new FontFamily(CaptureExporter.ImageTypeface),
             FontSize = AnnotationRenderer.TextSize(_preferences.Thickness),
             Foreground = brush,
             CaretBrush = brush,

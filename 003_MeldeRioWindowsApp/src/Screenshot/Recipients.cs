@@ -2,8 +2,12 @@ namespace MeldeRio.Windows.App.Screenshot;
 
 /// <summary>A recipient in plain terms, whichever of the app's lists it came from.</summary>
 internal sealed record CaptureRecipient(
-    string Id, string Name, bool Pc, string Avatar, bool Active,
-    bool Phone = false, bool Off = false, string Side = null);
+    string Id, string Name, bool Pc, string? Avatar, bool Active,
+    bool Phone = false, bool Off = false, string? Side = null)
+{
+    /// <summary>The id of the user's own phone row.</summary>
+    public const string OwnId = "own-phone";
+}
 
 /// <summary>
 /// The last colour and thickness chosen, kept in memory for the app's run.

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Forms;
 using MeldeRio.Windows.App.Island;
+using MeldeRio.Windows.App.Resources;
 using Point = System.Drawing.Point;
 using WinMedia = System.Windows.Media;
 using WinMediaImaging = System.Windows.Media.Imaging;
@@ -31,7 +32,7 @@ internal static class ScreenCapture
         // refused before any overlay is hidden.
         if (areas.Any(static area => area.App.Width <= 0 || area.App.Height <= 0 || area.Real.Width <= 0 || area.Real.Height <= 0))
         {
-            throw new InvalidOperationException(SR.Get("Screenshot_CaptureFailed"));
+            throw new InvalidOperationException(Strings.Shot_CaptureFailed);
         }
 
         // Overlays are cloaked before the blit so they do not appear in the image; the finally

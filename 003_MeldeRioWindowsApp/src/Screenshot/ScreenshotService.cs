@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Media.Imaging;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Infrastructure;
@@ -192,18 +193,18 @@ internal sealed class ScreenshotService : ICaptureHost, IDisposable
         {
             // The null-forgiving use of _share relies on the overlay offering the link only when
             // CanShare is true.
-            url = await _share!.UploadAsync(file.Bytes, file.ContentType);
+            url = await _share!.UploadAsync(file.Bytes, file.ContentType, CancellationToken.None);
         }
         catch (Exception e) when (e is ShareException or IOException or UnauthorizedAccessException
             or System.Security.Cryptography.CryptographicException)
         {
             _log.Warn(Strings.Screenshot_Log_ShareFailed, e);
-            // The daily quota is recognised by comparing the exception message with the localized
-            // quota text; anything else is split by status code, with 429 read as rate limiting.
+            // The daily quota is recognised by the server's error code; anything else is split by
+            // status code, with 429 read as rate limiting.
             _notify(Strings.Shot_LinkFailedTitle,
                 e is not ShareException s
                     ? Strings.Shot_LinkFailed
-                    : e.Message == Strings.Upload_QuotaDaily
+                    : e.Message == ShareClient.DailyLimit
                         ? Strings.Format(Strings.Shot_LinkDailyLimit, Plan.ImagesPerDay)
                         : s.StatusCode is System.Net.HttpStatusCode.TooManyRequests
                             ? Strings.Shot_LinkRateLimited

@@ -91,7 +91,7 @@ internal static class FolderZip
         string folder,
         long totalBytes,
         IProgress<double>? progress,
-        CancellationToken token)
+        CancellationToken token = default)
     {
         // The whole zip, including file reads, runs off the caller's thread; cancelling before it
         // starts skips it.

@@ -77,7 +77,7 @@ internal static class ImageUploads
     public static UploadFailure FailureOf(ShareException ex) => ex.StatusCode switch
     {
         System.Net.HttpStatusCode.TooManyRequests =>
-            ex.Message == Share.LimitMessage ? UploadFailure.StillLimited : UploadFailure.RateLimited,
+            ex.Message == ShareClient.DailyLimit ? UploadFailure.DailyLimit : UploadFailure.RateLimited,
         System.Net.HttpStatusCode.RequestEntityTooLarge => UploadFailure.TooLarge,
         System.Net.HttpStatusCode.UnsupportedMediaType => UploadFailure.Unreadable,
         System.Net.HttpStatusCode.Forbidden => UploadFailure.PremiumOnly,

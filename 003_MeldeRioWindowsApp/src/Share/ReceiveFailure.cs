@@ -1,0 +1,12 @@
+namespace MeldeRio.Windows.App.Share;
+
+/// <summary>Why a file asked for by its code did not arrive; None when it did.</summary>
+internal enum ReceiveFailure
+{
+    None,
+    NotFound,
+    RateLimited,
+    Network,
+    SaveFailed,
+    TakenByAnotherReceiver,
+}
