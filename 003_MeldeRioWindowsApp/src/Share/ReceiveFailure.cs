@@ -1,6 +1,6 @@
 namespace MeldeRio.Windows.App.Share;
 
-/// <summary>Why a file asked for by its code did not arrive; None when it did.</summary>
+/// <summary>Why a file fetched by code did not arrive; None when it did.</summary>
 internal enum ReceiveFailure
 {
     None,

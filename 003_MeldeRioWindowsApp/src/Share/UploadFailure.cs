@@ -1,6 +1,6 @@
 namespace MeldeRio.Windows.App.Share;
 
-/// <summary>Why an upload gave no link; None when it did.</summary>
+/// <summary>Why a picture did not get a link; None when it did.</summary>
 internal enum UploadFailure
 {
     None,
@@ -8,6 +8,7 @@ internal enum UploadFailure
     Unreadable,
     TooMany,
     RateLimited,
+    StillLimited,
     DailyLimit,
     PremiumOnly,
     Failed,
