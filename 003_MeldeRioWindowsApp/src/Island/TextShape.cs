@@ -1,6 +1,6 @@
 namespace MeldeRio.Windows.App.Island;
 
-/// <summary>How a received text is shown: plain lines, a single web link, or a verification code.</summary>
+/// <summary>How a received text is shown: as lines, as one link, or as a verification code.</summary>
 internal enum TextShape
 {
     Lines,
