@@ -1,5 +1,4 @@
 using System.Windows;
-using MeldeRio.Windows.App.Screenshot;
 
 namespace MeldeRio.Windows.App.Recording;
 

@@ -14,7 +14,6 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MeldeRio.Windows.App;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
 using MeldeRio.Windows.App.Resources;
