@@ -60,11 +60,13 @@ internal sealed class AudioSource : IDisposable
     /// captures that render endpoint in loopback.</summary>
     public static Task<AudioSource> OpenSystemAsync(string? deviceId) => Task.Run(async () =>
     {
-        var builder = new WasapiRecorderBuilder().WithFormat(WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2));
+        // The process stream's virtual device has no format of its own, so one is asked for; an endpoint
+        // delivers its mix format, which ToStereo and the resampler take as it comes.
         if (deviceId is null)
-            return Start(await builder.WithProcessLoopback((uint)Environment.ProcessId, ProcessLoopbackMode.ExcludeTargetProcessTree).BuildAsync().ConfigureAwait(false));
+            return Start(await new WasapiRecorderBuilder().WithFormat(WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2))
+                .WithProcessLoopback((uint)Environment.ProcessId, ProcessLoopbackMode.ExcludeTargetProcessTree).BuildAsync().ConfigureAwait(false));
         using var devices = new MMDeviceEnumerator();
-        return Start(builder.WithDevice(devices.GetDevice(deviceId)).WithLoopbackCapture().Build());
+        return Start(new WasapiRecorderBuilder().WithDevice(devices.GetDevice(deviceId)).WithLoopbackCapture().Build());
     });
 
     /// <summary>The microphone with that endpoint id. Throws <see cref="UnauthorizedAccessException"/> when
@@ -72,7 +74,7 @@ internal sealed class AudioSource : IDisposable
     public static Task<AudioSource> OpenMicrophoneAsync(string deviceId) => Task.Run(() =>
     {
         using var devices = new MMDeviceEnumerator();
-        return Start(new WasapiRecorderBuilder().WithDevice(devices.GetDevice(deviceId)).WithFormat(WaveFormat.CreateIeeeFloatWaveFormat(Rate, 2)).Build());
+        return Start(new WasapiRecorderBuilder().WithDevice(devices.GetDevice(deviceId)).Build());
     });
 
     /// <summary>The failures an audio device can throw at us: COM and WASAPI errors, refused access, a device

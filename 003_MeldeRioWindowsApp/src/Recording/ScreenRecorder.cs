@@ -178,7 +178,7 @@ internal sealed class ScreenRecorder : IAsyncDisposable
             writer.DoFinalize();
             return _path;
         }
-        catch (Exception ex) when (ex is IOException or COMException or System.ComponentModel.Win32Exception or ArgumentException)
+        catch (Exception ex) when (ex is IOException or COMException or System.ComponentModel.Win32Exception or ArgumentException or InvalidOperationException)
         {
             // Stopped from outside or not, the caller learns why; a watcher hears it through EndReason.
             if (!_stop.IsCancellationRequested) EndReason = Strings.Rec_StopFailed;
