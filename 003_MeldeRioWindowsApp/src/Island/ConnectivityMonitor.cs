@@ -4,6 +4,7 @@ using System.Windows.Threading;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Enumeration;
 using Windows.Devices.Radios;
+using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Diagnostics;
 
 namespace MeldeRio.Windows.App.Island;

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.Diagnostics;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Automation;
@@ -271,6 +273,18 @@ internal sealed partial class ReceivedText: UserControl
     if (_link is { } link)
     {
       Open(link);
+    }
+  }
+
+  /// <summary>Opens a link with the shell (the default browser); a link the shell cannot open is left alone.</summary>
+  private static void Open(Uri uri)
+  {
+    try
+    {
+      Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+    }
+    catch (Win32Exception)
+    {
     }
   }
 

@@ -8,6 +8,7 @@ using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using MeldeRio.Windows.App.Infrastructure;
+using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Views;
 
 namespace MeldeRio.Windows.App.Island;
