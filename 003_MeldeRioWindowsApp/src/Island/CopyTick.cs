@@ -38,7 +38,7 @@ internal static class CopyTick
             return restore;
         });
 
-        button.Content = Icons.Get(Strings.IconCheck);
+        button.Content = Icons.Get(Icons.Check);
         // A null tint keeps the current foreground; the restore still puts back the value captured
         // at first use.
         if (tint != null) button.Foreground = tint;

@@ -159,7 +159,7 @@ internal sealed class GlassAction
         // with no easing.
         _text.BeginAnimation(FrameworkElement.MaxWidthProperty, Motion.To(open ? 210 : 0, Motion.Enabled ? (open ? 400 : 300) : 0, open ? Motion.SpringSoft : Motion.EaseOut));
         // On opening the fade waits briefly, so the text shows once the width has started to grow.
-        _text.BeginAnimation(UIElement.OpacityProperty, Motion.To(open ? 1 : 0, Motion.Enabled ? 200 : 0, delayMs: open ? 80 : 0));
+        _text.BeginAnimation(UIElement.OpacityProperty, Motion.To(open ? 1 : 0, Motion.Enabled ? 200 : 0, delay: open ? 80 : 0));
         _text.Margin = new Thickness(open ? 6 : 0, 0, 0, 0);
     }
 

@@ -158,7 +158,7 @@ namespace MeldeRio.Windows.App.Island
             AutomationProperties.SetName(HighlightSwitch, Strings.Rec_HighlightCursor);
             bool micOk = audio.MicState == MicState.Ok;
             MicTitle.Text = Strings.RecSetup_Mic;
-            FillTile(MicTile, MicIco, MicGlyph, MicSwitch, MicDevice, MicMeter, audio.MicOn, audio.MicOn ? Modal.MicOn : Modal.MicOff, _list is true);
+            FillTile(MicTile, MicIco, MicGlyph, MicSwitch, MicDevice, MicMeter, audio.MicOn, audio.MicOn ? MicOnGlyph : MicOffGlyph, _list is true);
             // With no usable microphone the switch is disabled and the device row and meter are
             // hidden; the state message below explains why.
             MicSwitch.IsEnabled = micOk;
@@ -168,7 +168,7 @@ namespace MeldeRio.Windows.App.Island
             AutomationProperties.SetName(MicDevice, Strings.Format(Strings.RecSetup_MicSource, audio.Mic?.Name ?? string.Empty));
             FillMessage(audio.MicState);
             SysTitle.Text = Strings.RecSetup_System;
-            FillTile(SysTile, SysIco, SysGlyph, SysSwitch, SysDevice, SysMeter, audio.SystemOn, audio.SystemOn ? Modal.SystemOn : Modal.SystemOff, _list is false);
+            FillTile(SysTile, SysIco, SysGlyph, SysSwitch, SysDevice, SysMeter, audio.SystemOn, audio.SystemOn ? SystemOnGlyph : SystemOffGlyph, _list is false);
             AutomationProperties.SetName(SysSwitch, Strings.RecSetup_SystemSwitch);
             // A null speaker means all system sound is captured. The picker is disabled when there
             // are no speakers to choose from.
@@ -217,7 +217,7 @@ namespace MeldeRio.Windows.App.Island
             MicMessage.Inlines.Clear();
             // Only None and Blocked add text; any other non-Ok state shows an empty message.
             MicMessage.Visibility = state == MicState.Ok ? Visibility.Collapsed : Visibility.Visible;
-            if (state == MicState.None)
+            if (state == MicState.NoDevice)
             {
                 MicMessage.Inlines.Add(Strings.RecSetup_NoMic);
                 return;

@@ -20,15 +20,22 @@ namespace MeldeRio.Windows.App.Island;
 /// This must never take the sticker scan down with it.</summary>
 internal static class SessionTitles
 {
-	public static string Claude(string sessionId, string appData = null)
+	public static string Claude(string sessionId, string configDir = null)
 	{
 		// Walk every project and take the first file that names this session and
 		// carries an aiTitle. aiTitle lands after the first prompt, so the
 		// Island's real positive is simply a still-missing title, which the
 		// next scan retries; the create-session app-server path (PRD 31.4.4) is
 		// what closes the early window.
-		var root = Path.Combine(appData ?? Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-			nameof(Claude), "projects");
+		// The transcripts live beside the settings the hook installer writes: CLAUDE_CONFIG_DIR, or
+		// .claude under the user profile when it is unset or blank.
+		var config = configDir ?? Environment.GetEnvironmentVariable("CLAUDE_CONFIG_DIR");
+		if (string.IsNullOrWhiteSpace(config))
+		{
+			config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".claude");
+		}
+
+		var root = Path.Combine(config, "projects");
 
 		try
 		{
@@ -42,27 +49,31 @@ internal static class SessionTitles
 			foreach (var file in new DirectoryInfo(root).EnumerateFiles("*.jsonl", SearchOption.AllDirectories)
 				.OrderByDescending(f => f.LastWriteTimeUtc))
 			{
-				// Claude puts the title wherever it fits, so the cheap positive
-				// is a substring of the exact compact bytes before any parse,
-				// and the parse is the confirmation, not the discovery.
-				var text = File.ReadAllText(file.FullName);
-				// Ordinal substring test skips the parse for any file that cannot contain this
-				// session; a hit still has to match both fields below.
-				if (!text.Contains(sessionId, StringComparison.Ordinal))
+				// A transcript is JSONL: one JSON value per line. Claude puts the title on
+				// whichever line it fits, so the cheap positive is a substring of the exact
+				// compact bytes before any parse, and the parse is the confirmation, not the
+				// discovery. The last matching line wins, as the title can be rewritten.
+				string title = null;
+				foreach (var line in File.ReadLines(file.FullName, System.Text.Encoding.UTF8))
 				{
-					continue;
+					if (!line.Contains(sessionId, StringComparison.Ordinal) || !line.Contains("aiTitle", StringComparison.Ordinal))
+					{
+						continue;
+					}
+
+					using var document = JsonDocument.Parse(line);
+					var entry = document.RootElement;
+					if (entry.TryGetProperty("sessionId", out var id) && id.GetString() == sessionId
+						&& entry.TryGetProperty("aiTitle", out var found)
+						&& found.ValueKind == JsonValueKind.String)
+					{
+						title = found.GetString();
+					}
 				}
 
-				using var document = JsonDocument.Parse(text);
-				var root2 = document.RootElement;
-				// A transcript is JSONL, so this parse reads the whole file as one JSON value; a
-				// file with more than one line throws JsonException, which the catch turns into
-				// null for the whole walk rather than moving on to the next file.
-				if (root2.TryGetProperty("sessionId", out var id) && id.GetString() == sessionId
-					&& root2.TryGetProperty("aiTitle", out var title)
-					&& title.ValueKind == JsonValueKind.String)
+				if (title is not null)
 				{
-					return title.GetString();
+					return title;
 				}
 			}
 		}

@@ -39,6 +39,11 @@ internal sealed class StripFx
     public StripFx(Canvas right, Canvas left)
     {
         _right = right; _left = left;
+        _neon = new StripNeon();
+        _neonHost = new DrawingHost();
+        Root.Children.Add(_left);
+        Root.Children.Add(_right);
+        Root.Children.Add(_neonHost);
     }
 
     public Canvas Root { get; } = new() { ClipToBounds = true };
