@@ -36,17 +36,17 @@ internal sealed class JobRow : Border
     /// catalog, and an unknown id or no job at all falls back to the to-PDF name.
     /// </summary>
     private string ToolName =>
-        Job?.ToolId == Literals.ToolId
+        Job?.ToolId == ToolIds.ExtractPages
             ? Strings.Tools_ExtractPages
             : ToolsCatalog.All.FirstOrDefault(t => t.Id == Job?.ToolId)?.Name ?? Strings.Tools_ToPdf;
 
     internal void SetDetail(string detail, bool error = false)
     {
         _meta.Text = detail;
-        _meta.SetResourceReference(TextBlock.ForegroundProperty, error ? Literals.Red : Literals.Secondary);
+        _meta.SetResourceReference(TextBlock.ForegroundProperty, error ? ToolsKeys.Danger : ToolsKeys.TextSecondary);
         // The accessible name is rebuilt here too, so a screen reader reads the new detail and not
         // the text from the last Update.
-        AutomationProperties.SetName(this, Path.GetFileName(FilePath) + Literals.MessageSeparator + detail);
+        AutomationProperties.SetName(this, Path.GetFileName(FilePath) + ToolsKeys.MessageSeparator + detail);
     }
 
     private void Retry(LibraryJob job)
@@ -70,9 +70,9 @@ internal sealed class JobRow : Border
         FilePath = file;
         Focusable = true;
         KeyboardNavigation.SetIsTabStop(this, true);
-        SetResourceReference(FocusVisualStyleProperty, Literals.FocusVisual);
+        SetResourceReference(FocusVisualStyleProperty, ToolsKeys.FocusVisual);
         Background = System.Windows.Media.Brushes.Transparent;
-        SetResourceReference(BorderBrushProperty, Literals.NeutralLight);
+        SetResourceReference(BorderBrushProperty, ToolsKeys.NeutralLight);
         BorderThickness = new Thickness(0, 0, 0, 1);
         MinHeight = 60;
         Padding = new Thickness(16, 10, 16, 10);
@@ -86,23 +86,23 @@ internal sealed class JobRow : Border
         var badge = ToolsVisual.Badge(file);
         grid.Children.Add(badge);
         var labels = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
-        var name = ToolsVisual.Text(Path.GetFileName(file), 14, Literals.Ink,
+        var name = ToolsVisual.Text(Path.GetFileName(file), 14, ToolsKeys.Ink,
             System.Windows.FontWeights.SemiBold);
         name.TextWrapping = TextWrapping.NoWrap;
         name.TextTrimming = TextTrimming.CharacterEllipsis;
         name.ToolTip = file;
         // The failure text is held in a dock panel with a warning glyph. Update fills it every
         // time, but it is only made visible for Failed jobs.
-        _status = ToolsVisual.Text(Literals.Empty, 12.5, Literals.Red, System.Windows.FontWeights.SemiBold);
+        _status = ToolsVisual.Text(ToolsKeys.Empty, 12.5, ToolsKeys.Danger, System.Windows.FontWeights.SemiBold);
         _failure = new DockPanel { Visibility = Visibility.Collapsed };
-        var glyph = ToolsVisual.Glyph(Literals.WarningGlyph, Literals.Red, 13, 2.2, 5);
+        var glyph = ToolsVisual.Glyph(ToolsKeys.Warning, ToolsKeys.Danger, 13, 2.2, 5);
         glyph.VerticalAlignment = VerticalAlignment.Top;
         glyph.Margin = new Thickness(0, 2, 5, 0);
         _failure.Children.Add(glyph);
         _failure.Children.Add(_status);
-        _meta = ToolsVisual.Text(ToolsVisual.FileMeta(file), 12.5, Literals.Secondary);
+        _meta = ToolsVisual.Text(ToolsVisual.FileMeta(file), 12.5, ToolsKeys.TextSecondary);
         _meta.VerticalAlignment = VerticalAlignment.Center;
-        _ok = ToolsVisual.Glyph(Literals.Check, Literals.Green, 14, 2.4, 5);
+        _ok = ToolsVisual.Glyph(ToolsKeys.Check, ToolsKeys.Green, 14, 2.4, 5);
         _ok.Visibility = Visibility.Collapsed;
         var meta = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal,
             VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
@@ -110,7 +110,7 @@ internal sealed class JobRow : Border
         meta.Children.Add(_meta);
         Grid.SetColumn(meta, 2);
         grid.Children.Add(meta);
-        _subtitle = ToolsVisual.Text(Strings.Tools_ToPdf, 12.5, Literals.Secondary);
+        _subtitle = ToolsVisual.Text(Strings.Tools_ToPdf, 12.5, ToolsKeys.TextSecondary);
         // The compact drawer always shows the tool name under the file name; the full list shows
         // it only when showTool is set.
         _subtitle.Visibility = compact || showTool ? Visibility.Visible : Visibility.Collapsed;
@@ -121,8 +121,8 @@ internal sealed class JobRow : Border
         _progress = new Border { Height = 4, CornerRadius = new CornerRadius(4), MaxWidth = 320,
             HorizontalAlignment = System.Windows.HorizontalAlignment.Left, Margin = new Thickness(0, 4, 0, 0),
             Visibility = Visibility.Collapsed };
-        _progress.SetResourceReference(BackgroundProperty, Literals.ProgressTrack);
-        _progressFill.SetResourceReference(BackgroundProperty, Literals.Accent);
+        _progress.SetResourceReference(BackgroundProperty, ToolsKeys.ProgressTrack);
+        _progressFill.SetResourceReference(BackgroundProperty, ToolsKeys.Accent);
         _progress.Child = _progressFill;
         // Fill width is a fraction of the track's actual width, so it is recomputed whenever the
         // track resizes. For example, a 200px track at 0.35 progress gives a 70px fill.
@@ -159,7 +159,7 @@ internal sealed class JobRow : Border
 
     private sealed class RowPeer(JobRow owner) : FrameworkElementAutomationPeer(owner)
     {
-        protected override string GetClassNameCore() => Literals.ListItemClass;
+        protected override string GetClassNameCore() => ToolsKeys.ListItemClass;
 
         protected override AutomationControlType GetAutomationControlTypeCore() => AutomationControlType.ListItem;
     }
@@ -189,13 +189,13 @@ internal sealed class JobRow : Border
             Status.Running => Strings.Format(Strings.Tools_Converting, percent),
             Status.Succeeded => size,
             Status.Cancelled => Strings.Tools_Cancelled,
-            _ => Literals.Empty
+            _ => ToolsKeys.Empty
         };
         _status.Text = failure;
         _failure.Visibility = job.Status == Status.Failed ? Visibility.Visible : Visibility.Collapsed;
         var high = job.Status == Status.Succeeded && !keptOriginal;
         _ok.Visibility = high ? Visibility.Visible : Visibility.Collapsed;
-        _meta.SetResourceReference(TextBlock.ForegroundProperty, high ? Literals.Green : Literals.Secondary);
+        _meta.SetResourceReference(TextBlock.ForegroundProperty, high ? ToolsKeys.Green : ToolsKeys.TextSecondary);
         _meta.FontWeight = high ? System.Windows.FontWeights.SemiBold : System.Windows.FontWeights.Normal;
         _progress.Visibility = job.Status == Status.Running ? Visibility.Visible : Visibility.Collapsed;
         SetProgress();
@@ -205,15 +205,15 @@ internal sealed class JobRow : Border
         {
             Status.Running => Strings.Format(Strings.Tools_Percent, percent),
             Status.Succeeded when keptOriginal => Strings.Tools_CompressNoGain,
-            Status.Succeeded => Strings.Format(Strings.Tools_Done, size) + Literals.SentenceSeparator +
-                                Strings.Tools_Open + Literals.MessageSeparator + Strings.Tools_ShowFolder,
-            Status.Failed => Strings.Format(Strings.Tools_Failed, failure).TrimEnd('.') + Literals.SentenceSeparator +
+            Status.Succeeded => Strings.Format(Strings.Tools_Done, size) + ToolsKeys.SentenceSeparator +
+                                Strings.Tools_Open + ToolsKeys.MessageSeparator + Strings.Tools_ShowFolder,
+            Status.Failed => Strings.Format(Strings.Tools_Failed, failure).TrimEnd('.') + ToolsKeys.SentenceSeparator +
                              Strings.Tools_Retry,
             _ => _meta.Text
         };
         _subtitle.Text = ToolName;
-        AutomationProperties.SetName(this, Path.GetFileName(FilePath) + Literals.MessageSeparator + ToolName +
-                                           Literals.MessageSeparator + activity);
+        AutomationProperties.SetName(this, Path.GetFileName(FilePath) + ToolsKeys.MessageSeparator + ToolName +
+                                           ToolsKeys.MessageSeparator + activity);
     }
 
     private void SetProgress() => _progressFill.Width =
@@ -230,7 +230,7 @@ internal sealed class JobRow : Border
         if (Job is { } job) Update(job);
         else
             AutomationProperties.SetName(this,
-                Path.GetFileName(FilePath) + Literals.MessageSeparator + Strings.Tools_ToPdf + Literals.MessageSeparator + _meta.Text);
+                Path.GetFileName(FilePath) + ToolsKeys.MessageSeparator + Strings.Tools_ToPdf + ToolsKeys.MessageSeparator + _meta.Text);
     }
 
     private void BuildActions()
@@ -241,31 +241,31 @@ internal sealed class JobRow : Border
         // Everything else falls through to Remove.
         if (Job is { Status: Status.Queued or Status.Running } active)
         {
-            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Cancel, () => _runner.Cancel(active.Id), Literals.ButtonSecondary, true));
+            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Cancel, () => _runner.Cancel(active.Id), ToolsKeys.ButtonSecondary, true));
             return;
         }
         if (Job is { Status: Status.Succeeded } &&
             Job.Outputs.FirstOrDefault() is { } path)
         {
-            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Open, () => ToolsVisual.Launch(path, false), Literals.ButtonSecondary, true));
+            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Open, () => ToolsVisual.Launch(path, false), ToolsKeys.ButtonSecondary, true));
             var reveal = _compact
-                ? ToolsVisual.IconButton(Literals.FolderGlyph, () => ToolsVisual.Launch(path, true), Strings.Tools_ShowFolder, 16, 2)
-                : ToolsVisual.Button(Strings.Tools_ShowFolder, () => ToolsVisual.Launch(path, true), Literals.ButtonSecondary, true);
+                ? ToolsVisual.IconButton(ToolsKeys.Folder, () => ToolsVisual.Launch(path, true), Strings.Tools_ShowFolder, 16, 2)
+                : ToolsVisual.Button(Strings.Tools_ShowFolder, () => ToolsVisual.Launch(path, true), ToolsKeys.ButtonSecondary, true);
             reveal.ToolTip = Strings.Tools_ShowFolder;
             _actions.Children.Add(reveal);
             return;
         }
         if (Job is { Status: Status.Failed or Status.Cancelled } failed && Retryable(failed))
         {
-            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Retry, () => Retry(failed), Literals.ButtonSecondary, true));
+            _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Retry, () => Retry(failed), ToolsKeys.ButtonSecondary, true));
             return;
         }
         // A row with no job gets a compact close icon; a finished job gets a labelled Remove
         // button.
         var delete = Job is null
-            ? ToolsVisual.IconButton(Literals.CloseGlyph, Remove, Strings.Tools_Remove, 14, 2.2)
-            : ToolsVisual.Button(Strings.Tools_Remove, Remove, Literals.ButtonSecondary, true);
-        AutomationProperties.SetName(delete, Strings.Tools_Remove + Literals.Space + Path.GetFileName(FilePath));
+            ? ToolsVisual.IconButton(ToolsKeys.Close, Remove, Strings.Tools_Remove, 14, 2.2)
+            : ToolsVisual.Button(Strings.Tools_Remove, Remove, ToolsKeys.ButtonSecondary, true);
+        AutomationProperties.SetName(delete, Strings.Tools_Remove + ToolsKeys.Space + Path.GetFileName(FilePath));
         delete.ToolTip = Strings.Tools_Remove;
         _actions.Children.Add(delete);
     }

@@ -37,7 +37,7 @@ internal sealed partial class PdfChangesDialog : Window
         CancelButton.Content = Strings.Tools_Cancel;
         DiscardButton.Content = replace ? Strings.Tools_Replace : Strings.Tools_DontSave;
         // In replace mode the discard button overwrites the file, so it takes the danger style.
-        if (replace) DiscardButton.SetResourceReference(StyleProperty, UiKeys.Danger);
+        if (replace) DiscardButton.SetResourceReference(StyleProperty, ToolsKeys.DangerButton);
         SaveAsButton.Content = Strings.Tools_SaveAs;
         Loaded += (_, _) =>
         {

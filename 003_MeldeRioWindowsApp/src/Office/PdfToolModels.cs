@@ -63,16 +63,16 @@ internal sealed class PdfToolState
 	{
 	    var accepted = !Directory.Exists(path) && (_toolId switch
 	    {
-	        PdfTools.Id_Rotate or PdfTools.Id_CompressPictures or PdfTools.Id_ImgToWord => ToolsCatalog.IsPicture(path),
-	        PdfTools.Id_XlsToImg => OfficeFormats.FamilyOf(Path.GetExtension(path)) is OfficeFamily.Excel,
-	        PdfTools.Id_MergeWord => WordPresentation.Accepts(path),
-	        _ => Path.GetExtension(path).Equals(PdfTools.PdfExtension, StringComparison.OrdinalIgnoreCase)
+	        ToolIds.PicturesToPdf or ToolIds.CompressPicture or ToolIds.ConvertPicture => ToolsCatalog.IsPicture(path),
+	        ToolIds.MergeExcel => OfficeFormats.FamilyOf(Path.GetExtension(path)) is OfficeFamily.Excel,
+	        ToolIds.MergeWord => WordPresentation.Accepts(path),
+	        _ => Path.GetExtension(path).Equals(ToolsCatalog.PdfExtension, StringComparison.OrdinalIgnoreCase)
 	    });
 	    // Tools not listed here accept a single file, so a second one is refused once the list is
 	    // not empty.
-	    return accepted && (_toolId is PdfTools.Id_Rotate or PdfTools.Id_CompressPictures or PdfTools.Id_XlsToImg
-	        or PdfTools.Id_PdfToWord or PdfTools.Id_Merge or PdfTools.Id_MergeWord or PdfTools.Id_Compress
-	        or PdfTools.Id_ImgToWord || Inputs.Count == 0);
+	    return accepted && (_toolId is ToolIds.PicturesToPdf or ToolIds.CompressPicture or ToolIds.MergeExcel
+	        or ToolIds.PdfToWord or ToolIds.MergePdf or ToolIds.MergeWord or ToolIds.CompressPdf
+	        or ToolIds.ConvertPicture || Inputs.Count == 0);
 	}
 
 	internal void Move(int from, int to)
@@ -119,7 +119,7 @@ internal sealed class PdfToolState
 	/// separator.
 	/// </summary>
 	internal string PagesText
-	    => string.Join(PdfTools.PagesSeparator, Selected.Select(page => (page + 1).ToString(CultureInfo.InvariantCulture)));
+	    => string.Join(ToolsCatalog.PageListSeparator, Selected.Select(page => (page + 1).ToString(CultureInfo.InvariantCulture)));
 
 	internal static int CountOutputs(int pages, SplitPdfMode mode, string number, string ranges)
 	    => PdfSplitter.CountOutputs(pages, new SplitPdfOptions

@@ -8,11 +8,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using AutomationProperties = System.Windows.Automation.AutomationProperties;
 using AutomationLiveSetting = System.Windows.Automation.AutomationLiveSetting;
-using MeldeRio.Windows.App.Actions;
-using MeldeRio.Windows.App.Helpers.Editor;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
-using MeldeRio.Windows.Office.Actions;
 using MeldeRio.Windows.Office.Excel;
 using MeldeRio.Windows.Office.Jobs;
 using MeldeRio.Windows.Office.Pdf;
@@ -46,7 +43,7 @@ internal sealed partial class PdfToolsScreen
         var panel = new StackPanel { Margin = new Thickness(20) };
         var head = new DockPanel();
         var badge = ToolsVisual.Icon(failed ? Glyphs.Error : Glyphs.Success, 18,
-            failed ? B.Danger : B.Success, 18, failed ? 2 : 2.4);
+            failed ? ToolsKeys.Danger : ToolsKeys.Success, 18, failed ? 2 : 2.4);
         badge.Background = Brushes.Transparent;
         badge.Margin = new Thickness(0, 0, 8, 0);
         ((FrameworkElement)badge.Child).Width = 18;
@@ -54,12 +51,12 @@ internal sealed partial class PdfToolsScreen
         head.Children.Add(badge);
         head.Children.Add(ToolsVisual.Text(failed
             ? Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? OfficeErrorKind.CouldNotCreate, job.EncryptedPdfTooLarge))
-            : Strings.Format(Strings.Tools_MergeReady, name), 15, failed ? B.Danger : B.Text, FontWeights.SemiBold));
+            : Strings.Format(Strings.Tools_MergeReady, name), 15, failed ? ToolsKeys.Danger : ToolsKeys.Text, FontWeights.SemiBold));
         panel.Children.Add(head);
         var path = ToolsVisual.Text(failed
             ? Path.GetFileName(job.ErrorFile ?? job.Inputs[0])
             : Strings.Format(job.OutputFolder == null ? Strings.Tools_MergeSaved : Strings.Tools_CompressSavedFolder,
-                name, Path.GetDirectoryName(output)), 13, B.TextDim);
+                name, Path.GetDirectoryName(output)), 13, ToolsKeys.TextSecondary);
         path.Margin = new Thickness(0, 10, 0, 0);
         panel.Children.Add(path);
         var actions = new WrapPanel { Margin = new Thickness(0, 10, 0, 0) };
@@ -67,7 +64,7 @@ internal sealed partial class PdfToolsScreen
         else
         {
             actions.Children.Add(ToolsVisual.Button(Strings.Tools_Open, () => ToolsVisual.Launch(output)));
-            actions.Children.Add(ToolsVisual.Button(Strings.Tools_ShowFolder, () => ToolsVisual.Launch(output, reveal: true), ThemeResourceKeys.SecondaryButtonStyle));
+            actions.Children.Add(ToolsVisual.Button(Strings.Tools_ShowFolder, () => ToolsVisual.Launch(output, reveal: true), ToolsKeys.ButtonSecondary));
         }
         panel.Children.Add(actions);
         // The time-spent line describes the output, so a failed job does not get it.
@@ -115,7 +112,7 @@ internal sealed partial class PdfToolsScreen
 
         // Excel and Word conversion have their own controls and skip the PDF save rows below, but
         // still show the result card.
-        if (ToolId == ActionId.ExcelToPdf)
+        if (ToolId == ToolIds.MergeExcel)
         {
             ExcelControls();
             RenderMergeResult();
@@ -123,7 +120,7 @@ internal sealed partial class PdfToolsScreen
             return;
         }
 
-        if (ToolId == ActionId.WordToPdf)
+        if (ToolId == ToolIds.MergeWord)
         {
             WordControls();
             RenderMergeResult();
@@ -139,15 +136,15 @@ internal sealed partial class PdfToolsScreen
             return;
         }
 
-        if (ToolId == ActionId.PdfToPictures)
+        if (ToolId == ToolIds.PicturesToPdf)
         {
             PictureOptions();
         }
-        else if (ToolId == ActionId.PdfToImages)
+        else if (ToolId == ToolIds.PdfToPictures)
         {
             ExportOptions();
         }
-        else if (ToolId == ActionId.SplitPdf)
+        else if (ToolId == ToolIds.SplitPdf)
         {
             SplitControls();
         }
@@ -155,17 +152,17 @@ internal sealed partial class PdfToolsScreen
         {
             CompressionControls();
         }
-        else if (ToolId != ActionId.ProtectPdf)
+        else if (ToolId != ToolIds.ProtectPdf)
         {
             // Tools without their own section get a file name row, a validation line and a save-to
             // row. Protect gets none of these.
             var output = new StackPanel();
             AddOption(output, Tools_FileName, "", NameField());
-            _validation = ToolsVisual.Text("", 13, B.Danger);
+            _validation = ToolsVisual.Text("", 13, ToolsKeys.Danger);
             _validation.Margin = new Thickness(20, 0, 20, 10);
             output.Children.Add(_validation);
             var divider = new Border { Height = 1 };
-            divider.SetResourceReference(Control.BackgroundProperty, ThemeResourceKeys.Divider);
+            divider.SetResourceReference(Control.BackgroundProperty, ToolsKeys.Divider);
             output.Children.Add(divider);
             // Picking a folder re-renders so every row that shows the folder picks up the new
             // value.
@@ -178,18 +175,18 @@ internal sealed partial class PdfToolsScreen
         }
         var apply = ToolId switch
         {
-            ActionId.PdfToPictures => Strings.Format(Tools_NextPicture, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document")),
-            ActionId.PdfToImages => Strings.Format(Tools_PicturesFolder, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document")),
-            ActionId.SplitPdf => Tools_NextFirst,
+            ToolIds.PicturesToPdf => Strings.Format(Tools_NextPicture, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document")),
+            ToolIds.PdfToPictures => Strings.Format(Tools_PicturesFolder, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document")),
+            ToolIds.SplitPdf => Tools_NextFirst,
             _ => Tools_NextTo
         };
 
         // Split is left out here: its output location row is not added by this method.
-        if (ToolId != ActionId.SplitPdf) OptionsPanel.Children.Add(ToolsVisual.SaveTo(Window.GetWindow(this), _folder, folder =>
+        if (ToolId != ToolIds.SplitPdf) OptionsPanel.Children.Add(ToolsVisual.SaveTo(Window.GetWindow(this), _folder, folder =>
         {
             _folder = folder;
             RenderOptions();
-        }, apply, ToolId == ActionId.PdfToImages));
+        }, apply, ToolId == ToolIds.PdfToPictures));
         RenderMergeResult();
         UpdateAction();
     }
@@ -207,7 +204,7 @@ internal sealed partial class PdfToolsScreen
         if (panel.Children.Count > 0)
         {
             var divider = new Border { Height = 1 };
-            divider.SetResourceReference(Control.BackgroundProperty, ThemeResourceKeys.Divider);
+            divider.SetResourceReference(Control.BackgroundProperty, ToolsKeys.Divider);
             panel.Children.Add(divider);
         }
         panel.Children.Add(ToolsVisual.Row(title, hint, control));
@@ -235,8 +232,8 @@ internal sealed partial class PdfToolsScreen
     private void ExportOptions()
     {
         var panel = new StackPanel();
-        _outputCount = ToolsVisual.Text("", 13, B.TextDim);
-        _validation = ToolsVisual.Text("", 12.5, B.Danger, FontWeights.SemiBold);
+        _outputCount = ToolsVisual.Text("", 13, ToolsKeys.TextSecondary);
+        _validation = ToolsVisual.Text("", 12.5, ToolsKeys.Danger, FontWeights.SemiBold);
         AutomationProperties.SetLiveSetting(_validation, AutomationLiveSetting.Polite);
         var pages = new StackPanel();
         // Page modes follow the segment order: 0 is all, 1 is chosen pages, 2 is a typed range. In
@@ -266,7 +263,7 @@ internal sealed partial class PdfToolsScreen
             if (input is { Pages: > 0 })
             {
                 var divider = new Border { Height = 1 };
-                divider.SetResourceReference(Control.BackgroundProperty, ThemeResourceKeys.Divider);
+                divider.SetResourceReference(Control.BackgroundProperty, ToolsKeys.Divider);
                 panel.Children.Add(divider);
                 _pageTiles = new WrapPanel { Margin = new Thickness(16, 12, 16, 12) };
                 // One tile per page, with zero-based indexes. A 5-page file gives tiles 0 to 4.
@@ -305,8 +302,8 @@ internal sealed partial class PdfToolsScreen
             // number.
             var field = Field(Tools_PagesPerFile, _number, value => { _number = value; UpdateAction(); });
             field.Width = 60;
-            var less = ToolsVisual.Button(Tools_Less, () => { Step(-1); RenderOptions(); }, ThemeResourceKeys.SecondaryButtonStyle, true);
-            var more = ToolsVisual.Button(Tools_More, () => { Step(1); RenderOptions(); }, ThemeResourceKeys.SecondaryButtonStyle, true);
+            var less = ToolsVisual.Button(Tools_Less, () => { Step(-1); RenderOptions(); }, ToolsKeys.ButtonSecondary, true);
+            var more = ToolsVisual.Button(Tools_More, () => { Step(1); RenderOptions(); }, ToolsKeys.ButtonSecondary, true);
             AutomationProperties.SetName(less, Strings.Tools_PagesPerFile + MoreText);
             AutomationProperties.SetName(more, Strings.Tools_PagesPerFile + CollapseText);
             stepLine.Children.Add(less);
@@ -318,11 +315,11 @@ internal sealed partial class PdfToolsScreen
         {
             AddOption(panel, Tools_Ranges, "", Field(Tools_Ranges, _ranges, value => { _ranges = value; UpdateAction(); }));
         }
-        _validation = ToolsVisual.Text("", 13, B.Danger);
+        _validation = ToolsVisual.Text("", 13, ToolsKeys.Danger);
         _validation.Margin = new Thickness(20, 0, 20, 10);
         AutomationProperties.SetLiveSetting(_validation, AutomationLiveSetting.Polite);
         panel.Children.Add(_validation);
-        _outputCount = ToolsVisual.Text("", 15, B.Text, FontWeights.SemiBold);
+        _outputCount = ToolsVisual.Text("", 15, ToolsKeys.Text, FontWeights.SemiBold);
         _outputCount.Margin = new Thickness(20, 10, 20, 14);
         panel.Children.Add(_outputCount);
         _splitPreview = new WrapPanel { Margin = new Thickness(14, 0, 14, 14) };
@@ -339,10 +336,10 @@ internal sealed partial class PdfToolsScreen
     private static TextBox Field(string name, string value, Action<string> change, int width = 150)
     {
         var box = new TextBox { Text = value, Width = width, Height = 36, Padding = new Thickness(12, 0, 12, 0), FontSize = 13.5, VerticalContentAlignment = VerticalAlignment.Center };
-        box.SetResourceReference(FrameworkElement.StyleProperty, ThemeResourceKeys.SelectedTextboxStyle);
-        box.SetResourceReference(Control.BackgroundProperty, ThemeResourceKeys.TextBox);
-        box.SetResourceReference(Control.ForegroundProperty, ThemeResourceKeys.Text);
-        box.SetResourceReference(Control.BorderBrushProperty, ThemeResourceKeys.Divider);
+        box.SetResourceReference(FrameworkElement.StyleProperty, ToolsKeys.SelectedTextboxStyle);
+        box.SetResourceReference(Control.BackgroundProperty, ToolsKeys.TextBox);
+        box.SetResourceReference(Control.ForegroundProperty, ToolsKeys.Text);
+        box.SetResourceReference(Control.BorderBrushProperty, ToolsKeys.Divider);
         AutomationProperties.SetName(box, name);
         box.TextChanged += (_, _) => change(box.Text);
         return box;
@@ -362,10 +359,10 @@ internal sealed partial class PdfToolsScreen
     /// input's path, or from "document" when there is no input.
     /// </summary>
     private string MergeName() => _mergeName != null
-        ? PdfToolState.WithExtension(_mergeName, ToolId == ActionId.ExcelToPdf ? OfficeExtension.Pdf : ToolId == ActionId.WordToPdf ? OfficeExtension.Pdf : OfficeExtension.Pdf)
-        : ToolId == ActionId.ExcelToPdf
+        ? PdfToolState.WithExtension(_mergeName, ToolId == ToolIds.MergeExcel ? ToolsCatalog.PdfExtension : ToolId == ToolIds.MergeWord ? ToolsCatalog.PdfExtension : ToolsCatalog.PdfExtension)
+        : ToolId == ToolIds.MergeExcel
             ? ExcelPresentation.DefaultName(State.Inputs.FirstOrDefault()?.Path)
-            : ToolId == ActionId.WordToPdf
+            : ToolId == ToolIds.MergeWord
                 ? WordPresentation.DefaultName(State.Inputs.FirstOrDefault()?.Path)
                 : Strings.Format(Strings.Tools_MergedOutputName, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document"));
 

@@ -23,35 +23,35 @@ internal sealed partial class PdfToolsScreen
         // Every input must be free of load and preview errors. Merge tools also need at least two
         // files. An empty list is never valid.
         _valid = inputs.Count > 0 && inputs.All(f => !f.Error.HasValue && !f.PreviewError.HasValue) && (!IsMerge || inputs.Count >= 2);
-        if (ToolId == ToolsCatalog.MergeExcel)
+        if (ToolId == ToolIds.MergeExcel)
             _valid &= !_excelPreviewBusy && _excelPreview is not null && ExcelPresentation.ValidName(MergeName());
-        if (ToolId == ToolsCatalog.MergeWords)
+        if (ToolId == ToolIds.MergeWord)
             _valid &= WordPresentation.CanMerge(inputs.Select(f => f.Path).ToArray(), _host.WordEngineAvailable) && WordPresentation.ValidName(MergeName());
 
-        var needsWord = ToolId == ToolsCatalog.WordToPdf && !ToolsEngineAvailability.Has(OfficeFamily.Word);
+        var needsWord = ToolId == ToolIds.PdfToWord && !ToolsEngineAvailability.Has(OfficeFamily.Word);
         // Word to PDF cannot run without a Word engine. The summary below reports this instead of
         // showing an error message.
         _valid &= !needsWord;
         _selectedCount = pages;
         string? error = null;
-        if (ToolId == ToolsCatalog.MergePdf && !MergePdfTool.ValidFileName(MergeName()))
+        if (ToolId == ToolIds.MergePdf && !MergePdfTool.ValidFileName(MergeName()))
         {
             // Only the PDF merge clears the valid flag here. The Excel and Word merges already
             // failed their ValidName checks above and only need the message set.
             _valid = false;
             error = Strings.Tools_FileNameError;
         }
-        if (ToolId == ToolsCatalog.MergeExcel && !ExcelPresentation.ValidName(MergeName())) error = Strings.Tools_FileNameError;
-        if (ToolId == ToolsCatalog.MergeWords && !WordPresentation.ValidName(MergeName())) error = Strings.Tools_FileNameError;
+        if (ToolId == ToolIds.MergeExcel && !ExcelPresentation.ValidName(MergeName())) error = Strings.Tools_FileNameError;
+        if (ToolId == ToolIds.MergeWord && !WordPresentation.ValidName(MergeName())) error = Strings.Tools_FileNameError;
         // In selection mode, picture export with nothing selected is invalid, and no page-range
         // parse is attempted.
-        if (ToolId == ToolsCatalog.ToPictures && _pageMode == 1 && State.Selected.Count == 0) { _valid = false; _selectedCount = 0; }
+        if (ToolId == ToolIds.PdfToPictures && _pageMode == 1 && State.Selected.Count == 0) { _valid = false; _selectedCount = 0; }
         else try
         {
             // In range mode, the count comes from the typed expression. A parse failure lands in
             // the catch block and shows the range error with the page total.
-            if (ToolId == ToolsCatalog.ToPictures && pages > 0 && PagesText() is { } expression) _selectedCount = PageRanges.Parse(expression, pages).Count;
-            if (ToolId == ToolsCatalog.SplitPdf && pages > 0) _selectedCount = PdfToolState.CountOutputs(pages, _splitMode, _number, _ranges);
+            if (ToolId == ToolIds.PdfToPictures && pages > 0 && PagesText() is { } expression) _selectedCount = PageRanges.Parse(expression, pages).Count;
+            if (ToolId == ToolIds.SplitPdf && pages > 0) _selectedCount = PdfToolState.CountOutputs(pages, _splitMode, _number, _ranges);
         }
         catch (OfficeException)
         {
@@ -59,24 +59,24 @@ internal sealed partial class PdfToolsScreen
             _selectedCount = 0;
             // For a split by a fixed page count, the failure is reported as a bad number. Every
             // other failure is reported as a bad range.
-            error = ToolId == ToolsCatalog.SplitPdf && _splitMode == SplitPdfMode.EveryPages ? Strings.Tools_NumberError : Strings.Format(Strings.Tools_RangeError, pages);
+            error = ToolId == ToolIds.SplitPdf && _splitMode == SplitPdfMode.EveryPages ? Strings.Tools_NumberError : Strings.Format(Strings.Tools_RangeError, pages);
         }
         if (_validation is not null)
         {
             _validation.Text = error ?? "";
             _validation.Visibility = error is null ? Visibility.Collapsed : Visibility.Visible;
         }
-        if (_outputCount is not null) _outputCount.Text = ToolId == ToolsCatalog.SplitPdf ? Strings.Format(Strings.Tools_MakesFiles, _selectedCount) : _pageMode == 1 ? Strings.Format(Strings.Tools_SelectionCount, State.Selected.Count, pages) : Strings.PageCount(_selectedCount);
-        if (ToolId == ToolsCatalog.SplitPdf) RenderSplitPreview(pages, error is null);
+        if (_outputCount is not null) _outputCount.Text = ToolId == ToolIds.SplitPdf ? Strings.Format(Strings.Tools_MakesFiles, _selectedCount) : _pageMode == 1 ? Strings.Format(Strings.Tools_SelectionCount, State.Selected.Count, pages) : Strings.PageCount(_selectedCount);
+        if (ToolId == ToolIds.SplitPdf) RenderSplitPreview(pages, error is null);
         RunButton.Content = _loading > 0 ? Strings.Tools_Loading :
             Running ? Strings.Tools_Working :
-            ToolId == ToolsCatalog.MergePdf ? Strings.Format(Strings.Tools_MergeFiles, inputs.Count) :
-            ToolId == ToolsCatalog.MergeExcel ? ExcelPresentation.ButtonLabel(inputs.Count) :
-            ToolId == ToolsCatalog.MergeWords ? Strings.Format(Strings.Tools_MergeFiles, inputs.Count) :
-            ToolId == ToolsCatalog.ToPictures ? Strings.Format(Strings.Tools_SavePictures, _selectedCount) :
-            ToolId == ToolsCatalog.ToPdf ? Strings.Tools_MakePdf :
-            ToolId == ToolsCatalog.CompressPdf ? Strings.Tools_Compress :
-            ToolId == ToolsCatalog.WordToPdf ? Strings.Tools_ToWord :
+            ToolId == ToolIds.MergePdf ? Strings.Format(Strings.Tools_MergeFiles, inputs.Count) :
+            ToolId == ToolIds.MergeExcel ? ExcelPresentation.ButtonLabel(inputs.Count) :
+            ToolId == ToolIds.MergeWord ? Strings.Format(Strings.Tools_MergeFiles, inputs.Count) :
+            ToolId == ToolIds.PdfToPictures ? Strings.Format(Strings.Tools_SavePictures, _selectedCount) :
+            ToolId == ToolIds.PicturesToPdf ? Strings.Tools_MakePdf :
+            ToolId == ToolIds.CompressPdf ? Strings.Tools_Compress :
+            ToolId == ToolIds.PdfToWord ? Strings.Tools_ToWord :
             Strings.Tools_SplitAction;
         // Valid input alone is not enough; the button also stays off while the screen is busy.
         RunButton.IsEnabled = _valid && !Busy;
@@ -87,16 +87,16 @@ internal sealed partial class PdfToolsScreen
         // The add row is hidden for ToPdf, while running, after compression finishes, and for
         // single-file tools once a file is loaded. The `&&` binds tighter than `||`, so the input
         // count only applies to ToPictures and SplitPdf.
-        AddRow.Visibility = ToolId == ToolsCatalog.ToPdf || Running || ToolId is ToolsCatalog.ToPictures or ToolsCatalog.SplitPdf && inputs.Count > 0 || CompressDone ? Visibility.Collapsed : Visibility.Visible;
-        FileTotal.Text = ToolId == ToolsCatalog.MergePdf ? Strings.Format(Strings.Tools_FilesPages, inputs.Count, pages) : "";
+        AddRow.Visibility = ToolId == ToolIds.PicturesToPdf || Running || ToolId is ToolIds.PdfToPictures or ToolIds.SplitPdf && inputs.Count > 0 || CompressDone ? Visibility.Collapsed : Visibility.Visible;
+        FileTotal.Text = ToolId == ToolIds.MergePdf ? Strings.Format(Strings.Tools_FilesPages, inputs.Count, pages) : "";
 
-        SummaryText.Text = ToolId == ToolsCatalog.MergePdf ? Strings.PageCount(pages) :
-            ToolId == ToolsCatalog.MergeExcel ? Strings.Tools_ExcelSavedAs :
-            ToolId == ToolsCatalog.MergeWords ? Strings.Format(Strings.Tools_FilesCount, inputs.Count) :
-            ToolId == ToolsCatalog.ToPictures ? Strings.Format(Strings.Tools_PicturesSummary, _selectedCount, _exportOptions.Format == PictureFormat.Png ? ToolsCatalog.PictureFormats[0].Name : ToolsCatalog.PictureFormats[1].Name, _exportOptions.Dpi) :
-            ToolId == ToolsCatalog.ToPdf ? Strings.PicturesToPages(inputs.Count) :
-            ToolId == ToolsCatalog.CompressPdf ? CompressionPresentation.ActionText(inputs.Select(f => f.Path), _compressionLevel, inputs.Any(f => f.HadSignatures)) :
-            ToolId == ToolsCatalog.WordToPdf ? needsWord ? Strings.Tools_NeedsWord : Strings.Format(Strings.Tools_FilesCount, inputs.Count) :
+        SummaryText.Text = ToolId == ToolIds.MergePdf ? Strings.PageCount(pages) :
+            ToolId == ToolIds.MergeExcel ? Strings.Tools_ExcelSavedAs :
+            ToolId == ToolIds.MergeWord ? Strings.Format(Strings.Tools_FilesCount, inputs.Count) :
+            ToolId == ToolIds.PdfToPictures ? Strings.Format(Strings.Tools_PicturesSummary, _selectedCount, _exportOptions.Format == PictureFormat.Png ? ToolsCatalog.PictureFormats[0].Name : ToolsCatalog.PictureFormats[1].Name, _exportOptions.Dpi) :
+            ToolId == ToolIds.PicturesToPdf ? Strings.PicturesToPages(inputs.Count) :
+            ToolId == ToolIds.CompressPdf ? CompressionPresentation.ActionText(inputs.Select(f => f.Path), _compressionLevel, inputs.Any(f => f.HadSignatures)) :
+            ToolId == ToolIds.PdfToWord ? needsWord ? Strings.Tools_NeedsWord : Strings.Format(Strings.Tools_FilesCount, inputs.Count) :
             Strings.Format(Strings.Tools_FilesCount, _selectedCount);
         ActionContents.Visibility = CompressDone ? Visibility.Collapsed : Visibility.Visible;
         if (IsCompress) { SummaryText.TextWrapping = TextWrapping.Wrap; SummaryText.Margin = new Thickness(0, 0, 16, 0); }
@@ -133,27 +133,27 @@ internal sealed partial class PdfToolsScreen
             var row = new DockPanel { Margin = new Thickness(6), Width = 206 };
             row.Children.Add(ToolsVisual.Badge(".pdf"));
             var text = new StackPanel();
-            var nameText = ToolsVisual.Text($"{file}{Strings.Tools_RangeDash}{label}{Strings.Tools_PdfExtension}", 12.5, ToolsPalette.Ink, FontWeights.SemiBold);
+            var nameText = ToolsVisual.Text($"{file}{Strings.Tools_RangeDash}{label}{Strings.Tools_PdfExtension}", 12.5, ToolsKeys.Ink, FontWeights.SemiBold);
             nameText.TextWrapping = TextWrapping.Wrap; nameText.TextTrimming = TextTrimming.CharacterEllipsis;
             text.Children.Add(nameText);
-            text.Children.Add(ToolsVisual.Text(Strings.PageCount(count), 12, ToolsPalette.Muted));
+            text.Children.Add(ToolsVisual.Text(Strings.PageCount(count), 12, ToolsKeys.Muted));
             row.Children.Add(text);
             _splitPreview.Children.Add(row);
         }
-        if (_selectedCount > 8) _splitPreview.Children.Add(ToolsVisual.Text(Strings.Tools_OthersPrefix + (_selectedCount - 8), 13, ToolsPalette.Muted));
+        if (_selectedCount > 8) _splitPreview.Children.Add(ToolsVisual.Text(Strings.Tools_OthersPrefix + (_selectedCount - 8), 13, ToolsKeys.Muted));
     }
 
     /// <summary>
     /// Target 1 maps to the first picture format and target 2 to the third. Any other value falls
     /// back to the second.
     /// </summary>
-    string TargetName => _convertTarget switch { 1 => ToolsCatalog.PictureFormats[0].Name, 2 => ToolsCatalog.PictureFormats[2].Name, _ => ToolsCatalog.PictureFormats[1].Name };
+    string TargetName => _convertTarget switch { 1 => ToolsCatalog.PictureFormats[0].Name, 2 => Strings.Tools_Word, _ => ToolsCatalog.PictureFormats[1].Name };
 
     static string Ext(string path) => System.IO.Path.GetExtension(path).ToLowerInvariant();
     /// <summary>
     /// Target 2 is never treated as already converted, so every input still gets a job for it.
     /// </summary>
-    bool AlreadyTarget(ToolInput input) => ToolId == ToolsCatalog.PictureThenPdf && _convertTarget != 2 && PictureFiles.IsAlready(input.Path, _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpeg);
+    bool AlreadyTarget(ToolInput input) => ToolId == ToolIds.ConvertPicture && _convertTarget != 2 && PictureFiles.IsAlready(input.Path, _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpeg);
     ToolInput[] Runnable => State.Inputs.Where(i => !i.Error.HasValue && !AlreadyTarget(i)).ToArray();
 
     OfficeJob[] BatchJobs {
@@ -174,7 +174,7 @@ internal sealed partial class PdfToolsScreen
     /// This is true only after a finished batch of several files in which at least one compressed
     /// output replaced its original.
     /// </summary>
-    bool ManyCompressed => ToolId == ToolsCatalog.CompressPdf && State.Inputs.Count > 1 && BatchFinished && BatchJobs.Any(j => j is { Status: JobStatus.Completed, Result: CompressResult r } && !r.KeptOriginal);
+    bool ManyCompressed => ToolId == ToolIds.CompressPdf && State.Inputs.Count > 1 && BatchFinished && BatchJobs.Any(j => j is { Status: JobStatus.Completed, Result: CompressResult r } && !r.KeptOriginal);
 
     static string FormatLabel(string path)
     {

@@ -53,7 +53,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         // The names cut first.
         var text = new StackPanel { VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(0, 0, 8, 0) };
-        var title = ToolsVisual.Text(name, 14, Colors.An, FontWeights.SemiBold);
+        var title = ToolsVisual.Text(name, 14, ToolsKeys.Ink, FontWeights.SemiBold);
         title.TextWrapping = TextWrapping.NoWrap;
         title.TextTrimming = TextTrimming.CharacterEllipsis;
         title.ToolTip = input.Path;
@@ -78,7 +78,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                 : error == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.PictureTooLarge
                     ? MeldeRio.Windows.App.Resources.Strings.Tools_PictureDamaged
                     : ToolsCatalog.ErrorText(error);
-            status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Warning, message, Colors.Am, 13, 2.2);
+            status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Warning, message, ToolsKeys.Amber, 13, 2.2);
             description += S.Dot + message;
             if (job != null && error != MeldeRio.Windows.Office.Jobs.OfficeErrorKind.PictureTooLarge)
             {
@@ -97,7 +97,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             if (AlreadyTarget(input))
             {
-                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Check, S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName), Colors.Bm, 13, 2.4, inline: true));
+                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Check, S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName), ToolsKeys.Blue, 13, 2.4, inline: true));
                 description += S.Dot + S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName);
             }
             else if (trashed)
@@ -121,21 +121,21 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                 // One format for every picture.
                 var chip = new Border { Height = 26, CornerRadius = new CornerRadius(13), Padding = new Thickness(10, 0, 10, 0) };
                 var content = new StackPanel { Orientation = Orientation.Horizontal };
-                content.Children.Add(ToolsVisual.Glyph(MeldeRio.Windows.App.Resources.Strings.Icon_Arrow, Colors.Ct, 13, 2.4, 5));
-                content.Children.Add(ToolsVisual.Text(TargetName, 12.5, Colors.Ct, FontWeights.Bold));
+                content.Children.Add(ToolsVisual.Glyph(MeldeRio.Windows.App.Resources.Strings.Icon_Arrow, ToolsKeys.AccentPrimary, 13, 2.4, 5));
+                content.Children.Add(ToolsVisual.Text(TargetName, 12.5, ToolsKeys.AccentPrimary, FontWeights.Bold));
                 chip.Child = content;
                 chip.SetResourceReference(Border.BackgroundProperty, "CardIcon");
                 trailing.Children.Add(chip);
 
                 if (_convertTarget == 0 && input.Picture?.Alpha == true)
                 {
-                    status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Info, MeldeRio.Windows.App.Resources.Strings.Tools_TurnsWhite, Colors.AmD, 13, 2.2);
+                    status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Info, MeldeRio.Windows.App.Resources.Strings.Tools_TurnsWhite, ToolsKeys.AmberDark, 13, 2.2);
                 }
             }
         }
         else if (job.Status == JobStatus.Queued)
         {
-            trailing.Children.Add(ToolsVisual.Text(MeldeRio.Windows.App.Resources.Strings.Tools_Waiting, 12.5, Colors.Bl));
+            trailing.Children.Add(ToolsVisual.Text(MeldeRio.Windows.App.Resources.Strings.Tools_Waiting, 12.5, ToolsKeys.TextSecondary));
         }
         else if (job.Status == JobStatus.Running)
         {
@@ -143,21 +143,21 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             trailing.Children.Add(ToolsVisual.Text(
                 trashed ? CompressionPresentation.Name(((CompressPictureOptions)job.Options).Level) + " · " + percent
                         : percent,
-                12.5, Colors.Bl));
+                12.5, ToolsKeys.TextSecondary));
             trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Cancel, () => _runner.Cancel(job.Id), lightweight: true));
             status = Progress(job.Progress);
             description += S.Dot + percent;
         }
         else if (job.Status == JobStatus.Cancelled)
         {
-            trailing.Children.Add(ToolsVisual.Text(MeldeRio.Windows.App.Resources.Strings.Tools_Cancelled, 12.5, Colors.Bl));
+            trailing.Children.Add(ToolsVisual.Text(MeldeRio.Windows.App.Resources.Strings.Tools_Cancelled, 12.5, ToolsKeys.TextSecondary));
             trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Retry, () => _runner.Retry(job.Id), lightweight: true));
         }
         else if (result is { KeptOriginal: true })
         {
             if (!CompressDone)
             {
-                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Info, MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow, Colors.Bm, 13, 2.2, inline: true));
+                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Info, MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow, ToolsKeys.Blue, 13, 2.2, inline: true));
             }
             description += S.Dot + MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow;
         }
@@ -170,7 +170,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                 var expectation = BecomesJpg(input.Path) ? MeldeRio.Windows.App.Resources.Strings.Tools_SavedJpg
                     : Ext(input.Path) == ".png" ? MeldeRio.Windows.App.Resources.Strings.Tools_PngSizeOnlyDone : null;
                 var line = new TextBlock { FontSize = 12.5 };
-                line.SetResourceReference(TextBlock.ForegroundProperty, Colors.Bl);
+                line.SetResourceReference(TextBlock.ForegroundProperty, ToolsKeys.TextSecondary);
                 var run = new Run(MeldeRio.Windows.App.Resources.Strings.Icon_Down + Percent(result.Before, result.After).ToString() + MeldeRio.Windows.App.Resources.Strings.PercentSuffix) { FontWeight = FontWeights.Bold };
                 run.SetResourceReference(System.Windows.Documents.TextElement.ForegroundProperty, "GreenLabel");
                 line.Inlines.Add(run);
@@ -179,12 +179,12 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             }
             else
             {
-                status = ToolsVisual.Text(S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SavedAs, System.IO.Path.GetFileName(output)), 12.5, Colors.Bl);
+                status = ToolsVisual.Text(S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SavedAs, System.IO.Path.GetFileName(output)), 12.5, ToolsKeys.TextSecondary);
             }
             description += S.Dot + S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes));
         }
 
-        var summary = ToolsVisual.Text(meta, 12.5, Colors.Bl);
+        var summary = ToolsVisual.Text(meta, 12.5, ToolsKeys.TextSecondary);
         summary.TextWrapping = TextWrapping.NoWrap;
         summary.TextTrimming = TextTrimming.CharacterEllipsis;
         text.Children.Add(summary);
@@ -235,7 +235,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         return line;
     }
 
-    private static TextBlock Note(string text) => ToolsVisual.Text(text, 12.5, Colors.Bm, FontWeights.SemiBold);
+    private static TextBlock Note(string text) => ToolsVisual.Text(text, 12.5, ToolsKeys.Blue, FontWeights.SemiBold);
 
     // The thin blue state meter.
     private static Border Progress(double value)
@@ -324,9 +324,9 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
     // The notice above the list: a warning or an information line with an optional action.
     private static Border Banner(bool warn, string title, string detail, Button? action)
     {
-        var ink = warn ? Colors.AmD : Colors.An;
+        var ink = warn ? ToolsKeys.AmberDark : ToolsKeys.Ink;
         var panel = new DockPanel();
-        var icon = ToolsVisual.Glyph(warn ? MeldeRio.Windows.App.Resources.Strings.Icon_Warning : MeldeRio.Windows.App.Resources.Strings.Icon_Info, warn ? Colors.AmD : Colors.Bm, 18, 2, 12);
+        var icon = ToolsVisual.Glyph(warn ? MeldeRio.Windows.App.Resources.Strings.Icon_Warning : MeldeRio.Windows.App.Resources.Strings.Icon_Info, warn ? ToolsKeys.AmberDark : ToolsKeys.Blue, 18, 2, 12);
         icon.VerticalAlignment = VerticalAlignment.Top;
         panel.Children.Add(icon);
         if (action is not null)

@@ -132,7 +132,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         if (notes.Count == 0) return;
 
         var grid = new DockPanel();
-        var bar = ToolsVisual.Glyph(ToolIcons.InformationCircle, TextFill, 18, 2, margin: 12);
+        var bar = ToolsVisual.Glyph(ToolsKeys.Info, TextFill, 18, 2, margin: 12);
         bar.VerticalAlignment = VerticalAlignment.Top;
         grid.Children.Add(bar);
         var stack = new StackPanel();
@@ -196,7 +196,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         var stack = new StackPanel { Margin = new Thickness(20) };
         var line = new StackPanel { Orientation = Orientation.Horizontal };
-        line.Children.Add(ToolsVisual.Glyph(ToolIcons.CheckCircleOutline, ToolIcons.Green, 18, 2.4, margin: 8));
+        line.Children.Add(ToolsVisual.Glyph(ToolsKeys.CheckCircleOutline, ToolsKeys.Green, 18, 2.4, margin: 8));
         line.Children.Add(ToolsVisual.Text(Strings.Format(Strings.Tools_PicturesSmaller, smaller, BatchJobs.Length), 15, TextFill, FontWeights.SemiBold));
         stack.Children.Add(line);
         var size = ToolsVisual.Text(Strings.Format(Strings.Tools_CompressSize, ToolsVisual.Size(before), ToolsVisual.Size(after), Percent(before, after)), 28, TextFill, FontWeights.ExtraBold);

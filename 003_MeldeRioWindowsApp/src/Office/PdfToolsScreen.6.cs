@@ -58,16 +58,16 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     internal string ToolId { get; }
     internal PdfToolState State { get; }
     internal MeldeRio.Windows.Office.Jobs.OfficeJob? CurrentJob { get; private set; }
-    private bool IsPictureTool => ToolId is "pdf-to-images" or "pictures-to-pdf";
-    private bool IsCompress => ToolId is "compress-pdf" or "pictures-to-pdf";
-    private bool OneJobPerFile => IsCompress || ToolId is "pdf-to-images" or "edit-metadata";
+    private bool IsPictureTool => ToolId is ToolIds.ConvertPicture or ToolIds.CompressPicture;
+    private bool IsCompress => ToolId is ToolIds.CompressPdf or ToolIds.CompressPicture;
+    private bool OneJobPerFile => IsCompress || ToolId is ToolIds.ConvertPicture;
     /// <summary>
     /// Counts as running while any job of the current batch is waiting or running, not just
     /// CurrentJob.
     /// </summary>
     private bool Running => CurrentJob is { } current && _runner.Jobs.Any(j => j.BatchId == current.BatchId && j.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Waiting or MeldeRio.Windows.Office.Jobs.JobStatus.Running);
     private bool Busy => Running || _loading > 0;
-    private bool IsMerge => ToolId is "merge-pdf" or "merge-excel" or "merge-word";
+    private bool IsMerge => ToolId is ToolIds.MergePdf or ToolIds.MergeExcel or ToolIds.MergeWord;
     /// <summary>
     /// Only a single-file compress gets the done view. With several files each row shows its own
     /// result.
@@ -151,7 +151,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             if (list.Any(f => !System.IO.Directory.Exists(f) && (IsPictureTool
                 ? ToolsCatalog.IsPicture(f)
-                : System.IO.Path.GetExtension(f).Equals(Constants.FileExtensions.Pdf, StringComparison.OrdinalIgnoreCase))))
+                : System.IO.Path.GetExtension(f).Equals(ToolsCatalog.PdfExtension, StringComparison.OrdinalIgnoreCase))))
             {
                 // Stored passwords are wiped before the inputs are discarded, so none stay
                 // reachable through the old inputs.
@@ -164,7 +164,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // back to the input list.
         CurrentJob = null;
         _fromIsland = false;
-        if (ToolId == "merge-excel")
+        if (ToolId == ToolIds.MergeExcel)
         {
             // An Excel preview built from the previous file set would be stale, so it is cancelled
             // and dropped.
@@ -196,12 +196,12 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     continue;
                 }
                 var input = new ToolInput(path);
-                if (ToolId == "image-to-text")
+                if (ToolId == ToolIds.PicturesToPdf)
                 {
                     try { _pictures[input] = await ToolThumbnails.PictureAsync(path, 0); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
                 }
-                else if (ToolId == "merge-excel")
+                else if (ToolId == ToolIds.MergeExcel)
                 {
                     try { await ReadExcelAsync(input); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
@@ -214,7 +214,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
                 }
-                else if (ToolId == "merge-word")
+                else if (ToolId == ToolIds.MergeWord)
                 {
                     try { await ReadWordAsync(input); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
@@ -261,7 +261,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     // Opening and signature checks run on a pool thread. Only the password prompt
                     // below touches the UI.
                     using var document = MeldeRio.Windows.Office.Pdf.PdfiumDocument.Open(input.Path, password);
-                    if (ToolId == "compress-pdf") input.HadSignatures = MeldeRio.Windows.Office.Pdf.PdfCompressor.HasDigitalSignatures(input.Path, password);
+                    if (ToolId == ToolIds.CompressPdf) input.HadSignatures = MeldeRio.Windows.Office.Pdf.PdfCompressor.HasDigitalSignatures(input.Path, password);
                     return document.PageCount;
                 }),
                 wrong => _disposed
@@ -285,8 +285,8 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 
     internal void Relocalize()
     {
-        AddButton.Content = ToolsVisual.IconLabel("\uE710", ToolId == "image-to-text" || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add, 15d, 2.2d, 7d);
-        AutomationProperties.SetName(AddButton, ToolId == "image-to-text" || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add);
+        AddButton.Content = ToolsVisual.IconLabel("\uE710", ToolId == ToolIds.PicturesToPdf || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add, 15d, 2.2d, 7d);
+        AutomationProperties.SetName(AddButton, ToolId == ToolIds.PicturesToPdf || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add);
         DropText.Text = IsPictureTool ? Strings.Tools_DropPictures : Strings.Tools_OrDrop;
         foreach (var row in _rows.Values) row.Relocalize();
         RenderFiles();

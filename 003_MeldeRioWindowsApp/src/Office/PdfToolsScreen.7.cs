@@ -40,7 +40,7 @@ sealed partial class PdfToolsScreen
             _folder = null;
 			RenderOptions();
 		}
-		if (useDefaults && ToolId == PdfTools.Id_PdfToWord)
+		if (useDefaults && ToolId == ToolIds.PdfToWord)
 		{
 			_folder = null;
 			RenderOptions();
@@ -52,7 +52,7 @@ sealed partial class PdfToolsScreen
 		}
 		// These tools take pictures, workbooks or Word files, so only the rest read each PDF first
 		// to get page counts and passwords.
-		if (ToolId is not (PdfTools.Id_Rotate or PdfTools.Id_XlsToImg or PdfTools.Id_MergeWord))
+		if (ToolId is not (ToolIds.PicturesToPdf or ToolIds.MergeExcel or ToolIds.MergeWord))
 		{
 			// Raising the loading count before the reads keeps the action disabled; the finally
 			// block lowers it again even when a read aborts the run.
@@ -99,40 +99,40 @@ sealed partial class PdfToolsScreen
 		// default comparer, so paths differing only in case would throw there as duplicate keys.
 		object options = ToolId switch
 		{
-			PdfTools.Id_Rotate => _pictureOptions with
+			ToolIds.PicturesToPdf => _pictureOptions with
 			{
 				Rotations = State.Inputs.Select(f => f.Rotation).ToArray()
 			},
-			PdfTools.Id_PdfToImg => _exportOptions with
+			ToolIds.PdfToPictures => _exportOptions with
 			{
 				Pages = PagesText(),
 				Password = State.Inputs[0].Password
 			},
-			PdfTools.Id_Merge => new MergePdfOptions
+			ToolIds.MergePdf => new MergePdfOptions
 			{
 				FileName = MergeName(),
 				Passwords = State.Inputs
 					.Where(f => f.Password is not null)
 					.ToDictionary(f => f.Path, f => f.Password!, StringComparer.OrdinalIgnoreCase)
 			},
-			PdfTools.Id_Compress => new CompressPdfOptions
+			ToolIds.CompressPdf => new CompressPdfOptions
 			{
 				Level = _compressionLevel,
 				Passwords = State.Inputs
 					.Where(f => f.Password is not null)
 					.ToDictionary(f => f.Path, f => f.Password!)
 			},
-			PdfTools.Id_XlsToImg => _excelOptions with
+			ToolIds.MergeExcel => _excelOptions with
 			{
 				FileName = MergeName(),
 				SourceColumnTitle = Strings.Tools_ExcelSource
 			},
-			PdfTools.Id_MergeWord => new MergeWordOptions
+			ToolIds.MergeWord => new MergeWordOptions
 			{
 				Mode = _wordMode,
 				FileName = MergeName()
 			},
-			PdfTools.Id_PdfToWord => new PdfToWordOptions
+			ToolIds.PdfToWord => new PdfToWordOptions
 			{
 				Passwords = State.Inputs
 					.Where(f => f.Password is not null)
@@ -144,7 +144,7 @@ sealed partial class PdfToolsScreen
 			}
 		};
 		var folder = _folder;
-		if (ToolId == PdfTools.Id_PdfToImg && folder == null)
+		if (ToolId == ToolIds.PdfToPictures && folder == null)
 		{
 			// With no folder chosen, the pictures go next to the first input; a numbered suffix is
 			// added until the name matches neither a folder nor a file.

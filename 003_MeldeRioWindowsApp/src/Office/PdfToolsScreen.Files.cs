@@ -119,7 +119,7 @@ sealed partial class PdfToolsScreen : UserControl
             // Ctrl+Left/Right also reorders here, besides the Alt shortcut wired in EnableReorder,
             // but is ignored while the tool is working.
             var key = e.Key == Key.System ? e.SystemKey : e.Key;
-            if (State.Phase == PdfToolPhase.Working || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control)
+            if (Busy || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control)
                 || key is not (Key.Left or Key.Right)) return;
             MoveInput(input, State.Inputs.IndexOf(input) + (key == Key.Left ? -1 : 1));
             e.Handled = true;

@@ -34,18 +34,18 @@ internal sealed partial class PdfToolsScreen
             foreach (var sheetName in preview.SheetNames)
             {
                 var name = new StackPanel { Orientation = Orientation.Horizontal };
-                var icon = ToolsVisual.Icon(ToolsAssets.ExcelSheet, 14, Tokens.TextSecondary, 14, 2);
+                var icon = ToolsVisual.Icon(ToolsKeys.ExcelSheet, 14, ToolsKeys.TextSecondary, 14, 2);
                 icon.Background = Brushes.Transparent;
                 icon.Margin = new Thickness(0, 0, 6, 0); ((Shape)icon.Child).Width = ((Shape)icon.Child).Height = 14;
                 name.Children.Add(icon);
-                name.Children.Add(ToolsVisual.Text(sheetName, 12.5, Tokens.TextSecondary, FontWeights.SemiBold));
+                name.Children.Add(ToolsVisual.Text(sheetName, 12.5, ToolsKeys.TextSecondary, FontWeights.SemiBold));
                 var chip = new Border { Child = name, Height = 32, Padding = new Thickness(12, 0, 12, 0), CornerRadius = new CornerRadius(10),
                     Margin = new Thickness(0, 0, 8, 8) };
                 chip.SetResourceReference(Border.BackgroundProperty, TokenKeys.BackgroundWash);
                 sheets.Children.Add(chip);
             }
             content.Children.Add(sheets);
-            var limitNote = ToolsVisual.Text(Strings.Tools_ExcelNameLimit, 12.5, Tokens.TextTertiary);
+            var limitNote = ToolsVisual.Text(Strings.Tools_ExcelNameLimit, 12.5, ToolsKeys.TextTertiary);
             limitNote.Margin = new Thickness(0, 10, 0, 0); content.Children.Add(limitNote);
             host.Children.Add(ToolsVisual.Card(content));
             return;
@@ -73,7 +73,7 @@ internal sealed partial class PdfToolsScreen
             // is drawn stronger; the header row keeps header styling.
             bool source = r > 0 && c == 0 && _excelOptions.SourceColumn;
             var text2 = ToolsVisual.Text(empty ? "—" : SpreadsheetDisplay.Format(cell, Strings.Culture ?? CultureInfo.CurrentCulture),
-                r == 0 ? 11.5 : 12.5, r == 0 ? Tokens.TextTertiary : empty ? Tokens.TextFaint : source ? Tokens.TextPrimary : Tokens.TextSecondary,
+                r == 0 ? 11.5 : 12.5, r == 0 ? ToolsKeys.TextTertiary : empty ? ToolsKeys.TextFaint : source ? ToolsKeys.TextPrimary : ToolsKeys.TextSecondary,
                 r == 0 ? FontWeights.Bold : source ? FontWeights.SemiBold : FontWeights.Normal);
             // Cells stay on one line and trim with an ellipsis, so the tooltip carries the full
             // text.
@@ -101,12 +101,12 @@ internal sealed partial class PdfToolsScreen
         foreach (var missing in preview.MissingColumns.Take(3))
         {
             var row = new DockPanel { Margin = new Thickness(12, 10, 12, 10) };
-            var icon = ToolsVisual.Icon(ToolsAssets.Warning, 14, Tokens.TextTertiary, 14, 2);
+            var icon = ToolsVisual.Icon(ToolsKeys.Warning, 14, ToolsKeys.TextTertiary, 14, 2);
             icon.Background = Brushes.Transparent;
             icon.Margin = new Thickness(0, 0, 6, 0); ((Shape)icon.Child).Width = ((Shape)icon.Child).Height = 14;
             row.Children.Add(icon);
             row.Children.Add(ToolsVisual.Text(Strings.Format(Strings.Tools_ExcelMissing, missing.Column, UiPath.GetFileName(missing.File)),
-                12.5, Tokens.TextTertiary));
+                12.5, ToolsKeys.TextTertiary));
             body.Children.Add(row);
         }
         if (preview.MissingColumns.Count > 3)
@@ -115,7 +115,7 @@ internal sealed partial class PdfToolsScreen
             // uses its own singular string.
             var more = preview.MissingColumns.Count - 3;
             var moreText = ToolsVisual.Text(more == 1 ? Strings.Tools_ExcelMoreMissingOne
-                : Strings.Format(Strings.Tools_ExcelMoreMissing, more), 12.5, Tokens.TextTertiary);
+                : Strings.Format(Strings.Tools_ExcelMoreMissing, more), 12.5, ToolsKeys.TextTertiary);
             moreText.Margin = new Thickness(12, 10, 12, 10);
             body.Children.Add(moreText);
         }
@@ -128,11 +128,11 @@ internal sealed partial class PdfToolsScreen
         // cleared together with the visuals.
         FilesPanel.Children.Clear(); PicturesPanel.Children.Clear();
         RejectedPanel.Children.Clear(); _rows.Clear(); _pictureStatus.Clear();
-        PicturesPanel.Visibility = ToolId == PdfToolIds.Image ? Visibility.Visible : Visibility.Collapsed;
+        PicturesPanel.Visibility = ToolId == ToolIds.PicturesToPdf ? Visibility.Visible : Visibility.Collapsed;
         if (IsPictureTool) RenderPictureRows();
         else foreach (var input in State.Inputs.ToArray())
         {
-            if (ToolId == PdfToolIds.Image)
+            if (ToolId == ToolIds.PicturesToPdf)
             {
                 PicturesPanel.Children.Add(PictureTile(input));
                 continue;
@@ -147,7 +147,7 @@ internal sealed partial class PdfToolsScreen
             // page details.
             var inputError = input.Error ?? input.PreviewError;
             row.SetDetail(inputError is not null ? ToolsCatalog.ErrorText(inputError.Value, input.EncryptedPdfTooLarge)
-                : ToolId == PdfToolIds.Excel ? ExcelPresentation.Meta(input.Workbook) : ToolId == PdfToolIds.Word ? WordPresentation.Meta(input.WordPage) :
+                : ToolId == ToolIds.MergeExcel ? ExcelPresentation.Meta(input.Workbook) : ToolId == ToolIds.MergeWord ? WordPresentation.Meta(input.WordPage) :
                 ToolsVisual.FileSize(input.Path) + " · " + Strings.PageCount(input.Pages), inputError is not null);
             var job = JobFor(input);
             // While a result card is shown, the row is left without job progress.
@@ -157,7 +157,7 @@ internal sealed partial class PdfToolsScreen
             // Only read errors get an Open button to retry; a preview error alone does not.
             if (input.Error is { } error)
             {
-                var open = ToolsVisual.Button(Strings.Tools_Open, () => _ = RetryInputAsync(input), Tokens.AccentPrimary, true);
+                var open = ToolsVisual.Button(Strings.Tools_Open, () => _ = RetryInputAsync(input), ToolsKeys.AccentPrimary, true);
                 DockPanel.SetDock(open, Dock.Right);
                 shell.Children.Add(open);
             }
@@ -165,15 +165,15 @@ internal sealed partial class PdfToolsScreen
             if (IsMerge) EnableReorder(row, input);
             FilesPanel.Children.Add(shell);
         }
-        if (ToolId == PdfToolIds.Image)
+        if (ToolId == ToolIds.PicturesToPdf)
         {
             var action = new StackPanel { HorizontalAlignment = HorizontalAlignment.Center };
-            var addIcon = ToolsVisual.Glyph(ToolsAssets.Plus, Tokens.TextSecondary, 22);
+            var addIcon = ToolsVisual.Glyph(ToolsKeys.Plus, ToolsKeys.TextSecondary, 22);
             addIcon.HorizontalAlignment = HorizontalAlignment.Center; addIcon.Margin = new(0, 0, 0, 8);
             action.Children.Add(addIcon);
             action.Children.Add(new TextBlock { Text = Strings.Tools_AddPictures, FontSize = 13, FontWeight = FontWeights.Normal,
                 TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap });
-            var add = ToolsVisual.Button(Strings.Tools_AddPictures, () => OnAdd(this, new()), Tokens.SurfaceAction, false);
+            var add = ToolsVisual.Button(Strings.Tools_AddPictures, () => OnAdd(this, new()), ToolsKeys.SurfaceAction, false);
             add.Content = action; add.Width = 120; add.Height = 150; add.Margin = new(7); add.VerticalAlignment = VerticalAlignment.Top;
             PicturesPanel.Children.Add(add);
             // With the picture tool, a current job is shown as one row keyed by the first input;
@@ -200,14 +200,14 @@ internal sealed partial class PdfToolsScreen
         UpdateAction();
         try
         {
-            if (ToolId == PdfToolIds.Image)
+            if (ToolId == ToolIds.PicturesToPdf)
             {
                 _pictures[input] = await ToolThumbnails.PictureAsync(input.Path, input.Rotation);
                 input.Error = null;
             }
             else if (IsPictureTool) await ReadPictureAsync(input);
-            else if (ToolId == PdfToolIds.Excel) await ReadExcelAsync(input);
-            else if (ToolId == PdfToolIds.Word) await ReadWordAsync(input);
+            else if (ToolId == ToolIds.MergeExcel) await ReadExcelAsync(input);
+            else if (ToolId == ToolIds.MergeWord) await ReadWordAsync(input);
             else await ReadPdfAsync(input);
         }
         catch (Exception ex) { input.Error = OfficeErrors.Classify(ex); OfficeTelemetry.Failure(ToolId, input.Error.Value); }

@@ -141,7 +141,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 		var panel = new StackPanel { Margin = new Thickness(20) };
 
 		var header = new DockPanel();
-		var mark = ToolsVisual.Icon(result.KeptOriginal ? PathData.CheckHollow : PathData.DownloadArrow, 18,
+		var mark = ToolsVisual.Icon(result.KeptOriginal ? ToolsKeys.CheckHollow : ToolsKeys.DownloadArrow, 18,
 			result.KeptOriginal ? "AccentCore" : "Success", 18, result.KeptOriginal ? 2 : 2.4);
 		mark.Background = Brushes.Transparent;
 		((FrameworkElement)mark.Child).Width = 18;

@@ -191,7 +191,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         {
             if (!token.IsCancellationRequested)
             {
-                SetMode(ToolsCatalog.ViewMode);
+                SetMode(ToolIds.Split);
                 ShowEditError(error);
             }
         }
@@ -208,7 +208,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
     internal void SetMode(string mode)
     {
         _requestedMode = mode;
-        if (mode != ToolsCatalog.ViewMode && _document is not null && _editor is null)
+        if (mode != ToolIds.Split && _document is not null && _editor is null)
         {
             // Only one preparation runs at a time; later calls just update _requestedMode.
             // Chaining it into Closing lets shutdown wait for the background open.
@@ -219,10 +219,10 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         FinishDrawText();
         CancelDrawGesture();
         DeselectMark();
-        var organizing = mode == ToolsCatalog.OrganizeMode;
+        var organizing = mode == ToolIds.ExtractPdf;
         EndOrganizeDrag();
         _organizing = organizing;
-        _drawing = mode == ToolsCatalog.DrawMode;
+        _drawing = mode == ToolIds.OrganizePdf;
         ViewerBody.Visibility = ViewerThumbnails.Visibility = organizing ? Visibility.Collapsed : Visibility.Visible;
         OrganizeBody.Visibility = organizing ? Visibility.Visible : Visibility.Collapsed;
         if (organizing || _drawing)
@@ -432,7 +432,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 
     private void ShowEditError(Exception error)
     {
-        OfficeTelemetry.Failure(_saving ? ToolsCatalog.SaveOperation : ToolsCatalog.ViewMode, OfficeErrors.Classify(error));
+        OfficeTelemetry.Failure(_saving ? ToolsCatalog.SaveOperation : ToolIds.Split, OfficeErrors.Classify(error));
         _deletedCount = 0;
         // The size limit is detected by its exact message and gets its own text; other errors map
         // through Classify.
@@ -469,7 +469,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
     private SaveFileDialog FileDialog(string name) => new()
     {
         Filter = ToolsCatalog.PdfFilter,
-        DefaultExt = ToolsCatalog.Extension,
+        DefaultExt = ToolsCatalog.PdfExtension,
         AddExtension = true,
         InitialDirectory = Path.GetDirectoryName(_path),
         FileName = name,

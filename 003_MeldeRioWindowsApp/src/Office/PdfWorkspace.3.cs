@@ -43,7 +43,7 @@ sealed partial class PdfWorkspace
         CancelDrawGesture();
         if (_editor is null || _saving || !await MaySaveAsync())
             return false;
-        var dialog = FileDialog(System.IO.Path.GetFileNameWithoutExtension(_path) + L.pdfExt);
+        var dialog = FileDialog(System.IO.Path.GetFileNameWithoutExtension(_path) + ToolsCatalog.PdfExtension);
         return dialog.ShowDialog(Window.GetWindow(this)) == true
             && await SaveToAsync(dialog.FileName);
     }
@@ -96,7 +96,7 @@ sealed partial class PdfWorkspace
             _saving = false;
             // The free-use count is spent only when page order or count changed and the write
             // succeeded; a failed or cancelled save costs nothing.
-            if (pagesChanged) FreeToolUses.Spend(L.pdfOrganize);
+            if (pagesChanged) FreeToolUses.Spend(ToolIds.ExtractPdf);
             // Releasing a bounded source cache is not enough: pinned arrays stay until GC.
             if (new FileInfo(output).Length >= 512 << 17)
                 await Task.Run(() => GC.Collect(2, GCCollectionMode.Forced, blocking: true));
@@ -182,7 +182,7 @@ sealed partial class PdfWorkspace
                 RefreshVisible();
             }
         };
-        tile.SetResourceReference(StyleProperty, Tokens.TileToggleStyle);
+        tile.SetResourceReference(StyleProperty, ToolsKeys.TileToggleStyle);
         tile.PreviewMouseLeftButtonDown += (_, e) => BeginOrganizePage(page, tile, e);
         tile.Click += (_, _) =>
         {
@@ -219,7 +219,7 @@ sealed partial class PdfWorkspace
                 focused.Item1.Focus();
             e.Handled = true;
         };
-        SetAccessibleName(tile, Strings.Format(Strings.Tools_PageName, page + 1, _sizes.Length) + (_pageSelection.Contains(page) ? Strings.Tools_Selected : L.F));
+        SetAccessibleName(tile, Strings.Format(Strings.Tools_PageName, page + 1, _sizes.Length) + (_pageSelection.Contains(page) ? Strings.Tools_Selected : ToolsKeys.Empty));
         _organizeTiles.Add(page, tile);
         return tile;
     }
@@ -267,10 +267,10 @@ sealed partial class PdfWorkspace
                     Child = MarkPreview(image, page, size.Width, size.Height),
                     CornerRadius = new(4), ClipToBounds = true
                 };
-                border.SetResourceReference(Border.BackgroundProperty, Tokens.Viewer);
+                border.SetResourceReference(Border.BackgroundProperty, ToolsKeys.Viewer);
                 var content = new StackPanel();
                 content.Children.Add(border);
-                content.Children.Add(ToolsVisual.Text((page + 1).ToString(CultureInfo.CurrentCulture), 12, Tokens.MutedBr));
+                content.Children.Add(ToolsVisual.Text((page + 1).ToString(CultureInfo.CurrentCulture), 12, ToolsKeys.Muted));
                 var label = (TextBlock)content.Children[1];
                 label.HorizontalAlignment = HorizontalAlignment.Center;
                 label.Margin = new(0, 6, 0, 0);
@@ -284,7 +284,7 @@ sealed partial class PdfWorkspace
             Canvas.SetTop(tiled.Item1, rect.Y);
             tiled.Item1.IsChecked = _pageSelection.Contains(page);
             tiled.Item1.Opacity = _movingPages && _pageSelection.Contains(page) ? .35 : 1;
-            SetAccessibleName(tiled.Item1, Strings.Format(Strings.Tools_PageName, page + 1, _sizes.Length) + (_pageSelection.Contains(page) ? Strings.Tools_Selected : L.F));
+            SetAccessibleName(tiled.Item1, Strings.Format(Strings.Tools_PageName, page + 1, _sizes.Length) + (_pageSelection.Contains(page) ? Strings.Tools_Selected : ToolsKeys.Empty));
             if (SourceKey(page, 120, 0) is { } key)
             {
                 keys.Add(key);
@@ -351,8 +351,8 @@ sealed partial class PdfWorkspace
             if (_box is null)
             {
                 _box = new() { StrokeThickness = 1, Opacity = .35, IsHitTestVisible = false };
-                _box.SetResourceReference(Shape.StrokeProperty, Tokens.Accent);
-                _box.SetResourceReference(Shape.FillProperty, Tokens.AccentFillBrush);
+                _box.SetResourceReference(Shape.StrokeProperty, ToolsKeys.Accent);
+                _box.SetResourceReference(Shape.FillProperty, ToolsKeys.AccentFillBrush);
                 OrganizeCanvas.Children.Add(_box);
             }
             var rect = new Rect(start, point);
@@ -401,7 +401,7 @@ sealed partial class PdfWorkspace
             {
                 Width = 3, RadiusX = 1.5, RadiusY = 1.5, IsHitTestVisible = false,
             };
-            _marker.SetResourceReference(Shape.FillProperty, Tokens.Accent);
+            _marker.SetResourceReference(Shape.FillProperty, ToolsKeys.Accent);
             OrganizeCanvas.Children.Add(_marker);
         }
         var rect = OrganizeRect(Math.Min(target, _sizes!.Length - 1));
@@ -423,14 +423,14 @@ sealed partial class PdfWorkspace
             grid.Children.Add(preview);
             var badge = new Border { CornerRadius = new(12), Padding = new(8, 3, 8, 3),
                 HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Bottom };
-            badge.SetResourceReference(Border.BackgroundProperty, Tokens.Accent);
+            badge.SetResourceReference(Border.BackgroundProperty, ToolsKeys.Accent);
             badge.Child = new TextBlock { Text = _pageSelection.Pages.Length.ToString(CultureInfo.CurrentCulture),
                 Foreground = Brushes.White, FontWeight = FontWeights.Bold };
             grid.Children.Add(badge);
             _lift = new Border { Child = grid, Width = size.Width, Height = size.Height,
                 IsHitTestVisible = false, RenderTransform = new RotateTransform(2),
                 Effect = new System.Windows.Media.Effects.DropShadowEffect { BlurRadius = 22, ShadowDepth = 12, Opacity = .35 } };
-            _lift.SetResourceReference(Border.BackgroundProperty, Tokens.Viewer);
+            _lift.SetResourceReference(Border.BackgroundProperty, ToolsKeys.Viewer);
             SetAccessibleName(_lift, Strings.Format(Strings.Tools_DragPages, _pageSelection.Pages.Length));
             Panel.SetZIndex(_lift, 4);
             OrganizeCanvas.Children.Add(_lift);

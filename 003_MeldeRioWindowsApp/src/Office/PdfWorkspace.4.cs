@@ -12,7 +12,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Screenshot;
 using MeldeRio.Windows.Office.Jobs;
 using MeldeRio.Windows.Office.Pdf;
-using MeldeRio.Windows.Office.Security;
 using MeldeRio.Windows.Office.Signatures;
 
 namespace MeldeRio.Windows.App.Office;
@@ -480,9 +479,9 @@ internal sealed partial class PdfWorkspace
 
     private void InitializeSignatures()
     {
-        _signatureBadge = ToolsVisual.Button(ToolsCatalog.SignaturesText(0),
+        _signatureBadge = ToolsVisual.Button(SignaturePresentation.Count(0),
             () => ShowSignatures(SignaturePanelSlot.Visibility != Visibility.Visible),
-            SignaturesVisual.Badge);
+            ToolsKeys.SignatureBadge);
         _signatureBadge.Visibility = Visibility.Collapsed;
         AutomationProperties.SetLiveSetting(_signatureBadge, AutomationLiveSetting.Polite);
         SignatureBadgeSlot.Content = _signatureBadge;

@@ -152,7 +152,7 @@ sealed partial class PdfWorkspace
             Field(Strings.Tools_SigSerial, certificate.SerialNumber);
         }
         Field(Strings.Tools_SigSignedOn, SignaturePresentation.Signed(info));
-        Field(Strings.Tools_SigChain, string.Join(PdfSignatureText.ChainSeparator, info.Certificates.Select(c => c.Subject)));
+        Field(Strings.Tools_SigChain, string.Join(ToolsKeys.ChainSeparator, info.Certificates.Select(c => c.Subject)));
 
         void Field(string label, string value)
         {

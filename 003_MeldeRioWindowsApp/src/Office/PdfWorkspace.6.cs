@@ -74,7 +74,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
     readonly PdfPageSelection _pageSelection = new();
     readonly Dictionary<int, (ToggleButton Button, Image Image)> _organizePages = new();
     readonly Dictionary<int, PdfOrganizeTile> _organizeTiles = new();
-    string _requestedMode = ToolsCatalog.View;
+    string _requestedMode = ToolIds.Split;
 
     internal async Task SelectAsync(int page, Point start, Point end, bool word = false, bool all = false)
     {
@@ -129,7 +129,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
         catch (Exception exception)
         {
-            OfficeTelemetry.Failure(ToolsCatalog.View, OfficeErrors.Classify(exception));
+            OfficeTelemetry.Failure(ToolIds.Split, OfficeErrors.Classify(exception));
             if (!token.IsCancellationRequested) PageScroll.ToolTip = ToolsCatalog.ErrorText(OfficeErrors.Classify(exception));
         }
     }
@@ -299,7 +299,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         // Segment index 0 is view, 1 is organize and 2 is draw. The current index comes from the
         // drawing and organizing flags, with drawing winning.
         ModeSlot.Content = ToolsVisual.Seg("pdf.mode", [Strings.Tools_ViewMode, Strings.Tools_OrganizeMode, Strings.Tools_DrawMode], _drawing ? 2 : _organizing ? 1 : 0,
-            index => _mode(index == 1 ? ToolsCatalog.Organize : index == 0 ? ToolsCatalog.View : ToolsCatalog.Draw));
+            index => _mode(index == 1 ? ToolIds.ExtractPdf : index == 0 ? ToolIds.Split : ToolIds.OrganizePdf));
         // _fit is 1 for width and 2 for page, which is one more than the segment index.
         FitSlot.Content = ToolsVisual.Seg("pdf.fit", [Strings.Tools_FitWidth, Strings.Tools_FitPage], _fit - 1,
             index => { _fit = index + 1; RebuildLayout(); });

@@ -13,15 +13,10 @@ using System.Windows.Threading;
 using MeldeRio.Windows.App.Island;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Screenshot;
-using MeldeRio.Windows.App.Services;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core;
-using MeldeRio.Windows.Core.Godo;
-using MeldeRio.Windows.Core.Godo.Models;
-using MeldeRio.Windows.Core.Users;
 using MeldeRio.Windows.Office;
 using MeldeRio.Windows.Office.Pdf;
-using MeldeRio.Windows.Office.Pdf.DocumentV2;
 using Microsoft.Win32;
 
 namespace MeldeRio.Windows.App.Office;

@@ -117,7 +117,7 @@ internal sealed partial class ToolInviteDialog : Window
     private static string Verb(string tool) => tool switch
     {
         "pdf-to-word" => Strings.Tools_Verb_pdf_to_word,
-        "pdf-to-images" => Strings.Tools_Verb_pdf_to_pictures,
+        "pdf-to-pictures" => Strings.Tools_Verb_pdf_to_pictures,
         "organize-pdf" => Strings.Tools_Verb_organize_pdf,
         "merge-pdf" => Strings.Tools_Verb_merge_pdf,
         "split-pdf" => Strings.Tools_Verb_split_pdf,

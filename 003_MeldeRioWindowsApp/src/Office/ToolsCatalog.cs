@@ -16,6 +16,20 @@ internal sealed record ToolsDrag(string Hint, IReadOnlyList<ToolsTarget> Targets
 
 internal static class ToolsCatalog
 {
+    /// <summary>The extension of PDF files, as the library writes them.</summary>
+    internal const string PdfExtension = ".pdf";
+
+    /// <summary>Between page numbers in a pages text that PageRanges.Parse reads.</summary>
+    internal const string PageListSeparator = ",";
+
+    /// <summary>The operation name a failed save is reported under.</summary>
+    internal const string SaveOperation = "save";
+
+    /// <summary>The screenshots list; no tool screen has this id, so only screens of other ids insert plainly.</summary>
+    internal const string Screenshots = "screenshots";
+
+    internal static string PdfFilter => Strings.Tools_PdfFilter;
+
     /// <summary>受支持文件的扩展名。</summary>
     internal static readonly string[] Extensions = new[]
     {

@@ -84,7 +84,7 @@ internal sealed partial class ToolsHome : UserControl
             var choose = ToolsVisual.Button(Strings.Tools_Choose, Choose, Ink.Ink2, false);
             DockPanel.SetDock(choose, Dock.Right);
             empty.Children.Add(choose);
-            empty.Children.Add(ToolsVisual.Icon(Icon.FolderOpen, 48, Ink.Ink3, 22, 2));
+            empty.Children.Add(ToolsVisual.Icon(ToolsKeys.FolderOpen, 48, Ink.Ink3, 22, 2));
             var copy = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
             copy.Children.Add(ToolsVisual.Text(Strings.Tools_Drop, 15, Ink.Ink1, FontWeights.SemiBold));
             copy.Children.Add(ToolsVisual.Text(Strings.Tools_Formats, 13, Ink.Ink2));
@@ -97,7 +97,7 @@ internal sealed partial class ToolsHome : UserControl
             foreach (var file in _files.ToArray())
             {
                 var row = new DockPanel { Margin = new Thickness(0, 0, 0, 6) };
-                var remove = ToolsVisual.IconButton(Icon.X, () =>
+                var remove = ToolsVisual.IconButton(ToolsKeys.Close, () =>
                 {
                     _files.Remove(file);
                     Relocalize();
@@ -220,9 +220,9 @@ internal sealed partial class ToolsHome : UserControl
             // over offline, and offline wins over used up.
             var inkButton = limited && (used || offline || checking);
             FrameworkElement content = !inkButton ? Description(tool)
-                : checking ? Status(Icon.RotateCw, Strings.Tools_Checking, Ink.Ink2)
-                : offline ? Status(Icon.CloudOff, Strings.Tools_NeedsConnection, Ink.Ink2)
-                : Status(Icon.Clock,
+                : checking ? Status(ToolsKeys.RotateCw, Strings.Tools_Checking, Ink.Ink2)
+                : offline ? Status(ToolsKeys.CloudOff, Strings.Tools_NeedsConnection, Ink.Ink2)
+                : Status(ToolsKeys.Clock,
                     Strings.Format(Strings.Tools_FreeAgain, FreeToolUses.NextUseText(now, true)), Ink.Blue);
             // Tags say what a slot shows: an empty string for a description, icon plus text for a
             // status. The slot is replaced and faded in only when that changes, so repeated
@@ -263,7 +263,7 @@ internal sealed partial class ToolsHome : UserControl
     private static StackPanel Status(string icon, string text, string ink)
     {
         // The checking icon turns; the state icons sit still.
-        FrameworkElement mark = icon == Icon.RotateCw ? ToolsVisual.Spinner(ink, 12)
+        FrameworkElement mark = icon == ToolsKeys.RotateCw ? ToolsVisual.Spinner(ink, 12)
             : ToolsVisual.Glyph(icon, ink, 12, 2, 5);
         var row = new StackPanel { Orientation = Orientation.Horizontal };
         row.Children.Add(mark);
@@ -295,7 +295,7 @@ internal sealed partial class ToolsHome : UserControl
                     Children =
                     {
                         retry,
-                        ToolsVisual.Glyph(Icon.CloudOff, Ink.Ink2, 18, 2, 0),
+                        ToolsVisual.Glyph(ToolsKeys.CloudOff, Ink.Ink2, 18, 2, 0),
                         text
                     }
                 }
