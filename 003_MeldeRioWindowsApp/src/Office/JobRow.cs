@@ -181,19 +181,19 @@ internal sealed class JobRow : Border
         var size = keptOriginal ? Strings.Tools_CompressNoGain : ToolsVisual.Size(job.OutputBytes);
         // The failure text is worked out even for jobs that have not failed, with ConversionFailed
         // standing in when Error is null. It stays hidden unless the status is Failed.
-        var failure = ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.ConversionFailed,
+        var failure = ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unknown,
             job.EncryptedPdfTooLarge);
         _meta.Text = job.Status switch
         {
-            Status.Queued => Strings.Tools_Waiting,
+            Status.Waiting => Strings.Tools_Waiting,
             Status.Running => Strings.Format(Strings.Tools_Converting, percent),
-            Status.Succeeded => size,
+            Status.Done => size,
             Status.Cancelled => Strings.Tools_Cancelled,
             _ => ToolsKeys.Empty
         };
         _status.Text = failure;
         _failure.Visibility = job.Status == Status.Failed ? Visibility.Visible : Visibility.Collapsed;
-        var high = job.Status == Status.Succeeded && !keptOriginal;
+        var high = job.Status == Status.Done && !keptOriginal;
         _ok.Visibility = high ? Visibility.Visible : Visibility.Collapsed;
         _meta.SetResourceReference(TextBlock.ForegroundProperty, high ? ToolsKeys.Green : ToolsKeys.TextSecondary);
         _meta.FontWeight = high ? System.Windows.FontWeights.SemiBold : System.Windows.FontWeights.Normal;
@@ -204,8 +204,8 @@ internal sealed class JobRow : Border
         var activity = job.Status switch
         {
             Status.Running => Strings.Format(Strings.Tools_Percent, percent),
-            Status.Succeeded when keptOriginal => Strings.Tools_CompressNoGain,
-            Status.Succeeded => Strings.Format(Strings.Tools_Done, size) + ToolsKeys.SentenceSeparator +
+            Status.Done when keptOriginal => Strings.Tools_CompressNoGain,
+            Status.Done => Strings.Format(Strings.Tools_Done, size) + ToolsKeys.SentenceSeparator +
                                 Strings.Tools_Open + ToolsKeys.MessageSeparator + Strings.Tools_ShowFolder,
             Status.Failed => Strings.Format(Strings.Tools_Failed, failure).TrimEnd('.') + ToolsKeys.SentenceSeparator +
                              Strings.Tools_Retry,
@@ -239,12 +239,12 @@ internal sealed class JobRow : Border
         // The checks go in order: an active job gets only Cancel, a successful job with an output
         // gets Open and Show folder, and a retryable failed or cancelled job gets Retry.
         // Everything else falls through to Remove.
-        if (Job is { Status: Status.Queued or Status.Running } active)
+        if (Job is { Status: Status.Waiting or Status.Running } active)
         {
             _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Cancel, () => _runner.Cancel(active.Id), ToolsKeys.ButtonSecondary, true));
             return;
         }
-        if (Job is { Status: Status.Succeeded } &&
+        if (Job is { Status: Status.Done } &&
             Job.Outputs.FirstOrDefault() is { } path)
         {
             _actions.Children.Add(ToolsVisual.Button(Strings.Tools_Open, () => ToolsVisual.Launch(path, false), ToolsKeys.ButtonSecondary, true));
@@ -279,10 +279,7 @@ internal sealed class JobRow : Border
         job.Error
             is null
             or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Cancelled
-            or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unexpected
-            or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Callback
-            or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.ConversionFailed
-            or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.EncryptedPdf;
+            or MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unknown;
 
     private void Remove()
     {

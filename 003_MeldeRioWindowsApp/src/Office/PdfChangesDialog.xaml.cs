@@ -43,7 +43,7 @@ internal sealed partial class PdfChangesDialog : Window
         {
             // Save As is focused, and is also IsDefault, so Enter never discards by accident.
             SaveAsButton.Focus();
-            ToolsVisual.Enter(Card, 0d, 0, distance: 320, settle: Motion.Bounce);
+            ToolsVisual.Enter(Card, 0d, 0, duration: 320, spring: Motion.Bounce);
         };
     }
 

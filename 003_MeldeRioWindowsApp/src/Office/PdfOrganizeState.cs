@@ -39,9 +39,9 @@ internal static class PdfOrganizeState
             int start = sorted[i] + 1;
             while (i + 1 < sorted.Length && sorted[i + 1] == sorted[i] + 1) i++;
             int end = sorted[i] + 1;
-            ranges.Add(start == end ? $"{start}" : $"{start}{Resources.st.bB()}{end}");
+            ranges.Add(start == end ? $"{start}" : $"{start}{pelbera.Resources.st.bB()}{end}");
         }
-        return Path.GetFileNameWithoutExtension(path) + Resources.st.ya() + string.Join(Resources.st.bm(), ranges) + Resources.st.yB();
+        return Path.GetFileNameWithoutExtension(path) + pelbera.Resources.st.ya() + string.Join(pelbera.Resources.st.bm(), ranges) + pelbera.Resources.st.yB();
     }
 
     internal static SizeF DisplaySize(PageSlot slot, IReadOnlyList<SizeF> sources)

@@ -145,7 +145,7 @@ internal static class PdfPasswordFlow
 	        {
 	            return (await read(password), password);
 	        }
-	        catch (OfficeException exception) when (exception.Kind is OfficeErrorKind.Encrypted or OfficeErrorKind.WrongPassword)
+	        catch (OfficeException exception) when (exception.Kind is OfficeErrorKind.PasswordRequired or OfficeErrorKind.WrongPassword)
 	        {
 	            if ((password = await prompt(exception.Kind is OfficeErrorKind.WrongPassword)) is null)
 	            {

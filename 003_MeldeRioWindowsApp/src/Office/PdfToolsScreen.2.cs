@@ -50,7 +50,7 @@ internal sealed partial class PdfToolsScreen
         ((FrameworkElement)badge.Child).Height = 18;
         head.Children.Add(badge);
         head.Children.Add(ToolsVisual.Text(failed
-            ? Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? OfficeErrorKind.CouldNotCreate, job.EncryptedPdfTooLarge))
+            ? Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? OfficeErrorKind.Unknown, job.EncryptedPdfTooLarge))
             : Strings.Format(Strings.Tools_MergeReady, name), 15, failed ? ToolsKeys.Danger : ToolsKeys.Text, FontWeights.SemiBold));
         panel.Children.Add(head);
         var path = ToolsVisual.Text(failed
@@ -216,7 +216,7 @@ internal sealed partial class PdfToolsScreen
     {
         var panel = new StackPanel();
         AddOption(panel, Tools_PageSize,
-            _pictureOptions.PageSize == PicturePageSize.Fit ? Tools_FitPictureHint : "",
+            _pictureOptions.PageSize == PicturePageSize.FitPicture ? Tools_FitPictureHint : "",
             Segment("Size", [Tools_A4, Tools_Letter, Tools_FitPicture], (int)_pictureOptions.PageSize,
                 i => { _pictureOptions = _pictureOptions with { PageSize = (PicturePageSize)i }; RenderOptions(); }));
         AddOption(panel, Tools_Orientation,

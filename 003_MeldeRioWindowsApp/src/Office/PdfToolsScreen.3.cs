@@ -59,7 +59,7 @@ internal sealed partial class PdfToolsScreen
             _selectedCount = 0;
             // For a split by a fixed page count, the failure is reported as a bad number. Every
             // other failure is reported as a bad range.
-            error = ToolId == ToolIds.SplitPdf && _splitMode == SplitPdfMode.EveryPages ? Strings.Tools_NumberError : Strings.Format(Strings.Tools_RangeError, pages);
+            error = ToolId == ToolIds.SplitPdf && _splitMode == SplitPdfMode.EveryN ? Strings.Tools_NumberError : Strings.Format(Strings.Tools_RangeError, pages);
         }
         if (_validation is not null)
         {
@@ -113,23 +113,23 @@ internal sealed partial class PdfToolsScreen
         if (!valid || pages == 0) return;
         var options = SplitOptions();
         var file = System.IO.Path.GetFileNameWithoutExtension(State.Inputs[0].Path);
-        var expressions = options.Mode == SplitPdfMode.ByRanges ? _ranges.Split(',') : [];
+        var expressions = options.Mode == SplitPdfMode.Ranges ? _ranges.Split(',') : [];
         // At most eight rows are drawn; any output beyond that is summed into a single trailing
         // line.
         for (var i = 0; i < Math.Min(8, _selectedCount); i++)
         {
             // For fixed-size splits, chunk i starts at i * N pages, zero-based. With 10 pages and
             // N = 4 the chunks start at 0, 4 and 8.
-            var first = options.Mode == SplitPdfMode.PageAsPdf ? i : i * options.N;
+            var first = options.Mode == SplitPdfMode.EachPage ? i : i * options.N;
             // The last chunk is clamped to the pages left. With 10 pages and N = 4 the third chunk
             // holds 2 pages, not 4.
-            var count = options.Mode == SplitPdfMode.PageAsPdf ? 1 : Math.Min(options.N, pages - first);
+            var count = options.Mode == SplitPdfMode.EachPage ? 1 : Math.Min(options.N, pages - first);
             // Each comma-separated range is parsed again here. The preview only runs when
             // UpdateAction found no error, so this parse is expected to succeed.
-            if (options.Mode == SplitPdfMode.ByRanges) { var selection = PageRanges.Parse(expressions[i], pages); first = selection[0]; count = selection.Count; }
+            if (options.Mode == SplitPdfMode.Ranges) { var selection = PageRanges.Parse(expressions[i], pages); first = selection[0]; count = selection.Count; }
             // Single pages are zero-padded to at least three digits, or to the width of the page
             // count. Page 7 of 40 shows as 007, and page 7 of 1200 shows as 0007.
-            var label = options.Mode != SplitPdfMode.PageAsPdf ? count == 1 ? (first + 1).ToString(CultureInfo.InvariantCulture) : first + 1 + Strings.Tools_RangeDash + (first + count) : Strings.Tools_PagePrefix + (first + 1).ToString("D" + Math.Max(3, pages.ToString(CultureInfo.InvariantCulture).Length), CultureInfo.InvariantCulture);
+            var label = options.Mode != SplitPdfMode.EachPage ? count == 1 ? (first + 1).ToString(CultureInfo.InvariantCulture) : first + 1 + Strings.Tools_RangeDash + (first + count) : Strings.Tools_PagePrefix + (first + 1).ToString("D" + Math.Max(3, pages.ToString(CultureInfo.InvariantCulture).Length), CultureInfo.InvariantCulture);
             var row = new DockPanel { Margin = new Thickness(6), Width = 206 };
             row.Children.Add(ToolsVisual.Badge(".pdf"));
             var text = new StackPanel();
@@ -153,7 +153,7 @@ internal sealed partial class PdfToolsScreen
     /// <summary>
     /// Target 2 is never treated as already converted, so every input still gets a job for it.
     /// </summary>
-    bool AlreadyTarget(ToolInput input) => ToolId == ToolIds.ConvertPicture && _convertTarget != 2 && PictureFiles.IsAlready(input.Path, _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpeg);
+    bool AlreadyTarget(ToolInput input) => ToolId == ToolIds.ConvertPicture && _convertTarget != 2 && PictureFiles.IsAlready(input.Path, _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpg);
     ToolInput[] Runnable => State.Inputs.Where(i => !i.Error.HasValue && !AlreadyTarget(i)).ToArray();
 
     OfficeJob[] BatchJobs {
@@ -174,7 +174,7 @@ internal sealed partial class PdfToolsScreen
     /// This is true only after a finished batch of several files in which at least one compressed
     /// output replaced its original.
     /// </summary>
-    bool ManyCompressed => ToolId == ToolIds.CompressPdf && State.Inputs.Count > 1 && BatchFinished && BatchJobs.Any(j => j is { Status: JobStatus.Completed, Result: CompressResult r } && !r.KeptOriginal);
+    bool ManyCompressed => ToolId == ToolIds.CompressPdf && State.Inputs.Count > 1 && BatchFinished && BatchJobs.Any(j => j is { Status: JobStatus.Done, Result: CompressResult r } && !r.KeptOriginal);
 
     static string FormatLabel(string path)
     {

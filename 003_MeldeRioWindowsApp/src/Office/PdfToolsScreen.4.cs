@@ -73,18 +73,18 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         if (((job?.Status == JobStatus.Failed ? job.Error : null) ?? (job == null ? input.Error : null)) is { } error)
         {
-            var message = error == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Heif
+            var message = error == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.EngineMissing
                 ? MeldeRio.Windows.App.Resources.Strings.Tools_HeifRow
-                : error == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.PictureTooLarge
+                : error == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unsupported
                     ? MeldeRio.Windows.App.Resources.Strings.Tools_PictureDamaged
                     : ToolsCatalog.ErrorText(error);
             status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Warning, message, ToolsKeys.Amber, 13, 2.2);
             description += S.Dot + message;
-            if (job != null && error != MeldeRio.Windows.Office.Jobs.OfficeErrorKind.PictureTooLarge)
+            if (job != null && error != MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unsupported)
             {
                 trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Retry, () => _runner.Retry(job.Id), lightweight: true));
             }
-            else if (error == OfficeErrorKind.Heif)
+            else if (error == OfficeErrorKind.EngineMissing)
             {
                 trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Retry, () => RetryInputAsync(input), lightweight: true));
             }
@@ -133,7 +133,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                 }
             }
         }
-        else if (job.Status == JobStatus.Queued)
+        else if (job.Status == JobStatus.Waiting)
         {
             trailing.Children.Add(ToolsVisual.Text(MeldeRio.Windows.App.Resources.Strings.Tools_Waiting, 12.5, ToolsKeys.TextSecondary));
         }
@@ -293,7 +293,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         }
 
         var needsConvert = State.Inputs.Count(i =>
-            (PictureJob(i)?.Error ?? (PictureJob(i) == null ? i.Error : null)) == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Heif);
+            (PictureJob(i)?.Error ?? (PictureJob(i) == null ? i.Error : null)) == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.EngineMissing);
         if (needsConvert > 0)
         {
             var action = ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_GetHeif, MeldeRio.Windows.App.Friends.PhotoFile.OpenHeifStore);

@@ -32,7 +32,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             var result = PictureFiles.ConvertedName(
                 name,
-                _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpeg);
+                _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpg);
             // The second name shows how a clash with an existing file is written, with " (2)"
             // before the extension.
             return Strings.Format(Strings.Tools_ConvertNextTo, result,
@@ -94,11 +94,11 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         var png = State.Inputs.Count > 0 && State.Inputs.All(i => Ext(i.Path) == ".png");
         var description = (level, png) switch
         {
-            (PdfCompressionLevel.Lossless, true) => Strings.Tools_PngLightHint,
-            (PdfCompressionLevel.High, true) => Strings.Tools_PngMediumHint,
+            (PdfCompressionLevel.Light, true) => Strings.Tools_PngLightHint,
+            (PdfCompressionLevel.Strong, true) => Strings.Tools_PngMediumHint,
             (_, true) => Strings.Tools_PngStrongHint,
-            (PdfCompressionLevel.Lossless, false) => Strings.Tools_PictureLightHint,
-            (PdfCompressionLevel.High, false) => Strings.Tools_PictureMediumHint,
+            (PdfCompressionLevel.Light, false) => Strings.Tools_PictureLightHint,
+            (PdfCompressionLevel.Strong, false) => Strings.Tools_PictureMediumHint,
             _ => Strings.Tools_PictureStrongHint,
         };
 
@@ -109,7 +109,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
             var (maxW, maxH) = Scaled(photo, level);
             // Lightest level on a PNG gets its own fixed pixel text instead of a before and after
             // size.
-            detail = png && level == PdfCompressionLevel.Lossless
+            detail = png && level == PdfCompressionLevel.Light
                 ? Strings.Tools_PngLightPx
                 : maxW == photo.Width && maxH == photo.Height
                     ? $"{Px(maxW, maxH)}{Strings.Tools_UnchangedSuffix}"
@@ -185,7 +185,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // Only succeeded jobs holding a compression result count; failed or cancelled jobs add
         // nothing to the totals, yet the headline still divides by the whole batch length.
         var completed = BatchJobs
-            .Where(j => j.Status == JobStatus.Succeeded && j.Result is CompressResult)
+            .Where(j => j.Status == JobStatus.Done && j.Result is CompressResult)
             .ToArray()
             .Select(j => (CompressResult)j.Result!)
             .ToArray();
@@ -235,7 +235,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         else if (Running)
         {
             // Failed and cancelled jobs count as done so the progress figure reaches the total.
-            var done = jobs.Count(j => j.Status is JobStatus.Succeeded or JobStatus.Failed or JobStatus.Cancelled);
+            var done = jobs.Count(j => j.Status is JobStatus.Done or JobStatus.Failed or JobStatus.Cancelled);
             summary = _fromIsland
                 ? Strings.Format(Strings.Tools_FromIsland, qualityName)
                 : Strings.Format(Strings.Tools_DoneOf, done, jobs.Length);
@@ -245,7 +245,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         else if (BatchFinished)
         {
             var failed = jobs.Count(j => j.Status is JobStatus.Failed or JobStatus.Cancelled);
-            var converted = jobs.Count(j => j.Status == JobStatus.Succeeded && j.Outputs.Count > 0);
+            var converted = jobs.Count(j => j.Status == JobStatus.Done && j.Outputs.Count > 0);
             var alreadyTarget = State.Inputs.Count(AlreadyTarget);
             summary = failed > 0 ? Strings.Format(Strings.Tools_ConvertFailedSummary, converted, failed)
                 : ToolId == ToolIds.Compress ? Strings.Format(Strings.Tools_NewFiles, qualityName, converted)
@@ -333,7 +333,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // The island runs with the defaults it announces.
         if (useDefaults)
         {
-            _compressionLevel = PdfCompressionLevel.High;
+            _compressionLevel = PdfCompressionLevel.Strong;
             // A null folder means the default location next to each input.
             _folder = null;
         }
@@ -349,7 +349,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         if (runnable.Length == 0) return;
         object options = ToolId != ToolIds.Picture
             ? new CompressPictureOptions { Level = _compressionLevel, Suffix = Strings.Tools_CompressedSuffix }
-            : new ConvertPictureOptions { Format = _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpeg };
+            : new ConvertPictureOptions { Format = _convertTarget == 1 ? PictureFormat.Png : PictureFormat.Jpg };
         var batch = _runner.Enqueue(ToolId,
             runnable.Select(path => (IReadOnlyList<string>)[path]).ToArray(), _folder, options);
         // The batch's first job becomes current so the screen can track it.

@@ -33,7 +33,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     private CancellationTokenSource _excelWork = new();
     private string _number = "1-10";
     private string _ranges = "";
-    private MeldeRio.Windows.Office.Pdf.PdfCompressionLevel _compressionLevel = MeldeRio.Windows.Office.Pdf.PdfCompressionLevel.Balanced;
+    private MeldeRio.Windows.Office.Pdf.PdfCompressionLevel _compressionLevel = MeldeRio.Windows.Office.Pdf.PdfCompressionLevel.Medium;
     private MeldeRio.Windows.Office.Pictures.PicturesToPdfOptions _pictureOptions = new();
     private MeldeRio.Windows.Office.Pictures.PdfToPicturesOptions _exportOptions = new();
     private MeldeRio.Windows.Office.Excel.MergeExcelOptions _excelOptions = new();
@@ -72,12 +72,12 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     /// Only a single-file compress gets the done view. With several files each row shows its own
     /// result.
     /// </summary>
-    private bool CompressDone => IsCompress && State.Inputs.Count == 1 && CurrentJob?.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Completed;
+    private bool CompressDone => IsCompress && State.Inputs.Count == 1 && CurrentJob?.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Done;
     /// <summary>
     /// &amp;&amp; binds tighter than ||, so CompressDone alone is enough to show the card, even for
     /// non-merge tools.
     /// </summary>
-    private bool HasResultCard => IsMerge && CurrentJob?.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Completed or MeldeRio.Windows.Office.Jobs.JobStatus.Failed || CompressDone;
+    private bool HasResultCard => IsMerge && CurrentJob?.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Done or MeldeRio.Windows.Office.Jobs.JobStatus.Failed || CompressDone;
 
     internal Task Loading { get; private set; } = Task.CompletedTask;
 
@@ -87,9 +87,9 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         var hint = ToolsVisual.Text(WordPresentation.Description(_wordMode), 13d, "MutedText");
         // Any mode other than PageBreaks selects the second segment.
         panel.Children.Add(ToolsVisual.Row(Strings.Tools_WordBetween, hint, Segment("WordBetween", new[] { Strings.Tools_WordPage, Strings.Tools_WordSection },
-            _wordMode != MeldeRio.Windows.Office.Word.WordMergeMode.PageBreaks ? 1 : 0, i =>
+            _wordMode != MeldeRio.Windows.Office.Word.WordMergeMode.PageBreak ? 1 : 0, i =>
             {
-                _wordMode = i == 0 ? MeldeRio.Windows.Office.Word.WordMergeMode.PageBreaks : MeldeRio.Windows.Office.Word.WordMergeMode.Structure;
+                _wordMode = i == 0 ? MeldeRio.Windows.Office.Word.WordMergeMode.PageBreak : MeldeRio.Windows.Office.Word.WordMergeMode.NewSection;
                 hint.Text = WordPresentation.Description(_wordMode);
             })));
         AddOption(panel, Strings.Tools_FileName, "", NameField());
@@ -270,13 +270,13 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                 input.Password);
             // A null result, such as a declined password, marks the file Corrupt and returns false
             // rather than throwing.
-            if (result is not { } read) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Corrupt; return false; }
+            if (result is not { } read) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Damaged; return false; }
             input.Pages = read.Item1;
             input.Password = read.Item2;
             input.Error = null;
             return true;
         }
-        catch (MeldeRio.Windows.Office.Jobs.OfficeException ex) when (ex.Kind == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.ResourceLimit && ex.Message == MeldeRio.Windows.Office.Jobs.OfficeErrors.EncryptedPdfTooLargeToken)
+        catch (MeldeRio.Windows.Office.Jobs.OfficeException ex) when (ex.Kind == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unsupported && ex.Message == MeldeRio.Windows.Office.Jobs.OfficeErrors.EncryptedPdfTooLargeToken)
         {
             input.EncryptedPdfTooLarge = true;
             throw;
@@ -345,8 +345,8 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
             status.Text = job.Status switch
             {
                 MeldeRio.Windows.Office.Jobs.JobStatus.Running => Strings.Format(Strings.Tools_Converting, Math.Round(job.Progress * 100)),
-                MeldeRio.Windows.Office.Jobs.JobStatus.Completed => Strings.Format(Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes)),
-                MeldeRio.Windows.Office.Jobs.JobStatus.Failed => Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.LocalFailure, job.EncryptedPdfTooLarge)),
+                MeldeRio.Windows.Office.Jobs.JobStatus.Done => Strings.Format(Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes)),
+                MeldeRio.Windows.Office.Jobs.JobStatus.Failed => Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unknown, job.EncryptedPdfTooLarge)),
                 MeldeRio.Windows.Office.Jobs.JobStatus.Cancelled => Strings.Tools_Cancelled,
                 _ => Strings.Tools_Waiting,
             };
@@ -361,7 +361,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // tick. The file list is rebuilt once the job has ended.
         if (IsMerge && oldStatus != job.Status)
         {
-            var done = job.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Completed or MeldeRio.Windows.Office.Jobs.JobStatus.Failed;
+            var done = job.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Done or MeldeRio.Windows.Office.Jobs.JobStatus.Failed;
             if (done) RenderFiles();
             RenderMergeResult(done);
         }
@@ -369,7 +369,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // completion.
         if (IsCompress && oldStatus != job.Status)
         {
-            if (job.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Completed) RenderFiles();
+            if (job.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Done) RenderFiles();
             RenderOptions();
         }
     }

@@ -36,7 +36,7 @@ sealed partial class PdfToolsScreen
 		}
 		if (useDefaults && IsCompress)
 		{
-			_compressionLevel = PdfCompressionLevel.High;
+			_compressionLevel = PdfCompressionLevel.Strong;
             _folder = null;
 			RenderOptions();
 		}

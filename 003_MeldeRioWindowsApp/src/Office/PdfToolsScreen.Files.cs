@@ -56,7 +56,7 @@ sealed partial class PdfToolsScreen : UserControl
         fileText.Margin = new Thickness(0, 6, 0, 0);
         tile.Children.Add(fileText);
         
-        var status = ToolsVisual.Text(input.Error == null ? Strings.ReadyWord : (input.Error == OfficeErrorKind.CodecNeeded ? Strings.Tools_CodecNeeded : ToolsCatalog.ErrorText(input.Error.Value)),
+        var status = ToolsVisual.Text(input.Error == null ? Strings.ReadyWord : (input.Error == OfficeErrorKind.EngineMissing ? Strings.Tools_CodecNeeded : ToolsCatalog.ErrorText(input.Error.Value)),
             11, input.Error == null ? "AppTextMutedBrush" : "AppDangerBrush");
         tile.Children.Add(status);
         // The status text is kept per input so it can be updated later without rebuilding the

@@ -24,7 +24,7 @@ internal sealed partial class PdfToolsScreen
         if (_excelPreviewPanel is not { } host) return;
         host.Children.Clear();
         // Sheet mode shows only the sheet names as chips and returns before any table is built.
-        if (_excelOptions.Mode == ExcelMergeMode.SheetsToWorkbook)
+        if (_excelOptions.Mode == ExcelMergeMode.KeepSheets)
         {
             ExcelLabel(Strings.Format(Strings.Tools_ExcelGetSheets, preview.SheetNames.Count), host);
             var content = new StackPanel { Margin = new Thickness(16) };

@@ -268,8 +268,8 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 		group.ColumnDefinitions.Add(new ColumnDefinition());
 		foreach (var mode in Enum.GetValues<ExcelMergeMode>())
 		{
-			var title = mode == ExcelMergeMode.Sheets ? Strings.Tools_ExcelKeep : Strings.Tools_ExcelStack;
-			var body = mode == ExcelMergeMode.Sheets ? Strings.Tools_ExcelKeepHint : Strings.Tools_ExcelStackHint;
+			var title = mode == ExcelMergeMode.KeepSheets ? Strings.Tools_ExcelKeep : Strings.Tools_ExcelStack;
+			var body = mode == ExcelMergeMode.KeepSheets ? Strings.Tools_ExcelKeepHint : Strings.Tools_ExcelStackHint;
 			var content = new StackPanel();
 			content.Children.Add(ToolsVisual.Text(title, 15, "PrimaryText", FontWeights.SemiBold));
 			var text = ToolsVisual.Text(body, 12.5, "SecondaryText", null);
@@ -299,7 +299,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 		}
 		OptionsPanel.Children.Add(group);
 
-		if (_excelOptions.Mode != ExcelMergeMode.Sheets)
+		if (_excelOptions.Mode != ExcelMergeMode.KeepSheets)
 		{
 			var option = new StackPanel();
 			var spin = new StackPanel { Orientation = System.Windows.Controls.Orientation.Horizontal };

@@ -90,7 +90,7 @@ sealed partial class PdfWorkspace
                 else await editor.SaveAsAsync(output, token);
             }, token);
             await _write;
-            SaveStatus = JobStatus.Succeeded;
+            SaveStatus = JobStatus.Done;
             // Cleared ahead of the finally block because OpenSavedAsync below reopens the document
             // and must not see a save still running.
             _saving = false;

@@ -45,7 +45,7 @@ sealed partial class PdfWorkspace
 
         var sentence = ToolsVisual.Text(SignaturePresentation.Sentence(info), 12.5, "CBBrush.TextSecondary");
         sentence.Margin = new(0, 8, 0, 0);
-        if (info.Status == SignatureStatus.Modified && info.ChangedPages.Count > 0)
+        if (info.Status == SignatureStatus.ChangedAfterSigning && info.ChangedPages.Count > 0)
         {
             var pages = SignaturePresentation.Pages(info.ChangedPages);
             // The changed-page list is located inside the finished sentence so only that span
@@ -82,7 +82,7 @@ sealed partial class PdfWorkspace
         Note(SignaturePresentation.Signed(info));
         if (info.Reason.Length > 0) Note(Strings.Format(Strings.Tools_SigReason, info.Reason));
         if (info.Location.Length > 0) Note(Strings.Format(Strings.Tools_SigLocation, info.Location));
-        if (info.Status == SignatureStatus.ValidUntrusted && info.LeafCertificate.Length > 0)
+        if (info.Status == SignatureStatus.NotTrusted && info.LeafCertificate.Length > 0)
         {
             var trust = ToolsVisual.Button(Strings.Format(Strings.Tools_SigTrust, info.Issuer), () => ShowCertificate(info));
             trust.Content = ToolsVisual.Text(Strings.Format(Strings.Tools_SigTrust, info.Issuer), 12.5, "CBBrush.System.Accent", FontWeights.SemiBold);

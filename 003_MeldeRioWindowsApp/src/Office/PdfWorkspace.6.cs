@@ -50,6 +50,116 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         var path = files?.FirstOrDefault();
         if (path is not null) Loading = OpenAsync(path);
     }
+
+    /// <summary>
+    /// Opens a PDF in place of the current one, once leaving the current one is confirmed. The file
+    /// is read through the password flow; a file with no pages, or with a page of no usable size,
+    /// counts as damaged. An editor is opened beside the reader when the file is at most 64 MB, or
+    /// when organizing or drawing asks for one; a file too large to edit stays readable.
+    /// </summary>
+    internal async Task OpenAsync(string path, string? password = null)
+    {
+        if (_disposed) return;
+        if (_document is not null && !await ConfirmLeaveAsync()) return;
+        CloseDocument();
+        var token = _lifetime!.Token;
+        (PdfiumDocument? Document, SizeF[] Sizes, PdfPageEditor? Editor) opened = (null, [], null);
+        StatusText.Text = Strings.Tools_Loading;
+        try
+        {
+            var read = await PdfPasswordFlow.ReadAsync(async attempt =>
+            {
+                opened = await Task.Run(() => Read(path, attempt, token), token);
+                return opened.Sizes.Length;
+            }, wrong => AskPasswordAsync(path, wrong, token), password);
+            // A cancellation that arrives after the background work finished is still honoured.
+            token.ThrowIfCancellationRequested();
+            if (read is null)
+            {
+                StatusText.Text = Strings.Tools_OpenPdfHint;
+                return;
+            }
+            _document = opened.Document;
+            _sourceSizes = opened.Sizes;
+            _sizes = opened.Sizes;
+            _password = read.Value.Password;
+            _path = path;
+            var editor = opened.Editor;
+            opened = (null, [], null);
+            EmptyState.Visibility = Visibility.Collapsed;
+            ThumbnailCanvas.Height = _sizes.Length * ThumbnailRowHeight + 24;
+            if (editor is not null)
+            {
+                _editor = editor;
+                _editor.Changed += OnEditorChanged;
+                CreatePageCache();
+                _displayPages = [];
+                OnEditorChanged(_editor, EventArgs.Empty);
+            }
+            else CreatePageCache();
+            PrepareSignatures(path, _password);
+            SetMode(_requestedMode);
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested)
+        {
+        }
+        catch (Exception error)
+        {
+            var kind = OfficeErrors.Classify(error);
+            OfficeTelemetry.Failure(ToolIds.Split, kind);
+            if (!token.IsCancellationRequested) StatusText.Text = ToolsCatalog.ErrorText(kind);
+        }
+        finally
+        {
+            // Whatever was opened and not taken over is let go here.
+            opened.Editor?.Dispose();
+            opened.Document?.Dispose();
+        }
+    }
+
+    (PdfiumDocument? Document, SizeF[] Sizes, PdfPageEditor? Editor) Read(string path, string? password, CancellationToken token)
+    {
+        token.ThrowIfCancellationRequested();
+        var document = PdfiumDocument.Open(path, password);
+        try
+        {
+            var count = document.PageCount;
+            if (count <= 0) throw new OfficeException(OfficeErrorKind.Damaged, path);
+            var sizes = new SizeF[count];
+            for (int page = 0; page < count; page++)
+            {
+                token.ThrowIfCancellationRequested();
+                sizes[page] = document.PageSize(page);
+                if (!float.IsFinite(sizes[page].Width) || !float.IsFinite(sizes[page].Height)
+                    || sizes[page].Width <= 0 || sizes[page].Height <= 0)
+                    throw new OfficeException(OfficeErrorKind.Damaged, path);
+            }
+            PdfPageEditor? editor = null;
+            if (new FileInfo(path).Length <= 64L * 1024 * 1024 || _organizing || _drawing)
+                try
+                {
+                    // Only the too-large-to-edit failure is let through, leaving the file read-only.
+                    editor = PdfPageEditor.Open(path, password);
+                }
+                catch (OfficeException error) when (error.Message == PdfPageEditor.SizeLimitMessage)
+                {
+                }
+            return (document, sizes, editor);
+        }
+        catch
+        {
+            document.Dispose();
+            throw;
+        }
+    }
+
+    Task<string?> AskPasswordAsync(string path, bool wrong, CancellationToken token)
+    {
+        // No password means the same as cancelling the dialog.
+        if (token.IsCancellationRequested) return Task.FromResult<string?>(null);
+        var dialog = new PdfPasswordDialog(Window.GetWindow(this), path, wrong);
+        return Task.FromResult(dialog.ShowDialog() == true ? dialog.Password : null);
+    }
     readonly Dictionary<int, PageVisual> _pages = new();
     readonly Dictionary<int, (ToggleButton Button, Image Image)> _thumbnails = new();
     readonly Dictionary<PdfRenderKey, CancellationTokenSource> _requests = new();

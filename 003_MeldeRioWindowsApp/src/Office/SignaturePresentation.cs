@@ -15,7 +15,7 @@ internal static class SignaturePresentation
         State(SignatureStatus status) => status switch
         {
             SignatureStatus.Valid => ("✓", "ThemeSuccess", "■", Strings.Tools_SigValid),
-            SignatureStatus.ChangedSincePage => ("!", "ThemeDanger", "\u25B2", Strings.Tools_SigChanged),
+            SignatureStatus.ChangedAfterSigning => ("!", "ThemeDanger", "\u25B2", Strings.Tools_SigChanged),
             SignatureStatus.Invalid => ("×", "ThemeDanger", "\u25CF", Strings.Tools_SigInvalid),
             SignatureStatus.NotTrusted => ("?", "ThemeWarning", "\u25C6", Strings.Tools_SigNotTrusted),
             _ => ("?", "ThemePrimary", "\u25FB", Strings.Tools_SigNone),
@@ -24,7 +24,7 @@ internal static class SignaturePresentation
     internal static string Sentence(SignatureInfo info) => info.Status switch
     {
         SignatureStatus.Valid => Strings.Tools_SigValidSentence,
-        SignatureStatus.ChangedSincePage => info.ChangedPages.Count == 0
+        SignatureStatus.ChangedAfterSigning => info.ChangedPages.Count == 0
             ? Strings.Tools_SigChangedUnknownSentence
             : Strings.Format(info.ChangedPages.Count == 1
                     ? Strings.Tools_SigChangedOneSentence
@@ -48,7 +48,7 @@ internal static class SignaturePresentation
         : Strings.Format(Strings.Tools_SigCount, count);
 
     internal static string Badge(SignatureReport report) =>
-        report.Overall == SignatureStatus.NoSignature ? Strings.Tools_SigNone
+        report.Overall == SignatureStatus.None ? Strings.Tools_SigNone
         : Count(report.Signatures.Count) + " · " + State(report.Overall).Sentence;
 
     internal static string Pages(IEnumerable<int> pages)
@@ -88,7 +88,7 @@ internal static class SignaturePresentation
         return Strings.Format(Strings.Tools_SigSigned,
             signedAt.ToLocalTime().ToString(accessible ? "MMMM d, yyyy" : DateFormat, Culture),
             signedAt.ToLocalTime().ToString("t", Culture))
-            + (info.TimeSource == TimeSource.Trusted
+            + (info.TimeSource == TimeSource.Timestamp
                 ? Strings.Tools_SigTimestamp : "");
     }
 

@@ -39,7 +39,7 @@ internal sealed partial class ToPdfScreen : UserControl
                 _rejected.Add(file);
             }
             // A file that is still waiting or converting is not listed again; a finished one may be.
-            else if (!_files.Any(row => row.FilePath.Equals(file, StringComparison.OrdinalIgnoreCase) && row.Job?.Status is not (JobStatus.Done or JobStatus.Failed or JobStatus.Canceled)))
+            else if (!_files.Any(row => row.FilePath.Equals(file, StringComparison.OrdinalIgnoreCase) && row.Job?.Status is not (JobStatus.Done or JobStatus.Failed or JobStatus.Cancelled)))
             {
                 var row = new JobRow(file, _runner, RemoveRow);
                 _files.Add(row);
@@ -134,7 +134,7 @@ internal sealed partial class ToPdfScreen : UserControl
         {
             var presentation = new StackPanel { Tag = DownloadTag };
             presentation.Children.Add(Group(Strings.Tools_PowerPoint));
-            PowerPointLayout[] layouts = [PowerPointLayout.Handouts, PowerPointLayout.Slides, PowerPointLayout.Notes];
+            PowerPointLayout[] layouts = [PowerPointLayout.Handouts, PowerPointLayout.Slides, PowerPointLayout.NotesPages];
             // The order of layouts must match the order of the segment labels, because the
             // selected index is used both ways. With handouts at index 0, "all slides" maps to
             // Handouts.
@@ -182,7 +182,7 @@ internal sealed partial class ToPdfScreen : UserControl
     {
         var fresh = _files.Count(row => row.Job is null);
         var jobs = _files.Where(row => row.Job is not null).Select(row => row.Job!).ToArray();
-        var working = jobs.Any(job => job.Status is JobStatus.Queued or JobStatus.Running);
+        var working = jobs.Any(job => job.Status is JobStatus.Waiting or JobStatus.Running);
         AddRow.Visibility = working ? Visibility.Collapsed : Visibility.Visible;
         // Panels tagged DownloadTag, the slide options and the save folder, are hidden while jobs
         // are queued or running. The Excel card stays visible.
@@ -247,7 +247,7 @@ internal sealed partial class ToPdfScreen : UserControl
 
     private void OnCancelAll(object sender, RoutedEventArgs e)
     {
-        foreach (var row in _files.Where(row => row.Job?.Status is JobStatus.Queued or JobStatus.Running))
+        foreach (var row in _files.Where(row => row.Job?.Status is JobStatus.Waiting or JobStatus.Running))
             _runner.Cancel(row.Job!.Id);
     }
 }

@@ -78,7 +78,7 @@ internal static class ToolThumbnails {
             bool unsupported = Path.GetExtension(path).ToLowerInvariant() is ".tif" or ".tiff" &&
                 (ex is NotSupportedException || ex.HResult == unchecked((int)0x88982F50) || ex.HResult == unchecked((int)0x88982F8B) ||
                  ex.InnerException?.HResult is unchecked((int)0x88982F50) or unchecked((int)0x88982F8B));
-            throw new OfficeException(unsupported ? OfficeErrorKind.UnsupportedFormat : OfficeErrorKind.CorruptFile, path, ex);
+            throw new OfficeException(unsupported ? OfficeErrorKind.Unsupported : OfficeErrorKind.Damaged, path, ex);
         }
     });
 }

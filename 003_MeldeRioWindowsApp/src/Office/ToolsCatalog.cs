@@ -126,7 +126,7 @@ internal static class ToolsCatalog
                     // such as .xls or .et, is labelled OLD.
                     var w = Path.GetExtension(file).ToLowerInvariant() is ".xlsx" or ".xlt";
                     return (w ? "XLS" : "OLD", Strings.Tools_StatusAccepted);
-                case OfficeFamily.Presentation:
+                case OfficeFamily.PowerPoint:
                     return ("PPT", Strings.Tools_StatusAccepted);
             }
         }
@@ -145,9 +145,9 @@ internal static class ToolsCatalog
     /// </summary>
     internal static string ErrorText(OfficeErrorKind kind, bool encryptedPdfTooLarge)
     {
-        // Checked before the switch because EncryptedOversized otherwise maps to the generic
+        // Checked before the switch because Unsupported otherwise maps to the generic
         // unsupported text; only the caller's flag selects the PDF size-limit message.
-        if (kind == OfficeErrorKind.EncryptedOversized && encryptedPdfTooLarge)
+        if (kind == OfficeErrorKind.Unsupported && encryptedPdfTooLarge)
             return Strings.Tools_PdfSizeLimit;
         return kind switch
         {
@@ -155,8 +155,8 @@ internal static class ToolsCatalog
             OfficeErrorKind.PasswordRequired => Strings.Tools_ErrorPasswordRequired,
             OfficeErrorKind.WrongPassword => Strings.Tools_ErrorWrongPassword,
             OfficeErrorKind.Damaged => Strings.Tools_ErrorDamaged,
-            OfficeErrorKind.NoEngine => Strings.Tools_NoEngine,
-            OfficeErrorKind.EncryptedOversized => Strings.Tools_ErrorUnsupported,
+            OfficeErrorKind.EngineMissing => Strings.Tools_NoEngine,
+            OfficeErrorKind.Unsupported => Strings.Tools_ErrorUnsupported,
             OfficeErrorKind.Timeout => Strings.Tools_ErrorTimeout,
             OfficeErrorKind.Cancelled => Strings.Tools_Cancelled,
             OfficeErrorKind.DiskFull => Strings.Tools_ErrorDiskFull,

@@ -19,9 +19,9 @@ static class ToolsEngineAvailability
         {
             var name = family switch
             {
-                MeldeRio.Windows.Office.Engines.OfficeFamily.Documents => pelbera.byw.aNg(),
-                MeldeRio.Windows.Office.Engines.OfficeFamily.Workbooks => pelbera.byw.aNH(),
-                MeldeRio.Windows.Office.Engines.OfficeFamily.Presentations => pelbera.byw.aNh(),
+                MeldeRio.Windows.Office.Engines.OfficeFamily.Word => pelbera.byw.aNg(),
+                MeldeRio.Windows.Office.Engines.OfficeFamily.Excel => pelbera.byw.aNH(),
+                MeldeRio.Windows.Office.Engines.OfficeFamily.PowerPoint => pelbera.byw.aNh(),
                 _ => null,
             };
             // A family with no ProgID mapped is never counted as installed; a lookup that throws

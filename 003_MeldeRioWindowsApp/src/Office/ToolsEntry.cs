@@ -112,13 +112,13 @@ static class ToolsEntry
             // One document whose engine is missing locks conversion for the whole drop.
             var unreadable = families.Any(f => !engine(f!.Value));
             Add(pelbera.byw.aAd(), unreadable ? MeldeRio.Windows.App.Resources.Strings.Tools_NeedsEngine
-                : files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Workbooks)
+                : files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Excel)
                     ? MeldeRio.Windows.App.Resources.Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SubWorkbooks, files.Count)
                     : OutputSub(files), locked: unreadable);
             // Merging is offered only for two or more files, all accepted by WordPresentation.
             if (files.Count > 1 && files.All(WordPresentation.Accepts)) { hint = MeldeRio.Windows.App.Resources.Strings.Tools_HintMerge; Add(pelbera.byw.ym(), MeldeRio.Windows.App.Resources.Strings.Tools_PickOrder); }
             // Two or more workbooks also get their own merge, and the hint turns to merging.
-            if (files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Workbooks))
+            if (files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Excel))
             {
                 hint = MeldeRio.Windows.App.Resources.Strings.Tools_HintMerge;
                 Add(pelbera.byw.yM(), MeldeRio.Windows.App.Resources.Strings.Tools_PickHow);

@@ -458,7 +458,7 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 
 	private void UpdateCount()
 	{
-		var active = _runner.Jobs.Count(j => j.Status is JobStatus.Queued or JobStatus.Running);
+		var active = _runner.Jobs.Count(j => j.Status is JobStatus.Waiting or JobStatus.Running);
 		// The count covers queued and running jobs, not finished ones.
 		RunningCount.Text = active.ToString(CultureInfo.CurrentCulture);
 		AutomationProperties.SetName(JobsButton, active > 0 ? Strings.Format(Strings.Tools_JobsRunning, active) : Strings.Tools_Jobs);
@@ -478,14 +478,14 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 	private void OnJobChanged(object? sender, OfficeJob job)
 	{
 		if (_disposed) return;
-		if (job.Status == JobStatus.Queued)
+		if (job.Status == JobStatus.Waiting)
 			_announced.Remove(job.Id);
 
 		var tool = job.ToolId == ToolIds.ExtractPages ? ToolIds.ExtractPdf : job.ToolId;
 
 		/* A successful run that saved a file spends the batch's free use
 		   once; a compression that had to keep the original spends none. */
-		if (job.Status == JobStatus.Succeeded && job.Outputs.Count > 0 && job.Result is not CompressResult { KeptOriginal: true } &&
+		if (job.Status == JobStatus.Done && job.Outputs.Count > 0 && job.Result is not CompressResult { KeptOriginal: true } &&
 			FreeToolUses.IsPremiumTool(tool) && FreeToolUses.Limited && _spent.Add(job.BatchId))
 			FreeToolUses.Spend(tool);
 
@@ -497,9 +497,9 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 
 		// Only finished jobs, success or failure, are announced, and each one at most once per
 		// run.
-		if (job.Status is not (JobStatus.Succeeded or JobStatus.Failed)) return;
+		if (job.Status is not (JobStatus.Done or JobStatus.Failed)) return;
 		if (!_announced.Add(job.Id)) return;
-		var message = job.Status == JobStatus.Succeeded
+		var message = job.Status == JobStatus.Done
 			? job.Result is CompressResult { KeptOriginal: true } ? Strings.Tools_CompressNoGain
 				: Strings.Format(Strings.Tools_Ready, Path.GetFileName(job.Outputs.FirstOrDefault() ?? job.DisplayName))
 			: job.DisplayName + ": " + Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? OfficeErrorKind.Cancelled, job.EncryptedPdfTooLarge));
@@ -548,7 +548,7 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 		if (_disposed) return;
 		// Only a job stopped for disk space can name the drive. If there is none, the event is
 		// ignored.
-		var job = _runner.Jobs.FirstOrDefault(j => j.BatchId == batch && j.Error == OfficeErrorKind.InsufficientDiskSpace);
+		var job = _runner.Jobs.FirstOrDefault(j => j.BatchId == batch && j.Error == OfficeErrorKind.DiskFull);
 		if (job is null) return;
 		// Gives a short drive name for the dialog. For example, an output under "D:\Out" gives
 		// "D:". The fallback wording is used when no root can be found.

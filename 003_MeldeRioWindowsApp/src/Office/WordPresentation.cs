@@ -40,7 +40,7 @@ internal static class WordPresentation
             // it is reported as unsupported input rather than left to fail later as corruption.
             if (stream.Read(magic) == 8
                 && magic.SequenceEqual(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 }))
-                throw new OfficeException(OfficeErrorKind.UnsupportedInput, path);
+                throw new OfficeException(OfficeErrorKind.Unsupported, path);
         }
         try
         {
@@ -58,7 +58,7 @@ internal static class WordPresentation
             return new WordPage(width, height, size.Orient?.Value == PageOrientationValues.Landscape || size.Width.Value > size.Height.Value);
         }
         catch (Exception exception) when (exception is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException or FileFormatException)
-            { throw new OfficeException(OfficeErrorKind.CorruptDocument, path, exception); }
+            { throw new OfficeException(OfficeErrorKind.Damaged, path, exception); }
     }
 
     /// <summary>列表副标题里的页面描述(尺寸匹配标准纸型才报名字)。</summary>
@@ -83,7 +83,7 @@ internal static class WordPresentation
     }
 
     /// <summary>合并模式的功能文案。</summary>
-    internal static string Description(WordMergeMode mode) => mode == WordMergeMode.WholePage
+    internal static string Description(WordMergeMode mode) => mode == WordMergeMode.PageBreak
         ? Strings.Tools_WordPageHint : Strings.Tools_WordSectionHint;
 
     /// <summary>默认合并名(第一个文件名 + " 合并版.docx")。</summary>
