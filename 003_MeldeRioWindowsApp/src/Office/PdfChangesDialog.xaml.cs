@@ -37,13 +37,13 @@ internal sealed partial class PdfChangesDialog : Window
         CancelButton.Content = Strings.Tools_Cancel;
         DiscardButton.Content = replace ? Strings.Tools_Replace : Strings.Tools_DontSave;
         // In replace mode the discard button overwrites the file, so it takes the danger style.
-        if (replace) DiscardButton.SetResourceReference(StyleProperty, UiKeys.Danger);
+        if (replace) DiscardButton.SetResourceReference(StyleProperty, ToolsKeys.DangerButton);
         SaveAsButton.Content = Strings.Tools_SaveAs;
         Loaded += (_, _) =>
         {
             // Save As is focused, and is also IsDefault, so Enter never discards by accident.
             SaveAsButton.Focus();
-            ToolsVisual.Enter(Card, 0d, 0, distance: 320, settle: Motion.Bounce);
+            ToolsVisual.Enter(Card, 0d, 0, duration: 320, spring: Motion.Bounce);
         };
     }
 

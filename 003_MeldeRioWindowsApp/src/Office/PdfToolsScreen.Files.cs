@@ -56,7 +56,7 @@ sealed partial class PdfToolsScreen : UserControl
         fileText.Margin = new Thickness(0, 6, 0, 0);
         tile.Children.Add(fileText);
         
-        var status = ToolsVisual.Text(input.Error == null ? Strings.ReadyWord : (input.Error == OfficeErrorKind.CodecNeeded ? Strings.Tools_CodecNeeded : ToolsCatalog.ErrorText(input.Error.Value)),
+        var status = ToolsVisual.Text(input.Error == null ? Strings.ReadyWord : (input.Error == OfficeErrorKind.EngineMissing ? Strings.Tools_CodecNeeded : ToolsCatalog.ErrorText(input.Error.Value)),
             11, input.Error == null ? "AppTextMutedBrush" : "AppDangerBrush");
         tile.Children.Add(status);
         // The status text is kept per input so it can be updated later without rebuilding the
@@ -119,7 +119,7 @@ sealed partial class PdfToolsScreen : UserControl
             // Ctrl+Left/Right also reorders here, besides the Alt shortcut wired in EnableReorder,
             // but is ignored while the tool is working.
             var key = e.Key == Key.System ? e.SystemKey : e.Key;
-            if (State.Phase == PdfToolPhase.Working || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control)
+            if (Busy || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control)
                 || key is not (Key.Left or Key.Right)) return;
             MoveInput(input, State.Inputs.IndexOf(input) + (key == Key.Left ? -1 : 1));
             e.Handled = true;
