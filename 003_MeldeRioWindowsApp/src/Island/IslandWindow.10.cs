@@ -20,9 +20,7 @@ using System.Windows.Threading;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.App.Onboarding;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.Core.Media;
 using MeldeRio.Windows.Core.Share;
 using Win32 = Microsoft.Win32;
 
@@ -170,9 +168,9 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
         // The code is dimmed whenever it cannot be scanned now, either because its state has moved
         // past waiting or because no code exists yet.
-        var veiled = _qr != QrState.Waiting || _photoCode == null;
+        var veiled = _qr != QrState.Wait || _photoCode == null;
         PhotoQrImage.Opacity = veiled ? 0.35d : 1;
-        PhotoQrOverlay.Visibility = Visible(!refuse && _qr != QrState.Waiting);
+        PhotoQrOverlay.Visibility = Visible(!refuse && _qr != QrState.Wait);
         PhotoQrOverlayText.Text = _qr switch
         {
             QrState.Scanned => "✓ " + Strings.Photo_Scanned,
@@ -198,7 +196,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         PhotoQrTitle.Text = qr.Title;
         PhotoQrBody.Text = qr.Body;
 
-        var counts = !refuse && _photoCode != null && _qr is QrState.Waiting or QrState.Uploading;
+        var counts = !refuse && _photoCode != null && _qr is QrState.Wait or QrState.Uploading;
         PhotoTimer.Visibility = Visible(counts);
         if (_photoCode is { } code)
         {

@@ -17,18 +17,10 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.Camera;
 using MeldeRio.Windows.App.Friends;
-using MeldeRio.Windows.App.Native;
-using MeldeRio.Windows.App.Networking;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Services;
-using MeldeRio.Windows.App.Translation;
-using MeldeRio.Windows.App.Views.WebViewBundle;
 using MeldeRio.Windows.Core.Island;
-using MeldeRio.Windows.Core.Recorder;
-using MeldeRio.Windows.Core.Settings;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.Office;
 using Microsoft.Win32;
@@ -736,7 +728,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             _recordButton = value;
 
             // A collapsed pill does not show the button, so it only re-renders when expanded.
-            if (_mode != IslandStates.Collapsed)
+            if (_mode != IslandMode.Hidden)
                 Render();
         } // set
     }

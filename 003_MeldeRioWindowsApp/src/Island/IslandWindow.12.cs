@@ -9,19 +9,11 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MeldeRio.MeldeRioStrategy.Bean;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
-using MeldeRio.Windows.App.Learning;
 using MeldeRio.Windows.App.Friends;
-using MeldeRio.Windows.App.Music;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Settings;
-using MeldeRio.Windows.App.Sheet;
-using MeldeRio.Windows.App.Screen;
-using MeldeRio.Windows.App.Software;
-using MeldeRio.Windows.Core.Speech;
 
 
 
@@ -279,7 +271,7 @@ internal sealed partial class IslandWindow: Window, INoteHost, IDropHost, IRecei
                     Sweep();
             }
         }
-        private bool SkinResting() => _fxRunning || _suppressedByFullscreen || _recordingPhase != RecordingPhase.Idle
+        private bool SkinResting() => _fxRunning || _suppressedByFullscreen || _recordingPhase != RecordingPhase.None
             || Friends.FriendsController.IdleTime() > SkinIdleStop || EnergySaverOn();
         private static bool EnergySaverOn()
         {
@@ -332,6 +324,7 @@ internal sealed partial class IslandWindow: Window, INoteHost, IDropHost, IRecei
         {
             var (scale, move) = Parts(element);
             var begin = TimeSpan.FromSeconds(fx.Delay);
+            DoubleAnimation Loop(double from, double to, double seconds) => LoopAnimation(from, to, seconds, begin);
             switch (fx.Kind)
             {
                 case SkinFxKind.Mote:

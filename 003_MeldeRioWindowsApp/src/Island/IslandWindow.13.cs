@@ -8,7 +8,6 @@ using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Office;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Share;
-using MeldeRio.Windows.Core.Settings;
 using WF = System.Windows.Forms;
 using WInput = System.Windows.Input;
 using WMedia = System.Windows.Media;

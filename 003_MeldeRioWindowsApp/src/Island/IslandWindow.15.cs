@@ -79,7 +79,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             SentSize.Text = sent.Size;
             // A receipt counts as the quiet warning one only when its time matches the stored warn
             // mark. That one shows a bang on the rescue colour instead of a tick.
-            var quiet = sent.At == _sentWarnUntil;
+            var quiet = sent.Until == _sentWarnUntil;
             var error = SentError;
             SentDot.SetResourceReference(Shape.FillProperty, error ? IslandUiKeys.BrushReceiptError : quiet ? IslandUiKeys.BrushReceiptRescue : IslandUiKeys.BrushSuccess);
             if (error)

@@ -17,10 +17,8 @@ using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Media;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.App.Plugins;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Screenshot;
-using MeldeRio.Windows.App.Widgets;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.Core.Storage;
 using System.Windows.Shapes;
@@ -125,7 +123,7 @@ internal sealed partial class IslandWindow : Window, INoteHost
     /// Each entry is (width, height, corner radius). Pill views use a radius of half their 38
     /// height, 19, so the ends are fully round.
     /// </summary>
-    internal static readonly IReadOnlyDictionary<IslandView, (double, double, double)> Dims = new Dictionary<IslandView, (double, double, double)>
+    internal static readonly IReadOnlyDictionary<IslandView, (double Width, double Height, double Radius)> Dims = new Dictionary<IslandView, (double Width, double Height, double Radius)>
     {
         [IslandView.Bar] = (150, 8, 4),
         [IslandView.Rest] = (184, 38, 19),
@@ -232,7 +230,7 @@ internal sealed partial class IslandWindow : Window, INoteHost
         return r.Name.Split(' ')[0];
     }
 
-    internal static DoubleAnimationUsingKeyFrames PopAnimation(double peak, double rest)
+    internal static DoubleAnimationUsingKeyFrames PopScale(double peak, double rest)
     {
         // Both keyframes share the 240 ms duration, so the value reaches the peak at 120 ms and
         // settles on rest at 240 ms.
@@ -328,60 +326,10 @@ internal sealed partial class IslandWindow : Window, INoteHost
         Log?.Error(pelbera.byw.aoy(), t.Exception.GetBaseException());
     }
 
-    internal static CloudLink NewCloudLink(Uri url)
+    internal static CloudLink ToCloudLink(Uri url)
     {
         // Expiry is stamped from UTC now plus 29 days at creation, so a link made now counts as
         // expired after that span regardless of local time zone.
         return new CloudLink(url, DateTimeOffset.UtcNow + MediaLinkLifetime);
-    }
-
-    private void OnHoverDwellTick()
-    {
-        // Each timer is stopped in its own tick so it fires once per start rather than repeating
-        // on its interval.
-        _hoverDwell.Stop();
-        _hovering = true;
-        Render();
-    }
-
-    private void OnCollapseTick()
-    {
-        _collapseTimer.Stop();
-        _hovering = false;
-        // A collapse also drops any pending rest request so the next render does not reopen the
-        // rest view.
-        _restRequested = false;
-        Render();
-    }
-
-    private void OnArmTick()
-    {
-        _armTimer.Stop();
-        SetDecisionButtonsEnabled(true);
-    }
-
-    private void OnFeedbackTick()
-    {
-        _feedbackTimer.Stop();
-        ClipFeedback.Text = string.Empty;
-    }
-
-    private void OnFullscreenCheck(object sender, EventArgs e)
-    {
-        CheckFullscreen();
-    }
-
-    private void OnIslandLoaded(object sender, RoutedEventArgs e)
-    {
-        // Placement runs on Loaded because the window's actual size is not known before layout.
-        PlaceTopCenter();
-        UpdateTopBar();
-    }
-
-    private void OnIslandDpiChanged(object sender, DpiChangedEventArgs e)
-    {
-        // A DPI change alters the top bar's device-pixel size, so it is recomputed here without
-        // re-centring the window.
-        UpdateTopBar();
     }
 }

@@ -10,19 +10,11 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using MeldeRio.Windows.App.Chrome;
-using MeldeRio.Windows.App.Custom;
-using MeldeRio.Windows.App.Effects;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
-using MeldeRio.Windows.App.Voice;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.Core;
-using MeldeRio.Windows.Core.Brand;
-using MeldeRio.Windows.Core.Friends;
-using MeldeRio.Windows.Core.Gig;
 using MeldeRio.Windows.Core.Island;
-using MeldeRio.Windows.Core.Update;
 using CoreS = MeldeRio.Windows.Core.Share;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
@@ -41,7 +33,6 @@ using MessageBox = System.Windows.MessageBox;
 using ListBox = System.Windows.Controls.ListBox;
 using Application = System.Windows.Application;
 using Cursors = System.Windows.Input.Cursors;
-using AcrylicHost = MeldeRio.Windows.App.Panes.AcrylicHost;
 using TextBox = System.Windows.Controls.TextBox;
 using Panel = System.Windows.Controls.Panel;
 using PlatformBitmap = System.Windows.Media.Imaging.BitmapSource;
@@ -52,46 +43,6 @@ namespace MeldeRio.Windows.App.Island;
 /// <summary>MeldeRio's own small island.</summary>
 internal sealed partial class IslandWindow : INoteHost, IDropHost, IReceivedHost
 {
-    /// <summary>
-    /// The shell's size has to be known before anything here is placed, because each of the
-    /// following placements reads the shell's current measurements. Running this on every size
-    /// change keeps them in step.
-    /// </summary>
-    private void OnLoaded(object sender, SizeChangedEventArgs e)
-    {
-        // The hover strip spans the shell's width and reaches down to its
-        // bottom edge. Kept in step here because `Shell`'s size isn't known
-        // until a layout pass has run.
-        HoverZone.Width = Shell.ActualWidth;
-        // The height adds the shell's top margin so the strip covers the gap above the shell as
-        // well as the shell itself. Example: a top margin of 8 and a shell height of 40 give a
-        // strip 48 high.
-        HoverZone.Height = Shell.Margin.Top + Shell.ActualHeight;
-        PlaceEars();
-        LayoutContent();
-        RepositionCards();
-        PlaceStatusBadge();
-        FollowShellWithMusicFx();
-        FollowShellWithRim();
-        PlaceSkin();
-    }
-
-    private void OnDisplayChanged(object sender, EventArgs e)
-    {
-        // The monitor or its DPI may have changed; every pixel figure is
-        // derived from those, so re-derive them.
-        RepositionCards();
-        CenterBar();
-    }
-
-    /// <summary>Keeps the top centre piece placed as <c>ChatOpen</c> changes.</summary>
-    private void OnDetailChanged(object sender, PropertyChangedEventArgs e)
-    {
-        // Only ChatOpen moves the top centre piece, so every other property change is ignored.
-        if (e.PropertyName == nameof(CompanionDetail.ChatOpen))
-            PlaceTopCenter();
-    }
-
     /// <summary>A 2.4s keyframe animation repeating forever after
     /// <paramref name="delay"/>, handed to <c>Motion.Ambient</c>; every key
     /// frame uses <paramref name="ease"/>.</summary>

@@ -18,8 +18,8 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     // Uploads one video through the share service; a failure comes back as
     // its kind, never as an exception.
-    static async Task<(Uri?, UploadFailure)> TryUploadVideoAsync(
-        string path, ShareClient share, IProgress<double> progress) {
+    static async Task<(Uri?, UploadFailure)> UploadVideoCoreAsync(
+        ShareClient share, string path, IProgress<double>? progress) {
         try {
             // The size check runs before any upload starts, so an oversized file costs no network
             // time; a missing file throws IOException here and becomes Failed.

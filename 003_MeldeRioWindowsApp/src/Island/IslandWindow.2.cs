@@ -13,22 +13,14 @@ using Color = System.Windows.Media.Color;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Media;
-using MeldeRio.Windows.App.Models;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Features;
 using MeldeRio.Windows.Core.Share;
 
 namespace MeldeRio.Windows.App.Island;
 
 internal sealed partial class IslandWindow
 {
-    /// <summary>Where the comments column's load stands.</summary>
-    private enum CommentsLoad { Loading, Ready, Failed }
-
-    /// <summary>A sent comment waiting for the server's echo or refusal; a refusal marks it failed.</summary>
-    private sealed record PendingComment(long Id, string Nonce, string Text, bool Failed);
-
     internal static string Ago(TimeSpan age)
     {
         if (age < TimeSpan.FromMinutes(1)) { return Strings.Clip_Ago_Now; }
@@ -409,17 +401,17 @@ internal sealed partial class IslandWindow
                 if (commentsUid != uid) { return; }
                 // The echo replaces the optimistic row by matching text; a row already carrying
                 // the echoed Id is left alone.
-                _pending.RemoveAll(row => row.Text == added.Text && row.Id != added.Id);
+                _pending.RemoveAll(row => row.Text == added.Text);
                 // Own comments on another person's photo are added only if no comment with the
                 // same photo time and text is there already, so a CommentsLoaded that already held
                 // it does not double it.
                 if (!mine && (_theirComments is not { } theirs
-                    || theirs.All(c => c.PhotoAtMs != added.PhotoAtMs || c.Text != added.Text)))
+                    || theirs.All(c => c.At != added.At || c.Text != added.Text)))
                 {
                     _theirComments = [.. _theirComments ?? Array.Empty<StoryComment>(), added];
                 }
                 break;
-            case CommentRemoved { Uid: var commentsUid, CommentId: var gone }:
+            case CommentRemoved { Uid: var commentsUid, Id: var gone }:
                 if (commentsUid != uid || mine) { return; }
                 _theirComments = _theirComments?.Where(c => c.Id != gone).ToList();
                 break;

@@ -11,22 +11,13 @@ using System.Windows.Media.Animation;
 using System.Windows.Interop;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.CenterDock;
 using MeldeRio.Windows.App.Incense;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Media;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.App.Permissions;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Results;
-using MeldeRio.Windows.App.Speech;
 using MeldeRio.Windows.App.Views;
-using MeldeRio.Windows.App.Window;
-using MeldeRio.Windows.Core.Board;
-using MeldeRio.Windows.Core.Collection;
-using MeldeRio.Windows.Core.Settings;
 using MeldeRio.Windows.Core.Share;
-using MeldeRio.Windows.Core.Station;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -334,7 +325,7 @@ internal sealed partial class IslandWindow
         // Only rows still in _rmRows get their age; rows are rebuilt in FillRoomColumn, which
         // clears the map.
         foreach (var s in _rmSticks)
-            if (_rmRows.TryGetValue(s.Id, out var row)) row.Clock.Text = IncAgo(IncNow - s.LitAt);
+            if (_rmRows.TryGetValue(s.Id, out var row)) row.Time.Text = IncAgo(IncNow - s.LitAt);
     }
 
     /// <summary>人员栏开着、没有在问踢人、也没有人在里面打字时，才重画名单。</summary>

@@ -387,7 +387,7 @@ internal sealed partial class IslandWindow
 		// only here, so the full undo time is counted from when the line is gone.
 		void Gone()
 		{
-			_undo = new Undoable(owner, comment, timer);
+			_undo = new Undoable(comment, owner, timer);
 			timer.Start();
 			FillComments();
 			// Delete by key leaves focus on the list, so it stays there; a click has nothing left

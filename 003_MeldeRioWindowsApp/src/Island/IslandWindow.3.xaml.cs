@@ -91,7 +91,7 @@ internal sealed partial class IslandWindow
             // the real request waits for the confirmation below. Only one member can be asked
             // about at a time.
             var kick = IncIconButton(Icons.Remove, Strings.Incense_Kick + "  " + shortName,
-                () => { _rmKickAsk = person.Uid; FillRoomColumn(closeFirst: false); },
+                () => { _rmKickAsk = person.Uid; FillRoomColumn(slide: false); },
                 size: 28, iconSize: 14);
             Grid.SetColumn(kick, 2);
             row.Children.Add(kick);
@@ -123,7 +123,7 @@ internal sealed partial class IslandWindow
             };
             actions.Children.Add(IncButton(Strings.Incense_Cancel, () =>
             {
-                _rmKickAsk = null; FillRoomColumn(closeFirst: false);
+                _rmKickAsk = null; FillRoomColumn(slide: false);
             }, Theme.Brush(WindowResources.TextSecondary), small: true));
             var confirm = IncDanger(Strings.Incense_Kick, () => _ = KickAsync(person.Uid), small: true);
             confirm.Margin = new Thickness(6, 0, 0, 0);
@@ -271,7 +271,7 @@ internal sealed partial class IslandWindow
         else if (_rmKickAsk != null)
         {
             _rmKickAsk = null;
-            FillRoomColumn(closeFirst: false);
+            FillRoomColumn(slide: false);
         }
         else if (_rmPane != IncensePane.Wishes)
         {

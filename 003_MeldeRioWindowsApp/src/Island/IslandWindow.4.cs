@@ -8,14 +8,10 @@ using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Settings;
 using MeldeRio.Windows.Core.Share;
-using MeldeRio.Windows.QuickSend;
 namespace MeldeRio.Windows.App.Island;
 internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
 {
-    private bool GardenWaiting => GardenPolicy.Waiting(_garden?.Data, DateTimeOffset.UtcNow);
-
     private static string LastEnded(GardenData data)
     {
         // With no ended plot, MaxBy yields null and the name falls back to the first species.
@@ -225,7 +221,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         var elapsed = Motion.Enabled ? (now - _framesStart).TotalMilliseconds : 0.0;
         static double? Since(DateTimeOffset? at, DateTimeOffset now) => at is { } t ? (now - t).TotalMilliseconds : null;
         (int Page, int Plot, DateTimeOffset At)? sparkle = _sparkle is { } s && s.Page == page && s.At != DateTimeOffset.MinValue ? s : null;
-        (int Page, int Plot, DateTimeOffset Since, bool Bloom)? planted = _planted is { } p && p.Page == page ? p : null;
+        var planted = _planted is { } p && p.Page == page ? p : ((int Page, int Plot, DateTimeOffset Since, bool Bloom, bool Settle)?)null;
         _field.Animate(elapsed, Motion.Enabled, new FieldEffects(own && GardenThirsty(), own ? Since(_wateringSince, now) : null,
             Since(sparkle?.At, now), sparkle?.Plot ?? -1, Since(planted?.Since, now), planted?.Plot ?? -1));
     }

@@ -314,7 +314,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     }
 
     internal static double CompactWidth(IslandView view, bool notch, double width) =>
-        notch && IsCompact(view) && view is not (IslandView.File or IslandView.Music or IslandView.Countdown or IslandView.Water)
+        notch && IsCompact(view) && view is not (IslandView.Sent or IslandView.Music or IslandView.Countdown or IslandView.Water)
             ? NotchPillWidth
             : width;
 
@@ -383,7 +383,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private (double MilliSeconds, IEasingFunction Easing) MorphTiming(double toHeight) =>
         _toolsFolding || ToolsStripOpen
             ? (620, Motion.SpringIsland)
-            : _notch && toHeight <= PillHeight + 0.5 && _shellTarget.Height > PillHeight + 0.5
+            : _notch && toHeight <= PillHeight + 0.5 && _shellTarget.H > PillHeight + 0.5
                 ? (FoldMs, Motion.Standard) : (MorphMs, Motion.SpringIsland);
 
     /// The shell's top edge in layout units. At a notch the shell sits at the window's top.
@@ -519,7 +519,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// Open a note's body card on the shared slot (null: a new one), cancelling the
     /// transfer cards and the reminder card and holding off the collapse timer.
-    internal void OpenNote(Note note)
+    internal void OpenNote(Note? note = null)
     {
         if (_notes == null) return;
         _uploads?.Cancel();

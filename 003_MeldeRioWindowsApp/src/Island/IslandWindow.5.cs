@@ -10,13 +10,9 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.Activation;
-using MeldeRio.Windows.App.Chat;
 using MeldeRio.Windows.App.Garden;
-using MeldeRio.Windows.App.Modifier;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Settings;
 using MeldeRio.Windows.App.Infrastructure;
 
 namespace MeldeRio.Windows.App.Island;

@@ -12,16 +12,12 @@ using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.Caregiving;
-using MeldeRio.Windows.App.Configuration;
-using MeldeRio.Windows.App.Conversation;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
 using Forms = System.Windows.Forms;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Work;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
@@ -30,7 +26,6 @@ using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
 using SharePace = MeldeRio.Windows.Core.Share.GardenPace;
 using Point = System.Windows.Point;
-using TimerWidget = MeldeRio.Windows.App.Infrastructure.TimerWidget;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -13,14 +13,12 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
-using MeldeRio.Windows.App.Localization;
 using MeldeRio.Windows.App.Media;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Island;
 using MeldeRio.Windows.Core.Lan;
-using MeldeRio.Windows.Core.OfficeKit;
 using MeldeRio.Windows.Core.Share;
 
 namespace MeldeRio.Windows.App.Island;
@@ -36,10 +34,10 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private readonly Dictionary<IslandView, FrameworkElement> _views;
     private readonly DispatcherTimer _armTimer;
 
-    private readonly IReadOnlyList<BluetoothBattery> _batteries = [];
+    private IReadOnlyList<BluetoothBattery> _batteries = [];
     private readonly Queue<BluetoothBattery> _lowBatteries = new();
 
-    private INoteEditor? _noteEditor;
+    private NoteEditor? _noteEditor;
 
     private readonly DispatcherTimer _tick;
     private readonly DispatcherTimer _feedbackTimer;
@@ -59,7 +57,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     private bool _historyDirty = true;
 
-    private Guid _listFolderId = App.Self.CurrentFolderId();
+    private string? _listFolderId;
     private bool _screenshotButton = true;
     private bool _recordButton = true;
     private bool _petRoamEnabled = true;
@@ -79,20 +77,20 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private readonly ImageDrawing _earPicture = new();
     private readonly SolidColorBrush _earScrim;
     private string _skinId = Obscured.DefaultSkinId();
-    private readonly List<(Rect Card, double Size)> _glassCards = [];
+    private List<(Rect Card, double Size)> _glassCards = [];
     private readonly StickerQueue _stickers = new();
 
     private int _stickerVersion = -1;
 
     private readonly List<(Border Card, Border Shade, TextBlock Name)> _toolsCards = [];
-    private readonly string[] _toolsFiles = [];
+    private string[] _toolsFiles = [];
     private int _toolsHot = -1;
 
     private readonly List<SentFile> _sentFiles = [];
     private readonly Dictionary<long, LinkProgress> _linking = [];
-    private NowPlaying _music;
+    private NowPlaying? _music;
 
-    private MusicColors _musicColors = Obscured.DefaultMusicColors();
+    private string _musicColors = Obscured.DefaultMusicColors();
     private DispatcherTimer? _lyricsTick;
 
     private readonly Stopwatch _toneClock = new();
@@ -135,7 +133,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private string _tooLong = string.Empty;
 
     private string _zoomMeta = string.Empty;
-    private IZoomHost? _zoom;
+    private PhotoZoomWindow? _zoom;
 
     private string _zoomLabel = string.Empty;
     private readonly Dictionary<string, MediaPreview> _mediaPreviews = [];
@@ -143,8 +141,6 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private readonly ScaleTransform _thumbZoom = new(1, 1, 0.5, 0.5);
 
     private bool _topBarEnabled = true;
-
-    private sealed record PendingComment(long Id, string Text, DateTime UpdatedAt);
 
     public IslandWindow()
     {
@@ -370,7 +366,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             CelebrateDone();
     }
 
-    public void Update(NowPlaying music)
+    public void Update(NowPlaying? music)
     {
         _music = music;
         Render();

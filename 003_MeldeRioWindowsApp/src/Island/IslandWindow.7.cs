@@ -14,23 +14,15 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.Database;
-using MeldeRio.Windows.App.Editor;
 using MeldeRio.Windows.App.Incense;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Lan;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Share;
-using MeldeRio.Windows.App.Speech;
 using MeldeRio.Windows.App.Views;
-using MeldeRio.Windows.Core.Commands;
-using MeldeRio.Windows.Core.Common;
-using MeldeRio.Windows.Core.Database;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
-using MeldeRio.Windows.Core.Speech;
-using MeldeRio.Windows.Office.Models;
 using NAudio.CoreAudioApi;
 using Velopack;
 using Brushes = System.Windows.Media.Brushes;
@@ -312,8 +304,8 @@ internal sealed partial class IslandWindow
 
     private void OnLanPeerClick(object sender, RoutedEventArgs e)
     {
-        if (sender is not CheckBox { Tag: LanPeerRow row }) return;
-        if (row.Check.IsChecked.GetValueOrDefault()) _lanChosen.Add(row.Peer.Id); else _lanChosen.Remove(row.Peer.Id);
+        if (sender is not CheckBox { Tag: LanPeerRow row } box) return;
+        if (box.IsChecked == true) _lanChosen.Add(row.Peer.Id); else _lanChosen.Remove(row.Peer.Id);
         ShowPickButtons();
     }
 

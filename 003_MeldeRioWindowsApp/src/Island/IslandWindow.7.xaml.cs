@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shell;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.Core.Models;
 using MeldeRio.Windows.Office;
 
 namespace MeldeRio.Windows.App.Island;
@@ -22,7 +21,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     // keeps it shown for a linger period.
     private void CheckYield()
     {
-        if (!Yielding || _closing || _mode == IslandMode.Dormant || !IsVisible)
+        if (!Yielding || _closing || _mode == IslandMode.Hidden || !IsVisible)
         {
             return;
         }

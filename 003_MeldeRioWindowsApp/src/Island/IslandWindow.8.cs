@@ -17,19 +17,13 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using MeldeRio.Windows.App.Clipboard;
-using MeldeRio.Windows.App.Coordinate;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
-using MeldeRio.Windows.Core.Capture;
-using MeldeRio.Windows.Core.Feeds;
-using MeldeRio.Windows.App.Feedback;
 using MeldeRio.Windows.App.Views;
-using MeldeRio.Windows.App.Voice;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using Strings = MeldeRio.Windows.App.Resources.Strings;
 using MeldeRio.Windows.Core.Share;
-using MeldeRio.Windows.Core.Platform;
 
 namespace MeldeRio.Windows.App.Island;
 

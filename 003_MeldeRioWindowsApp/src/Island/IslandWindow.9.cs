@@ -143,9 +143,9 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     private static TimeSpan RoamDelay() => TimeSpan.FromSeconds(30);
 
-    public bool PetRoamEnabled { get => _petRoamEnabled; set { if (_petRoamEnabled == value) return; _petRoamEnabled = value; if (_mode != IslandMode.Hover) UpdatePetGoal(); } }
+    public bool PetRoamEnabled { get => _petRoamEnabled; set { if (_petRoamEnabled == value) return; _petRoamEnabled = value; if (_mode != IslandMode.Hidden) UpdatePetGoal(); } }
 
-    public bool PetMusicEnabled { get => _petMusicEnabled; set { if (_petMusicEnabled == value) return; _petMusicEnabled = value; if (_mode != IslandMode.Hover) UpdatePetGoal(); } }
+    public bool PetMusicEnabled { get => _petMusicEnabled; set { if (_petMusicEnabled == value) return; _petMusicEnabled = value; if (_mode != IslandMode.Hidden) UpdatePetGoal(); } }
 
     private PetCompanionWindow EnsureCompanion()
     {
@@ -174,7 +174,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         var radius = Math.Min(ShellRadius, Shell.ActualHeight / 2) * Scale * VisualTreeHelper.GetDpi(Shell).DpiScaleX;
         // True while the shell is still animating toward _shellTarget. Differences of half a unit
         // or less count as settled.
-        var nudging = Math.Abs(Shell.Width - _shellTarget.Width) > 0.5 || Math.Abs(Shell.Height - _shellTarget.Height) > 0.5;
+        var nudging = Math.Abs(Shell.Width - _shellTarget.W) > 0.5 || Math.Abs(Shell.Height - _shellTarget.H) > 0.5;
         return new PetAnchor(new Rect(at, to), radius, nudging, Scale);
     }
 
@@ -189,7 +189,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         // and the redraw is skipped while the island is in Hover.
         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
         {
-            if (_mode != IslandMode.Hover)
+            if (_mode != IslandMode.Hidden)
             {
                 Render();
             }
@@ -210,7 +210,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         _petAway = away;
         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
         {
-            if (_mode != IslandMode.Hover)
+            if (_mode != IslandMode.Hidden)
             {
                 Render();
             }
@@ -232,7 +232,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     {
         _petBeside = false;
         // Hover, a hidden or tucked island, or a disabled pet all send the pet home at once.
-        if (!_petEnabled || _mode == IslandMode.Hover || !IsVisible || _tucked)
+        if (!_petEnabled || _mode == IslandMode.Hidden || !IsVisible || _tucked)
         {
             _companion?.DockNow();
             return;

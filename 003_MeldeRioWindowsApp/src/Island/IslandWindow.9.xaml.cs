@@ -52,7 +52,7 @@ namespace MeldeRio.Windows.App.Island
 
         // A cloud link for a pasted image (png), or for a file or folder on disk:
         // images go up as pictures, videos need premium, everything else is sent.
-        async Task<(CloudLink? Link, string? Error)> UploadForLinkAsync(ShareClient share, string? path, byte[]? png, IProgress<double>? progress)
+        async Task<(CloudLink? Link, string? Error)> MakeLinkAsync(ShareClient share, byte[]? png, string? path, IProgress<double>? progress)
         {
             async Task<(CloudLink? Link, string? Error)> UploadImage(string file) =>
                 await UploadImageCoreAsync(share, file, progress);

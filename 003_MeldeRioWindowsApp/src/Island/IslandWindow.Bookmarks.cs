@@ -272,7 +272,7 @@ internal sealed partial class IslandWindow
         var strip = StripOpen;
         // 有条开着时用带条的高度
         DropView.Height = strip != DropStrip.None ? DropStripHeight
-            : TextTooLong ? TooLongDropHeight : Dims[IslandView.Drop].H;
+            : TextTooLong ? TooLongDropHeight : Dims[IslandView.Drop].Height;
         // The zones row is 120 px when the text is too long and 150 px otherwise.
         Zones.Height = TextTooLong ? 120 : 150;
         PersonalCards.Visibility = Visible(strip == DropStrip.Personal);
@@ -334,7 +334,7 @@ internal sealed partial class IslandWindow
         if (wasShown) return;          // 条已经开着时不再启动入场动效
         BookmarkStripScroll.ScrollToHorizontalOffset(0);   // 新目标从头开始显示
         BookmarkStrip.Visibility = Visibility.Visible;
-        RiseIn(BookmarkStrip, 8, dy: 400);
+        RiseIn(BookmarkStrip, 8, 400);
         // The containers exist only after layout, so the staggered entrance waits for Loaded
         // priority. Each cell starts 35 ms after the previous one, so the fourth starts at 105 ms.
         _ = Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Loaded, () =>

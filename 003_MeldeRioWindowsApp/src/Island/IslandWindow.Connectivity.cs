@@ -11,7 +11,7 @@ internal sealed partial class IslandWindow : INoteHost
     public bool NotifyUpdate()
     {
         // Returns false when nothing can show, so the caller knows the update was not surfaced.
-        if (!IsVisible || _mode == IslandMode.Off) return false;
+        if (!IsVisible || _mode == IslandMode.Hidden) return false;
         var bubble = EnsureBubble();
         // Play() ignores a new update, so one heard during a delivery or a Snap is
         // saved and played once the current bubble clears.
@@ -26,7 +26,7 @@ internal sealed partial class IslandWindow : INoteHost
 
     public void NotifyConnectivity(ConnectivityChange change)
     {
-        if (!IsVisible || _mode == IslandMode.Off) return;
+        if (!IsVisible || _mode == IslandMode.Hidden) return;
         var bubble = EnsureBubble();
         if (bubble.IsPlaying)
         {

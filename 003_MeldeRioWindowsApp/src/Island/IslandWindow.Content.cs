@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using MeldeRio.Windows.App.Features.Pet;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
@@ -242,14 +241,14 @@ internal sealed partial class IslandWindow
             {
                 // The sticker is sent and the island hidden before the animation starts, so the
                 // send does not wait on the visual.
-                StickerRequested?.Invoke(face);
+                StickerSendRequested?.Invoke(_friendPicked!, face);
                 HideIsland(IslandWindow.IslandOutcome.None);
                 var spring = Motion.Spring(1.28, stiffness: 360, damping: 18);
                 // Motion.Spring returns null when motion is off, and the tile then stays still.
                 if (spring is not null)
                     tile.RenderTransform.BeginAnimation(ScaleTransform.ScaleXProperty, spring);
                 await Task.Delay(170);
-                ShowToast(ToastKind.Sticker, Strings.Format(Strings.Island_SentStickerDot, caption), IconStyle.StickerGlyph);
+                ShowToast(ToastKind.Sticker, Strings.Format(Strings.Island_SentStickerDot, caption), string.Empty);
                 await Task.Delay(1280);
             }
             catch { }

@@ -42,7 +42,7 @@ internal sealed partial class IslandWindow
            (EditZoneShown ? 1 : 0);
 
     /// <summary>Five zones take a wider window, six and more the widest.</summary>
-    private double DropWidth => DropZoneCount < 5 ? Dims[IslandView.Drop].W : DropZoneCount < 6 ? FiveZonesWidth : 760;
+    private double DropWidth => DropZoneCount < 5 ? Dims[IslandView.Drop].Width : DropZoneCount < 6 ? FiveZonesWidth : 760;
 
     /// <summary>
     /// Exactly one picture: the picture editor reads one file. A file the decoders

@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.App.Options;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Lan;
 using MediaColor = System.Windows.Media.Color;
@@ -98,7 +97,7 @@ internal sealed partial class IslandWindow
             return;
         }
         var peers = Peers;                                      // snapshot, see Nodes
-        var first = peers.Select(p => new LanPeerRow(p, p.Name, _lanChosen.Contains(p.Id)))
+        var first = peers.Select(p => new LanPeerRow(p, p.Name, _lanChosen.Contains(p.Id), Visibility.Visible, string.Empty))
             .ToList();
         // The list is compared by peer id in order; a change only in which boxes are ticked counts
         // as the same list.

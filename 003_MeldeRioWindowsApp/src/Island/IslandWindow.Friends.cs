@@ -5,7 +5,6 @@ using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Media;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Settings;
 using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.Core.Share;
 
@@ -24,9 +23,6 @@ internal sealed partial class IslandWindow
 
     /// <summary>A friend on the other end (#83), so remembering their targets means something.</summary>
     private bool FriendsReady => _friends is { SignedIn: true, Connected: true, List.Count: > 0 };
-
-    /// <summary>The music heard through this window (#75).</summary>
-    private MusicFrame? _music;
 
     /// <summary>True while a friend pick is collecting (photo or text; plan §2 rule 5).</summary>
     private bool FriendPicking => _friendFile is not null || _friendText is not null;

@@ -22,17 +22,17 @@ internal sealed partial class IslandWindow : INoteHost
         var text = FriendsStatusBox.Text.Trim();
         // A post counts as unsaved only while idle and when the trimmed text differs from the
         // status last known for this user; a null friends service compares against empty.
-        var unsaved = Post == StatusPost.Idle && text != (_friends?.MyStatus ?? string.Empty);
+        var unsaved = Post == StatusPost.None && text != (_friends?.MyStatus ?? string.Empty);
         FriendsPostHint.Visibility = Visible(unsaved);
         FriendsPostHintText.Text = "⏎ " + Strings.Friends_Post;
         FriendsPostHint.ToolTip = Strings.Friends_PostHint;
         AutomationProperties.SetName(FriendsPostHint, Strings.Friends_Post);
         // The clear button shows only for a saved, non-empty status, so it never competes with the
         // post hint.
-        FriendsClearStatus.Visibility = Visible(Post == StatusPost.Idle && !unsaved && FriendsStatusBox.Text.Length > 0);
+        FriendsClearStatus.Visibility = Visible(Post == StatusPost.None && !unsaved && FriendsStatusBox.Text.Length > 0);
         FriendsStatusBox.SetResourceReference(ForegroundProperty, Post == StatusPost.Posting
             ? ThemeKeys.IslandText : ThemeKeys.IslandTextSecondary);
-        FriendsPostPill.Visibility = Visible(Post != StatusPost.Idle);
+        FriendsPostPill.Visibility = Visible(Post != StatusPost.None);
         // Only the failed pill reacts to clicks, acting as the retry control.
         FriendsPostPill.IsHitTestVisible = Post == StatusPost.Failed;
         FriendsPostSpinner.Visibility = Visible(Post == StatusPost.Posting);
@@ -127,7 +127,7 @@ internal sealed partial class IslandWindow : INoteHost
     {
         _gardenDirty = true;
         // In compact mode the change is only marked dirty and drawn at the next render.
-        if (_mode != IslandMode.Compact) Render();
+        if (_mode != IslandMode.Hidden) Render();
     }
 
     void InitGardenUi()
@@ -193,12 +193,12 @@ internal sealed partial class IslandWindow : INoteHost
         TickVisit(now);
         // Any mode outside the quiet set counts as busy and restarts the idle window that
         // CompactIdle measures.
-        if (_mode is not (IslandMode.Compact or IslandMode.Priority or IslandMode.FacingMe or IslandMode.Notification or IslandMode.Water)) _islandBusyAt = now;
+        if (_mode is not (IslandMode.Hidden or IslandMode.Bar or IslandMode.Sessions or IslandMode.Music or IslandMode.Water)) _islandBusyAt = now;
 
         // A reminder is dropped when a pending item or a recording is showing; restoring
         // LastReminderAt to the value saved before Reminded() means the skipped reminder does not
         // count against the reminder interval.
-        if (_water == WaterPill.Reminder && (_snapshot.Pending.Count > 0 || _recordingPhase != RecordingPhase.Hidden))
+        if (_water == WaterPill.Reminder && (_snapshot.Pending.Count > 0 || _recordingPhase != RecordingPhase.None))
         {
             // it surfaced at once, ahead of the reminder, so the moment stays free for next time
             garden.Data.LastReminderAt = _reminderBefore;
@@ -241,7 +241,7 @@ internal sealed partial class IslandWindow : INoteHost
         }
         // When the pot's look changes (active, thirsty, stage or waiting) the whole island is
         // re-rendered and the lighter per-tick refresh below is skipped for this tick.
-        if (_mode != IslandMode.Compact)
+        if (_mode != IslandMode.Hidden)
         {
             var pot = PotFrame();
             if (pot != _potFrame)
@@ -263,8 +263,8 @@ internal sealed partial class IslandWindow : INoteHost
     /// </summary>
     bool CompactIdle(DateTimeOffset now) => CompactFree() && now - _islandBusyAt >= IdleBeforeReminder;
 
-    bool CompactFree() => _mode is IslandMode.Priority or IslandMode.FacingMe or IslandMode.Notification
-        && !_hovering && !StickerShowing && !ToastShowing && _recordingPhase == RecordingPhase.Hidden
+    bool CompactFree() => _mode is IslandMode.Bar or IslandMode.Sessions or IslandMode.Music
+        && !_hovering && !StickerShowing && !ToastShowing && _recordingPhase == RecordingPhase.None
         && !_suppressedByFullscreen && _snapshot.Pending.Count == 0;
 
     /// <summary>

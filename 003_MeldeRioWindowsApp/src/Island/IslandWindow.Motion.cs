@@ -75,12 +75,12 @@ internal sealed partial class IslandWindow
         // blur finish together; the delay gives the old view's collapse and the shell morph a head
         // start.
         newView.BeginAnimation(OpacityProperty,
-            Motion.FromTo(0, 1, 420, Motion.EaseOut, delayMs: 120));
+            Motion.FromTo(0, 1, 420, Motion.EaseOut, delay: 120));
         transform.BeginAnimation(ScaleTransform.ScaleXProperty,
-            Motion.FromTo(0.96, 1, 420, Motion.EaseOut, delayMs: 120));
+            Motion.FromTo(0.96, 1, 420, Motion.EaseOut, delay: 120));
         transform.BeginAnimation(ScaleTransform.ScaleYProperty,
-            Motion.FromTo(0.96, 1, 420, Motion.EaseOut, delayMs: 120));
-        var blurAnim = Motion.FromTo(6, 0, 420, Motion.EaseOut, delayMs: 120);
+            Motion.FromTo(0.96, 1, 420, Motion.EaseOut, delay: 120));
+        var blurAnim = Motion.FromTo(6, 0, 420, Motion.EaseOut, delay: 120);
         // Remove the blur only if it is still this swap's effect; a later swap may have set its
         // own blur on the same view, and that one must stay.
         blurAnim.Completed += (_, _) => { if (newView.Effect == blur) newView.Effect = null; };
@@ -334,7 +334,7 @@ internal sealed partial class IslandWindow
         // The check stroke draws in from a 7.5 dash offset after a 350 ms delay, once the circle's
         // 200 ms delayed pop is under way; passing null with motion off clears any running draw.
         tick.BeginAnimation(System.Windows.Shapes.Shape.StrokeDashOffsetProperty,
-            Motion.Enabled ? Motion.FromTo(7.5, 0, 500, Motion.EaseOut, delayMs: 350) : null);
+            Motion.Enabled ? Motion.FromTo(7.5, 0, 500, Motion.EaseOut, delay: 350) : null);
         if (!Motion.Enabled)
         {
             // With motion off the check is set to fully drawn at once.

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using MeldeRio.Windows.App.Options;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -120,7 +120,7 @@ internal sealed partial class IslandWindow
             var result = await lan.SendTextAsync(peer, text);
             var status = result switch
             {
-                LanSendResult.Sent => Strings.Text_Copied,
+                LanSendResult.Delivered => Strings.Text_Copied,
                 LanSendResult.Declined => Strings.Lan_Declined,
                 _ => Strings.Lan_Failed,
             };
@@ -132,7 +132,7 @@ internal sealed partial class IslandWindow
         if (!ReferenceEquals(sends, _lanSends) && _lanSends is not null) return;
 
         // The activity and the success chime ride together: any PC that took it.
-        if (results.Any(r => r is { result: LanSendResult.Sent }))
+        if (results.Any(r => r is { result: LanSendResult.Delivered }))
         {
             ActivityCompleted?.Invoke(DoodleActivity.LanFileSent);
             CelebrateSend();
@@ -145,7 +145,7 @@ internal sealed partial class IslandWindow
         {
             message = solo.result switch
             {
-                LanSendResult.Sent => (Strings.Format(Strings.Text_CopiedBy, solo.peer.Name), false),
+                LanSendResult.Delivered => (Strings.Format(Strings.Text_CopiedBy, solo.peer.Name), false),
                 LanSendResult.Declined => (Strings.Format(Strings.Text_DeclinedBy, solo.peer.Name), true),
                 _ => (Strings.Format(Strings.Shot_SendFailed, solo.peer.Name), true),
             };
@@ -156,14 +156,14 @@ internal sealed partial class IslandWindow
             // builder can sum them up.
             message = CaptureSentTitle(results.Select(r => (
                 new CaptureRecipient(r.peer.Id, r.peer.Name, true, r.peer.Avatar, false, false, false, null),
-                r.result == LanSendResult.Sent ? CaptureOutcome.Delivered
+                r.result == LanSendResult.Delivered ? CaptureOutcome.Delivered
                 : r.result == LanSendResult.Declined ? CaptureOutcome.Declined
                 : CaptureOutcome.Failed)).ToList(), null, null);
         }
         // The confirmation pill shows for 2.6 seconds.
         _sent = (message.title, Quoted(text, 14), DateTimeOffset.UtcNow + TimeSpan.FromSeconds(2.6));
         // A warning lasts exactly as long as the pill. A success clears any earlier warning.
-        _sentWarnUntil = message.tone ? _sent.Value.When : null;
+        _sentWarnUntil = message.tone ? _sent.Value.Until : null;
 
         // The bench is only closed if it is still this send's own bench. Otherwise no other bench
         // is open and a redraw is enough.
@@ -260,7 +260,7 @@ internal sealed partial class IslandWindow
     /// The tools notice is recognised by the sent pill's expiry matching the notice's own expiry,
     /// so a later pill with a different expiry is not treated as the notice.
     /// </summary>
-    private bool ToolsNotice => _sent is { } s && s.When == _toolsNoticeUntil;
+    private bool ToolsNotice => _sent is { } s && s.Until == _toolsNoticeUntil;
 
     // The zone shows while tools are carried over the island and no text is being dragged.
     private bool ToolsZoneShown => _uploadHover && !_draggingText && _toolsDrag is not null;

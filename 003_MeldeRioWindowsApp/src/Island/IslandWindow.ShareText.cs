@@ -4,10 +4,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Lan;
-using MeldeRio.Windows.App.Links;
-using MeldeRio.Windows.App.Music;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.SendFlow;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
 
@@ -84,7 +81,7 @@ sealed partial class IslandWindow
             // state.
             _sent = (Strings.Format(Strings.Text_TooLongDropped, Count(10000)), string.Empty,
                 DateTimeOffset.UtcNow + TimeSpan.FromSeconds(2.4));
-            _sentWarnUntil = _sent.Value.Deadline;
+            _sentWarnUntil = _sent.Value.Until;
             Render(); CollapseUnlessHeld();
             return;
         }

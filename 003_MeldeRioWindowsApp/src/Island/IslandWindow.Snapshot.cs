@@ -7,7 +7,6 @@ using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Update;
 using WpfColor = System.Windows.Media.Color;
 using WpfPath = System.Windows.Shapes.Path;
 using WpfPoint = System.Windows.Point;

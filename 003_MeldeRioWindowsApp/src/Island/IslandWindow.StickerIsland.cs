@@ -4,11 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using MeldeRio.Windows.App.Links;
-using MeldeRio.Windows.App.Music;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.SendFlow;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Share;
 using SystemPoint = System.Windows.Point;
@@ -34,7 +31,7 @@ sealed partial class IslandWindow
     {
         // Recording, fullscreen suppression and pending snapshots all hold the queue just as being
         // away does.
-        bool hold = _away || _recordingPhase != RecordingPhase.Idle
+        bool hold = _away || _recordingPhase != RecordingPhase.None
             || _suppressedByFullscreen || _snapshot.Pending.Count > 0;
         // The hold state changes only on a real change, so the held time the queue records is not
         // reset by repeated calls.
@@ -66,8 +63,8 @@ sealed partial class IslandWindow
         {
             _stickerVersion = turn.Version;
             StickerPets.Play(turn, ends - turn.Started,
-                allowYawn: _mode is not (IslandMode.Hidden or IslandMode.Compose or IslandMode.Menu
-                    or IslandMode.Inbox or IslandMode.Stranger or IslandMode.Detail));
+                allowYawn: _mode is not (IslandMode.Hidden or IslandMode.Note or IslandMode.Hub
+                    or IslandMode.Permission or IslandMode.Question or IslandMode.RecordSetup));
         }
         _stickerTimer ??= new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);
         // Unsubscribing before subscribing keeps a single handler on the reused timer.

@@ -3,8 +3,6 @@ using System.Windows.Threading;
 using System.Xml.Linq;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
-using MeldeRio.Windows.App.LyricLab;
-using MeldeRio.Windows.App.Native;
 using MeldeRio.Windows.App.Resources;
 using WIF = System.Windows.Forms;
 using WM = System.Windows.Media;
@@ -87,7 +85,7 @@ internal sealed partial class IslandWindow
     {
         // Without a reservation, a visible window or a non-peek mode, the bar is dismissed and
         // lyric playback state is reset.
-        if (_topBar?.Reserved is not { } area || !Strip || _closing || !IsVisible || _mode == IslandMode.Peek)
+        if (_topBar?.Reserved is not { } area || !Strip || _closing || !IsVisible || _mode == IslandMode.Hidden)
         {
             _bar?.Dismiss();
             _stripLyricsTick?.Stop();
@@ -200,7 +198,7 @@ internal sealed partial class IslandWindow
         _updateProgress = progress;
         _updateFailed = failed;
         UpdateBar();
-        if (_mode != IslandMode.Peek) Render();
+        if (_mode != IslandMode.Hidden) Render();
     }
 
     private void PlaceUpdateDot()

@@ -1,7 +1,6 @@
 using System.Windows.Threading;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Office;
-using MeldeRio.Windows.App.Settings;
 using MeldeRio.Windows.App.Share;
 using WAnim = System.Windows.Media.Animation;
 using WF = System.Windows.Forms;
@@ -17,7 +16,7 @@ internal sealed partial class IslandWindow
         set
         {
             _share = value;
-            if (_mode != IslandMode.Peek) Render();
+            if (_mode != IslandMode.Hidden) Render();
         }
     }
 

@@ -12,7 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using MeldeRio.Windows.App.Bookmarks;
 using MeldeRio.Windows.Core.Lan;
-using MeldeRio.Windows.Core.Transport;
 using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.App.Clipboard;
@@ -273,7 +272,7 @@ internal sealed partial class IslandWindow
         {
             return (Strings.ToPhone_Sent, false);
         }
-        var good = outcomes.Where(o => o.Item2 == CaptureOutcome.Delivered).Select(o => Names(o.Item1)).ToList();
+        var good = outcomes.Where(o => o.Item2 == CaptureOutcome.Delivered).Select(o => RecipientShortName(o.Item1)).ToList();
         // Only the first non-delivered row is named in the message, even if several failed.
         var bad = outcomes.FirstOrDefault(o => o.Item2 != CaptureOutcome.Delivered);
         if (bad.Item1 is null) // nobody refused: one target, or several and all taken

@@ -252,7 +252,7 @@ sealed partial class IslandWindow
         var raised = _pick;
         ClosePicker();
         if (garden.Plant(raised, DateTime.Now))
-            _planted = (garden.Data.CurrentPage, garden.Data.CurrentPlot, DateTimeOffset.UtcNow, false);
+            _planted = (garden.Data.CurrentPage, garden.Data.CurrentPlot, DateTimeOffset.UtcNow, false, false);
         _gardenDirty = true;
         Render();                                                       // show the day with its new spirit (or the empty place)
         RunFrames();

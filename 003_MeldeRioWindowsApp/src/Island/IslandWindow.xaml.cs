@@ -177,8 +177,6 @@ internal sealed partial class IslandWindow {
             new DoubleAnimation(48, 36, span) { EasingFunction = ease });
     }
 
-    private enum IslandTab { Now, Clipboard, Notes, Bookmarks, Friends, Garden, Incense }
-
     /// <summary>Which surface is on stage today — the chips are the source, this is the machinery.</summary>
     private IslandTab EffectiveTab() {
         // A pending ask always forces Now, overriding both the chosen tab and the fallback below.
