@@ -1064,5 +1064,7 @@ internal sealed partial class IslandWindow : System.Windows.Window,
         GardenPlantButton.Click += OnPlant;
         GardenPickCancel.Click += OnPickCancel;
         GardenCupsBack.Click += OnGardenCupsBack;
+
+        PlaceParts();
     }
 }
