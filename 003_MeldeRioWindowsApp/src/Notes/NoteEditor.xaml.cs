@@ -13,7 +13,6 @@ using System.Xml;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
-using MeldeRio.Windows.App.Release;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Views;
 using Microsoft.Win32;
@@ -98,7 +97,7 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
     /// <summary>
     /// 開く。未保存の内容が別のメモにあるなら捨てない
     /// </summary>
-    public void Open(NoteBook book, Note? note, string folderId)
+    public void Open(NoteBook book, Note? note, string? folderId)
     {
         var same = note is not null && note.Id == _note?.Id;
         // Reopening the same note, or trying to open another while this one has unsaved changes,
@@ -174,7 +173,7 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
         }
     }
 
-    void Load(NoteBook book, Note? note, string folderId)
+    void Load(NoteBook book, Note? note, string? folderId)
     {
         _book = book;
         _note = note;
@@ -718,11 +717,10 @@ internal sealed partial class NoteEditor : UserControl, IComponentConnector
             DateTimeOffset.UtcNow,
             remind?.ToUniversalTime(),
             daily);
-        // False means the note book refused the save. The message gives the same limit of 20
-        // pictures used when adding them.
+        // False means the note book is full: a new note is refused at the plan's notes cap.
         if (!book.Save(note, _images.Select(i => i.Png).ToList()))
         {
-            ShowError(Strings.Format(Strings.Note_Limit, 20));
+            ShowError(Strings.Format(Strings.Note_Limit, Plan.MaxNotes));
             return;
         }
 
