@@ -70,7 +70,7 @@ internal sealed partial class PdfToolsScreen
         // The time-spent line describes the output, so a failed job does not get it.
         if (!failed) AddSpentLine(panel, job);
         _mergeResultCard = ToolsVisual.Card(panel);
-        AutomationProperties.SetAutomationId(_mergeResultCard, Ids.ToolMergeResult);
+        AutomationProperties.SetAutomationId(_mergeResultCard, ToolsKeys.MergeResultId);
         // Polite live setting lets screen readers announce the result without interrupting current
         // speech.
         AutomationProperties.SetLiveSetting(_mergeResultCard, AutomationLiveSetting.Polite);
@@ -304,8 +304,8 @@ internal sealed partial class PdfToolsScreen
             field.Width = 60;
             var less = ToolsVisual.Button(Tools_Less, () => { Step(-1); RenderOptions(); }, ToolsKeys.ButtonSecondary, true);
             var more = ToolsVisual.Button(Tools_More, () => { Step(1); RenderOptions(); }, ToolsKeys.ButtonSecondary, true);
-            AutomationProperties.SetName(less, Strings.Tools_PagesPerFile + MoreText);
-            AutomationProperties.SetName(more, Strings.Tools_PagesPerFile + CollapseText);
+            AutomationProperties.SetName(less, Strings.Tools_PagesPerFile + " " + Tools_Less);
+            AutomationProperties.SetName(more, Strings.Tools_PagesPerFile + " " + Tools_More);
             stepLine.Children.Add(less);
             stepLine.Children.Add(field);
             stepLine.Children.Add(more);
@@ -359,12 +359,19 @@ internal sealed partial class PdfToolsScreen
     /// input's path, or from "document" when there is no input.
     /// </summary>
     private string MergeName() => _mergeName != null
-        ? PdfToolState.WithExtension(_mergeName, ToolId == ToolIds.MergeExcel ? ToolsCatalog.PdfExtension : ToolId == ToolIds.MergeWord ? ToolsCatalog.PdfExtension : ToolsCatalog.PdfExtension)
+        ? PdfToolState.WithExtension(_mergeName, ToolId == ToolIds.MergeExcel ? ".xlsx" : ToolId == ToolIds.MergeWord ? ".docx" : ToolsCatalog.PdfExtension)
         : ToolId == ToolIds.MergeExcel
             ? ExcelPresentation.DefaultName(State.Inputs.FirstOrDefault()?.Path)
             : ToolId == ToolIds.MergeWord
                 ? WordPresentation.DefaultName(State.Inputs.FirstOrDefault()?.Path)
                 : Strings.Format(Strings.Tools_MergedOutputName, Path.GetFileNameWithoutExtension(State.Inputs.FirstOrDefault()?.Path ?? "document"));
+
+    /// <summary>Steps the pages-per-file number by one, never below one page.</summary>
+    private void Step(int change)
+    {
+        var current = int.TryParse(_number, NumberStyles.None, CultureInfo.InvariantCulture, out var n) ? n : 0;
+        _number = Math.Max(1, current + change).ToString(CultureInfo.InvariantCulture);
+    }
 
     /// <summary>
     /// NumberStyles.None accepts plain digits only. "12" gives 12, while " 3", "-2" or "1,000" fail

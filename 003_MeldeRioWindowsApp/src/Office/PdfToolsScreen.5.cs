@@ -46,12 +46,12 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     }
 
     private static (int W, int H) Scaled(PictureInfo info, PdfCompressionLevel level) =>
-        PictureFiles.Scaled(info.Width, info.Height, PictureFiles.Rule(level).Start);
+        PictureFiles.Scaled(info.Width, info.Height, PictureFiles.Rule(level).LongSide);
 
     // A share of the file an estimate can take off at one level.
     private static double Saving(ToolInput input, PdfCompressionLevel level)
     {
-        var tolerance = PictureFiles.Rule(level).Tolerance;
+        var tolerance = PictureFiles.Rule(level).Quality;
         // Without picture info the area ratio is taken as 1, so only the quality factor counts.
         var side = input.Picture is { } i
             ? (double)Scaled(i, level).Item1 * Scaled(i, level).Item2 / ((double)i.Width * i.Height)
@@ -122,6 +122,9 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         return (description, detail, percent is not 0 ? $"~{percent}%" : Strings.Tools_UnchangedSuffix);
     }
 
+    /// <summary>The ink of the picture notes and the result lines.</summary>
+    private const string TextFill = ToolsKeys.TextSecondary;
+
     private void PictureNotes()
     {
         var notes = new List<string>();
@@ -167,7 +170,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // PNG results name only the level, since for PNG the quality tolerance does not apply.
         var how = Ext(only.Path) == ".png"
             ? CompressionPresentation.Name(used)
-            : Strings.Format(Strings.Tools_QualityLevel, CompressionPresentation.Name(used), PictureFiles.Rule(used).Tolerance);
+            : Strings.Format(Strings.Tools_QualityLevel, CompressionPresentation.Name(used), PictureFiles.Rule(used).Quality);
         return $"{size}{Strings.Tools_DocumentSeparator}{how}";
     }
 

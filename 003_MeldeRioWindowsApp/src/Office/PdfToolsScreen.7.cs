@@ -23,7 +23,7 @@ sealed partial class PdfToolsScreen
 	/// Defaults are applied before validation, so a quick run with defaults never reuses a chosen
 	/// output folder or compression level.
 	/// </summary>
-	private async Task ActionAsync(bool useDefaults)
+	internal async Task StartAsync(bool useDefaults = false)
 	{
 		if (Busy || _disposed || !await _host.AllowRunAsync(ToolId))
 		{
@@ -153,7 +153,7 @@ sealed partial class PdfToolsScreen
 			var index = 1;
 			while (Directory.Exists(folder) || File.Exists(folder))
 			{
-				folder = preferred + FileTools.NumberedSuffix.Builder(index);
+				folder = preferred + " (" + index.ToString(System.Globalization.CultureInfo.InvariantCulture) + ")";
 				index++;
 			}
 		}

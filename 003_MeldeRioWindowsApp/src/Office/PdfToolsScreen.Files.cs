@@ -66,7 +66,7 @@ sealed partial class PdfToolsScreen : UserControl
         var actions = new StackPanel { Orientation = Orientation.Horizontal };
         var left = ToolsVisual.IconButton("M21 12a9 9 0 1 1-2.64-6.36M21 4v5h-5", () => _ = RotateAsync(input, -90), Strings.Tools_RotateLeft, 14, 2.2);
         var right = ToolsVisual.IconButton("M3 12a9 9 0 1 0 2.64-6.36M3 4v5h5", () => _ = RotateAsync(input, 90), Strings.Tools_RotateRight, 14, 2.2);
-        var remove = ToolsVisual.IconButton("M18 6 6 18M6 6l12 12", () => { State.RemoveInput(input); CurrentJob = null; RenderFiles(); UpdateAction(); }, Strings.Tools_Remove, 14, 2.2);
+        var remove = ToolsVisual.IconButton("M18 6 6 18M6 6l12 12", () => { RemoveInput(input); CurrentJob = null; RenderFiles(); UpdateAction(); }, Strings.Tools_Remove, 14, 2.2);
         AutomationProperties.SetName(left, Strings.Tools_RotateLeft + Strings.Separator + Path.GetFileName(input.Path));
         AutomationProperties.SetName(right, Strings.Tools_RotateRight + Strings.Separator + Path.GetFileName(input.Path));
         AutomationProperties.SetName(remove, Strings.Tools_Remove + Strings.Separator + Path.GetFileName(input.Path));
@@ -92,7 +92,7 @@ sealed partial class PdfToolsScreen : UserControl
         // The retry button appears only on failed tiles; it clears the error and rebuilds before
         // loading again so the tile shows as ready meanwhile.
         if (input.Error != null)
-            tile.Children.Add(ToolsVisual.Button(Strings.Tools_Retry, () => { input.Error = null; RenderFiles(); _ = LoadImageAsync(input); UpdateAction(); }, "AppPrimaryBrush", true));
+            tile.Children.Add(ToolsVisual.Button(Strings.Tools_Retry, () => { input.Error = null; RenderFiles(); _ = RetryInputAsync(input); UpdateAction(); }, "AppPrimaryBrush", true));
             
         var border = new PictureTileBorder
         {
@@ -101,11 +101,11 @@ sealed partial class PdfToolsScreen : UserControl
         };
         border.SetResourceReference(Control.BorderBrushProperty, "AppBorderBrush");
         
-        border.MouseEnter += (_, _) => { border.SetInteracting(true); toolbar.BeginAnimation(OpacityProperty, PdfAnimation.Fade(toolbar.Opacity, 1, 0.1)); };
-        border.MouseLeave += (_, _) => { border.SetInteracting(false); toolbar.BeginAnimation(OpacityProperty, PdfAnimation.Fade(toolbar.Opacity, 0, 0.1)); };
+        border.MouseEnter += (_, _) => { border.SetInteracting(true); toolbar.BeginAnimation(OpacityProperty, Motion.FromTo(toolbar.Opacity, 1, 100)); };
+        border.MouseLeave += (_, _) => { border.SetInteracting(false); toolbar.BeginAnimation(OpacityProperty, Motion.FromTo(toolbar.Opacity, 0, 100)); };
         // Keyboard focus leaving the tile still fades the toolbar in; only MouseLeave fades it
         // out.
-        border.IsKeyboardFocusWithinChanged += (_, e) => { border.SetInteracting((bool)e.NewValue); toolbar.BeginAnimation(OpacityProperty, PdfAnimation.Fade(toolbar.Opacity, 1, 0.1)); };
+        border.IsKeyboardFocusWithinChanged += (_, e) => { border.SetInteracting((bool)e.NewValue); toolbar.BeginAnimation(OpacityProperty, Motion.FromTo(toolbar.Opacity, 1, 100)); };
         // Deferred to Input priority so the scroll into view runs after focus and layout have
         // settled.
         border.GotKeyboardFocus += (_, _) => Dispatcher.BeginInvoke(new Action(EnsureFocusedPictureVisible), System.Windows.Threading.DispatcherPriority.Input);
@@ -270,6 +270,15 @@ sealed partial class PdfToolsScreen : UserControl
         return false;
     }
     
+    /// <summary>The drag-and-drop format of a picture tile being moved.</summary>
+    private const string Reorder = "MeldeRio.Tools.Reorder";
+
+    /// <summary>Scrolls the picture tile that has keyboard focus into view.</summary>
+    private void EnsureFocusedPictureVisible()
+    {
+        if (Keyboard.FocusedElement is FrameworkElement focused && PicturesPanel.IsAncestorOf(focused)) focused.BringIntoView();
+    }
+
     void MoveInput(ToolInput input, int to)
     {
         // The index is taken at move time because earlier moves or removals may have shifted
@@ -354,7 +363,7 @@ sealed partial class PdfToolsScreen : UserControl
     
     void SetPageSelection(int page, int count)
     {
-        var button = _pages[page].Toggle;
+        var button = _pages[page].Button;
         button.IsChecked = State.Selected.Contains(page);
         AutomationProperties.SetName(button, Strings.Format(Strings.Tools_PageName, page + 1, count) + (button.IsChecked == true ? Strings.Tools_Selected : Strings.ReadyWord));
     }
@@ -384,8 +393,8 @@ sealed partial class PdfToolsScreen : UserControl
         var visible = new List<int>();
         foreach (var (page, tile) in _pages)
         {
-            if (!tile.Toggle.IsLoaded) continue;
-            var bounds = tile.Toggle.TransformToAncestor(PageScroll).TransformBounds(new Rect(tile.Toggle.RenderSize));
+            if (!tile.Button.IsLoaded) continue;
+            var bounds = tile.Button.TransformToAncestor(PageScroll).TransformBounds(new Rect(tile.Button.RenderSize));
             // A tile counts as visible when any part of it overlaps the viewport height, capped at
             // 40 per pass; tiles outside lose their image and their request mark so scrolling back
             // reloads them.

@@ -19,6 +19,12 @@ namespace MeldeRio.Windows.App.Office;
 
 internal sealed partial class PdfToolsScreen
 {
+    /// <summary>Shows the last preview read, once the options or files change.</summary>
+    private void UpdatePreview()
+    {
+        if (_excelPreview is { } preview) RenderExcelPreview(preview);
+    }
+
     private void RenderExcelPreview(ExcelMergePreview preview)
     {
         if (_excelPreviewPanel is not { } host) return;
@@ -186,7 +192,7 @@ internal sealed partial class PdfToolsScreen
             }
         }
         foreach (var file in _rejected.ToArray())
-            RejectedPanel.Children.Add(ToolsVisual.RejectedRow(file, route => _host.Open(route, new NavigationJob<string>(file))));
+            RejectedPanel.Children.Add(ToolsVisual.RejectedRow(file, route => _host.Open(route, [file], false)));
         // Reapplies the current job after the rows are rebuilt, except for picture tools.
         if (CurrentJob is { } job2 && !IsPictureTool) Update(job2);
     }

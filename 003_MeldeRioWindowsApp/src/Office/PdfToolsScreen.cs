@@ -34,7 +34,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 	private bool _disposed;
 	private InsertionAdorner _insertion;
 	private bool _thumbnailsQueued;
-	private ContentControl _mergeResultCard;
+	private Border _mergeResultCard;
 	private WrapPanel _splitPreview;
 	private int _convertTarget;
 	private bool _fromIsland;

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Threading;
 using System.Windows;
+using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -96,10 +97,10 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                 b.SetResourceReference(ContentProperty, resource);
             stack.Children.Add(b);
         }
-        Button("\uE7A7", AppStrings.Get("RotateCClockwise_S"), () => _ = RotateAsync(input, -90), nameof(Strings.RotateCClockwise_S));
-        Button("\uE7A6", AppStrings.Get("Rotate_S"), () => _ = RotateAsync(input, 90), nameof(Strings.Rotate_S));
-        Button("\uE74D", AppStrings.Retry, () => RemoveInput(input), nameof(Strings.Delete));
-        Button("\uE72C", AppStrings.Get("Recalibrate_S"), () => _ = RetryInputAsync(input), nameof(Strings.Recalibrate_S));
+        Button("\uE7A7", Strings.RotateCClockwise_S, () => _ = RotateAsync(input, -90), nameof(Strings.RotateCClockwise_S));
+        Button("\uE7A6", Strings.Rotate_S, () => _ = RotateAsync(input, 90), nameof(Strings.Rotate_S));
+        Button("\uE74D", Strings.Delete, () => RemoveInput(input), nameof(Strings.Delete));
+        Button("\uE72C", Strings.Recalibrate_S, () => _ = RetryInputAsync(input), nameof(Strings.Recalibrate_S));
         toolbar.Child = stack;
         tile.Child = toolbar;
     }
@@ -145,12 +146,25 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         }
     }
 
+    /// <summary>A glyph button of the picture toolbar, in the ToolIconButton style.</summary>
+    private Button IconButton(string glyph, string label, Action<RoutedEventArgs> click)
+    {
+        var button = new Button { Content = glyph, Width = 28, Height = 28, ToolTip = label };
+        button.SetResourceReference(StyleProperty, "ToolIconButton");
+        AutomationProperties.SetName(button, label);
+        button.Click += (_, e) => click(e);
+        return button;
+    }
+
     private sealed class PictureTileBorder : Border
     {
         /// <summary>
         /// Reports each tile to UI Automation as a ListItem.
         /// </summary>
         protected override AutomationPeer OnCreateAutomationPeer() => new PicturePeer(this);
+
+        /// <summary>Outlines the tile while the pointer or keyboard focus is on it.</summary>
+        internal void SetInteracting(bool interacting) => BorderThickness = new Thickness(interacting ? 2 : 0);
 
         private sealed class PicturePeer : FrameworkElementAutomationPeer
         {

@@ -333,7 +333,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         ThumbnailCanvas.Children.Clear();
         _pages.Clear();
         _thumbnails.Clear();
-        foreach (var tile in _organizePages.Values) OrganizeCanvas.Children.Remove(tile.Tile);
+        foreach (var tile in _organizePages.Values) OrganizeCanvas.Children.Remove(tile.Button);
         _organizePages.Clear();
         _organizeTiles.Clear();
         _sizes = [.. _editor.Pages.Select(p => PdfOrganizeState.DisplaySize(p, _sourceSizes))];

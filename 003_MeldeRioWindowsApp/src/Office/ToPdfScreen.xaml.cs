@@ -97,7 +97,7 @@ internal sealed partial class ToPdfScreen : UserControl
     {
         RejectedPanel.Children.Clear();
         foreach (var file in _rejected)
-            RejectedPanel.Children.Add(ToolsVisual.RejectedRow(file, route => _host.Open(route, new Handoff<string>(file))));
+            RejectedPanel.Children.Add(ToolsVisual.RejectedRow(file, route => _host.Open(route, [file], false)));
     }
 
     private void RenderOptions()
@@ -149,7 +149,7 @@ internal sealed partial class ToPdfScreen : UserControl
         {
             _folder = chosen;
             RenderOptions();
-        });
+        }, Strings.Tools_NextTo);
         saveFolder.Tag = DownloadTag;
         OptionsPanel.Children.Add(saveFolder);
         UpdateAction();
@@ -221,7 +221,7 @@ internal sealed partial class ToPdfScreen : UserControl
 
         // Each fresh file becomes its own single-input job within one batch, so rows can finish,
         // fail or be canceled one by one.
-        var batch = _runner.Enqueue(JobKind.OfficeToPdf, fresh.Select(row => (IReadOnlyList<string>)[row.FilePath]).ToArray(), _folder, _options);
+        var batch = _runner.Enqueue(ToolIds.ToPdf, fresh.Select(row => (IReadOnlyList<string>)[row.FilePath]).ToArray(), _folder, _options);
         foreach (var job in _runner.Jobs.Where(job => job.BatchId == batch))
             fresh.First(row => row.FilePath == job.Inputs[0]).Update(job);
         UpdateAction();

@@ -30,6 +30,10 @@ internal static class ToolsCatalog
 
     internal static string PdfFilter => Strings.Tools_PdfFilter;
 
+    /// <summary>The picture formats by name: PNG, JPG, TIFF, BMP (in this order).</summary>
+    internal static readonly (string Name, string Extension)[] PictureFormats =
+        [("PNG", ".png"), ("JPG", ".jpg"), ("TIFF", ".tif"), ("BMP", ".bmp")];
+
     /// <summary>受支持文件的扩展名。</summary>
     internal static readonly string[] Extensions = new[]
     {

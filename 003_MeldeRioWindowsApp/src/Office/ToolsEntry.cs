@@ -103,7 +103,7 @@ static class ToolsEntry
             // at the end is not added twice.
             if (needs)
             {
-                targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, MeldeRio.Windows.App.Resources.Strings.Tools_OpenHeif));
+                targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, MeldeRio.Windows.App.Resources.Strings.Tools_OpenHeif, false, false));
                 return new(hint, targets);
             }
         }
@@ -127,7 +127,7 @@ static class ToolsEntry
         else hint = MeldeRio.Windows.App.Resources.Strings.Tools_AllTools;
 
         // Every offer, locked or not, ends with the way to the full tools.
-        targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, onePdf ? MeldeRio.Windows.App.Resources.Strings.Tools_MorePdf : MeldeRio.Windows.App.Resources.Strings.Tools_AllForFile));
+        targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, onePdf ? MeldeRio.Windows.App.Resources.Strings.Tools_MorePdf : MeldeRio.Windows.App.Resources.Strings.Tools_AllForFile, false, false));
         return new(hint, targets);
 
         void Add(string id, string sub, bool locked = false)

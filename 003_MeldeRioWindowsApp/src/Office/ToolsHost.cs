@@ -211,7 +211,7 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 			Screen.Content = _home;
 			_home.AddHeader(PageHeader);
 			if (files is not null)
-				_home.AddFiles(files, start: true);
+				_home.AddFiles(files, replace: true);
 		}
 		else if (toolId == ToolIds.ToPdf)
 		{
@@ -258,7 +258,7 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 
 		/* A start request on the to-PDF screen opens its file dialog at once. */
 		if (start && toolId is ToolIds.ToPdf)
-			_pdf.Start(fromClipboard: true);
+			_pdf.Start(useDefaults: true);
 
 		// Awaiting Loading makes sure the screen has finished loading before StartAsync runs.
 		if (start && toolId is ToolIds.CompressPdf or ToolIds.CompressPicture or ToolIds.PdfToWord)
@@ -309,7 +309,7 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 		if (!inViewer && _toolId is not null)
 			await OpenAsync(null, files, false);
 		else if (!inViewer && files is not null)
-			_home.AddFiles(files, start: true);
+			_home.AddFiles(files, replace: true);
 
 		bool opened = await InviteAsync(tool, access, inViewer);
 		if (!opened && inViewer)

@@ -60,6 +60,9 @@ internal static class ToolsKeys
 	public const string RotateCw = "RotateCw";
 	public const string Warning = "Warning";
 
+	/// <summary>The automation id of the merge result card.</summary>
+	public const string MergeResultId = "ToolMergeResult";
+
 	// Text pieces.
 	public const string Empty = "";
 	public const string Space = " ";
