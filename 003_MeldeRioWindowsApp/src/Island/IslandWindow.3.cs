@@ -87,10 +87,10 @@ internal sealed partial class IslandWindow
 	void FillCommentsButton(IReadOnlyList<StoryComment> comments, bool loaded, bool mine)
 	{
 		var has = loaded && !_commentsOpen && comments.Count > 0;
-		var brush = _commentsOpen ? Key(nameof(Brush.BluePressed)) : has ? Key(nameof(Brush.BlueHover)) : Key(nameof(Brush.BlueSoft));
+		var brush = _commentsOpen ? BrushKey(nameof(CommentBrush.BluePressed)) : has ? BrushKey(nameof(CommentBrush.BlueHover)) : BrushKey(nameof(CommentBrush.BlueSoft));
 		PhotoCommentsButton.SetResourceReference(BackgroundProperty, brush);
-		PhotoCommentsButton.SetResourceReference(ForegroundProperty, has ? Key(nameof(Brush.BlueText)) : loaded && mine && comments.Count == 0 && !_commentsOpen ? Key(nameof(Brush.BlueTextOnSoft)) : Key(nameof(Brush.BlueSoftText)));
-		PhotoCommentsButton.BorderBrush = has ? new SolidColorBrush(Color.FromArgb(36, 0, 0, 0)) : (System.Windows.Media.Brush)FindResource(Key(nameof(Brush.BluePressed)));
+		PhotoCommentsButton.SetResourceReference(ForegroundProperty, has ? BrushKey(nameof(CommentBrush.BlueText)) : loaded && mine && comments.Count == 0 && !_commentsOpen ? BrushKey(nameof(CommentBrush.BlueTextOnSoft)) : BrushKey(nameof(CommentBrush.BlueSoftText)));
+		PhotoCommentsButton.BorderBrush = has ? new SolidColorBrush(Color.FromArgb(36, 0, 0, 0)) : (System.Windows.Media.Brush)FindResource(BrushKey(nameof(CommentBrush.BluePressed)));
 		PhotoCommentsLabel.FontWeight = loaded && mine && comments.Count == 0 ? FontWeights.SemiBold : FontWeights.Bold;
 		var me = _friends?.MyUid;
 		// Newest first, others only, one face per person, at most two faces on the button.
@@ -132,9 +132,9 @@ internal sealed partial class IslandWindow
 		CommentHint.Visibility = Visible(text.Length == 0);
 		var focused = CommentInput.IsKeyboardFocused;
 		CommentBox.BorderThickness = new Thickness(focused || full ? 1.5 : 1);
-		if (full) CommentBox.SetResourceReference(Border.BorderBrushProperty, Key(nameof(Brush.Amber)));
+		if (full) CommentBox.SetResourceReference(Border.BorderBrushProperty, BrushKey(nameof(CommentBrush.Amber)));
 		else if (focused) CommentBox.BorderBrush = ComposerFocus;
-		else CommentBox.SetResourceReference(Border.BorderBrushProperty, Key(nameof(Brush.BlueBorderSoft)));
+		else CommentBox.SetResourceReference(Border.BorderBrushProperty, BrushKey(nameof(CommentBrush.BlueBorderSoft)));
 		var has = text.Trim().Length > 0;
 		CommentSend.IsEnabled = has;
 		CommentSend.Opacity = has ? 1 : 0.3;
@@ -146,7 +146,7 @@ internal sealed partial class IslandWindow
 		CommentInput.ToolTip = CommentNotice.Text.Length == 0 ? notice : null;
 		AutomationProperties.SetName(CommentInput, mine ? Strings.Comments_InputLabelMine : Strings.Format(Strings.Comments_InputLabel, first));
 		CommentCount.Text = text.Length >= CommentCountFrom ? Strings.Format(Strings.Comments_Count, text.Length) : string.Empty;
-		CommentCount.SetResourceReference(ForegroundProperty, full ? Key(nameof(Brush.Amber)) : Key(nameof(Brush.BlueTextOnSoft)));
+		CommentCount.SetResourceReference(ForegroundProperty, full ? BrushKey(nameof(CommentBrush.Amber)) : BrushKey(nameof(CommentBrush.BlueTextOnSoft)));
 		CommentFootRow.Visibility = Visible(CommentNotice.Text.Length > 0 || CommentCount.Text.Length > 0);
 	}
 

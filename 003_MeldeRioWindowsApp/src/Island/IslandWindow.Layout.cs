@@ -61,40 +61,40 @@ internal sealed partial class IslandWindow
             RecordSetupView, PhoneView, ExpandedView);
 
         // ── Collapsed views ──
-        Kids(RestView, Left(RestPet), Left(SleepZs), Right(RestPot), RestClock);
-        Kids(WorkingView, Left(WorkingMono), Right(WorkingPot), Right(CompactPet), Right(WorkingCount), WorkingText);
+        Kids(RestView, DockLeft(RestPet), DockLeft(SleepZs), DockRight(RestPot), RestClock);
+        Kids(WorkingView, DockLeft(WorkingMono), DockRight(WorkingPot), DockRight(CompactPet), DockRight(WorkingCount), WorkingText);
         Kids(NeedsBadge, NeedsHalo, NeedsCount);
-        Kids(NeedsView, Left(NeedsMono), Right(NeedsBadge), NeedsText);
+        Kids(NeedsView, DockLeft(NeedsMono), DockRight(NeedsBadge), NeedsText);
         Kids(DoneTick, DoneTickPath);
-        Kids(DoneView, Left(DoneTick), Right(DonePet), Right(DoneDetail), DoneText);
+        Kids(DoneView, DockLeft(DoneTick), DockRight(DonePet), DockRight(DoneDetail), DoneText);
         MiniProgress.Child = MiniProgressFill;
         MiniProgressFill.HorizontalAlignment = HorizontalAlignment.Left;
         MiniProgress.VerticalAlignment = VerticalAlignment.Bottom;
         MiniProgress.Height = 2;
         MusicFxInnerHost.IsHitTestVisible = false;
         Kids(MusicView, MusicFxInnerHost,
-            Kids(new DockPanel { LastChildFill = true }, Left(MiniArt), Right(MusicPot), Right(Equalizer),
-                Right(MiniPaused), Right(MusicAgent), Col(MiniTitle, MiniArtist)),
+            Kids(new DockPanel { LastChildFill = true }, DockLeft(MiniArt), DockRight(MusicPot), DockRight(Equalizer),
+                DockRight(MiniPaused), DockRight(MusicAgent), Col(MiniTitle, MiniArtist)),
             MiniProgress);
         Kids(ToastIcon, ToastDisc, ToastGlyph, ToastGauge);
-        Kids(ToastView, Left(ToastIcon), Col(ToastTitle, ToastDetail));
+        Kids(ToastView, DockLeft(ToastIcon), Col(ToastTitle, ToastDetail));
         StickerCount.Child = StickerCountText;
-        Kids(StickerView, Left(StickerAvatar), Right(StickerWaiting), Right(StickerCount), Col(StickerName, StickerLine));
+        Kids(StickerView, DockLeft(StickerAvatar), DockRight(StickerWaiting), DockRight(StickerCount), Col(StickerName, StickerLine));
         WaterUndoButton.Content = WaterUndoText;
-        Kids(WaterView, Left(WaterPot), Left(WaterAgent), Right(WaterLaterButton), Right(WaterDrankButton),
-            Right(WaterUndoButton), WaterText);
+        Kids(WaterView, DockLeft(WaterPot), DockLeft(WaterAgent), DockRight(WaterLaterButton), DockRight(WaterDrankButton),
+            DockRight(WaterUndoButton), WaterText);
         Kids(CountdownView, CountdownArc, CountdownNumber);
         RecPauseButton.Content = RecPauseGlyph;
         RecSysButton.Content = RecSysGlyph;
         RecMicButton.Content = RecMicGlyph;
-        Kids(RecordingView, Left(RecDot), Right(RecStopButton), Right(RecPauseButton), Right(RecMicButton),
-            Right(RecSysButton), RecTime);
-        Kids(SendingView, Left(Kids(new Grid(), SendThumb, SendRing)), Right(SendPercent), SendTitle);
+        Kids(RecordingView, DockLeft(RecDot), DockRight(RecStopButton), DockRight(RecPauseButton), DockRight(RecMicButton),
+            DockRight(RecSysButton), RecTime);
+        Kids(SendingView, DockLeft(Kids(new Grid(), SendThumb, SendRing)), DockRight(SendPercent), SendTitle);
         Kids(SentTick, ToolsNoticeArt, SentDot, SentThumb, SentThumbTick, SentUndoGlyph, SentBang, SentTickPath);
         SentUndo.Content = Row(Kids(new Grid(), SentUndoRing, SentUndoCount), SentUndoText);
-        Kids(SentView, Left(SentTick), Right(SentRetry), Right(SentUndo), Right(SentSize), SentTitle);
+        Kids(SentView, DockLeft(SentTick), DockRight(SentRetry), DockRight(SentUndo), DockRight(SentSize), SentTitle);
         HeifStore.Content = HeifStoreText;
-        Kids(EditHeifView, Left(HeifIcon), Right(HeifClose), Right(HeifStore), Col(HeifTitle, HeifDetail));
+        Kids(EditHeifView, DockLeft(HeifIcon), DockRight(HeifClose), DockRight(HeifStore), Col(HeifTitle, HeifDetail));
 
         // ── Drop zones ──
         foreach (var column in new[] { CloudColumn, LanColumn, FriendColumn, PersonalColumn, ToolsColumn, EditColumn, BookmarkColumn })
@@ -135,23 +135,23 @@ internal sealed partial class IslandWindow
         BookmarkStripScroll.Content = BookmarkTargets;
         BookmarkStripScroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
         BookmarkStripScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
-        Kids(BookmarkStrip, Top(BookmarkDropLabel), Bottom(BookmarkScrollHint), Kids(new Grid(), BookmarkStripScroll, ToolsCardsScroll, PersonalCards));
+        Kids(BookmarkStrip, DockTop(BookmarkDropLabel), DockBottom(BookmarkScrollHint), Kids(new Grid(), BookmarkStripScroll, ToolsCardsScroll, PersonalCards));
         TextTooLongBanner.Child = TextTooLongText;
-        Kids(DropView, Top(Kids(new DockPanel(), Right(DropSize), Left(DropLinkIcon), Left(DropLinkHost), DropHeader)),
-            Top(TextTooLongBanner), Bottom(BookmarkStrip), ZonesScroll);
+        Kids(DropView, DockTop(Kids(new DockPanel(), DockRight(DropSize), DockLeft(DropLinkIcon), DockLeft(DropLinkHost), DropHeader)),
+            DockTop(TextTooLongBanner), DockBottom(BookmarkStrip), ZonesScroll);
 
         // ── Pickers and prompts ──
-        Kids(FriendPickView, Top(Kids(new DockPanel(), Right(FriendPickSend), Right(FriendPickCancel), Col(FriendPickTitle, FriendPickFile))),
+        Kids(FriendPickView, DockTop(Kids(new DockPanel(), DockRight(FriendPickSend), DockRight(FriendPickCancel), Col(FriendPickTitle, FriendPickFile))),
             new ScrollViewer { Content = FriendPickRows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
         LanNoteRow.Children.Add(LanNote);
-        Kids(PickView, Top(Kids(new DockPanel(), Right(LanSendButton), Right(LanCancelButton), Right(PickAllButton), Col(PickTitle, PickFiles))),
-            Top(LanNoteRow), Bottom(LanEmpty), new ScrollViewer { Content = LanPeerList, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
+        Kids(PickView, DockTop(Kids(new DockPanel(), DockRight(LanSendButton), DockRight(LanCancelButton), DockRight(PickAllButton), Col(PickTitle, PickFiles))),
+            DockTop(LanNoteRow), DockBottom(LanEmpty), new ScrollViewer { Content = LanPeerList, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
         PermissionBody.Child = PermissionCommand;
         PermissionCommand.TextWrapping = TextWrapping.Wrap;
-        Kids(PermissionView, Top(Kids(new DockPanel(), Left(PermissionMono), Right(QueueText), Col(PermissionTitle, PermissionHost))),
-            Bottom(Row(AskButton, DenyButton, AllowButton)), PermissionBody);
-        Kids(QuestionView, Top(Kids(new DockPanel(), Left(QuestionMono), Right(QuestionQueue), Col(QuestionTitle, QuestionHost))),
-            Bottom(Row(QuestionAskButton, QuestionSendButton)), Bottom(OtherAnswerHost),
+        Kids(PermissionView, DockTop(Kids(new DockPanel(), DockLeft(PermissionMono), DockRight(QueueText), Col(PermissionTitle, PermissionHost))),
+            DockBottom(Row(AskButton, DenyButton, AllowButton)), PermissionBody);
+        Kids(QuestionView, DockTop(Kids(new DockPanel(), DockLeft(QuestionMono), DockRight(QuestionQueue), Col(QuestionTitle, QuestionHost))),
+            DockBottom(Row(QuestionAskButton, QuestionSendButton)), DockBottom(OtherAnswerHost),
             new ScrollViewer { Content = QuestionPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
 
         // ── Expanded surface ──
@@ -164,13 +164,13 @@ internal sealed partial class IslandWindow
         Kids(TabButtons, NowTab, ClipboardTab, NotesTab, BookmarksTab, FriendsTab, Kids(new Grid(), GardenTab, GardenTabDrop), IncenseTab);
         TabButtons.Orientation = Orientation.Horizontal;
         TabChips.Child = TabButtons;
-        Kids(TabBar, Right(SettingsButton), Right(QuickSeparator), Right(ToolsButton), Right(PhoneButton),
-            Right(RecordButton), Right(ScreenshotButton), Right(ReceiveButton), Left(TabChips), ToolsMenuPopup);
+        Kids(TabBar, DockRight(SettingsButton), DockRight(QuickSeparator), DockRight(ToolsButton), DockRight(PhoneButton),
+            DockRight(RecordButton), DockRight(ScreenshotButton), DockRight(ReceiveButton), DockLeft(TabChips), ToolsMenuPopup);
         Kids(UpdateActions, UpdateLaterButton, UpdateNowButton);
         UpdateActions.Orientation = Orientation.Horizontal;
-        UpdateCard.Child = Kids(new DockPanel(), Right(UpdateActions), UpdateTitle);
+        UpdateCard.Child = Kids(new DockPanel(), DockRight(UpdateActions), UpdateTitle);
         Kids(TabPanels, NowPanel, ClipboardPanel, NotesPanel, BookmarksPanel, FriendsPanel, GardenPanel, IncensePanel);
-        Kids(ExpandedView, Top(TabBar), Top(UpdateCard), TabPanels);
+        Kids(ExpandedView, DockTop(TabBar), DockTop(UpdateCard), TabPanels);
 
         // ── Now tab ──
         NowPanel.ColumnDefinitions.Add(PlayerColumn);
@@ -179,20 +179,20 @@ internal sealed partial class IslandWindow
         NowFriendsChips.Orientation = Orientation.Horizontal;
         NowFriendsScroll.HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden;
         NowFriendsScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Disabled;
-        Kids(NowFriends, Left(NowFriendsLabel), NowFriendsScroll);
-        Kids(CardArt, CardArtFallback);
+        Kids(NowFriends, DockLeft(NowFriendsLabel), NowFriendsScroll);
+        CardArt.Child = CardArtFallback;
         ProgressFill.HorizontalAlignment = HorizontalAlignment.Left;
         ProgressFill.Height = 3;
         MusicCard.Child = Kids(new DockPanel(),
-            Top(Kids(new DockPanel(), Left(Kids(new Grid(), CardArt, CardPet)), Col(CardTitle, CardArtist))),
-            Top(Kids(new Grid { Height = 3 }, ProgressFill)),
-            Top(Kids(new DockPanel(), Right(DurationText), ElapsedText)),
+            DockTop(Kids(new DockPanel(), DockLeft(Kids(new Grid(), CardArt, CardPet)), Col(CardTitle, CardArtist))),
+            DockTop(Kids(new Grid { Height = 3 }, ProgressFill)),
+            DockTop(Kids(new DockPanel(), DockRight(DurationText), ElapsedText)),
             Row(PreviousButton, PlayPauseButton, NextButton));
-        Kids(SessionsSection, Top(SessionsHeader), Bottom(HintText), SessionList);
+        Kids(SessionsSection, DockTop(SessionsHeader), DockBottom(HintText), SessionList);
         LyricsList.RenderTransform = LyricsShift;
         Kids(LyricsViewport, LyricsList, LyricsStatus);
         LyricsViewport.ClipToBounds = true;
-        Kids(LyricsSection, Top(LyricsHeader), LyricsViewport);
+        Kids(LyricsSection, DockTop(LyricsHeader), LyricsViewport);
         Kids(NowEmpty, ExpandedPet, PetCaption);
         var nowSide = Kids(new Grid(), SessionsSection, LyricsSection, NowEmpty);
         Grid.SetColumn(nowSide, 1);
@@ -205,7 +205,7 @@ internal sealed partial class IslandWindow
         ClipboardPanel.ColumnDefinitions.Add(new ColumnDefinition());
         ClipScroll.Content = ClipList;
         ClipScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-        var clipSide = Kids(new DockPanel(), Top(Kids(new DockPanel(), Right(ClipClearButton), Right(ClipPauseButton), Right(ClipFeedback), ClipHint)),
+        var clipSide = Kids(new DockPanel(), DockTop(Kids(new DockPanel(), DockRight(ClipClearButton), DockRight(ClipPauseButton), DockRight(ClipFeedback), ClipHint)),
             Kids(new Grid(), ClipScroll, ClipEmpty));
         Grid.SetColumn(clipSide, 1);
         Kids(ClipboardPanel, ClipFolders, clipSide);
@@ -222,16 +222,16 @@ internal sealed partial class IslandWindow
         FriendsMePhoto.Content = Kids(new Grid(), FriendsMeAvatar, FriendsMePlay, FriendsMeOpeners);
         FriendsPostHint.Content = FriendsPostHintText;
         FriendsPostPill.Content = Row(FriendsPostSpinner, FriendsPostIcon, FriendsPostText);
-        FriendsStatusField.Child = Kids(new DockPanel(), Left(FriendsMePhoto), Right(FriendsPostPill), Right(FriendsPostHint),
-            Right(FriendsClearStatus), Right(FriendsPhotoButton), FriendsStatusBox);
+        FriendsStatusField.Child = Kids(new DockPanel(), DockLeft(FriendsMePhoto), DockRight(FriendsPostPill), DockRight(FriendsPostHint),
+            DockRight(FriendsClearStatus), DockRight(FriendsPhotoButton), FriendsStatusBox);
         FriendsIslandBanner.Child = FriendsIslandBannerText;
         FriendsSentNote.Child = FriendsSentText;
-        var friendsList = Kids(new DockPanel(), Top(FriendsStatusField), Top(Kids(new DockPanel(), Right(FriendsIslandInvite), FriendsIslandCap)),
-            Top(FriendsIslandBanner), Bottom(FriendsSentNote),
+        var friendsList = Kids(new DockPanel(), DockTop(FriendsStatusField), DockTop(Kids(new DockPanel(), DockRight(FriendsIslandInvite), FriendsIslandCap)),
+            DockTop(FriendsIslandBanner), DockBottom(FriendsSentNote),
             new ScrollViewer { Content = FriendsIslandRows, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
         FriendsIslandList.ColumnDefinitions.Add(new ColumnDefinition());
         FriendsIslandList.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-        PhotoBanner.Child = Kids(new DockPanel(), Right(PhotoBannerAction), PhotoBannerText);
+        PhotoBanner.Child = Kids(new DockPanel(), DockRight(PhotoBannerAction), PhotoBannerText);
         PhotoChoosePc.Content = PhotoChooseText;
         PhotoVideoPill.Child = PhotoVideoPillText;
         PhotoQrOverlay.Child = PhotoQrOverlayText;
@@ -240,24 +240,24 @@ internal sealed partial class IslandWindow
         PhotoTimer.Child = Row(PhotoTimerIcon, PhotoTimerText);
         PhotoQrBarFill.HorizontalAlignment = HorizontalAlignment.Left;
         PhotoQrBar.Child = PhotoQrBarFill;
-        Kids(PhotoPick, Kids(new DockPanel(), Left(Col(PhotoChoosePc, PhotoDropText, PhotoVideoPill)),
-            Right(PhotoQrBox), Col(PhotoQrTitle, PhotoQrBody, PhotoTimer, PhotoQrBar, PhotoNewCode)));
+        Kids(PhotoPick, Kids(new DockPanel(), DockLeft(Col(PhotoChoosePc, PhotoDropText, PhotoVideoPill)),
+            DockRight(PhotoQrBox), Col(PhotoQrTitle, PhotoQrBody, PhotoTimer, PhotoQrBar, PhotoNewCode)));
         PhotoPreviewLength.Child = PhotoPreviewLengthText;
         PhotoPreviewImage.Child = Kids(new Grid(), PhotoPreviewPlay, PhotoPreviewLength);
         PhotoBusyFill.HorizontalAlignment = HorizontalAlignment.Left;
         Kids(PhotoBusy, PhotoBusyText, new Border { Height = 3, Child = PhotoBusyFill });
         Kids(PhotoIdle, PhotoAnother, PhotoPostButton);
         PhotoIdle.Orientation = Orientation.Horizontal;
-        Kids(PhotoPreview, Kids(new DockPanel(), Left(PhotoPreviewImage), Col(PhotoFileName, PhotoSizeLine, PhotoClearNote, PhotoBusy, PhotoIdle)));
-        Kids(FriendsPhotoPane, Top(Kids(new DockPanel(), Right(PhotoPaneClose), Col(PhotoPaneTitle, PhotoPaneBody))),
-            Top(PhotoBanner), Kids(new Grid(), PhotoPick, PhotoPreview));
+        Kids(PhotoPreview, Kids(new DockPanel(), DockLeft(PhotoPreviewImage), Col(PhotoFileName, PhotoSizeLine, PhotoClearNote, PhotoBusy, PhotoIdle)));
+        Kids(FriendsPhotoPane, DockTop(Kids(new DockPanel(), DockRight(PhotoPaneClose), Col(PhotoPaneTitle, PhotoPaneBody))),
+            DockTop(PhotoBanner), Kids(new Grid(), PhotoPick, PhotoPreview));
         FriendsGardenButton.Content = FriendsGardenText;
         Kids(FriendsGardenHost, FriendsGardenButton, FriendsGardenDrop);
         FriendsViewPhotoLength.Child = FriendsViewPhotoLengthText;
         Kids(FriendsViewPhotoPlay, FriendsViewPhotoLength);
         FriendsViewPhoto.Content = Kids(new Grid(), FriendsViewPhotoImage, FriendsViewPhotoIcon, FriendsViewPhotoPlay);
-        Kids(FriendsStickerSide, Top(Kids(new DockPanel(), Left(Kids(new Grid(), FriendsSelAvatar, FriendsSelDot)), Col(FriendsSelName, FriendsSelStatus))),
-            Top(Row(FriendsSendFileButton, FriendsGardenHost, FriendsViewPhoto)), Top(FriendsTrayLabel), FriendsTray);
+        Kids(FriendsStickerSide, DockTop(Kids(new DockPanel(), DockLeft(Kids(new Grid(), FriendsSelAvatar, FriendsSelDot)), Col(FriendsSelName, FriendsSelStatus))),
+            DockTop(Row(FriendsSendFileButton, FriendsGardenHost, FriendsViewPhoto)), DockTop(FriendsTrayLabel), FriendsTray);
         Grid.SetColumn(FriendsStickerSide, 1);
         Kids(FriendsIslandList, friendsList, FriendsStickerSide);
         Kids(FriendsPanel, FriendsIslandEmpty, FriendsIslandList, FriendsPhotoPane, PhotoViewer);
@@ -265,14 +265,14 @@ internal sealed partial class IslandWindow
         // ── Bookmarks tab ──
         BookmarksPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         BookmarksPanel.ColumnDefinitions.Add(new ColumnDefinition());
-        BmSearch.Child = Kids(new DockPanel(), Left(BmSearchButton), BmSearchInput);
+        BmSearch.Child = Kids(new DockPanel(), DockLeft(BmSearchButton), BmSearchInput);
         BmScroll.Content = BmGrid;
         BmScroll.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
         var bmHead = new TextBlock();
         bmHead.Inlines.Add(BmTitle);
         bmHead.Inlines.Add(new Run(" "));
         bmHead.Inlines.Add(BmSub);
-        var bmSide = Kids(new DockPanel(), Top(Kids(new DockPanel(), Right(BmSearch), bmHead)), Kids(new Grid(), BmScroll, BmEmpty));
+        var bmSide = Kids(new DockPanel(), DockTop(Kids(new DockPanel(), DockRight(BmSearch), bmHead)), Kids(new Grid(), BmScroll, BmEmpty));
         Grid.SetColumn(bmSide, 1);
         Kids(BookmarksPanel, BmFolders, bmSide);
 
@@ -297,35 +297,35 @@ internal sealed partial class IslandWindow
         PhotoOpenersNew.Content = PhotoOpenersNewText;
         PhotoOpenersNew.VerticalAlignment = VerticalAlignment.Top;
         PhotoOpenersPanel.RenderTransform = PhotoOpenersSlide;
-        PhotoOpenersPanel.Child = Kids(new DockPanel(), Top(Kids(new DockPanel(), Right(PhotoOpenersClose), Right(PhotoOpenersCount), PhotoOpenersTitle)),
+        PhotoOpenersPanel.Child = Kids(new DockPanel(), DockTop(Kids(new DockPanel(), DockRight(PhotoOpenersClose), DockRight(PhotoOpenersCount), PhotoOpenersTitle)),
             Kids(new Grid(), PhotoOpenersList, PhotoOpenersRowsLoading, PhotoOpenersMessage, PhotoOpenersNew));
         CommentLimit.Child = Col(CommentLimitTitle, CommentLimitBody);
-        CommentBox.Child = Kids(new DockPanel(), Right(CommentSend), Kids(new Grid(), CommentInput, CommentHint));
+        CommentBox.Child = Kids(new DockPanel(), DockRight(CommentSend), Kids(new Grid(), CommentInput, CommentHint));
         CommentHint.IsHitTestVisible = false;
-        Kids(CommentFootRow, Right(CommentCount), CommentNotice);
+        Kids(CommentFootRow, DockRight(CommentCount), CommentNotice);
         Kids(CommentComposer, CommentBox, CommentFootRow);
         Kids(CommentsLoading, CommentsLoadingText);
         Kids(CommentsMessage, CommentsMessageTitle, CommentsMessageBody, CommentsRetry);
-        CommentUndo.Child = Kids(new DockPanel(), Right(CommentUndoButton), CommentUndoText);
+        CommentUndo.Child = Kids(new DockPanel(), DockRight(CommentUndoButton), CommentUndoText);
         CommentsNew.Content = CommentsNewText;
         CommentsNew.VerticalAlignment = VerticalAlignment.Bottom;
         PhotoCommentsPanel.RenderTransform = PhotoCommentsSlide;
-        PhotoCommentsPanel.Child = Kids(new DockPanel(), Top(CommentLimit), Bottom(CommentUndo), Bottom(CommentComposer),
+        PhotoCommentsPanel.Child = Kids(new DockPanel(), DockTop(CommentLimit), DockBottom(CommentUndo), DockBottom(CommentComposer),
             Kids(new Grid(), CommentsList, CommentsLoading, CommentsMessage, CommentsNew));
         PhotoVideoBig.Child = PhotoVideoBigIcon;
         PhotoVideoPlay.Content = PhotoVideoPlayIcon;
         PhotoVideoMute.Content = PhotoVideoMuteIcon;
         PhotoVideoTrackFill.HorizontalAlignment = HorizontalAlignment.Left;
         PhotoVideoTrack.Child = PhotoVideoTrackFill;
-        PhotoVideoBar.Child = Kids(new DockPanel(), Left(PhotoVideoPlay), Right(PhotoVideoMute), Right(PhotoVideoTime), PhotoVideoTrack);
+        PhotoVideoBar.Child = Kids(new DockPanel(), DockLeft(PhotoVideoPlay), DockRight(PhotoVideoMute), DockRight(PhotoVideoTime), PhotoVideoTrack);
         PhotoVideoBar.VerticalAlignment = VerticalAlignment.Bottom;
         Kids(PhotoViewerVideoBox, PhotoViewerVideo, PhotoVideoBig, PhotoVideoBar);
         PhotoViewerZoom.Content = PhotoViewerImage;
         Kids(PhotoViewerGone, PhotoGoneIcon, PhotoGoneTitle, PhotoGoneBody, CommentLost, CommentLostCopy, PhotoGoneClose);
         var viewerMedia = Kids(new Grid(), PhotoViewerLoading, PhotoViewerZoom, PhotoViewerVideoBox, PhotoViewerGone, PhotoOpenersPanel, PhotoCommentsPanel);
-        Kids(PhotoViewer, Top(Kids(new DockPanel(), Left(PhotoViewerAvatar), Right(PhotoViewerClose), Right(PhotoViewerRemove),
-                Right(PhotoCommentsButton), Col(PhotoViewerTitle, PhotoViewerMeta))),
-            Bottom(PhotoViewerFoot), viewerMedia);
+        Kids(PhotoViewer, DockTop(Kids(new DockPanel(), DockLeft(PhotoViewerAvatar), DockRight(PhotoViewerClose), DockRight(PhotoViewerRemove),
+                DockRight(PhotoCommentsButton), Col(PhotoViewerTitle, PhotoViewerMeta))),
+            DockBottom(PhotoViewerFoot), viewerMedia);
 
         // ── Garden tab ──
         GardenFieldBox.Child = GardenFieldHost;
@@ -342,7 +342,7 @@ internal sealed partial class IslandWindow
         GardenGroundButton.Content = GardenGroundIcon;
         GardenGroundPop.Child = Col(GardenGroundTitle, GardenGroundSub, GardenGroundCards);
         GardenSnapshotPill.Child = Row(GardenSnapshotPillIcon, GardenSnapshotPillText, GardenSnapshotSave);
-        Kids(GardenPicker, Kids(new DockPanel(), Top(Kids(new DockPanel(), Right(GardenPickClose), Col(GardenPickTitle, GardenPickSub))), GardenTiles));
+        Kids(GardenPicker, Kids(new DockPanel(), DockTop(Kids(new DockPanel(), DockRight(GardenPickClose), Col(GardenPickTitle, GardenPickSub))), GardenTiles));
         var tools = Col(GardenSnapshotButton, GardenGroundButton);
         tools.HorizontalAlignment = HorizontalAlignment.Right;
         tools.VerticalAlignment = VerticalAlignment.Top;
@@ -355,7 +355,7 @@ internal sealed partial class IslandWindow
         VisitRemindedButton.Content = VisitRemindedText;
         Kids(VisitReminded, VisitRemindedButton, VisitAgainText);
         VisitCard.Child = Col(VisitChip, VisitSentence, VisitGrowing, VisitSub, VisitRemindButton, VisitSentNote, VisitReminded, VisitRetryButton);
-        Kids(GardenVisitSide, Top(Kids(new DockPanel(), Left(VisitAvatar), Right(VisitBackButton), Col(VisitTitle, VisitLine))),
+        Kids(GardenVisitSide, DockTop(Kids(new DockPanel(), DockLeft(VisitAvatar), DockRight(VisitBackButton), Col(VisitTitle, VisitLine))),
             Kids(new Grid(), VisitSkeleton, VisitCard));
         GardenSetup.Child = Col(GardenSetupStep, GardenSetupTitle, GardenSetupBody, GardenGoalLabel,
             Row(GardenWeightBox, GardenGoalBox), GardenHint, GardenCupLabel, GardenCupOptions, GardenCustomCupBox, GardenStartButton);
@@ -364,13 +364,13 @@ internal sealed partial class IslandWindow
         GardenChip.Child = Row(GardenChipIcon, GardenChipText);
         GardenDrinkButton.Content = Row(GardenDrinkIcon, GardenDrinkText, GardenDrinkCup);
         GardenCupsButton.Content = GardenCupsText;
-        GardenUndoStrip.Child = Kids(new DockPanel(), Right(GardenUndoButton), Right(GardenUndoCup), Right(GardenUndoLeft), GardenUndoText);
+        GardenUndoStrip.Child = Kids(new DockPanel(), DockRight(GardenUndoButton), DockRight(GardenUndoCup), DockRight(GardenUndoLeft), GardenUndoText);
         Kids(GardenToday, Row(GardenMl, GardenGoalText), GardenBar, GardenChip, GardenTreeLine,
             Row(GardenDrinkButton, GardenCupsButton), GardenUndoStrip);
         GardenPlantButton.Content = GardenPlantText;
         GardenPickCancel.Content = GardenPickCancelText;
         Kids(GardenPick, GardenPickStep, GardenPickName, GardenPickLine, GardenPickKeys, Row(GardenPlantButton, GardenPickCancel));
-        GardenCups.Child = Kids(new DockPanel(), Top(Kids(new DockPanel(), Left(GardenCupsBack), Right(GardenDayEnds), GardenCupsTitle)),
+        GardenCups.Child = Kids(new DockPanel(), DockTop(Kids(new DockPanel(), DockLeft(GardenCupsBack), DockRight(GardenDayEnds), GardenCupsTitle)),
             new ScrollViewer { Content = GardenCupList, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
         var gardenSide = Kids(new Grid { Width = 240 }, GardenVisitSide, GardenSetup, GardenToday, GardenPick, GardenCups);
         GardenPanel.ColumnDefinitions.Add(new ColumnDefinition());
@@ -392,13 +392,13 @@ internal sealed partial class IslandWindow
     private static StackPanel Row(params UIElement[] children) =>
         Kids(new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center }, children);
 
-    private static T Left<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Left); return element; }
+    private static T DockLeft<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Left); return element; }
 
-    private static T Right<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Right); return element; }
+    private static T DockRight<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Right); return element; }
 
-    private static T Top<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Top); return element; }
+    private static T DockTop<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Top); return element; }
 
-    private static T Bottom<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Bottom); return element; }
+    private static T DockBottom<T>(T element) where T : UIElement { DockPanel.SetDock(element, Dock.Bottom); return element; }
 
     /// <summary>One drop zone in its column: fill, dashed frame, locked fill and its content, stacked.</summary>
     private static void Zone(Grid zone, int column, Border fill, UIElement frame, Border? locked, UIElement content)
