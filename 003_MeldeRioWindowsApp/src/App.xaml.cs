@@ -7,12 +7,16 @@ using System.Windows;
 using System.Windows.Input;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.Core.Diagnostics;
+using MeldeRio.Windows.Core.Storage;
 using Velopack;
 
 namespace MeldeRio.Windows.App
 {
     public partial class App : Application
     {
+        /// <summary>The log's folder under the data folder.</summary>
+        const string LogFolder = "logs";
+
         internal ICompanionLog Log { get; private set; }
 
         readonly List<string> _pendingPdfs = new List<string>();
@@ -57,8 +61,11 @@ namespace MeldeRio.Windows.App
         protected override async void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            _crashReporting = CrashReporting.Start();
-            var log = new FileCompanionLog();
+            var files = LocalFiles.ForCurrentUser();
+            var settings = AppSettings.Load(files);
+            _crashReporting = new CrashReporting(files, settings.CrashReportingEnabled, CrashReporting.ReadDsn() ?? "",
+                usageEnabled: settings.UsageTrackingEnabled);
+            var log = new FileCompanionLog(files.PathFor(LogFolder), _crashReporting);
             Log = log;
             DispatcherUnhandledException += OnDispatcherUnhandledException;
             EventManager.RegisterClassHandler(
@@ -71,7 +78,7 @@ namespace MeldeRio.Windows.App
             }
             catch (Exception ex)
             {
-                log.Error("single-instance", ex.Message);
+                log.Error("single-instance", ex);
                 _crashReporting?.CaptureCrash(ex, true);
                 MessageBox.Show(
                     ex.Message,
@@ -85,15 +92,15 @@ namespace MeldeRio.Windows.App
             _singleInstance.ActivationRequested += () => _controller?.ShowWindow();
             try
             {
-                _controller = new AppController(log, LanHostName());
                 _clipboard = new Clipboard.StaClipboardWriter(log);
+                _controller = new AppController(log, LanHostName(), files, settings, _crashReporting, _clipboard);
             }
             catch (Exception ex)
             {
                 _crashReporting?.CaptureCrash(ex, true);
                 throw;
             }
-            var update = new UpdateController(SemanticVersion.Parse(AppController.AppVersion), _controller.Settings.EffectivePassword, log, _controller.Storage.Directory);
+            var update = new UpdateController(SemanticVersion.Parse(AppController.AppVersion), _controller.Settings.PremiumToken, log, _controller.Storage.RootDirectory);
             _controller.Registry.Update = update;
             // The lock pairs with OpenPdf: paths that arrive before the controller exists are
             // queued, then flushed here, and _started flips inside the same lock so no path is

@@ -1,0 +1,7 @@
+namespace MeldeRio.Windows.App.Infrastructure;
+
+/// <summary>
+/// What the updater is doing: checking or installing (Busy), the last answer, and the download's
+/// percent while one runs.
+/// </summary>
+internal sealed record UpdateState(bool Busy, UpdateResult? Result, int? Progress);
