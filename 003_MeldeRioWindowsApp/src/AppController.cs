@@ -18,6 +18,7 @@ using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Companion;
 using MeldeRio.Windows.Core.Diagnostics;
+using MeldeRio.Windows.Core.Handoff;
 using MeldeRio.Windows.Core.Island;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
@@ -123,7 +124,7 @@ internal sealed class AppController : IMainWindowCommands
             SignInRequested = () => _window?.ShowAccountPage(),
         };
         _recording = new RecordingController(log, CurrentRecordingSettings, SaveRecordingSettings,
-            (title, detail) => Notify(ToastKind.Recording, title, detail), _island.SetRecording);
+            (title, detail) => Notify(ToastKind.Recording, title, detail), ui => _island.SetRecording(ui));
 
         _advertiser = new DnssdAdvertiser(log);
         _companion = new LanCompanion(new LanOptions(Environment.MachineName, lanHostName),
