@@ -49,7 +49,7 @@ internal sealed class DnssdAdvertiser : ILanAdvertiser, IAsyncDisposable
                 _portHolder?.Dispose();
                 _portHolder = socket;
                 _instance = instance;
-                _log.Info("DNSSD advertiser registered (iOS-style _melderio + _resonance)");
+                _log.Info("DNSSD advertiser registered (_melderio)");
             }
             else
             {
