@@ -98,7 +98,7 @@ internal sealed class DragGhostWindow : Window
                     VerticalAlignment = VerticalAlignment.Center
                 }
             };
-            badge.SetResourceReference(Border.BackgroundProperty, Strings.LinkBrush);
+            badge.SetResourceReference(Border.BackgroundProperty, ThemeKeys.Accent);
             // At x = 56 the badge overlaps the top thumbnail's right edge. It has no Top, so it
             // stays at the canvas top, above the thumbs' 10 px inset.
             Canvas.SetLeft(badge, 56);
@@ -120,7 +120,7 @@ internal sealed class DragGhostWindow : Window
             VerticalAlignment = VerticalAlignment.Top,
             Margin = new Thickness(0, 1, 8, 0)
         };
-        icon.SetResourceReference(Shape.FillProperty, Strings.TextBrush);
+        icon.SetResourceReference(Shape.FillProperty, ThemeKeys.TextPrimary);
         var label = new TextBlock
         {
             Text = text,
@@ -129,7 +129,7 @@ internal sealed class DragGhostWindow : Window
             TextTrimming = TextTrimming.CharacterEllipsis,
             MaxHeight = 34
         };
-        label.SetResourceReference(TextBlock.ForegroundProperty, Strings.TextSecondaryBrush);
+        label.SetResourceReference(TextBlock.ForegroundProperty, ThemeKeys.TextSecondary);
         var card = new Border
         {
             MaxWidth = CardWidth,
@@ -143,8 +143,8 @@ internal sealed class DragGhostWindow : Window
                 Children = { icon, label }
             }
         };
-        card.SetResourceReference(Border.BackgroundProperty, Strings.SurfaceBrush);
-        card.SetResourceReference(Border.BorderBrushProperty, Strings.LinkBrush);
+        card.SetResourceReference(Border.BackgroundProperty, "SurfaceBrush");
+        card.SetResourceReference(Border.BorderBrushProperty, ThemeKeys.Accent);
         Present(card);
     }
 
