@@ -227,9 +227,9 @@ namespace MeldeRio.Windows.App.Island
         private static System.Windows.Controls.StackPanel CopiedLabel() =>
             IconLabel(Icons.Check, 3, Strings.Text_Copied, draw: true);
 
-        private static System.Windows.Controls.StackPanel IconLabel(string data, double thickness, string label, bool draw = false)
+        private static System.Windows.Controls.StackPanel IconLabel(string icon, double thickness, string label, bool draw = false)
         {
-            var path = new System.Windows.Shapes.Path { Data = System.Windows.Media.Geometry.Parse(data), StrokeThickness = thickness, StrokeStartLineCap = System.Windows.Media.PenLineCap.Round, StrokeEndLineCap = System.Windows.Media.PenLineCap.Round, StrokeLineJoin = System.Windows.Media.PenLineJoin.Round };
+            var path = new System.Windows.Shapes.Path { Data = Icons.Get(icon), StrokeThickness = thickness, StrokeStartLineCap = System.Windows.Media.PenLineCap.Round, StrokeEndLineCap = System.Windows.Media.PenLineCap.Round, StrokeLineJoin = System.Windows.Media.PenLineJoin.Round };
             // The stroke follows the enclosing button's foreground, so it matches the button's
             // text colour.
             path.SetBinding(System.Windows.Shapes.Path.StrokeProperty, new System.Windows.Data.Binding("Foreground") { RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor, typeof(System.Windows.Controls.Button), 1) });
