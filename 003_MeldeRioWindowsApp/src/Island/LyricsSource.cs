@@ -29,7 +29,7 @@ internal sealed partial class LyricsSource
     }
 
     /// <summary>The user agent the service asks clients to send.</summary>
-    public string UserAgent => "MeldeRio-Island/" + (typeof(LyricsSource).Assembly.GetName().Version?.ToString(3) ?? "1.0");
+    public static string UserAgent => "MeldeRio-Island/" + (typeof(LyricsSource).Assembly.GetName().Version?.ToString(3) ?? "1.0");
 
     public async Task<IReadOnlyList<LyricLine>> FindAsync(string title, string artist, TimeSpan duration)
     {
