@@ -57,7 +57,7 @@ internal sealed class RecordingFrame
     public RecordingFrame(Int32Rect area)
     {
         _area = area;
-        var accent = (Brush)Application.Current.FindResource(Tokens.Theme.Primary);
+        var accent = (Brush)Application.Current.FindResource(ThemeKeys.Primary);
 
         // 边框窗口不占界面:鼠标穿透,也不进入嵌入面板的命中区域
         _outline = NewWindow(new Border { BorderBrush = accent, BorderThickness = new Thickness(Line) });
