@@ -111,7 +111,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
             // up with the next-use time, offline, or uses left.
             AutomationProperties.SetName(organizeMode, !limited
                 ? label
-                : FreeToolUses.IsUsedUp(Tool)
+                : FreeToolUses.IsUsedUp(ToolIds.ExtractPdf)
                 ? Strings.Format(Strings.Tools_PremiumUsedName, label, FreeToolUses.NextUseText(DateTimeOffset.Now, false))
                 : FreeToolUses.Offline
                 ? Strings.Format(Strings.Tools_PremiumOfflineName, label)
@@ -120,7 +120,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 
         OrganizeQuotaText.Text = Strings.Tools_OrganizeFree;
         // Show the quota line only while limited, uses remain and the quota is online.
-        OrganizeQuota.Visibility = limited && !FreeToolUses.IsUsedUp(Tool) && !FreeToolUses.Offline ? Visibility.Visible : Visibility.Collapsed;
+        OrganizeQuota.Visibility = limited && !FreeToolUses.IsUsedUp(ToolIds.ExtractPdf) && !FreeToolUses.Offline ? Visibility.Visible : Visibility.Collapsed;
     }
 
     internal PdfPageEditor? Editor => _editor;
@@ -139,16 +139,16 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         OrganizeCanvas.SelectedTiles = () => [.. _pageSelection.Pages.Select(OrganizeTile)];
         _snackTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(6) };
         _snackTimer.Tick += (_, _) => HideSnack();
-        _organizeHint = ToolsVisual.Text(string.Empty, 12.5, MeldeRio.Windows.App.Presentation.Theme.Muted);
+        _organizeHint = ToolsVisual.Text(string.Empty, 12.5, ToolsKeys.Muted);
         _organizeHint.Margin = new Thickness(0, 0, 8, 6);
         OrganizeToolbar.Children.Add(_organizeHint);
-        _rotateLeft = Action(() => EditSelection(pages => _editor!.Rotate(pages, -90)));
-        _rotateRight = Action(() => EditSelection(pages => _editor!.Rotate(pages, 90)));
-        _deletePages = Action(DeleteSelected);
-        _extractPages = Action(ExtractSelected);
+        _rotateLeft = AddOrganizeButton(() => EditSelection(pages => _editor!.Rotate(pages, -90)));
+        _rotateRight = AddOrganizeButton(() => EditSelection(pages => _editor!.Rotate(pages, 90)));
+        _deletePages = AddOrganizeButton(DeleteSelected);
+        _extractPages = AddOrganizeButton(ExtractSelected);
         // Insert after the last selected page; with nothing selected, LastOrDefault gives -1, so
         // the blank page goes in at index 0.
-        _insertBlank = Action(() => Edit(() => _editor!.InsertBlank(_pageSelection.Pages.LastOrDefault(-1) + 1)));
+        _insertBlank = AddOrganizeButton(() => Edit(() => _editor!.InsertBlank(_pageSelection.Pages.LastOrDefault(-1) + 1)));
         UndoButton.Content = PageIcon("Undo", 18, 2);
         RedoButton.Content = PageIcon("Redo", 18, 2);
     }
@@ -247,19 +247,19 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         SetAccessibleName(SaveAsButton, Strings.Tools_SaveAs + KeyboardText.First("Shift+S"));
         SetAccessibleName(OrganizeScroll, Strings.Tools_Pages);
         SetAccessibleName(OrganizeCanvas, Strings.Tools_Pages);
-        SetAccessibleName(_rotateLeft, Strings.Tools_RotateLeft, KeyboardText.First("L"));
-        SetAccessibleName(_rotateRight, Strings.Tools_RotateRight, KeyboardText.First("R"));
-        SetAccessibleName(_deletePages, Strings.Tools_DeletePages, KeyboardText.First("Delete"));
-        SetAccessibleName(_extractPages, Strings.Tools_ExtractPages, KeyboardText.First("E"));
-        SetAccessibleName(_insertBlank, Strings.Tools_InsertBlank, KeyboardText.First("I"));
-        SetAccessibleName(SnackUndo, Strings.Tools_Undo, null);
+        SetAccessibleName(_rotateLeft, Strings.Tools_RotateLeft + KeyboardText.First("L"));
+        SetAccessibleName(_rotateRight, Strings.Tools_RotateRight + KeyboardText.First("R"));
+        SetAccessibleName(_deletePages, Strings.Tools_DeletePages + KeyboardText.First("Delete"));
+        SetAccessibleName(_extractPages, Strings.Tools_ExtractPages + KeyboardText.First("E"));
+        SetAccessibleName(_insertBlank, Strings.Tools_InsertBlank + KeyboardText.First("I"));
+        SetAccessibleName(SnackUndo, Strings.Tools_Undo);
         if (_deletedCount > 0) DeleteMessage.Text = Strings.Format(Strings.Tools_PagesDeleted, _deletedCount);
         UpdateEditActions();
     }
 
     private static Border PageIcon(string name, double size = 15, double stroke = 2.2)
     {
-        var icon = ToolsVisual.Icon(name, size, MeldeRio.Windows.App.Presentation.Theme.IconPrimary, size, stroke);
+        var icon = ToolsVisual.Icon(name, size, ToolsKeys.TextPrimary, size, stroke);
         icon.Background = Brushes.Transparent;
         icon.Margin = new Thickness(0);
         return icon;

@@ -81,7 +81,7 @@ internal sealed partial class PdfWorkspace
         var wanted = new HashSet<PdfRenderKey>();
         // The page holding a pointer gesture and the page with a text selection are kept even when
         // scrolled away, so mouse capture and the selection survive.
-        foreach (var page in _pages.Keys.Where(p => p < range.Start || p > range.End)
+        foreach (var page in _pages.Keys.Where(p => p < range.First || p > range.Last)
                      .Where(p => p != _gesturePage && p != _textPage).ToArray())
         {
             PageCanvas.Children.Remove(_pages[page].Root);
@@ -89,7 +89,7 @@ internal sealed partial class PdfWorkspace
             _pages.Remove(page);
         }
         var dpi = VisualTreeHelper.GetDpi(this);
-        for (var page = range.Start; page <= range.End; page++)
+        for (var page = range.First; page <= range.Last; page++)
         {
             if (!_pages.TryGetValue(page, out var visual))
             {
@@ -437,40 +437,26 @@ internal sealed partial class PdfWorkspace
         if (_path is null || _document is null) return;
         // Setting _saving disables the share buttons until the copy is done.
         _saving = true;
-        var operation = _save;
+        var operation = Saving;
         try
         {
             // Waits for any save in progress so the copy reflects it. The state is re-read
             // afterwards because the document may have closed meanwhile.
             await operation;
-            if (_document is null || _path is null || IsBusy) return;
-            var document = _document;
+            if (_document is null || _path is null || !Saving.IsCompleted) return;
             var path = _path;
-            Options options;
-            if (_savedProtected)
-            {
-                // Protected files are rewritten with open options from the current password.
-                // Options are probed from the saved file first.
-                options = PdfProtection.ProbeOpen(path, _password ?? "")?.Options ?? PdfProtection.OpenOptions(_password ?? "");
-            }
-            else
-            {
-                // An empty document cannot be sent and is reported as a save failure.
-                if (document.Pages.Count == 0) throw new DocumentFormatException(Strings.Tools_Send_EmptyDocument);
-                options = null!;
-            }
-            var copy = Path.Combine(Path.GetTempPath(), OfficeStaging.Name(Path.GetFileNameWithoutExtension(path)));
-            OfficeStaging.Publish(
-                path,
-                copy,
-                temporary => _savedProtected ? CertificateReadFile.Write(path, options, temporary) : document.Save(temporary));
+            // An empty document cannot be sent and is reported as a save failure.
+            if (_document.PageCount == 0) throw new OfficeException(OfficeErrorKind.Damaged, path, null, Strings.Tools_Send_EmptyDocument);
+            // The saved file is what is sent, copied into a work folder of its own.
+            var copy = Path.Combine(OfficeTemp.Create(), Path.GetFileName(path));
+            await Task.Run(() => File.Copy(path, copy));
             send(copy);
             StatusText.Text = "";
         }
         catch (Exception ex)
         {
             StatusText.Text = Strings.Tools_SaveFailed;
-            LogSaveFailure(ex);
+            OfficeTelemetry.Failure(ToolsCatalog.SaveOperation, OfficeErrors.Classify(ex));
         }
         finally { _saving = false; }
     }

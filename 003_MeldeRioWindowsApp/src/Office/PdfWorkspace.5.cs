@@ -22,7 +22,7 @@ sealed partial class PdfWorkspace
     {
         var content = new StackPanel();
         DockPanel identity = new();
-        Path icon = new()
+        System.Windows.Shapes.Path icon = new()
         {
             Data = Geometry.Parse("M12 2.75 19 6v5.2c0 4.2-2.8 7.85-7 9.05-4.2-1.2-7-4.85-7-9.05V6l7-3.25ZM9 12.1l2 2 4-4.2"),
             Width = 18, Height = 18, Stretch = Stretch.Uniform, StrokeThickness = 2, VerticalAlignment = VerticalAlignment.Center, HorizontalAlignment = HorizontalAlignment.Center
@@ -117,7 +117,7 @@ sealed partial class PdfWorkspace
             // trust buttons, from reselecting the card. Focus is deferred until after the click
             // finishes so the mouse handling cannot take it back.
             if (ReferenceEquals(sender, card) && _signatureSelected != index) SelectSignature(index);
-            _ = Dispatcher.BeginInvoke(() => card.Focus());
+            Dispatcher.BeginInvoke(() => card.Focus());
         };
         card.KeyDown += (_, e) =>
         {
@@ -172,6 +172,147 @@ sealed partial class PdfWorkspace
         border.SetResourceReference(Border.BackgroundProperty, "CBBrush.Surface2");
         return border;
     }
+
+    /// <summary>The width of the signature panel beside the pages.</summary>
+    const double SignaturePanelWidth = 340;
+
+    /// <summary>No extra room is kept beside the pages: the panel has a column of its own.</summary>
+    double SignatureOverlay => 0;
+
+    /// <summary>The status of a signature as its mark and words, for the card's badge.</summary>
+    UIElement SignatureLabel(string text, SignatureStatus status)
+    {
+        var state = SignaturePresentation.State(status);
+        var label = new StackPanel { Orientation = Orientation.Horizontal };
+        label.Children.Add(ToolsVisual.Text(state.Mark, 11, state.Color, FontWeights.Bold));
+        var words = ToolsVisual.Text(text, 12, "CBBrush.Text", FontWeights.SemiBold);
+        words.Margin = new(6, 0, 0, 0);
+        label.Children.Add(words);
+        return label;
+    }
+
+    /// <summary>
+    /// The signature whose widget lies under a point of a displayed page, or -1. Widgets are found
+    /// on pages shown unrotated, where page points map straight to the source page.
+    /// </summary>
+    int SignatureAt(int page, Point point)
+    {
+        if (_signatureReport is not { } report || !_pages.TryGetValue(page, out var visual)) return -1;
+        for (var index = 0; index < report.Signatures.Count; index++)
+            if (SignatureRect(report.Signatures[index], page, visual) is { } rect && rect.Contains(point)) return index;
+        return -1;
+    }
+
+    /// <summary>Where a signature's widget is drawn on a displayed page, in page pixels, or null.</summary>
+    Rect? SignatureRect(SignatureInfo info, int page, PageVisual visual)
+    {
+        if (info.Area is not { } area || page < 0 || page >= _sizes.Length) return null;
+        var slot = _editor?.Pages[page] ?? new PageSlot(_path, page, 0, _sourceSizes[page]);
+        if (slot.Source is null || slot.SourceIndex != area.Page || slot.Rotation != 0) return null;
+        double scale = _zoom * 96 / 72;
+        var r = area.Rect;
+        return new Rect(r.X * scale, visual.Root.Height - (r.Y + r.Height) * scale, Math.Max(2, r.Width * scale), Math.Max(2, r.Height * scale));
+    }
+
+    /// <summary>Outlines the selected signature's widget on its page.</summary>
+    void PaintSignatureFrame(int page, PageVisual visual)
+    {
+        if (_signatureReport is not { } report || _signatureSelected < 0 || _signatureSelected >= report.Signatures.Count) return;
+        if (SignatureRect(report.Signatures[_signatureSelected], page, visual) is not { } rect) return;
+        _signatureFrame = new Rectangle { Width = rect.Width + 6, Height = rect.Height + 6, StrokeThickness = 2, RadiusX = 4, RadiusY = 4, IsHitTestVisible = false };
+        _signatureFrame.SetResourceReference(Shape.StrokeProperty, "CBBrush.System.Accent");
+        Canvas.SetLeft(_signatureFrame, rect.X - 3);
+        Canvas.SetTop(_signatureFrame, rect.Y - 3);
+        Canvas.SetZIndex(_signatureFrame, 30);
+        visual.Overlay.Children.Add(_signatureFrame);
+    }
+
+    /// <summary>
+    /// Selects a signature: its card is marked, its page is brought into view and its widget
+    /// outlined. Open also shows the panel, for a click on the widget itself.
+    /// </summary>
+    void SelectSignature(int index, bool open = false)
+    {
+        if (_signatureReport is not { } report || index < 0 || index >= report.Signatures.Count) return;
+        _signatureSelected = index;
+        if (open && SignaturePanelSlot.Visibility != Visibility.Visible) ShowSignatures(true);
+        for (var i = 0; i < _signatureCards.Count; i++)
+            _signatureCards[i].BorderThickness = new Thickness(i == index ? 2 : 0);
+        if (report.Signatures[index].Area is { } area)
+        {
+            // The displayed page showing the widget's source page, unrotated.
+            var page = _editor is null
+                ? area.Page
+                : _editor.Pages.Select((slot, i) => (slot, i)).FirstOrDefault(p => p.slot.Source is not null && p.slot.SourceIndex == area.Page && p.slot.Rotation == 0, (null!, -1)).Item2;
+            if (page >= 0 && page < _sizes.Length) GoToPage(page);
+        }
+        RefreshHighlights();
+    }
+
+    /// <summary>Shows or hides the signature panel, building its cards from the report.</summary>
+    void ShowSignatures(bool show)
+    {
+        if (!show || _signatureReport is not { } report)
+        {
+            SignaturePanelSlot.Visibility = Visibility.Collapsed;
+            SignaturePanelSlot.Content = null;
+            _signatureCards.Clear();
+            _signatureBadge?.SetValue(Border.BorderThicknessProperty, new Thickness(0));
+            UpdateSignatureLayout();
+            return;
+        }
+        _signatureCards.Clear();
+        var panel = new StackPanel { Margin = new(16) };
+        var head = new DockPanel { Margin = new(0, 0, 0, 12) };
+        _signatureClose = ToolsVisual.Button(Strings.Tools_SigClose, () => ShowSignatures(false), lightweight: true);
+        DockPanel.SetDock(_signatureClose, Dock.Right);
+        head.Children.Add(_signatureClose);
+        head.Children.Add(ToolsVisual.Text(SignaturePresentation.Badge(report), 14, "CBBrush.Text", FontWeights.Bold));
+        panel.Children.Add(head);
+        for (var index = 0; index < report.Signatures.Count; index++)
+            panel.Children.Add(SignatureCard(report.Signatures[index], index));
+        SignaturePanelSlot.Content = new ScrollViewer { Content = panel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+        SignaturePanelSlot.Visibility = Visibility.Visible;
+        _signatureBadge?.SetValue(Border.BorderThicknessProperty, new Thickness(1));
+        if (_signatureSelected >= 0)
+            for (var i = 0; i < _signatureCards.Count; i++) _signatureCards[i].BorderThickness = new Thickness(i == _signatureSelected ? 2 : 0);
+        UpdateSignatureLayout();
+    }
+
+    /// <summary>The badge tells whether the file is being checked or what its signatures say.</summary>
+    void RelocalizeSignatures()
+    {
+        if (_signatureBadge is null) return;
+        if (_signatureReport is { } report && report.Signatures.Count > 0)
+        {
+            _signatureBadge.Content = SignaturePresentation.Badge(report);
+            _signatureBadge.Visibility = Visibility.Visible;
+            if (SignaturePanelSlot.Visibility == Visibility.Visible) ShowSignatures(true);
+        }
+        else if (_signatureChecking && _signatureReport is null)
+        {
+            _signatureBadge.Content = Strings.Tools_SigChecking;
+            _signatureBadge.Visibility = Visibility.Visible;
+        }
+        else _signatureBadge.Visibility = Visibility.Collapsed;
+        SetAccessibleName(_signatureBadge, _signatureBadge.Content as string ?? string.Empty);
+    }
+
+    /// <summary>The panel takes its column only while it is shown.</summary>
+    void UpdateSignatureLayout()
+    {
+        SignatureColumn.Width = SignaturePanelSlot.Visibility == Visibility.Visible
+            ? new GridLength(SignaturePanelWidth)
+            : new GridLength(0);
+    }
+
+    void OnSignatureSize(object sender, SizeChangedEventArgs e) => UpdateSignatureLayout();
+
+    /// <summary>
+    /// Keeps the widest width a header control has had, so relabelling (another language, the
+    /// badge of a mode) doesn't make the bar jump.
+    /// </summary>
+    static void SettleWidth(FrameworkElement element) => element.MinWidth = Math.Max(element.MinWidth, element.ActualWidth);
 
     void ShowCertificate(SignatureInfo info)
     {

@@ -280,7 +280,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         }
         // Search hits are matched by display slot. The current hit is found by reference, so it is
         // drawn stronger even when another hit has equal values.
-        foreach (var hit in _hits.Where(hit => hit.Slot == page))
+        foreach (var hit in _hits.Where(hit => hit.Page == page))
             paint(hit.Rects, "#FFD60A", _hitIndex >= 0 && ReferenceEquals(hit, _hits[_hitIndex]));
         if (_selectionPage != page || _selection is not { Count: > 0 } selection) return;
         paint(selection.Rects, "#480078D4", false);

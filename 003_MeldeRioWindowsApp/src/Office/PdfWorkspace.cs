@@ -55,7 +55,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 	private Button? _signatureClose;
 	private SignatureReport? _signatureReport;
 	private bool _signatureChecking;
-	private (string, string)? _signaturePending;
+	private (string Path, string? Password)? _signaturePending;
 	private Rectangle? _signatureFrame;
 	private CancellationTokenSource? _searchCancel;
 	private DispatcherTimer? _findTimer;
@@ -123,7 +123,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 			icon.SetBinding(Shape.StrokeProperty, new Binding(UI.ZQ()) {
 				RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor, typeof(ToggleButton), 1)
 			});
-			RadioButton button = Button(UI.Zq(), icon, () => DrawTool = tool);
+			RadioButton button = AddDrawOption(UI.Zq(), icon, () => DrawTool = tool);
 			AutomationProperties.SetAutomationId(button, UI.ZR() + tool);
 			_toolButtons.Add(button);
 		}
@@ -132,7 +132,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 		for (int i = 0; i < DrawColors.Length; i++)
 		{
 			int index = i;
-			RadioButton swatch = Button(UI.Zr(), null, () => {
+			RadioButton swatch = AddDrawOption(UI.Zr(), null, () => {
 				FinishDrawText();
 				_drawColor = index;
 				UpdateDrawToolbar();
@@ -151,7 +151,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 				CornerRadius = new CornerRadius(4)
 			};
 			bar.SetResourceReference(Border.BackgroundProperty, StrAuto.an());
-			_widthButtons.Add(Button(UI.ZS(), bar, () => {
+			_widthButtons.Add(AddDrawOption(UI.ZS(), bar, () => {
 				FinishDrawText();
 				_drawWidth = size;
 				UpdateDrawToolbar();
