@@ -301,7 +301,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         if (string.IsNullOrEmpty(SelectedText)) return;
         // Another process can hold the clipboard, which makes SetText throw. That case shows a
         // failure tooltip instead of crashing.
-        try { Clipboard.SetText(SelectedText, TextDataFormat.UnicodeText); }
+        try { System.Windows.Clipboard.SetText(SelectedText, TextDataFormat.UnicodeText); }
         catch (ExternalException) { PageScroll.ToolTip = Strings.Tools_ActionFailed; }
     }
 
