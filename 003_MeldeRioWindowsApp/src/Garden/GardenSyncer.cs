@@ -26,6 +26,9 @@ internal sealed class GardenSyncer
     /// </summary>
     private long _rev = -1;
 
+    /// <summary>The log event for a relay garden that does not read.</summary>
+    private const string GardenSyncError = nameof(GardenSyncError);
+
     public GardenSyncer(
         WaterGarden garden,
         Func<bool> connected,
@@ -69,7 +72,7 @@ internal sealed class GardenSyncer
                     remote = GardenWire.TryRead(doc.RootElement);
                     if (remote is null)
                     {
-                        _log.Warn(Lang.GardenSyncError);
+                        _log.Warn(GardenSyncError);
                         // Rev, acks and garden are left untouched, so the same ops stay counted as
                         // sent.
                         break;
