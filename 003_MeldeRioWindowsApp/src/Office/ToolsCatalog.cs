@@ -47,20 +47,20 @@ internal static class ToolsCatalog
     /// </summary>
     internal static ToolEntry[] All => new[]
     {
-        new ToolEntry("to-pdf", Strings.Tools_ToPdf, Strings.Tools_ToPdfHint, Strings.Tools_Convert, Strings.Tools_ToPdf_Desc),
-        new ToolEntry("pictures-to-pdf", Strings.Tools_PicturesToPdf, Strings.Tools_PicturesHint, Strings.Tools_Convert, Strings.Tools_PicturesToPdf_Desc),
-        new ToolEntry("pdf-to-pictures", Strings.Tools_PdfToPictures, Strings.Tools_PdfPicturesHint, Strings.Tools_Convert, Strings.Tools_PdfToPictures_Desc),
-        new ToolEntry("pdf-to-word", Strings.Tools_PdfToWord, Strings.Tools_PdfToWordHint, Strings.Tools_Convert, Strings.Tools_PdfToWord_Desc),
-        new ToolEntry("convert-picture", Strings.Tools_ConvertPicture, Strings.Tools_ConvertPictureHint, Strings.Tools_Convert, Strings.Tools_ConvertPicture_Desc),
-        new ToolEntry("compress-picture", Strings.Tools_CompressPicture, Strings.Tools_CompressPictureHint, Strings.Tools_Convert, Strings.Tools_CompressPicture_Desc),
-        new ToolEntry("view-pdf", Strings.Tools_View, Strings.Tools_ViewHint, "PDF", Strings.Tools_View_Desc),
-        new ToolEntry("organize-pdf", Strings.Tools_Organize, Strings.Tools_OrganizeHint, "PDF", Strings.Tools_Organize_Desc),
-        new ToolEntry("draw-pdf", Strings.Tools_Draw, Strings.Tools_DrawHint, "PDF", Strings.Tools_Draw_Desc),
-        new ToolEntry("merge-pdf", Strings.Tools_MergePdf, Strings.Tools_MergePdfHint, "PDF", Strings.Tools_MergePdf_Desc),
-        new ToolEntry("split-pdf", Strings.Tools_SplitPdf, Strings.Tools_SplitHint, "PDF", Strings.Tools_SplitPdf_Desc),
-        new ToolEntry("compress-pdf", Strings.Tools_CompressPdf, Strings.Tools_CompressHint, "PDF", Strings.Tools_CompressPdf_Desc),
-        new ToolEntry("merge-excel", Strings.Tools_MergeExcel, Strings.Tools_MergeExcelHint, Strings.Tools_Document, Strings.Tools_Excel),
-        new ToolEntry("merge-word", Strings.Tools_MergeWord, Strings.Tools_MergeWordHint, Strings.Tools_Word, Strings.Tools_PdfToWord_Desc),
+        new ToolEntry("to-pdf", Strings.Tools_ToPdf, Strings.Tools_ToPdf_Desc, Strings.Tools_Convert, "ToolToPdf"),
+        new ToolEntry("pictures-to-pdf", Strings.Tools_PicturesToPdf, Strings.Tools_PicturesToPdf_Desc, Strings.Tools_Convert, "ToolPicturesToPdf"),
+        new ToolEntry("pdf-to-pictures", Strings.Tools_PdfToPictures, Strings.Tools_PdfToPictures_Desc, Strings.Tools_Convert, "ToolPdfToPictures"),
+        new ToolEntry("pdf-to-word", Strings.Tools_PdfToWord, Strings.Tools_PdfToWord_Desc, Strings.Tools_Convert, "ToolPdfToWord"),
+        new ToolEntry("convert-picture", Strings.Tools_ConvertPicture, Strings.Tools_ConvertPicture_Desc, Strings.Tools_Convert, "ToolConvertPicture"),
+        new ToolEntry("compress-picture", Strings.Tools_CompressPicture, Strings.Tools_CompressPicture_Desc, Strings.Tools_Convert, "ToolCompressPicture"),
+        new ToolEntry("view-pdf", Strings.Tools_View, Strings.Tools_View_Desc, "PDF", "ToolViewPdf"),
+        new ToolEntry("organize-pdf", Strings.Tools_Organize, Strings.Tools_Organize_Desc, "PDF", "ToolOrganizePdf"),
+        new ToolEntry("draw-pdf", Strings.Tools_Draw, Strings.Tools_Draw_Desc, "PDF", "ToolDrawPdf"),
+        new ToolEntry("merge-pdf", Strings.Tools_MergePdf, Strings.Tools_MergePdf_Desc, "PDF", "ToolMergePdf"),
+        new ToolEntry("split-pdf", Strings.Tools_SplitPdf, Strings.Tools_SplitPdf_Desc, "PDF", "ToolSplitPdf"),
+        new ToolEntry("compress-pdf", Strings.Tools_CompressPdf, Strings.Tools_CompressPdf_Desc, "PDF", "ToolCompressPdf"),
+        new ToolEntry("merge-excel", Strings.Tools_MergeExcel, Strings.Tools_ExcelDescription, Strings.Tools_Document, "ToolMergeExcel"),
+        new ToolEntry("merge-word", Strings.Tools_MergeWord, Strings.Tools_WordDescription, Strings.Tools_Word, "ToolMergeWord"),
     };
 
     /// <summary>
