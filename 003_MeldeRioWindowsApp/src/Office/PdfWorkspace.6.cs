@@ -280,7 +280,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         }
         // Search hits are matched by display slot. The current hit is found by reference, so it is
         // drawn stronger even when another hit has equal values.
-        foreach (var hit in _hits.Where(hit => hit.Slot == page))
+        foreach (var hit in _hits.Where(hit => hit.Page == page))
             paint(hit.Rects, "#FFD60A", _hitIndex >= 0 && ReferenceEquals(hit, _hits[_hitIndex]));
         if (_selectionPage != page || _selection is not { Count: > 0 } selection) return;
         paint(selection.Rects, "#480078D4", false);
@@ -301,7 +301,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         if (string.IsNullOrEmpty(SelectedText)) return;
         // Another process can hold the clipboard, which makes SetText throw. That case shows a
         // failure tooltip instead of crashing.
-        try { Clipboard.SetText(SelectedText, TextDataFormat.UnicodeText); }
+        try { System.Windows.Clipboard.SetText(SelectedText, TextDataFormat.UnicodeText); }
         catch (ExternalException) { PageScroll.ToolTip = Strings.Tools_ActionFailed; }
     }
 
