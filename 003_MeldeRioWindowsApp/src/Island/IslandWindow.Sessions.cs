@@ -132,7 +132,7 @@ internal sealed partial class IslandWindow
         CardArtist.Text = MiniArtist.Text = music.Artist ?? string.Empty;
         MiniPaused.Visibility = Visible(!music.IsPlaying);
         Equalizer.Visibility = Visible(music.IsPlaying);
-        var position = music.CurrentPosition();
+        var position = music.CurrentPosition(DateTimeOffset.UtcNow);
         var part = music.Duration > TimeSpan.Zero ? Math.Clamp(position / music.Duration, 0, 1) : 0;
         ElapsedText.Text = Clock(position.TotalSeconds);
         DurationText.Text = music.Duration > TimeSpan.Zero ? Clock(music.Duration.TotalSeconds) : string.Empty;
@@ -177,9 +177,9 @@ internal sealed partial class IslandWindow
     private void UpdateProgress()
     {
         if (_music is not { } music || music.Duration <= TimeSpan.Zero) return;
-        var part = Math.Clamp(music.CurrentPosition() / music.Duration, 0, 1);
+        var part = Math.Clamp(music.CurrentPosition(DateTimeOffset.UtcNow) / music.Duration, 0, 1);
         ProgressFill.Width = Math.Max(0, MusicCard.ActualWidth - 32) * part;
         MiniProgressFill.Width = MiniProgress.ActualWidth * part;
-        ElapsedText.Text = Clock(music.CurrentPosition().TotalSeconds);
+        ElapsedText.Text = Clock(music.CurrentPosition(DateTimeOffset.UtcNow).TotalSeconds);
     }
 }
