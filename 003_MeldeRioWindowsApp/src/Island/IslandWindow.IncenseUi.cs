@@ -48,32 +48,25 @@ internal sealed partial class IslandWindow
         return block;
     }
 
-    private static Button IncButton(string text, Func<Task> click, object? ink = null, string? icon = null,
+    private static Button IncButton(string text, Func<Task> click, object? fill = null, object? ink = null,
         bool enabled = true, bool padded = true, bool small = false) =>
-        IncButton(text, () => { _ = click(); }, ink, icon, enabled, padded, small);
+        IncButton(text, () => { _ = click(); }, fill, ink, enabled, padded, small);
 
-    private static Button IncButton(string text, Action click, object? ink = null, string? icon = null,
+    /// <summary>A capsule button: a theme fill behind, a text ink; a padded one is wider.</summary>
+    private static Button IncButton(string text, Action click, object? fill = null, object? ink = null,
         bool enabled = true, bool padded = true, bool small = false)
     {
         var label = new TextBlock { Text = text, FontSize = small ? 11.5 : 12.5, FontWeight = FontWeights.SemiBold, VerticalAlignment = VerticalAlignment.Center };
-        Paint(label, TextBlock.ForegroundProperty, ink);
-        object content = label;
-        if (!string.IsNullOrEmpty(icon))
-        {
-            var row = new StackPanel { Orientation = Orientation.Horizontal };
-            row.Children.Add(IncIcon(icon, small ? 11 : 13, 2, ink));
-            label.Margin = new Thickness(6, 0, 0, 0);
-            row.Children.Add(label);
-            content = row;
-        }
+        Paint(label, TextBlock.ForegroundProperty, ink ?? PrimaryText());
         var button = new Button
         {
-            Content = content,
+            Content = label,
             IsEnabled = enabled,
             Cursor = Cursors.Hand,
-            Padding = padded ? new Thickness(small ? 10 : 14, small ? 4 : 7, small ? 10 : 14, small ? 4 : 7) : new Thickness(0),
+            Padding = padded ? new Thickness(small ? 10 : 14, small ? 4 : 7, small ? 10 : 14, small ? 4 : 7) : new Thickness(8, 4, 8, 4),
         };
         button.SetResourceReference(FrameworkElement.StyleProperty, "IncCapsule");
+        Paint(button, Control.BackgroundProperty, fill);
         AutomationProperties.SetName(button, text);
         button.Click += (_, e) =>
         {
