@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Threading;
+using MeldeRio.Windows.App.Recording;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Friends;

@@ -172,7 +172,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     private IReadOnlyList<AgentUsage> Usage => new[] { _claudeUsage, _codexUsage }.OfType<AgentUsage>().ToList();
 
-    private bool UsageShown => _tab == IslandTab.Send && Usage.Count > 0;
+    private bool UsageShown => _tab == IslandTab.Now && Usage.Count > 0;
 
     /// <summary>读一趟用量。<paramref name="opening" /> 只有岛被点开那一下为真。</summary>
     private async void RefreshUsage(bool opening)
@@ -249,7 +249,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private UsageCard Card(AgentUsage usage, DateTimeOffset now)
     {
         var name = AgentLabel(usage.Agent);
-        var active = _snapshot.Sessions.Count(s => s.Agent == usage.Agent && s.State is AgentSessionState.Thinking or AgentSessionState.BashTool or AgentSessionState.BusyTool);
+        var active = _snapshot.Sessions.Count(s => s.Agent == usage.Agent && s.State is AgentSessionState.Working);
         List<UsageGauge> gauges = [];
         if (usage.FiveHour is { } five) gauges.Add(Gauge(name, Strings.Usage_FiveHour, Strings.Usage_FiveHourLong, five, now));
         if (usage.Week is { } week) gauges.Add(Gauge(name, Strings.Usage_Week, Strings.Usage_WeekLong, week, now));

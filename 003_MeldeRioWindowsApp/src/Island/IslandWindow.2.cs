@@ -411,7 +411,7 @@ internal sealed partial class IslandWindow
                     _theirComments = [.. _theirComments ?? Array.Empty<StoryComment>(), added];
                 }
                 break;
-            case CommentRemoved { Uid: var commentsUid, Id: var gone }:
+            case CommentRemoved { Uid: var commentsUid, CommentId: var gone }:
                 if (commentsUid != uid || mine) { return; }
                 _theirComments = _theirComments?.Where(c => c.Id != gone).ToList();
                 break;

@@ -35,7 +35,7 @@ internal sealed partial class IslandWindow
 		}
 		// On one's own pictures the comments come with the connection, so connected means ready;
 		// offline is failed unless nothing was asked yet.
-		if (mine) _commentsLoad = friends?.Connected == true ? CommentsLoad.Ready : _commentsLoad == CommentsLoad.Idle ? CommentsLoad.Idle : CommentsLoad.Failed;
+		if (mine) _commentsLoad = friends?.Connected == true ? CommentsLoad.Ready : _commentsLoad == CommentsLoad.Loading ? CommentsLoad.Loading : CommentsLoad.Failed;
 		var load = _commentsLoad;
 		PhotoCommentsButton.Visibility = Visible(showRow);
 		PhotoViewerFoot.MinHeight = mine && viewing ? 28 : 0;

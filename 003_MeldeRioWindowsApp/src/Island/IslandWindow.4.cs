@@ -15,7 +15,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private static string LastEnded(GardenData data)
     {
         // With no ended plot, MaxBy yields null and the name falls back to the first species.
-        return ShownSpecies(data.Pages.SelectMany(page => page).Where(p => p.State == PlotState.Ended)
+        return ShownSpecies(data.Pages.SelectMany(page => page).Where(p => p.State == PlotState.Stump)
             .MaxBy(p => p.EndedOn)?.Species ?? GardenSprites.FirstSpecies);
     }
 

@@ -25,7 +25,7 @@ internal sealed partial class IslandWindow
 
         FriendsIslandEmpty.Visibility = Visible(!signedIn || friends.Count == 0);
         FriendsIslandList.Visibility = Visible(signedIn && friends.Count > 0);
-        FriendsIslandEmptyPet.Source = signedIn ? PetFaces.Sticker(PetState.Current.PetId, PetState.Current.Growth) : null;
+        FriendsIslandEmptyPet.Source = signedIn ? PetFaces.Sticker(PetFaces.Current.Skin.Id, "wave") : null;
         FriendsIslandEmptyPet.Visibility = Visible(signedIn);
         FriendsIslandEmptyTitle.Text = signedIn ? Strings.Friends_EmptyTitle : Strings.Friends_IslandSignInTitle;
         FriendsIslandEmptyBody.Text = signedIn ? Strings.Friends_IslandEmptyBody : Strings.Friends_IslandSignInBody;

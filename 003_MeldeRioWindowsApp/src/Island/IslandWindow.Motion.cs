@@ -198,16 +198,16 @@ internal sealed partial class IslandWindow
     {
         RestClock.Text = DateTime.Now.ToString("H:mm", CultureInfo.InvariantCulture);
         var sessions = _snapshot.Sessions;
-        var running = sessions.Where(s => s.State is AgentSessionState.Running
-            or AgentSessionState.WaitingQuestion or AgentSessionState.WaitingPermission).ToList();
-        var working = running.FirstOrDefault(s => s.State == AgentSessionState.Running);
+        var running = sessions.Where(s => s.State is AgentSessionState.Working
+            or AgentSessionState.NeedsInput or AgentSessionState.NeedsApproval).ToList();
+        var working = running.FirstOrDefault(s => s.State == AgentSessionState.Working);
         if (working is not null)
         {
             SetMono(WorkingMono, working.Agent, spinning: true);
             WorkingText.Text = working.ProjectName;
             // Despite its name, this counts all running sessions including the one shown; the
             // label only appears when more than one is running.
-            var extra = running.Count(s => s.State == AgentSessionState.Running);
+            var extra = running.Count(s => s.State == AgentSessionState.Working);
             WorkingCount.Text = extra > 1 ? Resx.Format(Resx.Island_Sessions, extra) : string.Empty;
             WorkingCount.Visibility = Visible(extra > 1);
         }
@@ -216,15 +216,15 @@ internal sealed partial class IslandWindow
         SetMono(MusicAgent, working?.Agent, working is not null);
         MusicAgent.Visibility = Visible(working is not null);
 
-        var pending = sessions.Where(s => s.State is AgentSessionState.WaitingQuestion
-            or AgentSessionState.WaitingPermission).ToList();
+        var pending = sessions.Where(s => s.State is AgentSessionState.NeedsInput
+            or AgentSessionState.NeedsApproval).ToList();
         if (pending.FirstOrDefault() is { } first)
         {
             SetMono(NeedsMono, first.Agent, false);
             NeedsText.Text = Resx.Format(Resx.Island_NeedsAnswer, AgentLabel(first.Agent));
             NeedsCount.Text = pending.Count.ToString(CultureInfo.CurrentCulture);
         }
-        var finished = sessions.Where(s => s.State == AgentSessionState.Completed)
+        var finished = sessions.Where(s => s.State == AgentSessionState.Done)
             .OrderByDescending(s => s.UpdatedAt).FirstOrDefault();
         if (finished is not null)
         {
@@ -241,7 +241,7 @@ internal sealed partial class IslandWindow
     /// <summary>
     /// Any agent other than Codex is labelled Claude.
     /// </summary>
-    private static string AgentLabel(string agent) => agent == AgentKind.Codex ? "Codex" : "Claude";
+    private static string AgentLabel(string agent) => agent == AgentIds.Codex ? "Codex" : "Claude";
 
     private void BuildSleepZs()
     {

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
+using MeldeRio.Windows.App.Recording;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Views;

@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Threading;
 using System.Xml.Linq;
+using MeldeRio.Windows.App.Recording;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;

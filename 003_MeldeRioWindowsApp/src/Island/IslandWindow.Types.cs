@@ -32,4 +32,15 @@ internal sealed partial class IslandWindow
         /// <summary>The work area: a taskbar moved or resized changes where top centre is.</summary>
         public static string WatchedParameterName() => nameof(SystemParameters.WorkArea);
     }
+
+    /// <summary>The theme keys of the garden visit chip and note (their brushes live in the theme).</summary>
+    private static class VisitKeys
+    {
+        public const string A31FF9E = nameof(A31FF9E);
+        public const string A30D1B2 = nameof(A30D1B2);
+        public const string A30D7A2 = nameof(A30D7A2);
+        public const string A20F18A = nameof(A20F18A);
+        public const string THFIWDB = nameof(THFIWDB);
+        public const string THFIWDC = nameof(THFIWDC);
+    }
 }

@@ -52,7 +52,7 @@ internal sealed partial class IslandWindow
             // The tick stops itself once the drag leaves or the bookmark strip hides, so a stale
             // direction never keeps scrolling.
             if (_stripScroll == 0 || !_uploadHover
-                || (ReferenceEquals(_scrolling, BookmarkStripScroll) && _stripShown == Vis.Hidden))
+                || (ReferenceEquals(_scrolling, BookmarkStripScroll) && _stripShown == DropStrip.None))
             {
                 _stripTimer!.Stop();
                 return;
