@@ -98,7 +98,7 @@ internal sealed partial class IslandWindow
             // Only a drop that some target accepted counts as a completed copy.
             if (DragDrop.DoDragDrop(source, data, DragDropEffects.Copy) != DragDropEffects.None)
             {
-                ActivityCompleted?.Invoke(ActivityType.CopyToClipboard);
+                ActivityCompleted?.Invoke(ActivityName.CopyToClipboard);
             }
         }
         catch (COMException)
@@ -171,7 +171,7 @@ internal sealed partial class IslandWindow
     /// <summary>A successful clipboard write counts as a completed copy.</summary>
     private void ClipboardWriteCompleted(bool copied)
     {
-        if (copied) { ActivityCompleted?.Invoke(ActivityType.CopyToClipboard); }
+        if (copied) { ActivityCompleted?.Invoke(ActivityName.CopyToClipboard); }
     }
 
     public void NotifyBundleSaveFailed() { ShowFeedback(Strings.Detail_SaveFailed, warning: true); }

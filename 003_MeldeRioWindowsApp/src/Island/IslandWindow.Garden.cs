@@ -175,7 +175,7 @@ internal sealed partial class IslandWindow : INoteHost
             WorkingPot.Content = PotImage();
             MusicPot.Content = PotImage();
             foreach (var species in GardenPolicy.Species) _seedTiles.Add(SeedTile(species));
-            foreach (var item in new[] { IslandGround.Marina, IslandGround.Bamboo }) _groundCards.Add(GroundCard(item));
+            foreach (var item in GardenPolicy.Grounds) _groundCards.Add(GroundCard(item));
             // Plan changes may arrive off the UI thread, so the re-render is marshalled through
             // the dispatcher.
             Plan.Changed += () => Dispatcher.BeginInvoke(() => { _gardenDirty = true; Render(); });

@@ -46,7 +46,7 @@ internal sealed partial class IslandWindow
         var copied = ClipboardRetry.TrySet(file.Url.AbsoluteUri);
         _sentFiles.Add(file);
         FillSentBadge();
-        ActivityCompleted?.Invoke(DoodleActivity.TextSent);
+        ActivityCompleted?.Invoke(ActivityName.TextSent);
         ShowSent(Strings.Text_Ready, Strings.Format(Strings.Text_Characters, Count(text.Length)));
         CelebrateSend();
 
@@ -134,7 +134,7 @@ internal sealed partial class IslandWindow
         // The activity and the success chime ride together: any PC that took it.
         if (results.Any(r => r is { result: LanSendResult.Delivered }))
         {
-            ActivityCompleted?.Invoke(DoodleActivity.LanFileSent);
+            ActivityCompleted?.Invoke(ActivityName.LanFileSent);
             CelebrateSend();
         }
 
@@ -212,7 +212,7 @@ internal sealed partial class IslandWindow
 
         _sentFiles.Add(file);
         FillSentBadge();
-        ActivityCompleted?.Invoke(DoodleActivity.TextSent);
+        ActivityCompleted?.Invoke(ActivityName.TextSent);
 
         // The quoted text goes under the title, so the user sees what actually went.
         var title = to.Count == 1

@@ -43,4 +43,43 @@ internal sealed partial class IslandWindow
         public const string THFIWDB = nameof(THFIWDB);
         public const string THFIWDC = nameof(THFIWDC);
     }
+
+    /// <summary>The names of the activities the island reports through <see cref="ActivityCompleted"/>.</summary>
+    private static class ActivityName
+    {
+        public const string CopyToClipboard = "island.copy";
+        public const string IslandCloud = "island.cloud";
+        public const string IslandCloudVideo = "island.cloud.video";
+        public const string IslandQuickSend = "island.quicksend";
+        public const string TextSent = "island.text.sent";
+        public const string LanFileSent = "island.lan.sent";
+    }
+
+    /// <summary>The app's id, as temporary file names carry it.</summary>
+    private static class Versions
+    {
+        public const string AppId = "MeldeRio";
+    }
+
+    /// <summary>The separator between parts of one line.</summary>
+    private static class MonitorLayout
+    {
+        public const string Bullet = " · ";
+    }
+
+    /// <summary>The picture and video formats a story can be posted from.</summary>
+    private static class Formats
+    {
+        public static string SupportedList() => "JPG, PNG, GIF, HEIC, MP4, MOV";
+    }
+
+    /// <summary>The video bar's icons, as path data.</summary>
+    private static class IslandPlayer
+    {
+        public const string PlayIcon = "M 4,2 L 14,8 L 4,14 Z";
+        public const string PauseIcon = "M 3,2 H 6 V 14 H 3 Z M 10,2 H 13 V 14 H 10 Z";
+        public const string ReplayIcon = "M 8,3 A 5,5 0 1 1 3,8 M 8,3 L 6,1 M 8,3 L 6,5";
+        public const string MutedGeometry = "M 2,6 H 5 L 9,2 V 14 L 5,10 H 2 Z M 11,6 L 15,10 M 15,6 L 11,10";
+        public const string UnmutedGeometry = "M 2,6 H 5 L 9,2 V 14 L 5,10 H 2 Z M 11,5 Q 13,8 11,11";
+    }
 }
