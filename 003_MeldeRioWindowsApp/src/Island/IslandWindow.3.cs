@@ -334,11 +334,6 @@ internal sealed partial class IslandWindow
 			return;
 		}
 		Photos.CommentAsync(owner, pending.Text, pending.Nonce);
-		if (_trace?.MarkComment(owner) == true || _autoload)
-		{
-			var nonce = pending.Nonce;
-			_ = Task.Run(() => LocalLuma.MarkCommented(OpenedMedium.Share, owner, nonce));
-		}
 	}
 
 	void OnCommentRetry(object sender, RoutedEventArgs e)

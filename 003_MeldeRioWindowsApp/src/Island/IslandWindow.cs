@@ -181,12 +181,21 @@ internal sealed partial class IslandWindow
             Render();
         }
 
+        // One transfer's share of the ring: the ring shows the mean of all parts.
+        void Part(int index, double value)
+        {
+            parts[index] = value;
+            if (!ring) return;
+            _sendPercent = (int)(parts.Average() * 100);
+            FillUpload();
+        }
+
         var lan = _lan;
         var lanTransfers = lan is not null
             ? pcs.Select((p, i) => SendLanFile(lan, p, path, new Progress<double>(v => Part(i, v)))).ToList()
             : [];
         var cloud = (friends.Count > 0 || phone) && _share is not null
-            ? SendCoreAsync(_share, path, new Progress<double>(v => Part(parts.Length - 1, v)))
+            ? SendCoreAsync(_share, path, new Progress<double>(v => Part(parts.Length - 1, v)), null)
             : null;
         // PC transfers and the cloud upload were both started above, so they run in parallel; this
         // waits for the PCs first, then for the cloud.
