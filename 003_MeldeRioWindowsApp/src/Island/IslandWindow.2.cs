@@ -98,7 +98,7 @@ internal sealed partial class IslandWindow
             // Only a drop that some target accepted counts as a completed copy.
             if (DragDrop.DoDragDrop(source, data, DragDropEffects.Copy) != DragDropEffects.None)
             {
-                ActivityCompleted?.Invoke(ActivityType.CopyToClipboard);
+                ActivityCompleted?.Invoke(ActivityName.CopyToClipboard);
             }
         }
         catch (COMException)
@@ -171,7 +171,7 @@ internal sealed partial class IslandWindow
     /// <summary>A successful clipboard write counts as a completed copy.</summary>
     private void ClipboardWriteCompleted(bool copied)
     {
-        if (copied) { ActivityCompleted?.Invoke(ActivityType.CopyToClipboard); }
+        if (copied) { ActivityCompleted?.Invoke(ActivityName.CopyToClipboard); }
     }
 
     public void NotifyBundleSaveFailed() { ShowFeedback(Strings.Detail_SaveFailed, warning: true); }
@@ -411,7 +411,7 @@ internal sealed partial class IslandWindow
                     _theirComments = [.. _theirComments ?? Array.Empty<StoryComment>(), added];
                 }
                 break;
-            case CommentRemoved { Uid: var commentsUid, Id: var gone }:
+            case CommentRemoved { Uid: var commentsUid, CommentId: var gone }:
                 if (commentsUid != uid || mine) { return; }
                 _theirComments = _theirComments?.Where(c => c.Id != gone).ToList();
                 break;
