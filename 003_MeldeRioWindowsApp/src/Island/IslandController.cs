@@ -220,6 +220,9 @@ internal sealed class IslandController : IAsyncDisposable
             (_, _) => HandBackForegroundRequests(), dispatcher);
         _pruneTimer = new DispatcherTimer(TimeSpan.FromMinutes(1), DispatcherPriority.Background,
             (_, _) => _tracker.PruneNow(), dispatcher);
+        // This constructor starts a timer straight away: both wait until an agent is enabled.
+        _foregroundTimer.Stop();
+        _pruneTimer.Stop();
         // Tracker events can arrive off the UI thread (from the pipe server), so the work is
         // marshalled to the dispatcher before the window or the foreground timer is touched.
         _tracker.Changed += _ => _dispatcher.BeginInvoke(() =>
@@ -521,8 +524,8 @@ internal sealed class IslandController : IAsyncDisposable
         string hookScript = Path.Combine(AppContext.BaseDirectory, "Win", "melderio-island-hook.ps1");
         return new Dictionary<string, AgentHookInstaller>
         {
-            [AgentSource.Claude] = new(HookTarget.Claude(), hookScript, TimeProvider.System),
-            [AgentSource.Codex] = new(HookTarget.Codex(), hookScript, TimeProvider.System),
+            [AgentIds.Claude] = new(HookTarget.Claude(), hookScript, TimeProvider.System),
+            [AgentIds.Codex] = new(HookTarget.Codex(), hookScript, TimeProvider.System),
         };
     }
 
@@ -597,12 +600,12 @@ internal sealed class IslandController : IAsyncDisposable
         }
         catch (HookInstallException ex)
         {
-            _log.Error($"{agent} notch hook failed to install.", ex);
+            _log.Error($"{agent} notch hook failed to remove.", ex);
             return Strings.Format(Strings.Island_Error_SettingsUnreadable, installer.Target.SettingsPath);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _log.Error($"{agent} notch hook failed to install.", ex);
+            _log.Error($"{agent} notch hook failed to remove.", ex);
             return Strings.Island_Error_Generic;
         }
     }
@@ -640,7 +643,7 @@ internal sealed class IslandController : IAsyncDisposable
             // Disposed before the window is cleared, so no late Changed callback can put music
             // back on the island after it has been blanked.
             await media.DisposeAsync().ConfigureAwait(true);
-            _window?.Update(null);
+            _window?.Update((NowPlaying?)null);
             _log.Info("music island disabled.");
         }
         RefreshWindow();
@@ -746,7 +749,7 @@ internal sealed class IslandController : IAsyncDisposable
         // answered in the terminal; handing one back here would permanently
         // stop the real hook from prompting (see CodexStopWatcher).
         var codexSessions = snapshot.Sessions
-            .Where(s => s.Agent == AgentSource.Codex)
+            .Where(s => s.Agent == AgentIds.Codex)
             .Select(s => s.Id).ToHashSet();
         // Compare root owners, not raw handles: the hook's HostWindow and the foreground handle
         // can be different windows in the same owner chain, and both must be walked up by
