@@ -670,7 +670,10 @@ internal sealed class IslandController : IAsyncDisposable
         _connectivity = null;
         Batteries.Dispose();
         if (_lanFiles is { } lan) { _lanFiles = null; await lan.DisposeAsync().ConfigureAwait(true); }
-        if (_inbox is { } inbox) { _inbox = null; await inbox.DisposeAsync().ConfigureAwait(true); }
+        // Every inbox watcher still running stops here, the replaced and the phone ones too.
+        _inbox = null;
+        foreach (var watcher in _inboxes) { await watcher.DisposeAsync().ConfigureAwait(true); }
+        _inboxes.Clear();
         _window?.Close();
         _window = null;
     }
@@ -902,9 +905,11 @@ internal sealed class IslandController : IAsyncDisposable
         watcher.Uploading += from => _dispatcher.BeginInvoke(
             () => _window?.InboxUploading(from));
         watcher.Start();
-        // Only the latest watcher is kept; when a new inbox replaces an expired one, the old
-        // watcher is not disposed here.
+        // Only the latest watcher is reused; when a new inbox replaces an expiring one, the old
+        // watcher keeps running until its inbox lapses (or DisposeAsync), as the phone may still
+        // hold its ticket.
         _inbox = watcher;
+        _inboxes.Add(watcher);
         _log.Info("code-share inbox opened");
         return inbox;
     }
@@ -917,7 +922,7 @@ internal sealed class IslandController : IAsyncDisposable
         var share = _share;
         if (share is null) { return; }
         // The expiry is set to now, so OpenInboxAsync would never reuse this inbox. The watcher is
-        // also not kept in _inbox, so DisposeAsync does not stop it.
+        // not kept in _inbox; it stops when the inbox lapses, or in DisposeAsync.
         var inbox = new MeldeRio.Windows.Core.Share.Inbox(
             id, new Uri("https://share.example/inbox"),
             DateTimeOffset.UtcNow);
@@ -930,6 +935,7 @@ internal sealed class IslandController : IAsyncDisposable
         watcher.OfferReceived += offer => _dispatcher.BeginInvoke(
             () => _window?.ReceiveLanOffer(offer));
         watcher.Start();
+        _inboxes.Add(watcher);
         _log.Info("code-share inbox opened for our own phone");
     }
 
@@ -1034,6 +1040,7 @@ internal sealed class IslandController : IAsyncDisposable
     private ConnectivityMonitor? _connectivity;
     private MeldeRio.Windows.Core.Lan.LanFileService? _lanFiles;
     private MeldeRio.Windows.Core.Share.InboxWatcher? _inbox;
+    private readonly List<MeldeRio.Windows.Core.Share.InboxWatcher> _inboxes = new();
     private string? _lanAvatar;
     private ClipboardMonitor? _clipboard;
     private QuickPaste? _quickPaste;
