@@ -1,8 +1,8 @@
 # The island hook. Claude Code and Codex run this for each hook event with the arguments the
-# App's hook installer wrote (--island, and --agent codex for Codex). It runs the hook program,
-# which sits beside the App's exe one folder up, with the same arguments, hands it the event
-# JSON from standard input and passes its answer (a permission decision, or nothing) on to
-# standard output. Bytes are copied as they are, so the JSON's UTF-8 is not re-encoded.
+# App's hook installer wrote (the island marker; for Codex also the agent flag and name). It runs
+# the hook program, which sits beside the App's exe one folder up, with the same arguments, hands
+# it the event JSON from standard input and passes its answer (a permission decision, or nothing)
+# on to standard output. Bytes are copied as they are, so the JSON's UTF-8 is not re-encoded.
 # Standard error and the console are the agent's, as the hook program's own would be.
 
 $hook = Join-Path (Split-Path -Parent $PSScriptRoot) 'MeldeRio.Windows.Hook.exe'
