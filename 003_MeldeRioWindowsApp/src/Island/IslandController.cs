@@ -220,6 +220,9 @@ internal sealed class IslandController : IAsyncDisposable
             (_, _) => HandBackForegroundRequests(), dispatcher);
         _pruneTimer = new DispatcherTimer(TimeSpan.FromMinutes(1), DispatcherPriority.Background,
             (_, _) => _tracker.PruneNow(), dispatcher);
+        // This constructor starts a timer straight away: both wait until an agent is enabled.
+        _foregroundTimer.Stop();
+        _pruneTimer.Stop();
         // Tracker events can arrive off the UI thread (from the pipe server), so the work is
         // marshalled to the dispatcher before the window or the foreground timer is touched.
         _tracker.Changed += _ => _dispatcher.BeginInvoke(() =>
@@ -521,8 +524,8 @@ internal sealed class IslandController : IAsyncDisposable
         string hookScript = Path.Combine(AppContext.BaseDirectory, "Win", "melderio-island-hook.ps1");
         return new Dictionary<string, AgentHookInstaller>
         {
-            [AgentSource.Claude] = new(HookTarget.Claude(), hookScript, TimeProvider.System),
-            [AgentSource.Codex] = new(HookTarget.Codex(), hookScript, TimeProvider.System),
+            [AgentIds.Claude] = new(HookTarget.Claude(), hookScript, TimeProvider.System),
+            [AgentIds.Codex] = new(HookTarget.Codex(), hookScript, TimeProvider.System),
         };
     }
 
@@ -597,12 +600,12 @@ internal sealed class IslandController : IAsyncDisposable
         }
         catch (HookInstallException ex)
         {
-            _log.Error($"{agent} notch hook failed to install.", ex);
+            _log.Error($"{agent} notch hook failed to remove.", ex);
             return Strings.Format(Strings.Island_Error_SettingsUnreadable, installer.Target.SettingsPath);
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            _log.Error($"{agent} notch hook failed to install.", ex);
+            _log.Error($"{agent} notch hook failed to remove.", ex);
             return Strings.Island_Error_Generic;
         }
     }
@@ -640,7 +643,7 @@ internal sealed class IslandController : IAsyncDisposable
             // Disposed before the window is cleared, so no late Changed callback can put music
             // back on the island after it has been blanked.
             await media.DisposeAsync().ConfigureAwait(true);
-            _window?.Update(null);
+            _window?.Update((NowPlaying?)null);
             _log.Info("music island disabled.");
         }
         RefreshWindow();
@@ -667,7 +670,10 @@ internal sealed class IslandController : IAsyncDisposable
         _connectivity = null;
         Batteries.Dispose();
         if (_lanFiles is { } lan) { _lanFiles = null; await lan.DisposeAsync().ConfigureAwait(true); }
-        if (_inbox is { } inbox) { _inbox = null; await inbox.DisposeAsync().ConfigureAwait(true); }
+        // Every inbox watcher still running stops here, the replaced and the phone ones too.
+        _inbox = null;
+        foreach (var watcher in _inboxes) { await watcher.DisposeAsync().ConfigureAwait(true); }
+        _inboxes.Clear();
         _window?.Close();
         _window = null;
     }
@@ -746,7 +752,7 @@ internal sealed class IslandController : IAsyncDisposable
         // answered in the terminal; handing one back here would permanently
         // stop the real hook from prompting (see CodexStopWatcher).
         var codexSessions = snapshot.Sessions
-            .Where(s => s.Agent == AgentSource.Codex)
+            .Where(s => s.Agent == AgentIds.Codex)
             .Select(s => s.Id).ToHashSet();
         // Compare root owners, not raw handles: the hook's HostWindow and the foreground handle
         // can be different windows in the same owner chain, and both must be walked up by
@@ -899,9 +905,11 @@ internal sealed class IslandController : IAsyncDisposable
         watcher.Uploading += from => _dispatcher.BeginInvoke(
             () => _window?.InboxUploading(from));
         watcher.Start();
-        // Only the latest watcher is kept; when a new inbox replaces an expired one, the old
-        // watcher is not disposed here.
+        // Only the latest watcher is reused; when a new inbox replaces an expiring one, the old
+        // watcher keeps running until its inbox lapses (or DisposeAsync), as the phone may still
+        // hold its ticket.
         _inbox = watcher;
+        _inboxes.Add(watcher);
         _log.Info("code-share inbox opened");
         return inbox;
     }
@@ -914,7 +922,7 @@ internal sealed class IslandController : IAsyncDisposable
         var share = _share;
         if (share is null) { return; }
         // The expiry is set to now, so OpenInboxAsync would never reuse this inbox. The watcher is
-        // also not kept in _inbox, so DisposeAsync does not stop it.
+        // not kept in _inbox; it stops when the inbox lapses, or in DisposeAsync.
         var inbox = new MeldeRio.Windows.Core.Share.Inbox(
             id, new Uri("https://share.example/inbox"),
             DateTimeOffset.UtcNow);
@@ -927,6 +935,7 @@ internal sealed class IslandController : IAsyncDisposable
         watcher.OfferReceived += offer => _dispatcher.BeginInvoke(
             () => _window?.ReceiveLanOffer(offer));
         watcher.Start();
+        _inboxes.Add(watcher);
         _log.Info("code-share inbox opened for our own phone");
     }
 
@@ -1031,6 +1040,7 @@ internal sealed class IslandController : IAsyncDisposable
     private ConnectivityMonitor? _connectivity;
     private MeldeRio.Windows.Core.Lan.LanFileService? _lanFiles;
     private MeldeRio.Windows.Core.Share.InboxWatcher? _inbox;
+    private readonly List<MeldeRio.Windows.Core.Share.InboxWatcher> _inboxes = new();
     private string? _lanAvatar;
     private ClipboardMonitor? _clipboard;
     private QuickPaste? _quickPaste;
