@@ -1,3 +1,7 @@
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Controls;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Office;
 using MeldeRio.Windows.App.Resources;
@@ -50,7 +54,7 @@ internal sealed partial class MainWindow : Window {
         // ActualWidth is 0 before the bar's first layout. Progress is clamped to 0–100, so 50% on
         // a 200 px bar animates the fill to 100 px, and 130 is held at 200.
         var barWidth = UpdateBar.ActualWidth > 0 ? UpdateBar.ActualWidth : 0;
-        UpdateBarFill.BeginAnimation(WidthProperty, Motion.To(barWidth * Math.Clamp((progress ?? 0) / 100d, 0, 1)));
+        UpdateBarFill.BeginAnimation(WidthProperty, Motion.To(barWidth * Math.Clamp((progress ?? 0) / 100d, 0, 1), 350));
     }
 
     private void OnOpenWebsite(object sender, RoutedEventArgs e) => OpenLink(AppInfo.WebsiteUrl, Strings.About_OpenFailed);
@@ -234,7 +238,7 @@ internal sealed partial class MainWindow : Window {
         var phone = _state?.Snapshot.PairedDeviceName;
         var phrase = Strings.Format(Strings.Paired_UnpairConfirm,
             string.IsNullOrWhiteSpace(phone) ? Strings.Paired_DefaultDevice : phone);
-        if (ConfirmDialog.Ask(this, Strings.Paired_Unpair, phrase, Strings.Paired_Unpair, danger: true))
+        if (ConfirmDialog.Ask(this, Strings.Paired_Unpair, phrase, Strings.Paired_Unpair, destructive: true))
             await _commands.UnpairAsync();
     }
 

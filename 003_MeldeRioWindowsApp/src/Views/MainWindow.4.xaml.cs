@@ -257,7 +257,7 @@ internal sealed partial class MainWindow
         // Both the checked and the unchecked radio fire this handler. Only the newly checked one
         // is acted on.
         if (!_rendering && sender is RadioButton { IsChecked: true } rb)
-            _commands.SetRecordingArea(rb == RecAreaRegion ? RecordingArea.Region : RecordingArea.FullScreen);
+            _commands.SetRecordingArea(rb == RecAreaRegion ? RecordingArea.Region : RecordingArea.Screen);
     }
 
     private void OnRecFpsChanged(object sender, RoutedEventArgs e)

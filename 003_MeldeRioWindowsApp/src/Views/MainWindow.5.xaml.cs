@@ -639,11 +639,12 @@ internal sealed partial class MainWindow : Window
     internal AvatarCropDialog AvatarCrop = new();
 
     /// <summary>
-    /// Wires the window by hand: each field above already holds a live control, so this method only
-    /// sets the root content, attaches transforms and subscribes handlers. It must run before
-    /// anything reads or shows these controls; otherwise clicks and toggles do nothing and the
-    /// window shows no content. Each handler is subscribed once here, so calling this a second time
-    /// would make every event fire its handler twice.
+    /// Wires the window by hand: each field above already holds a live control, so this method
+    /// sets the root content, attaches transforms, subscribes handlers and, through PlaceParts,
+    /// puts every part in its place. It must run before anything reads or shows these controls;
+    /// otherwise clicks and toggles do nothing and the window shows no content. Each handler is
+    /// subscribed once here, so calling this a second time would make every event fire its handler
+    /// twice.
     /// </summary>
     private void InitializeComponent()
     {
@@ -856,5 +857,7 @@ internal sealed partial class MainWindow : Window
         releasesLink.Click += OnOpenReleases;
         var replayIntroLink = new Hyperlink(ReplayIntroLink);
         replayIntroLink.Click += OnReplayIntro;
+
+        PlaceParts();
     }
 }

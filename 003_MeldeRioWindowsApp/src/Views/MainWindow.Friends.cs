@@ -26,7 +26,7 @@ internal sealed partial class MainWindow
         var thumb = new Grid { Width = 64, Height = 64, Margin = new(0, 0, MapPad, 0), ToolTip = picture.Name };
         var face = new Border { CornerRadius = new(MapPad), BorderThickness = new(picture.Failed ? 2 : 1) };
         // A failed picture gets a thicker border, 2 px instead of 1.
-        face.SetResourceReference(Border.BorderBrushProperty, picture.Failed ? "CBGood" : "CBLine");
+        face.SetResourceReference(Border.BorderBrushProperty, picture.Failed ? "CBAlertBrush" : "CBLine");
         if (picture.Thumb is { } thumbImage) face.Background = new ImageBrush(thumbImage) { Stretch = Stretch.UniformToFill };
         else
         {
@@ -61,7 +61,7 @@ internal sealed partial class MainWindow
         // gets no badge.
         if (picture.Url is not null || picture.Failed)
         {
-            var mark = Badge(picture.Failed ? "CBGood" : "CBGood", HorizontalAlignment.Right, VerticalAlignment.Bottom);
+            var mark = Badge(picture.Failed ? "CBAlertBrush" : "CBGood", HorizontalAlignment.Right, VerticalAlignment.Bottom);
             if (picture.Failed)
                 mark.Child = new TextBlock { Text = Strings.Feedback_PictureNotSaved, FontSize = 11, FontWeight = FontWeights.Bold, Foreground = Brushes.White, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
             else

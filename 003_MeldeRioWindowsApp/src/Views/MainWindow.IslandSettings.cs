@@ -3,6 +3,7 @@ using MeldeRio.Windows.App.Island;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using Strings = MeldeRio.Windows.App.Resources.Strings;
 
 namespace MeldeRio.Windows.App.Views;
 
@@ -42,18 +43,18 @@ internal sealed partial class MainWindow
     {
         IslandSizeControls.IsEnabled = !notch;
         IslandSizeControls.Opacity = notch ? 0.45 : 1;
-        IslandSizeText.Text = notch ? Resources.Strings.Settings_IslandSize_Notch : Resources.Strings.Settings_IslandSize_Text;
+        IslandSizeText.Text = notch ? Strings.Settings_IslandSize_Notch : Strings.Settings_IslandSize_Text;
         // Active only as a Notch: it swaps the rails' text for a button between the
         // cut-out and the edges. In the colour style it's a false promise.
         IslandTopBarCheck.IsEnabled = notch;
         IslandTopBarRow.Opacity = notch ? 1 : 0.45;
-        IslandTopBarText.Text = notch ? Resources.Strings.Desc_IslandTopBar : Resources.Strings.Desc_IslandTopBar_Pill;
+        IslandTopBarText.Text = notch ? Strings.Desc_IslandTopBar : Strings.Desc_IslandTopBar_Pill;
         // The primary Notch strip's top button stands off where needed, so it gives no
         // screen back – the row is only meaningful for the pill or a secondary Notch.
         bool primaryStrip = IslandWindow.HasStrip(notch, _islandTopBar);
         IslandYieldCheck.IsEnabled = !primaryStrip;
         IslandYieldRow.Opacity = primaryStrip ? 0.45 : 1;
-        IslandYieldText.Text = primaryStrip ? Resources.Strings.Desc_IslandYield_TopBar : Resources.Strings.Desc_IslandYield;
+        IslandYieldText.Text = primaryStrip ? Strings.Desc_IslandYield_TopBar : Strings.Desc_IslandYield;
     }
 
     private void OnLanguageChanged(object sender, RoutedEventArgs e)

@@ -1,3 +1,6 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Windows.Media.Animation;

@@ -1,9 +1,9 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Windows;
 using System.Windows.Automation;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
-using MeldeRio.Windows.App.Services;
 
 namespace MeldeRio.Windows.App.Views;
 

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Globalization;
 using System.Windows.Automation;
 using System.Windows.Controls.Primitives;
@@ -22,7 +23,7 @@ internal sealed partial class MainWindow
         Plan.Changed += () => Dispatcher.BeginInvoke(FillWater);
 
         WireSegment(WaterCupThumb, WaterCupOptions);
-        WaterSeed.Source = GardenSprites.Plot(new Plot { State = PlotState.Growing }, 6);
+        WaterSeed.Source = GardenSprites.Plot(new Plot { State = PlotState.Growing }, GardenSprites.FirstSpecies);
         // The mini garden is drawn at half size through a layout transform, so it also takes up
         // only half the layout space.
         _mini.LayoutTransform = new System.Windows.Media.ScaleTransform(0.5, 0.5);
@@ -117,12 +118,12 @@ internal sealed partial class MainWindow
         // The mini garden draws only what the current plan allows.
         var premium = Plan.IsPremium;
         var ground = GardenPolicy.ShownGround(s.Ground, premium);
-        _mini.SetGround(ground);
+        _mini.SetGround(ground, false);
         // A current page index beyond the list draws an empty garden rather than throwing.
         _mini.Draw(data.CurrentPage < data.Pages.Count ? data.Pages[data.CurrentPage] : null,
             data.SetUp ? data.CurrentPlot : 0,
             species => GardenPolicy.Shown(species, premium));
-        _mini.Animate(0, looping: false, new FieldEffects(false));
+        _mini.Animate(0, motion: false, new FieldEffects(false));
         WaterGroundButton.Content = Strings.Format(Strings.Water_GroundLine,
             ground == "sunset" ? Strings.Garden_Ground_sunset : Strings.Garden_Ground_meadow);
         _fillingWater = false;

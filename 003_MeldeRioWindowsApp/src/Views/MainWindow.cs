@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
-using MeldeRio.Windows.App.Ui;
 using Strings = MeldeRio.Windows.App.Resources.Strings;
 
 namespace MeldeRio.Windows.App.Views;
@@ -206,7 +205,7 @@ internal sealed partial class MainWindow
         // current account each time.
         if (!showQr) return;
         // The pairing code is fixed, so the bitmap is drawn once and kept.
-        MeQrImage.Source ??= Pairing.QrCodeRenderer.Render(ThemeKeys.PairingCode, false);
+        MeQrImage.Source ??= Pairing.QrCodeRenderer.Render(MeUrl, false);
         MeQrTitle.Text = Strings.Me_QrTitle;
         MeQrStep1.Text = ThemeKeys.GlyphStep1 + Strings.Me_QrStep1;
         MeQrStep2.Text = ThemeKeys.GlyphStep2 + Strings.Format(Strings.Me_QrStep2, _account.Email ?? string.Empty);

@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
 using MeldeRio.Windows.App.Media;
-using MeldeRio.Windows.App.Screens;
-using MeldeRio.Windows.Core.PdfBook;
 
 using Strings = MeldeRio.Windows.App.Resources.Strings;
 
@@ -50,7 +48,7 @@ internal sealed partial class MainWindow
 			ToolTipService.SetShowsToolTipOnKeyboardFocus(button, PdfWorkspaceActive);
 			// Keeps an accessible name while the visible label is collapsed; a non-string Content
 			// falls back to the Settings text.
-			if (button != NavTools) AutomationProperties.SetName(button, button.Content as string ?? Strings.Settings);
+			if (button != NavTools) AutomationProperties.SetName(button, button.Content as string ?? Strings.Tools_Settings);
 		}
 	}
 }

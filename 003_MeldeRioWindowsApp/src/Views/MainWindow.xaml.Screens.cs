@@ -159,7 +159,7 @@ internal sealed partial class MainWindow
 		if (detail.Length > 0 && box.Height >= 40 && box.Width >= 44)
 		{
 			var text = new TextBlock { Text = detail, FontSize = MapPad, Margin = new Thickness(0, 1, 0, 0), HorizontalAlignment = HorizontalAlignment.Center };
-			text.SetResourceReference(TextBlock.ForegroundProperty, nameof(Root.SubtleTextBrush));
+			text.SetResourceReference(TextBlock.ForegroundProperty, "SubtleTextBrush");
 			inside.Children.Add(text);
 		}
 		var content = new Grid();
@@ -168,16 +168,16 @@ internal sealed partial class MainWindow
 		if (_newDisplays.Contains(d.Device))
 		{
 			var pill = new Border { Height = 14, Padding = new Thickness(5, 0, 5, 0), CornerRadius = new CornerRadius(7), HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 4, 4, 0) };
-			pill.SetResourceReference(Border.BackgroundProperty, nameof(Root.AccentBrush));
+			pill.SetResourceReference(Border.BackgroundProperty, "AccentBrush");
 			pill.Child = new TextBlock { Text = Strings.Screen_New, FontSize = 9, FontWeight = FontWeights.Bold, Foreground = Brushes.White, VerticalAlignment = VerticalAlignment.Center };
 			content.Children.Add(pill);
 		}
 		if (identifying && !isGone)
 		{
 			var digit = new Border { Margin = new Thickness(3), CornerRadius = new CornerRadius(5), RenderTransformOrigin = new Point(0.5, 0.5), RenderTransform = new ScaleTransform() };
-			digit.SetResourceReference(Border.BackgroundProperty, nameof(Root.CanvasBrush));
+			digit.SetResourceReference(Border.BackgroundProperty, "CanvasBrush");
 			var number = new TextBlock { Text = badge.Text, FontSize = 22, FontWeight = FontWeights.ExtraBold, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
-			number.SetResourceReference(TextBlock.ForegroundProperty, nameof(Root.CanvasTextBrush));
+			number.SetResourceReference(TextBlock.ForegroundProperty, "CanvasTextBrush");
 			digit.Child = number;
 			content.Children.Add(digit);
 			Pop(digit, 0.85, 180, Motion.EaseOut);

@@ -107,9 +107,11 @@ internal sealed partial class MainWindow : Window
     private delegate bool MonitorEnumProc(nint monitor, nint dc, nint rect, nint data);
 
     /// <summary>
-    /// As a record struct, two displays compare equal when all four of their geometry values match.
+    /// One connected monitor: its device name and number, its bounds as Windows Forms reports them,
+    /// its real pixels and scale, and whether it is the main one.
     /// </summary>
-    private readonly record struct Display(int X, int Y, int Width, int Height);
+    private sealed record Display(string Device, int Number, System.Drawing.Rectangle Bounds,
+        System.Drawing.Rectangle Pixels, int Scale, bool Main);
 
     private WaterGarden _garden;
     private Action _openGarden;
