@@ -96,7 +96,8 @@ internal interface IMainWindowCommands
     Task CheckForUpdatesAsync();
     Task InstallUpdateAsync();
     void ReplayIntro();
-    Task<Uri?> UploadFeedbackPictureAsync(string path);
+    /// <summary>Uploads one feedback picture and gives its address; a failed upload throws ShareException.</summary>
+    Task<Uri> UploadFeedbackPictureAsync(string path);
     Task<bool> SendFeedbackAsync(string message, IReadOnlyList<Uri> pictures);
 
     // The window's Exit: closes the window for good and ends the app.
