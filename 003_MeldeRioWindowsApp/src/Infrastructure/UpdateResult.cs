@@ -1,8 +1,4 @@
 namespace MeldeRio.Windows.App.Infrastructure;
 
-/// <summary>The answer of an update check: the outcome and, when one is offered, its version.</summary>
-internal sealed record UpdateResult(UpdateOutcome Outcome, string? LatestVersion = null);
-namespace MeldeRio.Windows.App.Infrastructure;
-
 /// <summary>The answer of an update check: its outcome and, when one was found, the newest version.</summary>
 internal sealed record UpdateResult(UpdateOutcome Outcome, string? LatestVersion = null);

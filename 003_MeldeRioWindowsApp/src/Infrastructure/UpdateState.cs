@@ -1,13 +1,6 @@
 namespace MeldeRio.Windows.App.Infrastructure;
 
 /// <summary>
-/// What the updater is doing: checking or installing (Busy), the last answer, and the download's
-/// percent while one runs.
-/// </summary>
-internal sealed record UpdateState(bool Busy, UpdateResult? Result, int? Progress);
-namespace MeldeRio.Windows.App.Infrastructure;
-
-/// <summary>
 /// Where updating stands: busy while a check or download runs, the last result, and the download's
 /// percent while one runs (null otherwise).
 /// </summary>
