@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Text.Json;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
@@ -24,6 +25,7 @@ using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.Core.Storage;
 using Microsoft.Win32;
+using Velopack;
 
 namespace MeldeRio.Windows.App;
 
@@ -36,6 +38,9 @@ internal sealed class AppController : IMainWindowCommands
 {
     /// <summary>The folder the Office tools stage and recover their work in, under the data folder.</summary>
     private const string OfficeFolderName = "office";
+
+    /// <summary>The what's-new feed: a JSON list of releases beside the program.</summary>
+    private const string WhatsNewFile = "whatsnew.json";
 
     private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
     private readonly ICompanionLog _log;
@@ -146,6 +151,7 @@ internal sealed class AppController : IMainWindowCommands
         _account = AccountProfile.Restore(settings.AccountProfile, _share?.SignedInEmail(), false);
         _window = new MainWindow(this);
         _window.AttachGarden(_garden, _island.ShowGarden, _island.ShowGardenGround);
+        _window.AttachBatteries(_island.Batteries);
         _window.SetAccountAvailable(_share is not null);
         if (_friends is not null) _window.SetFriends(_friends);
         ShowAccount();
@@ -194,14 +200,13 @@ internal sealed class AppController : IMainWindowCommands
             _dispatcher.BeginInvoke(ShowWindow);
             return;
         }
-        _window.Show();
-        if (_window.WindowState == WindowState.Minimized) _window.WindowState = WindowState.Normal;
-        _window.Activate();
+        _window.BringToFront();
         if (!Settings.IntroSeen)
         {
             Settings.IntroSeen = true;
             ReplayIntro();
         }
+        else if (Settings.LastSeenVersion is { } seen && seen != AppVersion) ShowWhatsNew(seen);
         Settings.LastSeenVersion = AppVersion;
         Save();
     }
@@ -222,6 +227,37 @@ internal sealed class AppController : IMainWindowCommands
         var intro = OnboardingWindow.Intro(IsDark);
         intro.CenterOn(Settings.IslandScreen);
         intro.Show();
+    }
+
+    /// <summary>After an update, the releases since the version last seen, newest first.</summary>
+    private void ShowWhatsNew(string lastSeen)
+    {
+        if (!SemanticVersion.TryParse(lastSeen, out var seen) || !SemanticVersion.TryParse(AppVersion, out var current)) return;
+        var releases = ReadWhatsNew()
+            .Select(release => (release, version: SemanticVersion.TryParse(release.Version, out var v) ? v : null))
+            .Where(r => r.version is not null && r.version > seen && r.version <= current)
+            .OrderByDescending(r => r.version)
+            .Select(r => r.release)
+            .ToList();
+        if (releases.Count == 0) return;
+        var window = OnboardingWindow.WhatsNew(new OnboardingStep.WhatsNew(releases, lastSeen), IsDark);
+        window.CenterOn(Settings.IslandScreen);
+        window.Show();
+    }
+
+    /// <summary>The what's-new feed shipped beside the program; none when it is missing or unreadable.</summary>
+    private IReadOnlyList<WhatsNewRelease> ReadWhatsNew()
+    {
+        var path = Path.Combine(AppContext.BaseDirectory, WhatsNewFile);
+        try
+        {
+            return File.Exists(path) ? JsonSerializer.Deserialize<List<WhatsNewRelease>>(File.ReadAllBytes(path)) ?? [] : [];
+        }
+        catch (Exception ex) when (ex is JsonException or IOException or UnauthorizedAccessException)
+        {
+            _log.Warn("what's new feed unreadable", ex);
+            return [];
+        }
     }
 
     // -- the island ----------------------------------------------------
@@ -449,20 +485,20 @@ internal sealed class AppController : IMainWindowCommands
     public Task<bool> SendFeedbackAsync(string message, IReadOnlyList<Uri> pictures)
         => _crash.SendFeedbackAsync(message, pictures);
 
-    /// <summary>Uploads a feedback picture as a link; null without the share site or when it fails.</summary>
-    public async Task<Uri?> UploadFeedbackPictureAsync(string path)
+    /// <summary>Uploads a feedback picture and gives its link; a failure throws ShareException.</summary>
+    public async Task<Uri> UploadFeedbackPictureAsync(string path)
     {
-        if (_share is null) return null;
+        if (_share is null) throw new ShareException(Strings.Share_Error_NotSignedIn);
         try
         {
             var bytes = await File.ReadAllBytesAsync(path).ConfigureAwait(true);
             var type = Path.GetExtension(path).ToLowerInvariant() is ".jpg" or ".jpeg" ? "image/jpeg" : "image/png";
             return await _share.UploadAsync(bytes, type).ConfigureAwait(true);
         }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or HttpRequestException or ShareException)
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or HttpRequestException)
         {
             _log.Warn("feedback picture upload failed", ex);
-            return null;
+            throw new ShareException(ex.Message, null, ex);
         }
     }
 
@@ -863,6 +899,7 @@ internal sealed class AppController : IMainWindowCommands
         if (_exiting) return;
         _exiting = true;
         Save();
+        _window.CloseForExit();
         await _island.DisposeAsync().ConfigureAwait(true);
         if (_friends is not null) await _friends.DisposeAsync().ConfigureAwait(true);
         await _recording.DisposeAsync().ConfigureAwait(true);
