@@ -434,6 +434,7 @@ internal sealed class AppController : IMainWindowCommands
             Settings.AccountProfile = AccountProfile.From(_account, Settings.AccountProfile);
             Save();
             _friends?.SetAccount(status);
+            if (status.Avatar is { } avatar) _island.SetLanAvatar(avatar);
         }
         catch (Exception ex) when (ex is HttpRequestException or ShareException or TaskCanceledException)
         {
@@ -640,16 +641,7 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.PetMusicEnabled = enabled);
     }
 
-    public void SetPetSkin(string id)
-    {
-        // A locked pet stays a premium pet: choosing it offers premium instead.
-        if (!Plan.HasPet(id))
-        {
-            OpenPremium();
-            return;
-        }
-        Change(() => Settings.PetId = id);
-    }
+    public void SetPetSkin(string id) => Change(() => Settings.PetId = id);
 
     // -- island page -----------------------------------------------------
 
