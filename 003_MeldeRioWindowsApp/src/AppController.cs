@@ -62,6 +62,7 @@ internal sealed class AppController : IMainWindowCommands
     private BitmapSource? _coverArt;
     private string _message = string.Empty;
     private bool _exiting;
+    private bool _pairingBusy;
 
     public AppController(ICompanionLog log, string lanHostName, LocalFiles storage, AppSettings settings,
         CrashReporting crashReporting, IClipboardWriter clipboard)
@@ -510,23 +511,27 @@ internal sealed class AppController : IMainWindowCommands
         PushState();
     }
 
-    public async Task StartPairingAsync()
+    public Task StartPairingAsync() => PairingAsync(async () =>
     {
         try { await _companion.StartPairingAsync(CancellationToken.None).ConfigureAwait(true); }
-        catch (LanUnavailableException) { Report(Strings.Pairing_LanUnavailable); }
-        PushState();
-    }
+        catch (LanUnavailableException) { _message = Strings.Pairing_LanUnavailable; }
+    });
 
-    public async Task CancelPairingAsync()
-    {
-        await _companion.CancelPairingAsync(CancellationToken.None).ConfigureAwait(true);
-        PushState();
-    }
+    public Task CancelPairingAsync() => PairingAsync(() => _companion.CancelPairingAsync(CancellationToken.None));
 
-    public async Task UnpairAsync()
+    public Task UnpairAsync() => PairingAsync(() => _companion.UnpairAsync(CancellationToken.None));
+
+    /// <summary>The pairing buttons stay off while one of their commands runs.</summary>
+    private async Task PairingAsync(Func<Task> command)
     {
-        await _companion.UnpairAsync(CancellationToken.None).ConfigureAwait(true);
+        _pairingBusy = true;
         PushState();
+        try { await command().ConfigureAwait(true); }
+        finally
+        {
+            _pairingBusy = false;
+            PushState();
+        }
     }
 
     // -- general page ----------------------------------------------------
@@ -953,7 +958,7 @@ internal sealed class AppController : IMainWindowCommands
             Settings.MusicIslandEnabled, Settings.ClaudeIslandEnabled, Settings.CodexIslandEnabled, Settings.PetEnabled,
             Settings.ClipboardIslandEnabled, Settings.Theme, Settings.Language, folders,
             Settings.ScreenshotEnabled, Settings.ScreenshotShortcut, Settings.RecordingEnabled, Settings.RecordingShortcut,
-            Settings.RecordingArea, Settings.RecordingFps, Settings.RecordingCursor, RecordingFolder, _recording.IsBusy,
+            Settings.RecordingArea, Settings.RecordingFps, Settings.RecordingCursor, RecordingFolder, _pairingBusy,
             PetRoam: Settings.PetRoamEnabled, PetMusic: Settings.PetMusicEnabled, PetId: Settings.PetId,
             CrashReporting: _crash.PreferenceEnabled, UsageTracking: _crash.UsageEnabled,
             QuickPaste: Settings.QuickPasteEnabled, LanReceive: Settings.LanReceiveEnabled,
