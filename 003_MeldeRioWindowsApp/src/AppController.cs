@@ -142,6 +142,11 @@ internal sealed class AppController : IMainWindowCommands
             Notify(ToastKind.Copied, Strings.Toast_FromIphoneTitle, text));
         _companion.HandoffFailed += () => _dispatcher.BeginInvoke(() =>
             Notify(ToastKind.Copied, Strings.Toast_FailedTitle, Strings.Toast_FailedBody));
+        // A phone that comes ready is handed this PC's registered premium key, when there is one.
+        _companion.PhoneReady += _ =>
+        {
+            if (Settings.PremiumToken is { } token) _ = _companion.SendPremiumAsync(token, CancellationToken.None);
+        };
         _companion.PairRevoked += () => _dispatcher.BeginInvoke(() =>
             Notify(ToastKind.Copied, Strings.Toast_RevokedTitle, Strings.Toast_RevokedBody));
 
