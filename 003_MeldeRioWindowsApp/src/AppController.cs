@@ -143,7 +143,7 @@ internal sealed class AppController : IMainWindowCommands
         _companion.HandoffFailed += () => _dispatcher.BeginInvoke(() =>
             Notify(ToastKind.Copied, Strings.Toast_FailedTitle, Strings.Toast_FailedBody));
         // A phone that comes ready is handed this PC's registered premium key, when there is one.
-        _companion.PhoneReady += _ =>
+        _companion.PhoneReady += phone =>
         {
             if (Settings.PremiumToken is { } token) _ = _companion.SendPremiumAsync(token, CancellationToken.None);
         };
