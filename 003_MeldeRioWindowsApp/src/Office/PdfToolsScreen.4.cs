@@ -68,7 +68,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         UIElement? status = null;
         var description = meta;
-        var trashed = ToolId == MeldeRio.Windows.App.Resources.Strings.Tools_Compress;
+        var trashed = ToolId == ToolIds.Compress;
         var result = job?.Result as CompressResult;
 
         if (((job?.Status == JobStatus.Failed ? job.Error : null) ?? (job == null ? input.Error : null)) is { } error)
@@ -305,7 +305,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         // Already the target - one calm line instead of a row of "already" statuses.
         var good = State.Inputs.Where(i => i.Error == null).ToArray();
-        if (ToolId == MeldeRio.Windows.App.Resources.Strings.Tools_Convert && CurrentJob == null && good.Length > 0
+        if (ToolId == ToolIds.Picture && CurrentJob == null && good.Length > 0
             && good.All(AlreadyTarget))
         {
             var detail = _convertTarget == 1 ? MeldeRio.Windows.App.Resources.Strings.Tools_TargetJpg : MeldeRio.Windows.App.Resources.Strings.Tools_TargetPng;
@@ -317,7 +317,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             };
             var paths = good.Select(i => i.Path).ToArray();
             TopBanners.Children.Add(Banner(false, message, S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameDetail, detail),
-                ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_CompressPicture, () => _host.Open(MeldeRio.Windows.App.Resources.Strings.Tools_Compress, paths, false))));
+                ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_CompressPicture, () => _host.Open(ToolIds.Compress, paths, false))));
         }
     }
 
