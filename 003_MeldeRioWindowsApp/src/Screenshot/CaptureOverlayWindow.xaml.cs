@@ -14,7 +14,6 @@ using System.Linq;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using MeldeRio.Windows.App;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Island;
 using MeldeRio.Windows.App.Resources;
@@ -550,7 +549,7 @@ internal sealed partial class CaptureOverlayWindow : Window
         var brush = new SolidColorBrush(_preferences.Color);
         var box = new TextBox
         {
-            FontFamily = new FontFamily(Typography.FontFamilyPrimary),
+            FontFamily = new FontFamily(CaptureExporter.ImageTypeface),
             FontSize = AnnotationRenderer.TextSize(_preferences.Thickness),
             Foreground = brush,
             CaretBrush = brush,
