@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Runtime.InteropServices;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
@@ -11,6 +12,8 @@ using MeldeRio.Windows.App.Share;
 using WF = System.Windows.Forms;
 using WInput = System.Windows.Input;
 using WMedia = System.Windows.Media;
+
+using R = pelbera.byw;
 
 namespace MeldeRio.Windows.App.Island;
 

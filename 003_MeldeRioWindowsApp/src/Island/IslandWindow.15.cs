@@ -71,7 +71,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             SendPercent.Text = $"{(int)Math.Round(part * 100)}{CB.Percent}";
             // Dash offset shrinks from the full ring length to 0 as progress fills. The value is
             // clamped so a percent outside 0..100 cannot overdraw or reverse the ring.
-            SendRing.BeginAnimation(Shape.StrokeDashOffsetProperty, Motion.To(SendRingDash * (1 - Math.Clamp(part, 0, 1))));
+            SendRing.BeginAnimation(Shape.StrokeDashOffsetProperty, Motion.To(SendRingDash * (1 - Math.Clamp(part, 0, 1)), 200));
         }
         if (_sent is { } sent)
         {

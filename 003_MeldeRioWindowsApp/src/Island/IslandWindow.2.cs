@@ -419,8 +419,8 @@ internal sealed partial class IslandWindow
             // counts if it carries no nonce and the column is still loading, otherwise a late
             // refusal for an earlier send is dropped.
             case CommentRefused { Uid: var commentsUid, Nonce: var nonce } refused:
-                if (commentsUid != uid || nonce is not { } token
-                    || _pending.FindIndex(r => r.Nonce == token) is var index and < 0)
+                var index = nonce is { } token ? _pending.FindIndex(r => r.Nonce == token) : -1;
+                if (commentsUid != uid || index < 0)
                 {
                     // A refusal without a nonce answers the ask itself.
                     if (nonce is null && commentsUid == uid && _commentsLoad == CommentsLoad.Loading)

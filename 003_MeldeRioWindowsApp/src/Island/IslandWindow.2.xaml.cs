@@ -103,7 +103,7 @@ internal sealed partial class IslandWindow
         RenderIncense();
         try
         {
-            var (roomCode, name) = await _share.JoinIncenseRoomAsync(code);
+            var (roomCode, name) = await _share.JoinIncenseRoomAsync(code, CancellationToken.None);
             // Busy is cleared before OpenRoom so the room screen does not start in a busy state.
             _incBusy = false;
             OpenRoom(roomCode, name);

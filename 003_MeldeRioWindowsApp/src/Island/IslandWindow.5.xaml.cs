@@ -146,7 +146,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // With motion off, time is pinned at zero so the field draws one still frame.
         double t = Motion.Enabled ? (now - _framesStart).TotalMilliseconds : 0;
         _field.Animate(t, Motion.Enabled,
-            new(Thirsty: garden?.Today == SharePace.Thirsty, OwnerDx: -1));
+            new(Thirsty: garden?.Today == SharePace.Thirsty));
     }
 
     void FillVisitCard(GardenSnapshot garden, string name)

@@ -372,7 +372,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         Render();
     }
 
-    public void ShowToast(ToastKind kind, string title, string detail, Brush? glyph = null, TimeSpan? duration = null)
+    public void ShowToast(ToastKind kind, string title, string? detail = null, Brush? glyph = null, TimeSpan? duration = null)
     {
         // Clears battery-toast state so a plain toast fully replaces it, including gauge, detail
         // colour and name.

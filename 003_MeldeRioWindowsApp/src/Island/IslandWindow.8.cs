@@ -45,9 +45,9 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
         var folders = book.Folders.ToDictionary(f => f.Id, f => f.Name);
         var cards = book.Notes
-            .Where(n => _notesFolderId is null || n.Folder == _notesFolderId)
+            .Where(n => _notesFolderId is null || n.FolderId == _notesFolderId)
             .OrderByDescending(n => n.UpdatedAt)
-            .Select(n => ToNoteRow(n, folders.GetValueOrDefault(n.Folder) ?? Strings.Folder_All))
+            .Select(n => ToNoteRow(n, folders.GetValueOrDefault(n.FolderId ?? string.Empty) ?? Strings.Folder_All))
             .ToList();
         // 便签已满时, 第一张卡换成已满提示
         bool full = book.IsFull;

@@ -38,7 +38,7 @@ internal sealed partial class IslandWindow
     private const int CommentCountFrom = 180;
     private const char Space = ' ';
     private const char Separator = '|';
-    private const char Field = ':';
+    private const string Field = ":";
     private const char GaugeSeparator = ',';
 
     private static Visibility Visible(bool on) => on ? Visibility.Visible : Visibility.Collapsed;

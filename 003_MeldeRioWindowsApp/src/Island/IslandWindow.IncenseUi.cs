@@ -217,7 +217,7 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>A room code set large, letter-spaced, on a tray.</summary>
-    private static UIElement IncCodeBox(string code, double size, object fill)
+    private static Border IncCodeBox(string code, double size, object fill)
     {
         var text = IncText(string.Join(" ", code.ToCharArray()), size, FontWeights.Bold, PrimaryText());
         text.HorizontalAlignment = HorizontalAlignment.Center;
@@ -230,7 +230,7 @@ internal sealed partial class IslandWindow
     private string RoomLink(string code) =>
         _shareOrigin is { } origin ? new Uri(origin, "/room/" + code).ToString() : "/room/" + code;
 
-    private UIElement IncLinkBox(string code, object fill, double size)
+    private Border IncLinkBox(string code, object fill, double size)
     {
         var text = IncText(RoomLink(code), size, null, PrimaryText(), true);
         var box = new Border { CornerRadius = new CornerRadius(10), Padding = new Thickness(10, 6, 10, 6), Child = text };

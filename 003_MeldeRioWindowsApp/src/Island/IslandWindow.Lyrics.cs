@@ -18,7 +18,7 @@ internal sealed partial class IslandWindow
         // Ten seconds bounds a lookup; a timeout lands in LoadLyrics' catch like any other
         // failure.
         var http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
-        http.DefaultRequestHeaders.UserAgent.ParseAdd(LyricsLookup.UserAgent);
+        http.DefaultRequestHeaders.UserAgent.ParseAdd(LyricsSource.UserAgent);
         return http;
     }
 

@@ -124,7 +124,7 @@ internal sealed partial class IslandWindow
                 LanSendResult.Declined => Strings.Lan_Declined,
                 _ => Strings.Lan_Failed,
             };
-            SetLanStatus(sends, peer.Id, status, terminal: true);
+            SetLanStatus(sends, peer.Id, status, finished: true);
             return (peer, result);
         }));
 
@@ -402,7 +402,7 @@ internal sealed partial class IslandWindow
                     // A small pointer before the starts-now line.
                     var badge = new Path
                     {
-                        Data = Geometry.Parse(Icons.Get(IconName.Cursor)),
+                        Data = Icons.Get(IconName.Cursor),
                         Width = 8, Height = 8, Stretch = Stretch.Uniform,
                         Margin = new Thickness(0, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center,
                     };

@@ -199,7 +199,7 @@ internal sealed partial class IslandWindow
     private int _photoProgress;
     private PhotoCode? _photoCode;
     private QrState _qr;
-    private int? _qrProgress;
+    private int _qrProgress;
     private DispatcherTimer? _qrTimer, _undoTimer, _inviteTimer, _sentTimer, _postTimer;
     private byte[]? _myPhoto;
     private ImageSource? _myVideoFrame, _storySentThumb;
@@ -256,7 +256,7 @@ internal sealed partial class IslandWindow
     private DispatcherTimer? _rmClock, _rmShotTimer;
     private IncensePane _rmPane;
     private string? _rmConfirmDelete;
-    private (byte[] Png, string Name, bool Copied)? _rmShot;
+    private (byte[] Png, string FileName, bool Copied)? _rmShot;
     private int _rmUnseen;
     private DateTimeOffset? _rmLitUntil;
     private TextBox? _rmBox;

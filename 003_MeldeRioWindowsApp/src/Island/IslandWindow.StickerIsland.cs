@@ -64,7 +64,7 @@ sealed partial class IslandWindow
         {
             _stickerVersion = turn.Version;
             StickerPets.Play(turn, ends - turn.Started,
-                allowYawn: _mode is not (IslandMode.Hidden or IslandMode.Note or IslandMode.Hub
+                _mode is not (IslandMode.Hidden or IslandMode.Note or IslandMode.Hub
                     or IslandMode.Permission or IslandMode.Question or IslandMode.RecordSetup));
         }
         _stickerTimer ??= new DispatcherTimer(DispatcherPriority.Normal, Dispatcher);

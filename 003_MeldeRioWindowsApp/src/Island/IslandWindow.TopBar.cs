@@ -9,6 +9,8 @@ using WIF = System.Windows.Forms;
 using WM = System.Windows.Media;
 using WPF = System.Windows.Point;
 
+using R = pelbera.byw;
+
 namespace MeldeRio.Windows.App.Island;
 
 internal sealed partial class IslandWindow
@@ -102,7 +104,7 @@ internal sealed partial class IslandWindow
         var garden = _garden is { Active: true } g ? g : null;
         _bar.SetItems(new TopBarItems(
             ClipboardActive, _screenshotButton, _recordButton, NotesActive,
-            _share is not null, _recordingPhase is RecordingPhase.Recording or RecordingPhase.Stopping,
+            _share is not null, _recordingPhase is RecordingPhase.Recording,
             _offers.Count, HubOpen,
             garden is not null, garden?.Data.Today.Ml ?? 0, garden?.Settings.GoalMl ?? 0, garden?.Settings.CupMl ?? 0,
             _barKeys.Screenshot, _barKeys.Record,
@@ -133,7 +135,7 @@ internal sealed partial class IslandWindow
         bar.ClipboardClicked += () => { _tab = IslandTab.Clipboard; OpenFromBar(); };
         bar.ScreenshotClicked += () => ScreenshotRequested?.Invoke();
         // The record button stops while recording or stopping and otherwise starts.
-        bar.RecordClicked += () => (_recordingPhase is RecordingPhase.Recording or RecordingPhase.Stopping
+        bar.RecordClicked += () => (_recordingPhase is RecordingPhase.Recording
             ? RecordingStopRequested : RecordRequested)?.Invoke();
         bar.ToolsClicked += id => ToolsRequested?.Invoke(id, null, false);
         bar.NoteClicked += () => OpenNote();

@@ -7,6 +7,8 @@ using WF = System.Windows.Forms;
 using WInput = System.Windows.Input;
 using WMedia = System.Windows.Media;
 
+using R = pelbera.byw;
+
 namespace MeldeRio.Windows.App.Island;
 
 internal sealed partial class IslandWindow

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
+using Path = System.Windows.Shapes.Path;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Share;
 
@@ -150,7 +151,7 @@ internal sealed partial class IslandWindow
         RenderIncense();
         try
         {
-            var (roomCode, roomName) = await _share.CreateIncenseRoomAsync(name);
+            var (roomCode, roomName) = await _share.CreateIncenseRoomAsync(name, CancellationToken.None);
             _incCreated = (roomCode, roomName, true);
             _incScreen = IncenseScreen.Created;
         }

@@ -28,7 +28,7 @@ internal sealed partial class IslandWindow
         var epoch = _incEpoch;
         try
         {
-            var list = await _share.ListIncenseRoomsAsync();
+            var list = await _share.ListIncenseRoomsAsync(CancellationToken.None);
             if (epoch != _incEpoch) return;                  // Back / 换屏之后静默丢弃
             _incListAt = DateTimeOffset.UtcNow;
             // Copy the rooms into a fresh list so later changes to the response object cannot
