@@ -205,7 +205,7 @@ internal sealed partial class IslandWindow
     private ImageSource? _myVideoFrame, _storySentThumb;
     private StorySent _storySent;
     private int _undoLeft;
-    private (byte[]? Photo, string? Video, byte[]? Thumb)? _storyRetry;
+    private (string Path, bool Video, ImageSource? Thumb)? _storyRetry;
     private (string Text, bool Copied)? _inviteNote;
     private (string To, string Text, string Kind)? _sentNote;
 
