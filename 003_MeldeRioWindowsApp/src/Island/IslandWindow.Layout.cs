@@ -377,6 +377,8 @@ internal sealed partial class IslandWindow
         GardenPanel.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
         Grid.SetColumn(gardenSide, 1);
         Kids(GardenPanel, fieldSide, gardenSide);
+
+        BuildTemplates();
     }
 
     /// <summary>Adds the children to the panel, in order, and hands the panel back.</summary>
