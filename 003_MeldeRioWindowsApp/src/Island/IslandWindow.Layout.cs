@@ -22,14 +22,19 @@ internal sealed partial class IslandWindow
         Topmost = true;
         Focusable = false;
         ResizeMode = ResizeMode.NoResize;
-        SizeToContent = SizeToContent.WidthAndHeight;
+        // A fixed canvas wide and tall enough for the widest and tallest view with its ears and the
+        // sticker pets under it; its transparent pixels let clicks through, and placement centres it.
+        Width = 960;
+        Height = 840;
         WindowStartupLocation = WindowStartupLocation.Manual;
 
         // ── Stage and shell ──
         var stageScale = new TransformGroup();
         stageScale.Children.Add(PresenceScale);
         stageScale.Children.Add(SizeScale);
-        Stage.LayoutTransform = stageScale;
+        // Both scales grow and shrink the island about its top centre, where it hangs from.
+        Stage.RenderTransform = stageScale;
+        Stage.RenderTransformOrigin = new Point(0.5, 0);
         HoverZone.Background = Brushes.Transparent;
         HoverZone.HorizontalAlignment = ShellShadowCaster.HorizontalAlignment = HorizontalAlignment.Center;
         HoverZone.VerticalAlignment = ShellShadowCaster.VerticalAlignment = VerticalAlignment.Top;
@@ -155,6 +160,8 @@ internal sealed partial class IslandWindow
             new ScrollViewer { Content = QuestionPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
 
         // ── Expanded surface ──
+        // The tools button is the one toolbar part 16.cs leaves unwired.
+        ToolsButton.Click += OnToolsMenuClick;
         ToolsMenuPopup.PlacementTarget = ToolsButton;
         ToolsMenuPopup.Placement = PlacementMode.Bottom;
         ToolsMenuPopup.AllowsTransparency = true;
