@@ -207,6 +207,8 @@ internal sealed class AppController : IMainWindowCommands
             return;
         }
         _window.BringToFront();
+        // The taskbar look needs the native window, which exists only once it has been shown.
+        _window.SetAppIcon(_account.Premium, IsDark);
         if (!Settings.IntroSeen)
         {
             Settings.IntroSeen = true;
