@@ -22,7 +22,6 @@ using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Island;
 using MeldeRio.Windows.Core.Share;
-using MeldeRio.Windows.Office;
 using Microsoft.Win32;
 using NAudio.Wave;
 using QRCoder;

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Shell;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using MeldeRio.Windows.Office;
 
 namespace MeldeRio.Windows.App.Island;
 
