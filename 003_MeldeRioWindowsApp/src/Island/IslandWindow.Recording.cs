@@ -62,17 +62,17 @@ internal sealed partial class IslandWindow
         RecSysButton.Visibility = RecMicButton.Visibility = Visible(ui.Audio is not null);
         if (ui.Audio is { } audio)
         {
-            SetMuteButton(RecSysButton, RecSysGlyph, audio.SystemOn, audio.SystemOn ? Strings.Rec_MuteSystem : Strings.Rec_UnmuteSystem);
-            SetMuteButton(RecMicButton, RecMicGlyph, audio.MicOn, audio.MicOn ? Strings.Rec_MuteMic : Strings.Rec_UnmuteMic);
+            SetToggleButton(RecSysButton, RecSysGlyph, audio.SystemOn,
+                audio.SystemOn ? IslandPlayer.UnmutedGeometry : IslandPlayer.MutedGeometry,
+                audio.SystemOn ? Strings.Rec_MuteSystem : Strings.Rec_UnmuteSystem);
+            SetToggleButton(RecMicButton, RecMicGlyph, audio.MicOn, audio.MicOn ? MicGlyph : MicOffGlyph,
+                audio.MicOn ? Strings.Rec_MuteMic : Strings.Rec_UnmuteMic);
         }
     }
 
-    private static void SetMuteButton(System.Windows.Controls.Button button, System.Windows.Shapes.Path glyph, bool on, string label)
-    {
-        glyph.Opacity = on ? 1 : 0.45;
-        button.ToolTip = label;
-        AutomationProperties.SetName(button, label);
-    }
+    /// <summary>The microphone, and the microphone struck through, as path data.</summary>
+    private const string MicGlyph = "M 8,2 A 2,2 0 0 1 10,4 V 8 A 2,2 0 0 1 6,8 V 4 A 2,2 0 0 1 8,2 Z M 4,8 A 4,4 0 0 0 12,8 M 8,12 V 14";
+    private const string MicOffGlyph = MicGlyph + " M 3,3 L 13,13";
 
     private void OnRecordClick(object sender, RoutedEventArgs e)
     {
