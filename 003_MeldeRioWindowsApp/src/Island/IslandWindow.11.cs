@@ -23,9 +23,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Island;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
-using NAudio.Wave;
-using QRCoder;
-using Velopack;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -21,7 +21,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
-using Velopack;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -21,7 +21,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
-using WinRT.Interop;
 using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
 using SharePace = MeldeRio.Windows.Core.Share.GardenPace;

@@ -23,8 +23,6 @@ using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
-using NAudio.CoreAudioApi;
-using Velopack;
 using Brushes = System.Windows.Media.Brushes;
 using Color = System.Windows.Media.Color;
 using DataObject = System.Windows.DataObject;

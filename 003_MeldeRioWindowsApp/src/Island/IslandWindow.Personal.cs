@@ -56,7 +56,8 @@ internal sealed partial class IslandWindow
             : Strings.Personal_NoPhone;
         var storyLocked = _storyVideo && !Premium;
         PersonalStoryTitle.Text = Strings.Personal_Story;
-        PersonalStorySub.Text = _storyPath is null ? Strings.Personal_DropOnOne : Strings.Personal_StorySub;
+        PersonalStorySub.Text = _storyPath is null ? Strings.Personal_DropOnOne
+            : _friends is { } state ? WithComments(Strings.Personal_StorySub, state) : Strings.Personal_StorySub;
         PersonalStoryGold.Visibility = Visible(storyLocked);
         PersonalStoryGoldText.Text = Strings.Personal_StoryPremium;
         PersonalStoryPlay.Visibility = Visible(_storyVideo);

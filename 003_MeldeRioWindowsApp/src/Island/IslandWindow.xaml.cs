@@ -12,7 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
-using NAudio.CoreAudioApi;
 using MeldeRio.Windows.App.Media;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
