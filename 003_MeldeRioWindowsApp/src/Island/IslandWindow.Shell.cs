@@ -118,7 +118,8 @@ internal sealed partial class IslandWindow
         var click = _pressX is not null && _grabX is null;
         if (Mouse.Captured is not null && ReferenceEquals(Mouse.Captured, Shell)) Shell.ReleaseMouseCapture();
         EndMove();
-        if (!click || _view == IslandView.Expanded || e.Handled) return;
+        // Only a click on a resting pill itself counts; its buttons (pot, water, recording) answer their own.
+        if (!click || _view is not { } view || !IsCompact(view) || e.Handled || FromButton(e.OriginalSource)) return;
         _restRequested = !_restRequested;
         if (!_restRequested)
         {
@@ -126,6 +127,16 @@ internal sealed partial class IslandWindow
             _collapseTimer.Stop();
         }
         Render();
+    }
+
+    private bool FromButton(object source)
+    {
+        for (var node = source as DependencyObject; node is not null && !ReferenceEquals(node, Shell);
+             node = node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) : LogicalTreeHelper.GetParent(node))
+        {
+            if (node is System.Windows.Controls.Primitives.ButtonBase) return true;
+        }
+        return false;
     }
 
     /// <summary>Ends a press or a drag: a dragged island slides to where it is dropped (snapping to the
