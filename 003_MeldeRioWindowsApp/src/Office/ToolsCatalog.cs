@@ -16,6 +16,24 @@ internal sealed record ToolsDrag(string Hint, IReadOnlyList<ToolsTarget> Targets
 
 internal static class ToolsCatalog
 {
+    /// <summary>The extension of PDF files, as the library writes them.</summary>
+    internal const string PdfExtension = ".pdf";
+
+    /// <summary>Between page numbers in a pages text that PageRanges.Parse reads.</summary>
+    internal const string PageListSeparator = ",";
+
+    /// <summary>The operation name a failed save is reported under.</summary>
+    internal const string SaveOperation = "save";
+
+    /// <summary>The screenshots list; no tool screen has this id, so only screens of other ids insert plainly.</summary>
+    internal const string Screenshots = "screenshots";
+
+    internal static string PdfFilter => Strings.Tools_PdfFilter;
+
+    /// <summary>The picture formats by name: PNG, JPG, TIFF, BMP (in this order).</summary>
+    internal static readonly (string Name, string Extension)[] PictureFormats =
+        [("PNG", ".png"), ("JPG", ".jpg"), ("TIFF", ".tif"), ("BMP", ".bmp")];
+
     /// <summary>受支持文件的扩展名。</summary>
     internal static readonly string[] Extensions = new[]
     {
@@ -29,20 +47,20 @@ internal static class ToolsCatalog
     /// </summary>
     internal static ToolEntry[] All => new[]
     {
-        new ToolEntry("to-pdf", Strings.Tools_ToPdf, Strings.Tools_ToPdfHint, Strings.Tools_Convert, Strings.Tools_ToPdf_Desc),
-        new ToolEntry("pictures-to-pdf", Strings.Tools_PicturesToPdf, Strings.Tools_PicturesHint, Strings.Tools_Convert, Strings.Tools_PicturesToPdf_Desc),
-        new ToolEntry("pdf-to-pictures", Strings.Tools_PdfToPictures, Strings.Tools_PdfPicturesHint, Strings.Tools_Convert, Strings.Tools_PdfToPictures_Desc),
-        new ToolEntry("pdf-to-word", Strings.Tools_PdfToWord, Strings.Tools_PdfToWordHint, Strings.Tools_Convert, Strings.Tools_PdfToWord_Desc),
-        new ToolEntry("convert-picture", Strings.Tools_ConvertPicture, Strings.Tools_ConvertPictureHint, Strings.Tools_Convert, Strings.Tools_ConvertPicture_Desc),
-        new ToolEntry("compress-picture", Strings.Tools_CompressPicture, Strings.Tools_CompressPictureHint, Strings.Tools_Convert, Strings.Tools_CompressPicture_Desc),
-        new ToolEntry("view-pdf", Strings.Tools_View, Strings.Tools_ViewHint, "PDF", Strings.Tools_View_Desc),
-        new ToolEntry("organize-pdf", Strings.Tools_Organize, Strings.Tools_OrganizeHint, "PDF", Strings.Tools_Organize_Desc),
-        new ToolEntry("draw-pdf", Strings.Tools_Draw, Strings.Tools_DrawHint, "PDF", Strings.Tools_Draw_Desc),
-        new ToolEntry("merge-pdf", Strings.Tools_MergePdf, Strings.Tools_MergePdfHint, "PDF", Strings.Tools_MergePdf_Desc),
-        new ToolEntry("split-pdf", Strings.Tools_SplitPdf, Strings.Tools_SplitHint, "PDF", Strings.Tools_SplitPdf_Desc),
-        new ToolEntry("compress-pdf", Strings.Tools_CompressPdf, Strings.Tools_CompressHint, "PDF", Strings.Tools_CompressPdf_Desc),
-        new ToolEntry("merge-excel", Strings.Tools_MergeExcel, Strings.Tools_MergeExcelHint, Strings.Tools_Document, Strings.Tools_Excel),
-        new ToolEntry("merge-word", Strings.Tools_MergeWord, Strings.Tools_MergeWordHint, Strings.Tools_Word, Strings.Tools_PdfToWord_Desc),
+        new ToolEntry("to-pdf", Strings.Tools_ToPdf, Strings.Tools_ToPdf_Desc, Strings.Tools_Convert, "ToolToPdf"),
+        new ToolEntry("pictures-to-pdf", Strings.Tools_PicturesToPdf, Strings.Tools_PicturesToPdf_Desc, Strings.Tools_Convert, "ToolPicturesToPdf"),
+        new ToolEntry("pdf-to-pictures", Strings.Tools_PdfToPictures, Strings.Tools_PdfToPictures_Desc, Strings.Tools_Convert, "ToolPdfToPictures"),
+        new ToolEntry("pdf-to-word", Strings.Tools_PdfToWord, Strings.Tools_PdfToWord_Desc, Strings.Tools_Convert, "ToolPdfToWord"),
+        new ToolEntry("convert-picture", Strings.Tools_ConvertPicture, Strings.Tools_ConvertPicture_Desc, Strings.Tools_Convert, "ToolConvertPicture"),
+        new ToolEntry("compress-picture", Strings.Tools_CompressPicture, Strings.Tools_CompressPicture_Desc, Strings.Tools_Convert, "ToolCompressPicture"),
+        new ToolEntry("view-pdf", Strings.Tools_View, Strings.Tools_View_Desc, "PDF", "ToolViewPdf"),
+        new ToolEntry("organize-pdf", Strings.Tools_Organize, Strings.Tools_Organize_Desc, "PDF", "ToolOrganizePdf"),
+        new ToolEntry("draw-pdf", Strings.Tools_Draw, Strings.Tools_Draw_Desc, "PDF", "ToolDrawPdf"),
+        new ToolEntry("merge-pdf", Strings.Tools_MergePdf, Strings.Tools_MergePdf_Desc, "PDF", "ToolMergePdf"),
+        new ToolEntry("split-pdf", Strings.Tools_SplitPdf, Strings.Tools_SplitPdf_Desc, "PDF", "ToolSplitPdf"),
+        new ToolEntry("compress-pdf", Strings.Tools_CompressPdf, Strings.Tools_CompressPdf_Desc, "PDF", "ToolCompressPdf"),
+        new ToolEntry("merge-excel", Strings.Tools_MergeExcel, Strings.Tools_ExcelDescription, Strings.Tools_Document, "ToolMergeExcel"),
+        new ToolEntry("merge-word", Strings.Tools_MergeWord, Strings.Tools_WordDescription, Strings.Tools_Word, "ToolMergeWord"),
     };
 
     /// <summary>
@@ -112,7 +130,7 @@ internal static class ToolsCatalog
                     // such as .xls or .et, is labelled OLD.
                     var w = Path.GetExtension(file).ToLowerInvariant() is ".xlsx" or ".xlt";
                     return (w ? "XLS" : "OLD", Strings.Tools_StatusAccepted);
-                case OfficeFamily.Presentation:
+                case OfficeFamily.PowerPoint:
                     return ("PPT", Strings.Tools_StatusAccepted);
             }
         }
@@ -131,9 +149,9 @@ internal static class ToolsCatalog
     /// </summary>
     internal static string ErrorText(OfficeErrorKind kind, bool encryptedPdfTooLarge)
     {
-        // Checked before the switch because EncryptedOversized otherwise maps to the generic
+        // Checked before the switch because Unsupported otherwise maps to the generic
         // unsupported text; only the caller's flag selects the PDF size-limit message.
-        if (kind == OfficeErrorKind.EncryptedOversized && encryptedPdfTooLarge)
+        if (kind == OfficeErrorKind.Unsupported && encryptedPdfTooLarge)
             return Strings.Tools_PdfSizeLimit;
         return kind switch
         {
@@ -141,8 +159,8 @@ internal static class ToolsCatalog
             OfficeErrorKind.PasswordRequired => Strings.Tools_ErrorPasswordRequired,
             OfficeErrorKind.WrongPassword => Strings.Tools_ErrorWrongPassword,
             OfficeErrorKind.Damaged => Strings.Tools_ErrorDamaged,
-            OfficeErrorKind.NoEngine => Strings.Tools_NoEngine,
-            OfficeErrorKind.EncryptedOversized => Strings.Tools_ErrorUnsupported,
+            OfficeErrorKind.EngineMissing => Strings.Tools_NoEngine,
+            OfficeErrorKind.Unsupported => Strings.Tools_ErrorUnsupported,
             OfficeErrorKind.Timeout => Strings.Tools_ErrorTimeout,
             OfficeErrorKind.Cancelled => Strings.Tools_Cancelled,
             OfficeErrorKind.DiskFull => Strings.Tools_ErrorDiskFull,
