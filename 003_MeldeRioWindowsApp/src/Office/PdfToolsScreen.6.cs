@@ -33,7 +33,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     private CancellationTokenSource _excelWork = new();
     private string _number = "1-10";
     private string _ranges = "";
-    private MeldeRio.Windows.Office.Pdf.PdfCompressionLevel _compressionLevel = MeldeRio.Windows.Office.Pdf.PdfCompressionLevel.Balanced;
+    private MeldeRio.Windows.Office.Pdf.PdfCompressionLevel _compressionLevel = MeldeRio.Windows.Office.Pdf.PdfCompressionLevel.Medium;
     private MeldeRio.Windows.Office.Pictures.PicturesToPdfOptions _pictureOptions = new();
     private MeldeRio.Windows.Office.Pictures.PdfToPicturesOptions _exportOptions = new();
     private MeldeRio.Windows.Office.Excel.MergeExcelOptions _excelOptions = new();
@@ -58,26 +58,26 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
     internal string ToolId { get; }
     internal PdfToolState State { get; }
     internal MeldeRio.Windows.Office.Jobs.OfficeJob? CurrentJob { get; private set; }
-    private bool IsPictureTool => ToolId is "pdf-to-images" or "pictures-to-pdf";
-    private bool IsCompress => ToolId is "compress-pdf" or "pictures-to-pdf";
-    private bool OneJobPerFile => IsCompress || ToolId is "pdf-to-images" or "edit-metadata";
+    private bool IsPictureTool => ToolId is ToolIds.ConvertPicture or ToolIds.CompressPicture;
+    private bool IsCompress => ToolId is ToolIds.CompressPdf or ToolIds.CompressPicture;
+    private bool OneJobPerFile => IsCompress || ToolId is ToolIds.ConvertPicture;
     /// <summary>
     /// Counts as running while any job of the current batch is waiting or running, not just
     /// CurrentJob.
     /// </summary>
     private bool Running => CurrentJob is { } current && _runner.Jobs.Any(j => j.BatchId == current.BatchId && j.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Waiting or MeldeRio.Windows.Office.Jobs.JobStatus.Running);
     private bool Busy => Running || _loading > 0;
-    private bool IsMerge => ToolId is "merge-pdf" or "merge-excel" or "merge-word";
+    private bool IsMerge => ToolId is ToolIds.MergePdf or ToolIds.MergeExcel or ToolIds.MergeWord;
     /// <summary>
     /// Only a single-file compress gets the done view. With several files each row shows its own
     /// result.
     /// </summary>
-    private bool CompressDone => IsCompress && State.Inputs.Count == 1 && CurrentJob?.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Completed;
+    private bool CompressDone => IsCompress && State.Inputs.Count == 1 && CurrentJob?.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Done;
     /// <summary>
     /// &amp;&amp; binds tighter than ||, so CompressDone alone is enough to show the card, even for
     /// non-merge tools.
     /// </summary>
-    private bool HasResultCard => IsMerge && CurrentJob?.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Completed or MeldeRio.Windows.Office.Jobs.JobStatus.Failed || CompressDone;
+    private bool HasResultCard => IsMerge && CurrentJob?.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Done or MeldeRio.Windows.Office.Jobs.JobStatus.Failed || CompressDone;
 
     internal Task Loading { get; private set; } = Task.CompletedTask;
 
@@ -87,9 +87,9 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         var hint = ToolsVisual.Text(WordPresentation.Description(_wordMode), 13d, "MutedText");
         // Any mode other than PageBreaks selects the second segment.
         panel.Children.Add(ToolsVisual.Row(Strings.Tools_WordBetween, hint, Segment("WordBetween", new[] { Strings.Tools_WordPage, Strings.Tools_WordSection },
-            _wordMode != MeldeRio.Windows.Office.Word.WordMergeMode.PageBreaks ? 1 : 0, i =>
+            _wordMode != MeldeRio.Windows.Office.Word.WordMergeMode.PageBreak ? 1 : 0, i =>
             {
-                _wordMode = i == 0 ? MeldeRio.Windows.Office.Word.WordMergeMode.PageBreaks : MeldeRio.Windows.Office.Word.WordMergeMode.Structure;
+                _wordMode = i == 0 ? MeldeRio.Windows.Office.Word.WordMergeMode.PageBreak : MeldeRio.Windows.Office.Word.WordMergeMode.NewSection;
                 hint.Text = WordPresentation.Description(_wordMode);
             })));
         AddOption(panel, Strings.Tools_FileName, "", NameField());
@@ -151,7 +151,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             if (list.Any(f => !System.IO.Directory.Exists(f) && (IsPictureTool
                 ? ToolsCatalog.IsPicture(f)
-                : System.IO.Path.GetExtension(f).Equals(Constants.FileExtensions.Pdf, StringComparison.OrdinalIgnoreCase))))
+                : System.IO.Path.GetExtension(f).Equals(ToolsCatalog.PdfExtension, StringComparison.OrdinalIgnoreCase))))
             {
                 // Stored passwords are wiped before the inputs are discarded, so none stay
                 // reachable through the old inputs.
@@ -164,7 +164,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // back to the input list.
         CurrentJob = null;
         _fromIsland = false;
-        if (ToolId == "merge-excel")
+        if (ToolId == ToolIds.MergeExcel)
         {
             // An Excel preview built from the previous file set would be stale, so it is cancelled
             // and dropped.
@@ -196,12 +196,12 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     continue;
                 }
                 var input = new ToolInput(path);
-                if (ToolId == "image-to-text")
+                if (ToolId == ToolIds.PicturesToPdf)
                 {
                     try { _pictures[input] = await ToolThumbnails.PictureAsync(path, 0); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
                 }
-                else if (ToolId == "merge-excel")
+                else if (ToolId == ToolIds.MergeExcel)
                 {
                     try { await ReadExcelAsync(input); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
@@ -214,7 +214,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
                 }
-                else if (ToolId == "merge-word")
+                else if (ToolId == ToolIds.MergeWord)
                 {
                     try { await ReadWordAsync(input); }
                     catch (Exception ex) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrors.Classify(ex); }
@@ -261,7 +261,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                     // Opening and signature checks run on a pool thread. Only the password prompt
                     // below touches the UI.
                     using var document = MeldeRio.Windows.Office.Pdf.PdfiumDocument.Open(input.Path, password);
-                    if (ToolId == "compress-pdf") input.HadSignatures = MeldeRio.Windows.Office.Pdf.PdfCompressor.HasDigitalSignatures(input.Path, password);
+                    if (ToolId == ToolIds.CompressPdf) input.HadSignatures = MeldeRio.Windows.Office.Pdf.PdfCompressor.HasDigitalSignatures(input.Path, password);
                     return document.PageCount;
                 }),
                 wrong => _disposed
@@ -270,13 +270,13 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
                 input.Password);
             // A null result, such as a declined password, marks the file Corrupt and returns false
             // rather than throwing.
-            if (result is not { } read) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Corrupt; return false; }
+            if (result is not { } read) { input.Error = MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Damaged; return false; }
             input.Pages = read.Item1;
             input.Password = read.Item2;
             input.Error = null;
             return true;
         }
-        catch (MeldeRio.Windows.Office.Jobs.OfficeException ex) when (ex.Kind == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.ResourceLimit && ex.Message == MeldeRio.Windows.Office.Jobs.OfficeErrors.EncryptedPdfTooLargeToken)
+        catch (MeldeRio.Windows.Office.Jobs.OfficeException ex) when (ex.Kind == MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unsupported && ex.Message == MeldeRio.Windows.Office.Jobs.OfficeErrors.EncryptedPdfTooLargeToken)
         {
             input.EncryptedPdfTooLarge = true;
             throw;
@@ -285,8 +285,8 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
 
     internal void Relocalize()
     {
-        AddButton.Content = ToolsVisual.IconLabel("\uE710", ToolId == "image-to-text" || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add, 15d, 2.2d, 7d);
-        AutomationProperties.SetName(AddButton, ToolId == "image-to-text" || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add);
+        AddButton.Content = ToolsVisual.IconLabel("\uE710", ToolId == ToolIds.PicturesToPdf || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add, 15d, 2.2d, 7d);
+        AutomationProperties.SetName(AddButton, ToolId == ToolIds.PicturesToPdf || IsPictureTool ? Strings.Tools_AddPictures : Strings.Tools_Add);
         DropText.Text = IsPictureTool ? Strings.Tools_DropPictures : Strings.Tools_OrDrop;
         foreach (var row in _rows.Values) row.Relocalize();
         RenderFiles();
@@ -345,8 +345,8 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
             status.Text = job.Status switch
             {
                 MeldeRio.Windows.Office.Jobs.JobStatus.Running => Strings.Format(Strings.Tools_Converting, Math.Round(job.Progress * 100)),
-                MeldeRio.Windows.Office.Jobs.JobStatus.Completed => Strings.Format(Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes)),
-                MeldeRio.Windows.Office.Jobs.JobStatus.Failed => Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.LocalFailure, job.EncryptedPdfTooLarge)),
+                MeldeRio.Windows.Office.Jobs.JobStatus.Done => Strings.Format(Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes)),
+                MeldeRio.Windows.Office.Jobs.JobStatus.Failed => Strings.Format(Strings.Tools_Failed, ToolsCatalog.ErrorText(job.Error ?? MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unknown, job.EncryptedPdfTooLarge)),
                 MeldeRio.Windows.Office.Jobs.JobStatus.Cancelled => Strings.Tools_Cancelled,
                 _ => Strings.Tools_Waiting,
             };
@@ -361,7 +361,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // tick. The file list is rebuilt once the job has ended.
         if (IsMerge && oldStatus != job.Status)
         {
-            var done = job.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Completed or MeldeRio.Windows.Office.Jobs.JobStatus.Failed;
+            var done = job.Status is MeldeRio.Windows.Office.Jobs.JobStatus.Done or MeldeRio.Windows.Office.Jobs.JobStatus.Failed;
             if (done) RenderFiles();
             RenderMergeResult(done);
         }
@@ -369,7 +369,7 @@ internal sealed partial class PdfToolsScreen : UserControl, IDisposable
         // completion.
         if (IsCompress && oldStatus != job.Status)
         {
-            if (job.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Completed) RenderFiles();
+            if (job.Status == MeldeRio.Windows.Office.Jobs.JobStatus.Done) RenderFiles();
             RenderOptions();
         }
     }

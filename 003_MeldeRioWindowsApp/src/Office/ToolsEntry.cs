@@ -103,7 +103,7 @@ static class ToolsEntry
             // at the end is not added twice.
             if (needs)
             {
-                targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, MeldeRio.Windows.App.Resources.Strings.Tools_OpenHeif));
+                targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, MeldeRio.Windows.App.Resources.Strings.Tools_OpenHeif, false, false));
                 return new(hint, targets);
             }
         }
@@ -112,13 +112,13 @@ static class ToolsEntry
             // One document whose engine is missing locks conversion for the whole drop.
             var unreadable = families.Any(f => !engine(f!.Value));
             Add(pelbera.byw.aAd(), unreadable ? MeldeRio.Windows.App.Resources.Strings.Tools_NeedsEngine
-                : files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Workbooks)
+                : files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Excel)
                     ? MeldeRio.Windows.App.Resources.Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SubWorkbooks, files.Count)
                     : OutputSub(files), locked: unreadable);
             // Merging is offered only for two or more files, all accepted by WordPresentation.
             if (files.Count > 1 && files.All(WordPresentation.Accepts)) { hint = MeldeRio.Windows.App.Resources.Strings.Tools_HintMerge; Add(pelbera.byw.ym(), MeldeRio.Windows.App.Resources.Strings.Tools_PickOrder); }
             // Two or more workbooks also get their own merge, and the hint turns to merging.
-            if (files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Workbooks))
+            if (files.Count > 1 && families.All(f => f!.Value == MeldeRio.Windows.Office.Engines.OfficeFamily.Excel))
             {
                 hint = MeldeRio.Windows.App.Resources.Strings.Tools_HintMerge;
                 Add(pelbera.byw.yM(), MeldeRio.Windows.App.Resources.Strings.Tools_PickHow);
@@ -127,7 +127,7 @@ static class ToolsEntry
         else hint = MeldeRio.Windows.App.Resources.Strings.Tools_AllTools;
 
         // Every offer, locked or not, ends with the way to the full tools.
-        targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, onePdf ? MeldeRio.Windows.App.Resources.Strings.Tools_MorePdf : MeldeRio.Windows.App.Resources.Strings.Tools_AllForFile));
+        targets.Add(new(null, MeldeRio.Windows.App.Resources.Strings.Tools_OpenInTools, onePdf ? MeldeRio.Windows.App.Resources.Strings.Tools_MorePdf : MeldeRio.Windows.App.Resources.Strings.Tools_AllForFile, false, false));
         return new(hint, targets);
 
         void Add(string id, string sub, bool locked = false)
