@@ -21,7 +21,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
-using WinRT.Interop;
 using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
 using SharePace = MeldeRio.Windows.Core.Share.GardenPace;
@@ -146,7 +145,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // With motion off, time is pinned at zero so the field draws one still frame.
         double t = Motion.Enabled ? (now - _framesStart).TotalMilliseconds : 0;
         _field.Animate(t, Motion.Enabled,
-            new(Thirsty: garden?.Today == SharePace.Thirsty, OwnerDx: -1));
+            new(Thirsty: garden?.Today == SharePace.Thirsty));
     }
 
     void FillVisitCard(GardenSnapshot garden, string name)
