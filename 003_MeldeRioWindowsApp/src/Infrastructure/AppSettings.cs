@@ -159,15 +159,15 @@ internal sealed class AppSettings
     /// S030 — four presets and 自定义 (client/S028). Unset on an old machine reads as 电音, the
     /// default; the two 换肤 skins swap their own cover, which 自定义 does not.
     /// </summary>
-    public string MusicTheme { get; set; } = Views.MusicTheme.NeonId;
+    public string MusicTheme { get; set; } = Island.MusicFx.Bars;
 
-    public string MusicThemeColors { get; set; } = Views.MusicTheme.Default.Spec;
+    public string MusicThemeColors { get; set; } = Island.MusicColors.Skin;
 
     /// <summary>The one value a cover reads to tint, whichever path got it there (S005 round 2).</summary>
     public string? MusicThemeCoverTones { get; set; }
 
     /// <summary>The lock-screen skin — client/S010's three; anything else it never wrote is the default.</summary>
-    public string IslandSkin { get; set; } = Island.IslandSkins.None;
+    public string IslandSkin { get; set; } = Island.IslandSkins.NoneId;
 
     /// <summary>On by default: screen clipboard records replace the built-in screenshot history.</summary>
     public bool ClipboardIslandEnabled { get; set; } = true;
