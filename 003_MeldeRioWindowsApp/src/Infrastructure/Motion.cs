@@ -125,6 +125,54 @@ public static class Motion
         return animation;
     }
 
+    /// <summary>
+    /// One looping cycle of key frames, each an (at, value) pair with <c>at</c> a share of the
+    /// cycle from 0 to 1; the cycle starts after <paramref name="begin"/>. Two loops begun half a
+    /// cycle apart run in turn (the sleeping pet's two z's).
+    /// </summary>
+    public static DoubleAnimationUsingKeyFrames Keyframes(TimeSpan begin, params (double At, double Value)[] frames)
+    {
+        var animation = new DoubleAnimationUsingKeyFrames
+        {
+            Duration = new Duration(Cycle),
+            BeginTime = begin,
+            RepeatBehavior = RepeatBehavior.Forever,
+        };
+        foreach (var (at, value) in frames)
+        {
+            animation.KeyFrames.Add(new LinearDoubleKeyFrame(value, KeyTime.FromPercent(at)));
+        }
+        return animation;
+    }
+
+    /// <summary>The length of one <see cref="Keyframes"/> cycle.</summary>
+    private static readonly TimeSpan Cycle = TimeSpan.FromMilliseconds(2400);
+
+    /// <summary>
+    /// A damped spring (unit mass) to <paramref name="to"/>: it runs until the swing has decayed
+    /// to about 2%, overshooting and settling as often as the damping lets it. Null while motion
+    /// is off.
+    /// </summary>
+    public static DoubleAnimation? Spring(double to, double stiffness, double damping)
+    {
+        if (!Enabled) return null;
+        double omega = Math.Sqrt(stiffness);
+        double zeta = damping / (2 * omega);
+        double decay = zeta * omega;
+        // The envelope e^(-decay*t) falls to e^-4 (about 2%) by the end.
+        double seconds = 4 / decay;
+        double ringing = zeta < 1 ? omega * Math.Sqrt(1 - zeta * zeta) * seconds / (2 * Math.PI) : 0;
+        return new DoubleAnimation(to, new Duration(TimeSpan.FromSeconds(seconds)))
+        {
+            EasingFunction = new ElasticEase
+            {
+                EasingMode = EasingMode.EaseOut,
+                Oscillations = (int)Math.Round(ringing),
+                Springiness = 4,
+            },
+        };
+    }
+
     // The named, reviewable motion curves: SpringIsland and Bounce are the two lift curves,
     // with the soft companion between them.
 

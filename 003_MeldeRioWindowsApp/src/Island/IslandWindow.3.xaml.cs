@@ -54,7 +54,7 @@ internal sealed partial class IslandWindow
 
         var title = new StackPanel { Orientation = Orientation.Horizontal };
         var nameText = IncText(name, 12.5, FontWeights.SemiBold,
-            Theme.Brush(WindowResources.TextPrimary), ellipsis: true);
+            Theme.Brush(WindowResources.TextPrimary), trim: true);
         // The admin name is capped narrower, 150 instead of 220, to leave room for the admin tag
         // beside it.
         nameText.MaxWidth = person.Uid == _rmAdmin ? 150 : 220;
@@ -77,7 +77,7 @@ internal sealed partial class IslandWindow
         }
 
         subline.Children.Add(IncText(detail, 11.5, fill: Theme.Brush(WindowResources.TextSecondary),
-            ellipsis: true));
+            trim: true));
 
         var body = new StackPanel { Margin = new Thickness(9, 0, 4, 0), VerticalAlignment = VerticalAlignment.Center };
         body.Children.Add(title);

@@ -697,6 +697,9 @@ internal static partial class Strings
 	public static string Tools_Word => Get(nameof(Tools_Word));
 	public static string Tools_Working => Get(nameof(Tools_Working));
 	public static string Upload_QuotaDaily => Get(nameof(Upload_QuotaDaily));
+	public static string Usage_HourUnit => Get(nameof(Usage_HourUnit));
+	public static string Usage_MinuteUnit => Get(nameof(Usage_MinuteUnit));
+	public static string Usage_ResetDate => Get(nameof(Usage_ResetDate));
 	public static string Video_Busy => Get(nameof(Video_Busy));
 	public static string Video_Of => Get(nameof(Video_Of));
 	public static string WhatsNew_GotIt => Get(nameof(WhatsNew_GotIt));
