@@ -245,7 +245,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             _rmComposer.Children.Add(field);
             var lit = _rmSticks.Any(s => s.Uid == _rmMe);
             var button = IncButton(lit ? Strings.Incense_LightAgain : Strings.Incense_Light, () => _ = LightStickAsync(),
-                "IncCapsule", "IncCapsulePrimaryButton", false);
+                "IncAccentBrush", "IncCapsulePrimaryButton", false);
             button.Padding = new Thickness(14, 0, 14, 0);
             button.Margin = new Thickness(8, 0, 0, 0);
             Grid.SetColumn(button, 1);
