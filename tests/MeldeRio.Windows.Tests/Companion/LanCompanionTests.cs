@@ -3,6 +3,7 @@ using MeldeRio.Windows.Core.Companion;
 using MeldeRio.Windows.Core.Crypto;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Protocol;
+using MeldeRio.Windows.Tests.Core;
 
 namespace MeldeRio.Windows.Tests.Companion;
 
@@ -109,7 +110,8 @@ public sealed class LanCompanionTests
         await phone.SendAsync("""{"type":"ping"}""");
         Assert.Equal("pong", Type(await phone.ReceiveAsync()));
         Assert.Null(await phone.ReceiveAsync());
-        Assert.Equal(ConnectionStatus.Disconnected, companion.Snapshot.Connection);
+        // The socket is aborted as the silence ends, so the phone may see the close before the snapshot changes.
+        await Eventually.True(() => companion.Snapshot.Connection == ConnectionStatus.Disconnected);
         Assert.False(companion.CanSendText);
         Assert.Equal(CompanionMode.Paired, companion.Snapshot.Mode);
     }
