@@ -102,14 +102,17 @@ internal sealed class SingleInstance : IDisposable
     private async void Listen()
     {
         var stop = _stop.Token;
+        NamedPipeServerStream? next = null;
         while (!stop.IsCancellationRequested)
         {
             try
             {
-                using var pipe = new NamedPipeServerStream(_pipeName, PipeDirection.In,
-                    NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte,
-                    PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
+                using var pipe = next ?? NewServer();
+                next = null;
                 await pipe.WaitForConnectionAsync(stop).ConfigureAwait(false);
+                // The next instance listens before this one closes: where the last instance to
+                // close drops the launches still waiting to connect (Unix), none is lost.
+                next = NewServer();
                 using var reader = new StreamReader(pipe, Encoding.UTF8);
                 var lines = (await reader.ReadToEndAsync(stop).ConfigureAwait(false))
                     .Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -117,14 +120,19 @@ internal sealed class SingleInstance : IDisposable
             }
             catch (OperationCanceledException)
             {
-                return;
+                break;
             }
             catch (IOException)
             {
                 // A launch that gave up half way: wait for the next one.
             }
         }
+        next?.Dispose();
     }
+
+    private NamedPipeServerStream NewServer() => new(_pipeName, PipeDirection.In,
+        NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte,
+        PipeOptions.Asynchronous | PipeOptions.CurrentUserOnly);
 
     private void Raise(string[] pdfs)
     {
