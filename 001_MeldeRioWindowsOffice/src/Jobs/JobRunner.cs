@@ -217,10 +217,11 @@ public sealed class JobRunner : IDisposable
                 job.Status = JobStatus.Cancelled;
                 return;
             }
-            job.Status = JobStatus.Failed;
             job.Error = kind;
             job.ErrorFile = (error as OfficeException)?.FilePath;
             job.EncryptedPdfTooLarge = error.Message == PdfFile.SizeMessage;
+            // The status comes last, as whoever sees it Failed reads the error next.
+            job.Status = JobStatus.Failed;
             lock (_gate) { if (kind == OfficeErrorKind.DiskFull) _blocked.Add(job.BatchId); }
             OfficeTelemetry.Failure(job.ToolId, kind);
         }
