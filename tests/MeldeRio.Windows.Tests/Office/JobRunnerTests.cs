@@ -1,4 +1,5 @@
 using MeldeRio.Windows.Office.Jobs;
+using MeldeRio.Windows.Tests.Core;
 
 namespace MeldeRio.Windows.Tests.Office;
 
@@ -51,6 +52,8 @@ public sealed class JobRunnerTests : OfficeTestBase
         Assert.Equal(InFolder("a (merged).pdf"), Assert.Single(first.Outputs));
         Assert.Equal(InFolder("a (merged) (1).pdf"), Assert.Single(second.Outputs));
         Assert.Equal(1, second.Progress);
+        // The runner tells of a finished job once its work folder is gone, a little after the job reads Done.
+        await Eventually.True(() => { lock (seen) return seen.Count(e => e.Item1 == JobStatus.Done) >= 2; });
         lock (seen) Assert.Equal((JobStatus.Done, 1.0), seen[^1]);
         // The work folders are gone once the runs are over.
         Assert.Equal(["a (merged) (1).pdf", "a (merged).pdf", "a.pdf"], Directory.GetFiles(Folder).Select(Path.GetFileName).Order());
