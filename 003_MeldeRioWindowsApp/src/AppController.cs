@@ -287,6 +287,8 @@ internal sealed class AppController : IMainWindowCommands
         island.SetLanReceive(Settings.LanReceiveEnabled);
         island.SetQuickPaste(Settings.QuickPasteEnabled);
         island.SetStripLyrics(Settings.TopBarLyrics);
+        SelectPet();
+        Plan.Changed += SelectPet;
         if (!string.IsNullOrEmpty(Settings.IslandScreen)) island.SetScreen(Settings.IslandScreen);
         island.SetClipboardFolders(Settings.ClipboardFolders);
         island.SetBatterySettings(Settings.DeviceBatteries, Settings.BatteryHidden);
@@ -653,7 +655,14 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.PetMusicEnabled = enabled);
     }
 
-    public void SetPetSkin(string id) => Change(() => Settings.PetId = id);
+    public void SetPetSkin(string id)
+    {
+        Change(() => Settings.PetId = id);
+        SelectPet();
+    }
+
+    /// <summary>The island shows the chosen pet while the plan has it, else the free one.</summary>
+    private void SelectPet() => PetFaces.Select(Plan.HasPet(Settings.PetId) ? Settings.PetId : PetFaces.DefaultPet);
 
     // -- island page -----------------------------------------------------
 

@@ -29,6 +29,12 @@ internal sealed partial class IslandWindow
     /// <summary>Routes an answer of the friends socket to the part of the island waiting for it.</summary>
     public void OnFriendsAnswer(FriendsMessage message)
     {
+        // The socket refused a send as too fast: the tab shows the slow-down banner for a while.
+        if (message is FriendsError { Code: FriendsError.Ratelimited })
+        {
+            _slowUntil = DateTimeOffset.UtcNow + SlowFor;
+            if (_mode == IslandMode.Expanded && _tab == IslandTab.Friends) FillFriendsTab();
+        }
         switch (message)
         {
             case PhotoCodeProgress progress:

@@ -60,8 +60,11 @@ internal sealed partial class MainWindow
     private void OnLanguageChanged(object sender, RoutedEventArgs e)
     {
         if (!_rendering && sender is RadioButton b && b.IsChecked == true)
+        {
             _commands.SetLanguage(ReferenceEquals(b, LanguageVietnamese) ? LanguagePreference.Vietnamese
                 : ReferenceEquals(b, LanguageEnglish) ? LanguagePreference.English : LanguagePreference.System);
+            Localize();
+        }
     }
 
     private void OnExit(object sender, RoutedEventArgs e) => _commands.Exit();
