@@ -421,7 +421,11 @@ internal sealed class AppController : IMainWindowCommands
                 Notify(ToastKind.Copied, Strings.Toast_UpdateTitle, Strings.Toast_UpdateBody);
         };
         _island.UpdateRequested += () => _ = update.InstallAsync();
-        _island.UpdateDismissed += update.Dismiss;
+        _island.UpdateDismissed += () =>
+        {
+            update.Dismiss();
+            _island.SetUpdate(null);
+        };
         _window.ShowUpdate(update.State);
     }
 

@@ -90,6 +90,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         ShareLinkButton.Click += OnShareLink;
         SendPopup.Closed += OnSendPopupClosed;
         SendPopup.Child = Picker;
+        Picker.PreviewKeyDown += OnPickerKey;
         SaveAsButton.Click += OnSaveAs;
         SaveButton.Click += OnSave;
         var title = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
@@ -170,6 +171,11 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
         OrganizeScroll.ScrollChanged += OnOrganizeScroll;
         OrganizeScroll.SizeChanged += OnOrganizeSize;
         OrganizeScroll.Content = OrganizeCanvas;
+        OrganizeCanvas.Background = Brushes.Transparent;
+        OrganizeCanvas.MouseLeftButtonDown += OnOrganizeDown;
+        OrganizeCanvas.MouseMove += OnOrganizeMove;
+        OrganizeCanvas.MouseLeftButtonUp += OnOrganizeUp;
+        OrganizeCanvas.LostMouseCapture += OnOrganizeCaptureLost;
         SnackUndo.Click += OnSnackUndo;
         var snack = new StackPanel { Orientation = Orientation.Horizontal };
         snack.Children.Add(DeleteMessage);
