@@ -330,6 +330,9 @@ internal sealed class AppController : IMainWindowCommands
         island.ArtworkChanged += art =>
         {
             _coverArt = art;
+            // Kept as "#first,#second", the form MusicColors.Load reads for the settings preview.
+            Settings.MusicThemeCoverTones = CoverColors.From(art, MusicFxPalette.Dark) is { } tones ? $"{tones.First},{tones.Second}" : null;
+            Save();
             PushState();
         };
         island.FolderCreateRequested += name => ShowFolderError(TryAddFolder(name));
