@@ -392,7 +392,7 @@ internal sealed class AppController : IMainWindowCommands
 
     private async Task InviteAsync(FriendsController friends)
     {
-        var invite = await friends.InviteAsync(friends.InvitePet).ConfigureAwait(true);
+        var invite = await friends.InviteAsync(null).ConfigureAwait(true);
         var copied = true;
         try { System.Windows.Clipboard.SetText(invite.Url.ToString()); }
         catch (System.Runtime.InteropServices.COMException) { copied = false; }
@@ -668,8 +668,13 @@ internal sealed class AppController : IMainWindowCommands
         SelectPet();
     }
 
-    /// <summary>The island shows the chosen pet while the plan has it, else the free one.</summary>
-    private void SelectPet() => PetFaces.Select(Plan.HasPet(Settings.PetId) ? Settings.PetId : PetFaces.DefaultPet);
+    /// <summary>The island and invite cards show the chosen pet while the plan has it, else the free one.</summary>
+    private void SelectPet()
+    {
+        var pet = Plan.HasPet(Settings.PetId) ? Settings.PetId : PetFaces.DefaultPet;
+        PetFaces.Select(pet);
+        if (_friends is not null) _friends.InvitePet = pet;
+    }
 
     // -- island page -----------------------------------------------------
 
