@@ -115,6 +115,14 @@ internal sealed class AppController : IMainWindowCommands
             _friends = new FriendsController(_share, _friendsClient, log,
                 name => FileTransfer.FreePath(FileTransfer.DownloadsFolder(), name), _garden);
             _friends.Changed += _island.SetFriends;
+            // Muted friends are kept across runs in the settings.
+            foreach (var uid in settings.MutedFriends) _friends.SetMuted(uid, true);
+            _friends.Changed += state =>
+            {
+                if (state.Muted is not { } muted || muted.SetEquals(Settings.MutedFriends)) return;
+                Settings.MutedFriends = [.. muted];
+                Save();
+            };
             _friends.Received += OnFriendsMessage;
             _friends.FileOffered += _island.ReceiveFileOffer;
             FreeToolUses.Configure(_share.GetToolUsesAsync, _share.UseToolAsync);
