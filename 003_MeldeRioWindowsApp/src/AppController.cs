@@ -115,6 +115,14 @@ internal sealed class AppController : IMainWindowCommands
             _friends = new FriendsController(_share, _friendsClient, log,
                 name => FileTransfer.FreePath(FileTransfer.DownloadsFolder(), name), _garden);
             _friends.Changed += _island.SetFriends;
+            // Muted friends are kept across runs in the settings.
+            foreach (var uid in settings.MutedFriends) _friends.SetMuted(uid, true);
+            _friends.Changed += state =>
+            {
+                if (state.Muted is not { } muted || muted.SetEquals(Settings.MutedFriends)) return;
+                Settings.MutedFriends = [.. muted];
+                Save();
+            };
             _friends.Received += OnFriendsMessage;
             _friends.FileOffered += _island.ReceiveFileOffer;
             FreeToolUses.Configure(_share.GetToolUsesAsync, _share.UseToolAsync);
@@ -287,6 +295,8 @@ internal sealed class AppController : IMainWindowCommands
         island.SetLanReceive(Settings.LanReceiveEnabled);
         island.SetQuickPaste(Settings.QuickPasteEnabled);
         island.SetStripLyrics(Settings.TopBarLyrics);
+        SelectPet();
+        Plan.Changed += SelectPet;
         if (!string.IsNullOrEmpty(Settings.IslandScreen)) island.SetScreen(Settings.IslandScreen);
         island.SetClipboardFolders(Settings.ClipboardFolders);
         island.SetBatterySettings(Settings.DeviceBatteries, Settings.BatteryHidden);
@@ -328,6 +338,9 @@ internal sealed class AppController : IMainWindowCommands
         island.ArtworkChanged += art =>
         {
             _coverArt = art;
+            // Kept as "#first,#second", the form MusicColors.Load reads for the settings preview.
+            Settings.MusicThemeCoverTones = CoverColors.From(art, MusicFxPalette.Dark) is { } tones ? $"{tones.First},{tones.Second}" : null;
+            Save();
             PushState();
         };
         island.FolderCreateRequested += name => ShowFolderError(TryAddFolder(name));
@@ -387,7 +400,7 @@ internal sealed class AppController : IMainWindowCommands
 
     private async Task InviteAsync(FriendsController friends)
     {
-        var invite = await friends.InviteAsync(friends.InvitePet).ConfigureAwait(true);
+        var invite = await friends.InviteAsync(null).ConfigureAwait(true);
         var copied = true;
         try { System.Windows.Clipboard.SetText(invite.Url.ToString()); }
         catch (System.Runtime.InteropServices.COMException) { copied = false; }
@@ -419,7 +432,11 @@ internal sealed class AppController : IMainWindowCommands
                 Notify(ToastKind.Copied, Strings.Toast_UpdateTitle, Strings.Toast_UpdateBody);
         };
         _island.UpdateRequested += () => _ = update.InstallAsync();
-        _island.UpdateDismissed += update.Dismiss;
+        _island.UpdateDismissed += () =>
+        {
+            update.Dismiss();
+            _island.SetUpdate(null);
+        };
         _window.ShowUpdate(update.State);
     }
 
@@ -653,7 +670,19 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.PetMusicEnabled = enabled);
     }
 
-    public void SetPetSkin(string id) => Change(() => Settings.PetId = id);
+    public void SetPetSkin(string id)
+    {
+        Change(() => Settings.PetId = id);
+        SelectPet();
+    }
+
+    /// <summary>The island and invite cards show the chosen pet while the plan has it, else the free one.</summary>
+    private void SelectPet()
+    {
+        var pet = Plan.HasPet(Settings.PetId) ? Settings.PetId : PetFaces.DefaultPet;
+        PetFaces.Select(pet);
+        if (_friends is not null) _friends.InvitePet = pet;
+    }
 
     // -- island page -----------------------------------------------------
 
