@@ -228,14 +228,11 @@ internal sealed partial class IslandWindow
         };
         ToastDisc.Visibility = ToastGlyph.Visibility = Visibility.Collapsed;
         AutomationProperties.SetName(ToastView, Strings.Format(Strings.Battery_LowAria, battery.Name, battery.Percent));
-        if (_lowBatteries.Count > 0)
+        // A battery that turns low while this toast shows waits in the queue until it has gone.
+        Dispatcher.BeginInvoke(async () =>
         {
-            var next = _lowBatteries.Dequeue();
-            Dispatcher.BeginInvoke(async () =>
-            {
-                await Task.Delay(TimeSpan.FromSeconds(4.5));
-                ShowLowBattery(next);
-            });
-        }
+            await Task.Delay(TimeSpan.FromSeconds(4.5));
+            if (_lowBatteries.TryDequeue(out var next)) ShowLowBattery(next);
+        });
     }
 }
