@@ -69,35 +69,8 @@ public static class FriendFileReceiver
                 throw new ShareException("File no longer available", null, null);
             }
 
-            var target = (offer.Reserve ?? reserve)(found.Name);
-            // Downloading into a ".part" file keeps a half-written file from showing up under the
-            // final name.
-            var partial = target + ".part";
-            try
-            {
-                // CreateNew throws if a leftover ".part" exists, rather than overwriting it.
-                await using (var output = new FileStream(partial, FileMode.CreateNew, FileAccess.Write,
-                                   FileShare.None, 81920, useAsync: true))
-                {
-                    await share.DownloadAsync(found.Url, output, CancellationToken.None, offer.Report)
-                        .ConfigureAwait(false);
-                }
-
-                // If the target appeared in the meantime, reserve a fresh name.
-                if (File.Exists(target)) { target = (offer.Reserve ?? reserve)(found.Name); }
-                File.Move(partial, target);
-                MarkOfTheWeb.Apply(target, found.Url);
-                saved = [target];
-                log.Info("File received");
-            }
-            catch
-            {
-                // Deleting the partial file is best effort; the original exception is rethrown
-                // either way.
-                try { File.Delete(partial); }
-                catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
-                throw;
-            }
+            saved = [await SaveAsync(share, found, offer.Reserve ?? reserve, offer.Report).ConfigureAwait(false)];
+            log.Info("File received");
         }
         catch (Exception ex) when (ex is ShareException or IOException or UnauthorizedAccessException)
         {
@@ -108,6 +81,43 @@ public static class FriendFileReceiver
             // Completes the offer on every path; nothing is saved unless the file was moved into
             // place.
             offer.Complete(saved ?? []);
+        }
+    }
+
+    /// <summary>
+    /// Downloads a served file under a name from <paramref name="reserve"/> and marks it as from
+    /// the web; returns where it was saved.
+    /// </summary>
+    internal static async Task<string> SaveAsync(ShareClient share, SharedFile found, Func<string, string> reserve,
+        Action<long> received)
+    {
+        var target = reserve(found.Name);
+        // Downloading into a ".part" file keeps a half-written file from showing up under the
+        // final name.
+        var partial = target + ".part";
+        try
+        {
+            // CreateNew throws if a leftover ".part" exists, rather than overwriting it.
+            await using (var output = new FileStream(partial, FileMode.CreateNew, FileAccess.Write,
+                               FileShare.None, 81920, useAsync: true))
+            {
+                await share.DownloadAsync(found.Url, output, CancellationToken.None, received)
+                    .ConfigureAwait(false);
+            }
+
+            // If the target appeared in the meantime, reserve a fresh name.
+            if (File.Exists(target)) { target = reserve(found.Name); }
+            File.Move(partial, target);
+            MarkOfTheWeb.Apply(target, found.Url);
+            return target;
+        }
+        catch
+        {
+            // Deleting the partial file is best effort; the original exception is rethrown
+            // either way.
+            try { File.Delete(partial); }
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
+            throw;
         }
     }
 }

@@ -1,6 +1,5 @@
 using MeldeRio.Windows.Core.Diagnostics;
 using MeldeRio.Windows.Core.Lan;
-using MeldeRio.Windows.Core.Storage;
 
 namespace MeldeRio.Windows.Core.Share;
 
@@ -146,7 +145,8 @@ public sealed class InboxWatcher : IAsyncDisposable
                 long before = 0;
                 foreach (var file in files)
                 {
-                    saved.Add(await DownloadAsync(file, offer, before).ConfigureAwait(false));
+                    saved.Add(await FriendFileReceiver.SaveAsync(_share, file, offer.Reserve ?? _reserve,
+                        done => offer.Report(before + done)).ConfigureAwait(false));
                     before += file.Size;
                 }
                 declined = false;
@@ -172,34 +172,6 @@ public sealed class InboxWatcher : IAsyncDisposable
         catch (ShareException ex)
         {
             _log.Warn("inbox batch drop failed", ex);
-        }
-    }
-
-    private async Task<string> DownloadAsync(SharedFile file, LanFileOffer offer, long before)
-    {
-        var target = (offer.Reserve ?? _reserve)(file.Name);
-        // Downloading into a ".part" file keeps a half-written file from showing up under the final name.
-        var partial = target + ".part";
-        try
-        {
-            await using (var output = new FileStream(partial, FileMode.CreateNew, FileAccess.Write,
-                               FileShare.None, 81920, useAsync: true))
-            {
-                await _share.DownloadAsync(file.Url, output, CancellationToken.None, done => offer.Report(before + done))
-                    .ConfigureAwait(false);
-            }
-
-            // If the target appeared in the meantime, reserve a fresh name.
-            if (File.Exists(target)) { target = (offer.Reserve ?? _reserve)(file.Name); }
-            File.Move(partial, target);
-            MarkOfTheWeb.Apply(target, file.Url);
-            return target;
-        }
-        catch
-        {
-            try { File.Delete(partial); }
-            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { }
-            throw;
         }
     }
 
