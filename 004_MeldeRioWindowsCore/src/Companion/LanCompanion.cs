@@ -120,9 +120,9 @@ public sealed class LanCompanion : ICompanion
     {
         LanQrPayload? code;
         lock (_gate) code = _pending;
-        if (code is not null && EndPairing(code, null))
+        if (code is not null)
         {
-            await AdvertiseAsync(cancellationToken).ConfigureAwait(false);
+            await RetireAsync(code, null, cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -246,10 +246,7 @@ public sealed class LanCompanion : ICompanion
     private async Task ExpireAsync(LanQrPayload code)
     {
         await Task.Delay(code.ExpiresAt - _time.GetUtcNow(), _time).ConfigureAwait(false);
-        if (EndPairing(code, PairingFailure.Expired))
-        {
-            await AdvertiseAsync(CancellationToken.None).ConfigureAwait(false);
-        }
+        await RetireAsync(code, PairingFailure.Expired, CancellationToken.None).ConfigureAwait(false);
     }
 
     /// <summary>Retires the code if it is still pending; false when it was already retired or claimed.</summary>
@@ -443,7 +440,7 @@ public sealed class LanCompanion : ICompanion
         return false;
     }
 
-    private async Task RetireAsync(LanQrPayload code, PairingFailure failure, CancellationToken cancellationToken)
+    private async Task RetireAsync(LanQrPayload code, PairingFailure? failure, CancellationToken cancellationToken)
     {
         if (EndPairing(code, failure))
         {
