@@ -358,7 +358,6 @@ public sealed class LanFileService(
             // The decision wait uses the outer token, not the idle one, so only shutdown or the
             // explicit wait period ends it. A timeout counts as a decline.
             try { OfferReceived?.Invoke(offer); accepted = await offer.WaitAsync(wait, token).ConfigureAwait(false); }
-            catch (TimeoutException) { accepted = false; }
             finally { Interlocked.Decrement(ref _waiting); }
             await WriteLineAsync(tls, new OkMessage(accepted), token).ConfigureAwait(false);
             if (!accepted || offer.Text is not null) return;
