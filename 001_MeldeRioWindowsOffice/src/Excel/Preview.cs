@@ -78,7 +78,7 @@ public static class SpreadsheetDisplay
     private static string Render(List<string> tokens, CultureInfo culture, double? value, string? text)
     {
         if (text is not null) return string.Concat(tokens.Select(token => token == "@" ? text : Literal(token) ?? token));
-        var isDate = tokens.Any(token => char.IsLetter(token[0]) && "ymdhs".Contains(char.ToLowerInvariant(token[0])) || token.StartsWith("[h", StringComparison.OrdinalIgnoreCase) || token.StartsWith("[m", StringComparison.OrdinalIgnoreCase) || token.StartsWith("[s", StringComparison.OrdinalIgnoreCase));
+        var isDate = tokens.Any(token => IsDatePart(token) || token.StartsWith("[h", StringComparison.OrdinalIgnoreCase) || token.StartsWith("[m", StringComparison.OrdinalIgnoreCase) || token.StartsWith("[s", StringComparison.OrdinalIgnoreCase));
         if (isDate) return Date(tokens, culture, value!.Value);
         // The rest maps onto a .NET custom numeric format: placeholders as they are, literals quoted.
         var pattern = new StringBuilder();
@@ -103,6 +103,9 @@ public static class SpreadsheetDisplay
         _ => null,
     };
 
+    /// <summary>A run of date or time letters: y, m, d, h or s.</summary>
+    private static bool IsDatePart(string token) => char.IsLetter(token[0]) && "ymdhs".Contains(char.ToLowerInvariant(token[0]));
+
     private static string Date(List<string> tokens, CultureInfo culture, double serial)
     {
         var date = DateTime.FromOADate(serial);
@@ -115,8 +118,8 @@ public static class SpreadsheetDisplay
             var lower = token.ToLowerInvariant();
             // An m run is minutes right after hours or right before seconds, else the month.
             bool Minutes() =>
-                tokens.Take(i).LastOrDefault(t => char.IsLetter(t[0]) && "ymdhs".Contains(char.ToLowerInvariant(t[0]))) is { } before && char.ToLowerInvariant(before[0]) == 'h' ||
-                tokens.Skip(i + 1).FirstOrDefault(t => char.IsLetter(t[0]) && "ymdhs".Contains(char.ToLowerInvariant(t[0]))) is { } after && char.ToLowerInvariant(after[0]) == 's';
+                tokens.Take(i).LastOrDefault(IsDatePart) is { } before && char.ToLowerInvariant(before[0]) == 'h' ||
+                tokens.Skip(i + 1).FirstOrDefault(IsDatePart) is { } after && char.ToLowerInvariant(after[0]) == 's';
             text.Append(lower switch
             {
                 "am/pm" => date.Hour < 12 ? names.AMDesignator : names.PMDesignator,
