@@ -187,11 +187,12 @@ public sealed class JobRunner : IDisposable
                 job.Progress = Math.Clamp(progress, 0, 1);
                 Raise(JobChanged, job);
             }, job.Options);
+            JobContext.ProducedFile[] outputs;
             try { await tool.RunAsync(context, token).ConfigureAwait(false); }
-            finally { context.Close(); }
+            finally { outputs = context.Close(); }
             token.ThrowIfCancellationRequested();
             long bytes = 0;
-            foreach (var produced in context.Close())
+            foreach (var produced in outputs)
             {
                 if (!File.Exists(produced.Path)) continue;
                 var destination = job.OutputFolder ?? Path.GetDirectoryName(Path.GetFullPath(produced.SourceInput ?? job.Inputs[0]))!;
