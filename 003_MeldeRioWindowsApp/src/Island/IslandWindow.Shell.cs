@@ -119,7 +119,7 @@ internal sealed partial class IslandWindow
         if (Mouse.Captured is not null && ReferenceEquals(Mouse.Captured, Shell)) Shell.ReleaseMouseCapture();
         EndMove();
         // Only a click on a resting pill itself counts; its buttons (pot, water, recording) answer their own.
-        if (!click || _view is not { } view || !IsCompact(view) || e.Handled || FromButton(e.OriginalSource)) return;
+        if (!click || _view is not { } view || !IsCompact(view) || e.Handled || IsInsideButton(e.OriginalSource as DependencyObject, Shell)) return;
         _restRequested = !_restRequested;
         if (!_restRequested)
         {
@@ -127,16 +127,6 @@ internal sealed partial class IslandWindow
             _collapseTimer.Stop();
         }
         Render();
-    }
-
-    private bool FromButton(object source)
-    {
-        for (var node = source as DependencyObject; node is not null && !ReferenceEquals(node, Shell);
-             node = node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) : LogicalTreeHelper.GetParent(node))
-        {
-            if (node is System.Windows.Controls.Primitives.ButtonBase) return true;
-        }
-        return false;
     }
 
     /// <summary>Ends a press or a drag: a dragged island slides to where it is dropped (snapping to the
