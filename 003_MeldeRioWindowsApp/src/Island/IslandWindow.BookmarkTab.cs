@@ -51,8 +51,7 @@ internal sealed partial class IslandWindow
 
     private static string ItemCount(int n) => n == 1 ? Strings.Bm_OneItem : Strings.Format(Strings.Bm_Items, n);
 
-    private static Brush FolderBrush(BookmarkFolder folder) =>
-        Frozen((Color)ColorConverter.ConvertFromString(BookmarkBook.ColorOf(folder)));
+    private static Brush FolderBrush(BookmarkFolder folder) => SharedFolderBrush(folder.ColorIndex);
 
     /// <summary>Saves the paths into the book (in the folder, if one), counting what the plan refused.</summary>
     private static (int Saved, int Skipped) AddBookmarks(BookmarkBook book, IReadOnlyList<string> paths, string? folderId)
