@@ -21,8 +21,8 @@ internal sealed partial class IslandWindow
         _gardenDirty = true;
         CheckStoryGone();
         if (_viewing is not null && ViewingMine) SyncOpenerRows(state.Openers);
-        if (_mode == IslandMode.Expanded && _tab == IslandTab.Friends) FillFriendsTab();
-        FillNowFriends();
+        // Render fills the Now tab's chips and the friends tab (SyncClipboardTabs) before it sizes
+        // the shell; a hidden island fills them when it next shows.
         if (_mode != IslandMode.Hidden) Render();
     }
 
