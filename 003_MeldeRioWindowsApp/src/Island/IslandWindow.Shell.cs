@@ -163,8 +163,9 @@ internal sealed partial class IslandWindow
     {
         var full = false;
         var foreground = OverlayNative.Foreground();
-        var own = new WindowInteropHelper(this).Handle;
-        if (foreground != 0 && foreground != own && foreground != GetShellWindow() && foreground != GetDesktopWindow()
+        // TryGetForegroundFrame already turns down no window, this app's own windows and Explorer's
+        // shell windows (by class).
+        if (foreground != GetShellWindow() && foreground != GetDesktopWindow()
             && OverlayNative.TryGetForegroundFrame(out var frame))
         {
             var screen = IslandScreen.Bounds;
