@@ -598,20 +598,13 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.Language = language);
     }
 
-    private bool IsDark => Settings.Theme == ThemePreference.Dark
-        || Settings.Theme == ThemePreference.Auto && SystemUsesDarkTheme();
-
-    private static bool SystemUsesDarkTheme()
-    {
-        using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize");
-        return key?.GetValue("AppsUseLightTheme") is int light && light == 0;
-    }
+    private bool IsDark => ThemeManager.IsDark(Settings.Theme);
 
     /// <summary>The first merged dictionary of App.xaml is the theme; Light and Dark hold the same keys.</summary>
     private void ApplyTheme(ThemePreference theme)
     {
         if (Application.Current is not { } application || application.Resources.MergedDictionaries.Count == 0) return;
-        var name = theme == ThemePreference.Light || theme == ThemePreference.Auto && !SystemUsesDarkTheme() ? "Light" : "Dark";
+        var name = ThemeManager.IsDark(theme) ? "Dark" : "Light";
         application.Resources.MergedDictionaries[0] = new ResourceDictionary
         {
             Source = new Uri($"/MeldeRio.Windows.App;component/src/Themes/{name}.xaml", UriKind.Relative),
