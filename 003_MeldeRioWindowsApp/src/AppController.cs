@@ -401,10 +401,7 @@ internal sealed class AppController : IMainWindowCommands
     private async Task InviteAsync(FriendsController friends)
     {
         var invite = await friends.InviteAsync(null).ConfigureAwait(true);
-        var copied = true;
-        try { System.Windows.Clipboard.SetText(invite.Url.ToString()); }
-        catch (System.Runtime.InteropServices.COMException) { copied = false; }
-        _island.ShowInviteResult(copied);
+        _island.ShowInviteResult(ClipboardRetry.TrySet(invite.Url.ToString()));
     }
 
     /// <summary>Runs a friends call when the share site is set up; a failure is logged, not thrown.</summary>
