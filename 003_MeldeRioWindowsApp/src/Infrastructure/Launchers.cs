@@ -1,12 +1,14 @@
+using MeldeRio.Windows.App.Office;
+
 namespace MeldeRio.Windows.App.Infrastructure;
 
 /// <summary>The tool ids of the six premium tools, which the free plan may use a few times.</summary>
 internal static class Launchers
 {
-    public const string MeldeRioMeter = "pdf-to-pictures";
-    public const string MirrorHub = "pdf-to-word";
-    public const string MeldeRioRepair = "organize-pdf";
-    public const string PointerTune = "merge-pdf";
-    public const string EyeAssist = "split-pdf";
-    public const string StoryBuilder = "compress-pdf";
+    public const string MeldeRioMeter = ToolIds.PdfToPictures;
+    public const string MirrorHub = ToolIds.PdfToWord;
+    public const string MeldeRioRepair = ToolIds.ExtractPdf;
+    public const string PointerTune = ToolIds.MergePdf;
+    public const string EyeAssist = ToolIds.SplitPdf;
+    public const string StoryBuilder = ToolIds.CompressPdf;
 }
