@@ -18,6 +18,9 @@ internal sealed class UpdateController
     private readonly string _dismissedPath;
     private readonly UpdateManager? _manager;
     private UpdateInfo? _available;
+    // The version "later" was chosen for ("" for none), read from its file on first need and kept
+    // in step by Dismiss.
+    private string? _dismissed;
 
     public UpdateController(SemanticVersion current, string? password, ICompanionLog log, string directory)
     {
@@ -37,7 +40,7 @@ internal sealed class UpdateController
     public string? AvailableVersion => State.Result is { Outcome: UpdateOutcome.Available } result ? result.LatestVersion : null;
 
     /// <summary>Whether the user chose "later" for the version now offered.</summary>
-    public bool Dismissed => AvailableVersion is { } version && ReadDismissed() == version;
+    public bool Dismissed => AvailableVersion is { } version && (_dismissed ??= ReadDismissed() ?? string.Empty) == version;
 
     public async Task CheckAsync()
     {
@@ -89,7 +92,11 @@ internal sealed class UpdateController
     public void Dismiss()
     {
         if (AvailableVersion is not { } version) return;
-        try { File.WriteAllText(_dismissedPath, version); }
+        try
+        {
+            File.WriteAllText(_dismissedPath, version);
+            _dismissed = version;
+        }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException) { _log.Warn("update dismissal not saved", ex); }
     }
 
