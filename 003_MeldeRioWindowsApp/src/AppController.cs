@@ -401,10 +401,7 @@ internal sealed class AppController : IMainWindowCommands
     private async Task InviteAsync(FriendsController friends)
     {
         var invite = await friends.InviteAsync(null).ConfigureAwait(true);
-        var copied = true;
-        try { System.Windows.Clipboard.SetText(invite.Url.ToString()); }
-        catch (System.Runtime.InteropServices.COMException) { copied = false; }
-        _island.ShowInviteResult(copied);
+        _island.ShowInviteResult(ClipboardRetry.TrySet(invite.Url.ToString()));
     }
 
     /// <summary>Runs a friends call when the share site is set up; a failure is logged, not thrown.</summary>
@@ -598,20 +595,13 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.Language = language);
     }
 
-    private bool IsDark => Settings.Theme == ThemePreference.Dark
-        || Settings.Theme == ThemePreference.Auto && SystemUsesDarkTheme();
-
-    private static bool SystemUsesDarkTheme()
-    {
-        using var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Themes\Personalize");
-        return key?.GetValue("AppsUseLightTheme") is int light && light == 0;
-    }
+    private bool IsDark => ThemeManager.IsDark(Settings.Theme);
 
     /// <summary>The first merged dictionary of App.xaml is the theme; Light and Dark hold the same keys.</summary>
     private void ApplyTheme(ThemePreference theme)
     {
         if (Application.Current is not { } application || application.Resources.MergedDictionaries.Count == 0) return;
-        var name = theme == ThemePreference.Light || theme == ThemePreference.Auto && !SystemUsesDarkTheme() ? "Light" : "Dark";
+        var name = ThemeManager.IsDark(theme) ? "Dark" : "Light";
         application.Resources.MergedDictionaries[0] = new ResourceDictionary
         {
             Source = new Uri($"/MeldeRio.Windows.App;component/src/Themes/{name}.xaml", UriKind.Relative),
