@@ -340,9 +340,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
             File.WriteAllBytes(tmp, protected_);
             File.Move(tmp, file, true);
         }
-        // DPAPI is Windows-only: elsewhere the garden keeps running in memory and says so in the log.
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException or System.Security.Cryptography.CryptographicException
-            or PlatformNotSupportedException)
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException or System.Security.Cryptography.CryptographicException)
         {
             log.Warn("Failed to save the garden file.", e);
         }

@@ -95,6 +95,13 @@ public sealed class LanCompanion : ICompanion
     /// </summary>
     public async Task StartPairingAsync(CancellationToken cancellationToken)
     {
+        List<string> hosts = _addresses.GetHosts().Take(LanProtocol.MaxHosts).ToList();
+        if (hosts.Count == 0)
+        {
+            // A code without a host is refused by the phone.
+            throw new LanUnavailableException(Phrases.LanNoAddress);
+        }
+
         byte[] receiverPublicKey;
         using (ECDiffieHellman key = _deviceKeys.GetOrCreate())
         {
@@ -102,7 +109,7 @@ public sealed class LanCompanion : ICompanion
         }
 
         int port = Listen();
-        LanQrPayload code = new(NewId(), NewId(), _addresses.GetHosts().Take(LanProtocol.MaxHosts).ToList(),
+        LanQrPayload code = new(NewId(), NewId(), hosts,
             _options.HostName, port, NewId(), PairingCrypto.GeneratePairingKey(), receiverPublicKey,
             _options.DeviceDisplayName, _time.GetUtcNow() + LanProtocol.PairingLifetime);
         lock (_gate)

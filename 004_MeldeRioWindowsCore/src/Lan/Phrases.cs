@@ -9,4 +9,5 @@ internal static class Phrases
     public const string LanMessageTooLarge = "The LAN message is too large.";
     public const string LanNonUtf8Message = "The LAN message is not valid UTF-8.";
     public const string LanNoPort = "No LAN port could be opened.";
+    public const string LanNoAddress = "This PC has no LAN address a phone could reach.";
 }

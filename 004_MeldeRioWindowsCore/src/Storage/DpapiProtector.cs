@@ -10,13 +10,16 @@ namespace MeldeRio.Windows.Core.Storage;
 public static class DpapiProtector
 {
     /// <summary>
-    /// The span is copied into an array because ProtectedData takes arrays.
+    /// The span is copied into an array because ProtectedData takes arrays. Off Windows, where DPAPI
+    /// is missing, the stand-in in stubs/Dpapi seals the data instead.
     /// </summary>
-    public static byte[] Protect(ReadOnlySpan<byte> data, string purpose) =>
-        ProtectedData.Protect(data.ToArray(), Entropy(purpose), DataProtectionScope.CurrentUser);
+    public static byte[] Protect(ReadOnlySpan<byte> data, string purpose) => OperatingSystem.IsWindows()
+        ? ProtectedData.Protect(data.ToArray(), Entropy(purpose), DataProtectionScope.CurrentUser)
+        : DpapiStandIn.Protect(data.ToArray(), Entropy(purpose));
 
-    public static byte[] Unprotect(byte[] blob, string purpose) =>
-        ProtectedData.Unprotect(blob, Entropy(purpose), DataProtectionScope.CurrentUser);
+    public static byte[] Unprotect(byte[] blob, string purpose) => OperatingSystem.IsWindows()
+        ? ProtectedData.Unprotect(blob, Entropy(purpose), DataProtectionScope.CurrentUser)
+        : DpapiStandIn.Unprotect(blob, Entropy(purpose));
 
     /// <summary>
     /// Changing this prefix or the purpose string alters the entropy, so every previously protected

@@ -6,7 +6,7 @@ public class BookmarkBookTests
 {
     static readonly DateTimeOffset Now = new(2026, 12, 13, 9, 0, 0, TimeSpan.Zero);
 
-    [WindowsFact]
+    [Fact]
     public void Bookmarks_and_folders_are_saved_and_loaded_again()
     {
         using var folder = new StoreFolder();
@@ -27,7 +27,7 @@ public class BookmarkBookTests
         Assert.True(again.Bookmarks.Single(b => b.Path == folder.Path).IsDirectory);
     }
 
-    [WindowsFact]
+    [Fact]
     public void The_free_plan_caps_bookmarks_and_a_deleted_folder_hands_its_bookmarks_to_the_root()
     {
         using var folder = new StoreFolder();

@@ -8,7 +8,7 @@ public class NoteBookTests
         new(Guid.NewGuid().ToString("N"), title, null, "<Section />", [new ChecklistItem("milk", true)],
             DateTimeOffset.UtcNow, remindAt, daily);
 
-    [WindowsFact]
+    [Fact]
     public void A_note_and_its_pictures_are_saved_and_loaded_again()
     {
         using var folder = new StoreFolder();
@@ -25,7 +25,7 @@ public class NoteBookTests
         Assert.Equal([[1, 2, 3], [4]], again.ImagesOf(note.Id));
     }
 
-    [WindowsFact]
+    [Fact]
     public void The_free_plan_keeps_twenty_notes_but_an_edit_still_saves()
     {
         using var folder = new StoreFolder();
@@ -38,7 +38,7 @@ public class NoteBookTests
         Assert.Equal(20, book.Notes.Count);
     }
 
-    [WindowsFact]
+    [Fact]
     public void A_done_daily_reminder_comes_round_again_and_a_done_one_off_is_cleared()
     {
         using var folder = new StoreFolder();

@@ -1,7 +1,5 @@
 using System.Net;
-using System.Security.Cryptography;
 using MeldeRio.Windows.Core.Companion;
-using MeldeRio.Windows.Core.Crypto;
 using MeldeRio.Windows.Core.Diagnostics;
 using MeldeRio.Windows.Core.Handoff;
 using MeldeRio.Windows.Core.Lan;
@@ -10,32 +8,39 @@ using MeldeRio.Windows.Core.Storage;
 namespace MeldeRio.Windows.Tests.Companion;
 
 /// <summary>
-/// What the companion needs from this machine, kept off DPAPI so it runs anywhere: in-memory pairing
-/// and device-key stores, a clipboard that records, the loopback host, and a clock that can be moved on.
+/// What the companion needs from this machine: the App's own pairing and device-key stores in a fresh
+/// folder, a clipboard that records, the loopback host, and a clock that can be moved on.
 /// </summary>
-internal sealed class CompanionHost : TimeProvider, ILanPairingStore, IDeviceKeyStore, IClipboardWriter,
-    ILanAddressProvider, IDisposable
+internal sealed class CompanionHost : TimeProvider, IClipboardWriter, ILanAddressProvider, IDisposable
 {
-    private readonly byte[] _deviceKey = P256Keys.ExportPrivateKeyPkcs8(P256Keys.Generate());
     private readonly DirectoryInfo _dir = Directory.CreateTempSubdirectory("companion-");
 
-    public LanPairingState? Stored { get; private set; }
     public TaskCompletionSource<string> Clipboard { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
     public TimeSpan Shift { get; set; }
+    public IReadOnlyList<string> Hosts { get; set; } = ["127.0.0.1"];
+
+    /// <summary>The pairing as the store holds it on disk.</summary>
+    public LanPairingState? Stored => Pairings.Load();
+
+    private LocalFiles Files => new(_dir.FullName);
+    private DpapiLanPairingStore Pairings => new(Files, NullCompanionLog.Instance);
 
     public LanCompanion Create(TimeSpan? deadAfter = null) => new(
         new LanOptions("Desk", "desk.local", PreferredPort: 0, BindAddress: IPAddress.Loopback, DeadAfter: deadAfter),
-        this, this, new FileDedupeStateStore(new LocalFiles(_dir.FullName), NullCompanionLog.Instance), this, this,
+        new DpapiDeviceKeyStore(Files, NullCompanionLog.Instance), Pairings,
+        new FileDedupeStateStore(Files, NullCompanionLog.Instance, LocalFiles.LanDedupeFileName), this, this,
         new NullLanAdvertiser(), NullCompanionLog.Instance, this);
 
+    /// <summary>Flips one bit of a stored file, as a damaged or tampered file would have it.</summary>
+    public void Damage(string fileName)
+    {
+        var path = Files.PathFor(fileName);
+        var bytes = File.ReadAllBytes(path);
+        bytes[^1] ^= 1;
+        File.WriteAllBytes(path, bytes);
+    }
+
     public override DateTimeOffset GetUtcNow() => TimeProvider.System.GetUtcNow() + Shift;
-
-    public LanPairingState? Load() => Stored;
-    public void Save(LanPairingState state) => Stored = state;
-    void ILanPairingStore.Delete() => Stored = null;
-
-    public ECDiffieHellman GetOrCreate() => P256Keys.ImportPrivateKeyPkcs8(_deviceKey);
-    void IDeviceKeyStore.Delete() { }
 
     public Task WriteTextAsync(string text, CancellationToken cancellationToken)
     {
@@ -43,7 +48,7 @@ internal sealed class CompanionHost : TimeProvider, ILanPairingStore, IDeviceKey
         return Task.CompletedTask;
     }
 
-    public IReadOnlyList<string> GetHosts() => ["127.0.0.1"];
+    public IReadOnlyList<string> GetHosts() => Hosts;
 
     public void Dispose() => _dir.Delete(recursive: true);
 }

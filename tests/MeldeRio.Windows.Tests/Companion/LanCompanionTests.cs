@@ -3,6 +3,7 @@ using MeldeRio.Windows.Core.Companion;
 using MeldeRio.Windows.Core.Crypto;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Protocol;
+using MeldeRio.Windows.Core.Storage;
 using MeldeRio.Windows.Tests.Core;
 
 namespace MeldeRio.Windows.Tests.Companion;
@@ -59,6 +60,39 @@ public sealed class LanCompanionTests
         Assert.Equal("unpaired", Type(await phone.ReceiveAsync()));
         Assert.Null(host.Stored);
         Assert.Equal(CompanionMode.Unpaired, companion.Snapshot.Mode);
+    }
+
+    [Fact]
+    public async Task PairingOutlivesARestartUnlessItsFileIsChanged()
+    {
+        using var host = new CompanionHost();
+        await using (var companion = host.Create())
+        {
+            await using var phone = await ShowCodeAsync(companion);
+            await phone.SendAsync(phone.Claim());
+            Assert.Equal("pair_accepted", Type(await phone.ReceiveAsync()));
+        }
+
+        await using var restarted = host.Create();
+        await restarted.InitializeAsync(default);
+        Assert.Equal(CompanionMode.Paired, restarted.Snapshot.Mode);
+        Assert.Equal(FakePhone.Name, restarted.Snapshot.PairedDeviceName);
+
+        host.Damage(LocalFiles.LanPairingFileName);
+        await using var damaged = host.Create();
+        await damaged.InitializeAsync(default);
+        Assert.Equal(CompanionMode.Unpaired, damaged.Snapshot.Mode);
+    }
+
+    [Fact]
+    public async Task PairingWithNoLanAddressIsRefused()
+    {
+        using var host = new CompanionHost { Hosts = [] };
+        await using var companion = host.Create();
+
+        await Assert.ThrowsAsync<LanUnavailableException>(() => companion.StartPairingAsync(default));
+        Assert.Equal(CompanionMode.Unpaired, companion.Snapshot.Mode);
+        Assert.Null(companion.Snapshot.PendingQr);
     }
 
     [Theory]

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using MeldeRio.Windows.Core.Diagnostics;
 using MeldeRio.Windows.Core.Lan;
@@ -52,11 +51,7 @@ public sealed class InboxWatcherTests : IDisposable
 
     private InboxWatcher Watcher()
     {
-        var share = new ShareClient(new HttpClient(_server), Origin, "key", new LocalFiles(_dir), TimeProvider.System);
-        // DPAPI is not here: the sign-in is skipped by handing the client a live token.
-        typeof(ShareClient).GetField("_idToken", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(share, "token");
-        typeof(ShareClient).GetField("_idTokenExpires", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .SetValue(share, DateTimeOffset.UtcNow.AddHours(1));
+        var share = new ShareClient(new HttpClient(_server), Origin, "key", new LocalFiles(Path.Combine(_dir, "data")), TimeProvider.System);
         var inbox = new Inbox("box1", new Uri(Origin, "inbox/box1"), DateTimeOffset.UtcNow.AddMinutes(10));
         return new InboxWatcher(share, inbox, name => Path.Combine(_dir, name), "someone", NullCompanionLog.Instance);
     }
@@ -69,7 +64,9 @@ public sealed class InboxWatcherTests : IDisposable
         return await received.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
-    /// <summary>Stands in for the share server: one inbox holding one batch of two files and a text.</summary>
+    /// <summary>
+    /// Stands in for the share server, with its sign-up: one inbox holding one batch of two files and a text.
+    /// </summary>
     private sealed class InboxServer : HttpMessageHandler
     {
         public ConcurrentQueue<string> Requests { get; } = new();
@@ -82,6 +79,7 @@ public sealed class InboxWatcherTests : IDisposable
             var expires = DateTimeOffset.UtcNow.AddMinutes(10).ToString("O");
             return Task.FromResult((request.Method.Method, path) switch
             {
+                ("POST", "/v1/accounts:signUp") => Json("""{"idToken":"token","refreshToken":"refresh","expiresIn":"3600"}"""),
                 ("GET", "/api/inbox/box1") => Json($$"""
                     {"expiresAt":"{{expires}}","pending":0,"batches":[{"id":"batch1","from":"Pixel","expiresAt":"{{expires}}","files":[
                       {"url":"https://share.test/files/a","name":"a.txt","size":5},
