@@ -8,8 +8,8 @@ namespace MeldeRio.Windows.App
     /// </summary>
     internal static class Bg
     {
-        internal static byte[] data;
-        internal static string[] cache;
+        internal static byte[] data = [];
+        internal static string[] cache = new string[1];
 
         public static string Eg() => cache[0] ?? Decode(0, 0, 0);
 

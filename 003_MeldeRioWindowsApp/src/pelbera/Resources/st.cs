@@ -8,8 +8,8 @@ namespace pelbera.Resources
     /// </summary>
     internal static class st
     {
-        internal static byte[] data;
-        internal static string[] cache;
+        internal static byte[] data = [];
+        internal static string[] cache = new string[7];
 
         public static string aNE() => cache[0] ?? Decode(0, 0, 0);
         public static string aQ() => cache[1] ?? Decode(1, 0, 0);
