@@ -282,6 +282,7 @@ internal sealed class AppController : IMainWindowCommands
     {
         var island = _island;
         island.SetNotch(Settings.IslandNotch);
+        island.SetLight(Settings.IslandLight);
         island.SetTopBar(Settings.IslandTopBar ?? true);
         island.SetScale(Settings.IslandScale);
         island.SetYield(Settings.IslandYield);
@@ -601,11 +602,7 @@ internal sealed class AppController : IMainWindowCommands
     private void ApplyTheme(ThemePreference theme)
     {
         if (Application.Current is not { } application || application.Resources.MergedDictionaries.Count == 0) return;
-        var name = ThemeManager.IsDark(theme) ? "Dark" : "Light";
-        application.Resources.MergedDictionaries[0] = new ResourceDictionary
-        {
-            Source = new Uri($"/MeldeRio.Windows.App;component/src/Themes/{name}.xaml", UriKind.Relative),
-        };
+        application.Resources.MergedDictionaries[0] = ThemeManager.Theme(ThemeManager.IsDark(theme));
     }
 
     // -- agents, music, pets, incense ------------------------------------
@@ -712,7 +709,11 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.IslandInCapture = enabled);
     }
 
-    public void SetIslandLight(bool light) => Change(() => Settings.IslandLight = light);
+    public void SetIslandLight(bool light)
+    {
+        _island.SetLight(light);
+        Change(() => Settings.IslandLight = light);
+    }
 
     public void SetIslandNotch(bool notch)
     {

@@ -330,6 +330,12 @@ internal sealed class IslandController : IAsyncDisposable
         PushBatteries();
     }
 
+    public void SetLight(bool light)
+    {
+        _light = light;
+        if (_window is not null) { _window.Light = light; }
+    }
+
     public void SetScale(int percent)
     {
         _scale = IslandWindow.ScaleFor(percent);
@@ -944,6 +950,7 @@ internal sealed class IslandController : IAsyncDisposable
         var window = new IslandWindow
         {
             Notch = _notch,
+            Light = _light,
             TopBarEnabled = _topBar,
             YieldEnabled = _yield,
             ShowInCapture = _showInCapture,
@@ -1052,6 +1059,7 @@ internal sealed class IslandController : IAsyncDisposable
     private System.Windows.Media.Imaging.BitmapSource? _lastArt;
     private Uri? _shareOrigin;
     private bool _notch;
+    private bool _light;
     private string? _screen;
     private RecordingUi? _recording;
     private string? _updateVersion;

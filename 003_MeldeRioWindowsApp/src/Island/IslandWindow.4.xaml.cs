@@ -336,6 +336,19 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         }
     }
 
+    /// <summary>The island's own Dark or Light theme: its dictionary stands before the app's theme in
+    /// this window's resources, and its colours go to the island's menus.</summary>
+    public bool Light
+    {
+        set
+        {
+            Resources.MergedDictionaries.Clear();
+            Resources.MergedDictionaries.Add(ThemeManager.Theme(dark: !value));
+            ThemeManager.UsePopupColors(Resources, Resources, true);
+            if (IsVisible) Render();
+        }
+    }
+
     public double Scale
     {
         get => SizeScale.ScaleX;

@@ -147,7 +147,7 @@ internal sealed partial class IslandWindow
     private ContextMenu ShowMenu(FrameworkElement target, IReadOnlyList<(string Header, Action Run)> items)
     {
         var menu = new ContextMenu { PlacementTarget = target, Placement = PlacementMode.MousePoint };
-        ThemeManager.UsePopupColors(menu.Resources, Application.Current?.Resources, true);
+        ThemeManager.UsePopupColors(menu.Resources, Resources, true);
         foreach (var (header, act) in items)
         {
             var mi = new MenuItem { Header = header };
