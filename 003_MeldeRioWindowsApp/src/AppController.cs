@@ -369,6 +369,14 @@ internal sealed class AppController : IMainWindowCommands
             case NudgeReceived nudge:
                 _island.ReceiveNudge(Sender(nudge.From), nudge.Pet);
                 break;
+            case FriendsHello hello:
+                // What came while offline shows as live stickers and nudges do: one card per sender,
+                // with the newest sticker and the number sent.
+                foreach (var (from, stickers) in hello.Pending)
+                    if (stickers.MaxBy(s => s.At) is { } last) _island.ShowSticker(Sender(from), last.Pet, last.Face, stickers.Count);
+                foreach (var nudge in hello.Nudges ?? [])
+                    _island.ReceiveNudge(Sender(nudge.From), nudge.Pet);
+                break;
             case GardenVisit visit:
                 _island.ShowVisit(visit);
                 break;
