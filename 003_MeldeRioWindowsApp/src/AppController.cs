@@ -282,6 +282,7 @@ internal sealed class AppController : IMainWindowCommands
     {
         var island = _island;
         island.SetNotch(Settings.IslandNotch);
+        island.SetLight(Settings.IslandLight);
         island.SetTopBar(Settings.IslandTopBar ?? true);
         island.SetScale(Settings.IslandScale);
         island.SetYield(Settings.IslandYield);
@@ -367,6 +368,14 @@ internal sealed class AppController : IMainWindowCommands
                 break;
             case NudgeReceived nudge:
                 _island.ReceiveNudge(Sender(nudge.From), nudge.Pet);
+                break;
+            case FriendsHello hello:
+                // What came while offline shows as live stickers and nudges do: one card per sender,
+                // with the newest sticker and the number sent.
+                foreach (var (from, stickers) in hello.Pending)
+                    if (stickers.MaxBy(s => s.At) is { } last) _island.ShowSticker(Sender(from), last.Pet, last.Face, stickers.Count);
+                foreach (var nudge in hello.Nudges ?? [])
+                    _island.ReceiveNudge(Sender(nudge.From), nudge.Pet);
                 break;
             case GardenVisit visit:
                 _island.ShowVisit(visit);
@@ -601,11 +610,7 @@ internal sealed class AppController : IMainWindowCommands
     private void ApplyTheme(ThemePreference theme)
     {
         if (Application.Current is not { } application || application.Resources.MergedDictionaries.Count == 0) return;
-        var name = ThemeManager.IsDark(theme) ? "Dark" : "Light";
-        application.Resources.MergedDictionaries[0] = new ResourceDictionary
-        {
-            Source = new Uri($"/MeldeRio.Windows.App;component/src/Themes/{name}.xaml", UriKind.Relative),
-        };
+        application.Resources.MergedDictionaries[0] = ThemeManager.Theme(ThemeManager.IsDark(theme));
     }
 
     // -- agents, music, pets, incense ------------------------------------
@@ -712,7 +717,11 @@ internal sealed class AppController : IMainWindowCommands
         Change(() => Settings.IslandInCapture = enabled);
     }
 
-    public void SetIslandLight(bool light) => Change(() => Settings.IslandLight = light);
+    public void SetIslandLight(bool light)
+    {
+        _island.SetLight(light);
+        Change(() => Settings.IslandLight = light);
+    }
 
     public void SetIslandNotch(bool notch)
     {
