@@ -52,8 +52,11 @@ internal sealed partial class IslandWindow
             var part = ui.CountdownLength > TimeSpan.Zero ? Math.Clamp(left / ui.CountdownLength, 0, 1) : 0;
             CountdownArc.Opacity = 0.3 + 0.7 * part;
         }
-        var elapsed = ui.Elapsed();
-        RecTime.Text = elapsed.TotalHours >= 1 ? elapsed.ToString(@"h\:mm\:ss") : elapsed.ToString(@"m\:ss");
+        if (ui.Elapsed is { } clock)
+        {
+            var elapsed = clock();
+            RecTime.Text = elapsed.TotalHours >= 1 ? elapsed.ToString(@"h\:mm\:ss") : elapsed.ToString(@"m\:ss");
+        }
         RecDot.Opacity = ui.Paused ? 0.4 : 1;
         var pause = ui.Paused ? Strings.Rec_Resume : Strings.Rec_Pause;
         RecPauseGlyph.Data = Icons.Get(ui.Paused ? Icons.Play : Icons.Pause);
