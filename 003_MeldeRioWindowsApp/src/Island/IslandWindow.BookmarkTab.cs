@@ -70,7 +70,16 @@ internal sealed partial class IslandWindow
         if (BmFolders.Tag is null)
         {
             BmFolders.Tag = nameof(BmFolders);
-            WireSharedFolders(BmFolders, IslandTab.Bookmarks);
+            BmFolders.KeyboardWanted += () => SetBookmarkFocus(true);
+            // The bookmark book keeps its own folders; a new one is shown at once, one past the plan's cap asks for premium.
+            BmFolders.CreateRequested += name =>
+            {
+                if (_bookmarks is not { } book) return;
+                if (book.AddFolder(name) is { } folder) _bmFolderId = folder.Id;
+                else if (book.FoldersFull) RequestPremium();
+            };
+            BmFolders.RenameRequested += (id, name) => _bookmarks?.RenameFolder(id, name);
+            BmFolders.DeleteRequested += id => _bookmarks?.DeleteFolder(id);
             BmFolders.Picked += id =>
             {
                 _bmFolderId = id;
