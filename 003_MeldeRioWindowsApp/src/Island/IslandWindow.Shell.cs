@@ -177,12 +177,13 @@ internal sealed partial class IslandWindow
         Render();
     }
 
-    /// <summary>Every half second: garden, clipboard ages, reminders, the recording and countdown times,
+    /// <summary>Every half second: garden, clipboard ages, queued offers, reminders, the recording and countdown times,
     /// the hub countdowns and the notch progress; an expired toast or sent pill re-renders.</summary>
     private void OnTick()
     {
         TickGarden();
         RefreshClipboardClock();
+        CheckLanOffers();
         CheckReminders();
         UpdateRecordingTexts();
         FillHubCountdowns();
