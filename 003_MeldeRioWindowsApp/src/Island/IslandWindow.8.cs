@@ -147,11 +147,12 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         };
     }
 
-    // 点卡片开编辑页
+    // 点卡片开编辑页; 已满的卡片去买高级版
     private void OnNoteClick(object sender, MouseButtonEventArgs e)
     {
-        if (sender is FrameworkElement { Tag: NoteRow row, IsEnabled: true })
-            OpenNote(row.Note is { } note ? _notes?.Find(note.Id) : null);
+        if (sender is not FrameworkElement { Tag: NoteRow row }) return;
+        if (row.Locked) RequestPremium();
+        else if (row.Enabled) OpenNote(row.Note is { } note ? _notes?.Find(note.Id) : null);
     }
 
     private bool NoteOpen => _noteEditor?.IsOpen == true;

@@ -206,10 +206,13 @@ internal sealed partial class IslandWindow
 
     private DataTemplate NoteTemplate()
     {
+        // The locked slot (notes full) offers premium under its texts; a press on it asks for premium.
+        var action = BoundText(nameof(NoteRow.Action), 11.5, FontWeights.SemiBold, ThemeKeys.IslandAccent);
+        action.SetBinding(UIElement.VisibilityProperty, new Binding(nameof(NoteRow.LockedVisibility)));
         var row = Factory<StackPanel>(f =>
         {
             f.SetBinding(FrameworkElement.TagProperty, new Binding());
-            f.SetBinding(UIElement.IsEnabledProperty, new Binding(nameof(NoteRow.Enabled)));
+            f.SetBinding(System.Windows.Automation.AutomationProperties.NameProperty, new Binding(nameof(NoteRow.AutomationName)));
             f.SetValue(Panel.BackgroundProperty, Brushes.Transparent);
             f.SetValue(FrameworkElement.MarginProperty, new Thickness(0, 3, 0, 3));
             f.SetValue(FrameworkElement.CursorProperty, Cursors.Hand);
@@ -217,6 +220,7 @@ internal sealed partial class IslandWindow
             f.AppendChild(BoundText(nameof(NoteRow.Title), 12.5, FontWeights.SemiBold));
             f.AppendChild(BoundText(nameof(NoteRow.Body), 11.5));
             f.AppendChild(BoundText(nameof(NoteRow.Meta), 10.5, null, "IncTextTertiaryBrush"));
+            f.AppendChild(action);
         });
         return Template(row);
     }
