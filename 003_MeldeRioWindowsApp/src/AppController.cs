@@ -916,13 +916,20 @@ internal sealed class AppController : IMainWindowCommands
         else Launch(AppInfo.PremiumUrl);
     }
 
-    /// <summary>Lets the window close for real, stops every service and ends the app.</summary>
+    /// <summary>
+    /// Lets the window close for real, stops every service and ends the app. Cancel on the
+    /// question about an unsaved PDF keeps the app and the edits.
+    /// </summary>
     public async void Exit()
     {
         if (_exiting) return;
         _exiting = true;
         Save();
-        _window.CloseForExit();
+        if (!await _window.CloseForExitAsync().ConfigureAwait(true))
+        {
+            _exiting = false;
+            return;
+        }
         await _island.DisposeAsync().ConfigureAwait(true);
         if (_friends is not null) await _friends.DisposeAsync().ConfigureAwait(true);
         await _recording.DisposeAsync().ConfigureAwait(true);
