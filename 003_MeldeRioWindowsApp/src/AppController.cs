@@ -448,11 +448,13 @@ internal sealed class AppController : IMainWindowCommands
         ShowAccount();
         try
         {
-            var status = await _share.GetAccountAsync(null, CancellationToken.None).ConfigureAwait(true);
+            // This PC is asked for by the garden's device id, the identity it keeps for this desk.
+            var status = await _share.GetAccountAsync(_garden.Data.Device, CancellationToken.None).ConfigureAwait(true);
             _account = status.SignedIn
                 ? new AccountState(status.Email, status.Premium, status.PeriodEnd, Avatar: status.Avatar, Name: status.Name, Uid: status.Uid)
                 : new AccountState();
             Plan.IsPremium = status.SignedIn && status.Premium;
+            Settings.PremiumToken = status.SignedIn ? status.DeviceToken : null;
             Settings.AccountProfile = AccountProfile.From(_account, Settings.AccountProfile);
             Save();
             _friends?.SetAccount(status);
@@ -489,6 +491,7 @@ internal sealed class AppController : IMainWindowCommands
         if (_share is not null) await _share.SignOutAsync().ConfigureAwait(true);
         _account = new AccountState();
         Plan.IsPremium = false;
+        Settings.PremiumToken = null;
         Settings.AccountProfile = null;
         Save();
         _friends?.SetAccount(null);
