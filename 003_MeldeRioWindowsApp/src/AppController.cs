@@ -139,6 +139,8 @@ internal sealed class AppController : IMainWindowCommands
         };
         _recording = new RecordingController(log, CurrentRecordingSettings, SaveRecordingSettings,
             (title, detail) => Notify(ToastKind.Recording, title, detail), ui => _island.SetRecording(ui));
+        // The main window's Start button waits while a recording is set up or runs.
+        _recording.Changed += PushState;
 
         _advertiser = new DnssdAdvertiser(log);
         _companion = new LanCompanion(new LanOptions(Environment.MachineName, lanHostName),
@@ -1008,6 +1010,6 @@ internal sealed class AppController : IMainWindowCommands
             IslandSkin: Settings.IslandSkin, TopBarLyrics: Settings.TopBarLyrics, MusicThemeColors: Settings.MusicThemeColors,
             MusicThemeCoverTones: Settings.MusicThemeCoverTones, CoverArt: _coverArt,
             DeviceBatteries: Settings.DeviceBatteries, BatteryHidden: Settings.BatteryHidden,
-            IslandTopBar: Settings.IslandTopBar ?? true));
+            IslandTopBar: Settings.IslandTopBar ?? true, RecordingBusy: _recording.IsBusy));
     }
 }

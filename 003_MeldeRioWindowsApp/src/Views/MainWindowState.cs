@@ -37,4 +37,5 @@ internal sealed record MainWindowState(
     System.Windows.Media.Imaging.BitmapSource? CoverArt = null,
     bool DeviceBatteries = true,
     IReadOnlyList<string>? BatteryHidden = null,
-    bool IslandTopBar = true);
+    bool IslandTopBar = true,
+    bool RecordingBusy = false);
