@@ -123,6 +123,14 @@ internal sealed class AppController : IMainWindowCommands
                 Settings.MutedFriends = [.. muted];
                 Save();
             };
+            // So is whether the user has commented once.
+            _friends.CommentedOnce = settings.CommentedOnce;
+            _friends.Changed += state =>
+            {
+                if (state.CommentedOnce == Settings.CommentedOnce) return;
+                Settings.CommentedOnce = state.CommentedOnce;
+                Save();
+            };
             _friends.Received += OnFriendsMessage;
             _friends.FileOffered += _island.ReceiveFileOffer;
             FreeToolUses.Configure(_share.GetToolUsesAsync, _share.UseToolAsync);

@@ -53,7 +53,12 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
     /// <summary>A friend sent a file or a text; the offer downloads once accepted.</summary>
     public event Action<LanFileOffer>? FileOffered;
 
-    public bool CommentedOnce { get; private set; }
+    /// <summary>Kept in the state, so it is restored and saved as the muted friends are.</summary>
+    public bool CommentedOnce
+    {
+        get => State.CommentedOnce;
+        set => Publish(State with { CommentedOnce = value });
+    }
 
     /// <summary>
     /// The account as signed in, or null once signed out: the link runs only while signed in.
@@ -64,7 +69,7 @@ internal sealed class FriendsController : IPhotoStatuses, IAsyncDisposable
         {
             _ = _client.StopAsync();
             _syncer?.SetSignedIn(false);
-            Publish(new FriendsState(Muted: _muted.ToHashSet()));
+            Publish(new FriendsState(Muted: _muted.ToHashSet(), CommentedOnce: CommentedOnce));
             return;
         }
         Publish(State with

@@ -14,7 +14,8 @@ internal sealed record FriendsState(
     IReadOnlySet<string>? Active = null, IReadOnlySet<string>? Muted = null,
     string? MyUid = null, string? MyName = null, string? MyAvatar = null, string? MyStatus = null,
     IReadOnlyList<string>? Unseen = null, bool MyPhoto = false, DateTimeOffset? MyStatusAt = null, bool MyVideo = false,
-    IReadOnlyList<StoryOpened>? MyOpeners = null, IReadOnlyList<StoryComment>? MyComments = null, bool Phone = false, string? PhoneName = null)
+    IReadOnlyList<StoryOpened>? MyOpeners = null, IReadOnlyList<StoryComment>? MyComments = null, bool Phone = false, string? PhoneName = null,
+    bool CommentedOnce = false)
 {
     /// <summary>
     /// A null Friends reads as empty. Openers joins against this list, so viewers who are not
