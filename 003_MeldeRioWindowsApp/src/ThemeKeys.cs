@@ -40,8 +40,8 @@ internal static class ThemeKeys
     /// <summary>The id of the no-skin tile: the value of IslandSkins.None.</summary>
     public const string SkinDefaultId = "none";
 
-    /// <summary>The music theme a new install starts with, as in MainWindowState.</summary>
-    public const string MusicDefaultTheme = "eq";
+    /// <summary>The music theme a new install starts with, as AppSettings.MusicTheme does: the neon theme.</summary>
+    public const string MusicDefaultTheme = Island.OptionsFile.DefaultMusicTheme;
     public const string GlyphStep1 = "1.  ";
     public const string GlyphStep2 = "2.  ";
     public const string GlyphStep3 = "3.  ";
