@@ -464,7 +464,8 @@ internal sealed class AppController : IMainWindowCommands
                 ? new AccountState(status.Email, status.Premium, status.PeriodEnd, Avatar: status.Avatar, Name: status.Name, Uid: status.Uid)
                 : new AccountState();
             Plan.IsPremium = status.SignedIn && status.Premium;
-            Settings.PremiumToken = status.SignedIn ? status.DeviceToken : null;
+            // The device token is kept as the premium key only while the server says premium.
+            Settings.PremiumToken = Plan.IsPremium ? status.DeviceToken : null;
             Settings.AccountProfile = AccountProfile.From(_account, Settings.AccountProfile);
             Save();
             _friends?.SetAccount(status);
