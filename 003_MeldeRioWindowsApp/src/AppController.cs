@@ -123,6 +123,14 @@ internal sealed class AppController : IMainWindowCommands
                 Settings.MutedFriends = [.. muted];
                 Save();
             };
+            // So is whether the user has commented once.
+            _friends.CommentedOnce = settings.CommentedOnce;
+            _friends.Changed += state =>
+            {
+                if (state.CommentedOnce == Settings.CommentedOnce) return;
+                Settings.CommentedOnce = state.CommentedOnce;
+                Save();
+            };
             _friends.Received += OnFriendsMessage;
             _friends.FileOffered += _island.ReceiveFileOffer;
             FreeToolUses.Configure(_share.GetToolUsesAsync, _share.UseToolAsync);
@@ -139,6 +147,8 @@ internal sealed class AppController : IMainWindowCommands
         };
         _recording = new RecordingController(log, CurrentRecordingSettings, SaveRecordingSettings,
             (title, detail) => Notify(ToastKind.Recording, title, detail), ui => _island.SetRecording(ui));
+        // The main window's Start button waits while a recording is set up or runs.
+        _recording.Changed += PushState;
 
         _advertiser = new DnssdAdvertiser(log);
         _companion = new LanCompanion(new LanOptions(Environment.MachineName, lanHostName),
@@ -457,11 +467,14 @@ internal sealed class AppController : IMainWindowCommands
         ShowAccount();
         try
         {
-            var status = await _share.GetAccountAsync(null, CancellationToken.None).ConfigureAwait(true);
+            // This PC is asked for by the garden's device id, the identity it keeps for this desk.
+            var status = await _share.GetAccountAsync(_garden.Data.Device, CancellationToken.None).ConfigureAwait(true);
             _account = status.SignedIn
                 ? new AccountState(status.Email, status.Premium, status.PeriodEnd, Avatar: status.Avatar, Name: status.Name, Uid: status.Uid)
                 : new AccountState();
             Plan.IsPremium = status.SignedIn && status.Premium;
+            // The device token is kept as the premium key only while the server says premium.
+            Settings.PremiumToken = Plan.IsPremium ? status.DeviceToken : null;
             Settings.AccountProfile = AccountProfile.From(_account, Settings.AccountProfile);
             Save();
             _friends?.SetAccount(status);
@@ -498,6 +511,7 @@ internal sealed class AppController : IMainWindowCommands
         if (_share is not null) await _share.SignOutAsync().ConfigureAwait(true);
         _account = new AccountState();
         Plan.IsPremium = false;
+        Settings.PremiumToken = null;
         Settings.AccountProfile = null;
         Save();
         _friends?.SetAccount(null);
@@ -925,13 +939,20 @@ internal sealed class AppController : IMainWindowCommands
         else Launch(AppInfo.PremiumUrl);
     }
 
-    /// <summary>Lets the window close for real, stops every service and ends the app.</summary>
+    /// <summary>
+    /// Lets the window close for real, stops every service and ends the app. Cancel on the
+    /// question about an unsaved PDF keeps the app and the edits.
+    /// </summary>
     public async void Exit()
     {
         if (_exiting) return;
         _exiting = true;
         Save();
-        _window.CloseForExit();
+        if (!await _window.CloseForExitAsync().ConfigureAwait(true))
+        {
+            _exiting = false;
+            return;
+        }
         await _island.DisposeAsync().ConfigureAwait(true);
         if (_friends is not null) await _friends.DisposeAsync().ConfigureAwait(true);
         await _recording.DisposeAsync().ConfigureAwait(true);
@@ -1007,6 +1028,6 @@ internal sealed class AppController : IMainWindowCommands
             IslandSkin: Settings.IslandSkin, TopBarLyrics: Settings.TopBarLyrics, MusicThemeColors: Settings.MusicThemeColors,
             MusicThemeCoverTones: Settings.MusicThemeCoverTones, CoverArt: _coverArt,
             DeviceBatteries: Settings.DeviceBatteries, BatteryHidden: Settings.BatteryHidden,
-            IslandTopBar: Settings.IslandTopBar ?? true));
+            IslandTopBar: Settings.IslandTopBar ?? true, RecordingBusy: _recording.IsBusy));
     }
 }
