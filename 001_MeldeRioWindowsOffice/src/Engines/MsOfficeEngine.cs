@@ -452,7 +452,15 @@ public sealed partial class MsOfficeEngine : IConversionEngine, IDisposable
 
     Application GetApplication(OfficeFamily family, Work work)
     {
-        if (_apps.TryGetValue(family, out Application? app)) { work.Attach(app); return app; }
+        if (_apps.TryGetValue(family, out Application? app))
+        {
+            if (!app.Exited) { work.Attach(app); return app; }
+            // An owned process that has exited cannot serve further jobs, so it is dropped and a
+            // fresh instance is started below.
+            _apps.Remove(family);
+            app.Abandoned = true;
+            app.Close();
+        }
         // The PIDs that exist before activation are compared with those after it to find which
         // process this engine started.
         HashSet<int> before = _processIds(family);
@@ -531,6 +539,7 @@ public sealed partial class MsOfficeEngine : IConversionEngine, IDisposable
         public bool Owned => process != null;
         public int ProcessId { get; } = pid;
         public bool Abandoned { get; set; }
+        public bool Exited => process?.HasExited == true;
 
         public void Kill() => KillOwned(process);
 
