@@ -68,7 +68,7 @@ public static class CsvSniffer
         // Without a BOM the whole file is scanned: strict UTF-8 wins if every byte decodes;
         // otherwise 1258 is chosen over 1252 only on a strictly higher score.
         var utf8Decoder = new UTF8Encoding(false, true).GetDecoder();
-        var scratch = new char[8192];
+        var scratch = new char[Encoding.UTF8.GetMaxCharCount(head.Length)];
         long cp1258Score = 0, cp1252Score = 0;
         var strictUtf8 = true;
         var vietnamese = Encoding.GetEncoding(1258);

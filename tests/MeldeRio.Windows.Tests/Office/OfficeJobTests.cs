@@ -92,6 +92,21 @@ public sealed class OfficeJobTests : OfficeTestBase
     }
 
     [Fact]
+    public void CsvSniffer_ReadsUtf8WithACharacterAcrossTheReadBoundary()
+    {
+        var path = InFolder("wide.csv");
+        // The four-byte emoji starts 3 bytes before the 8192-byte read boundary, and a full read
+        // of text follows it.
+        var text = "Name,Note\n" + new string('x', 8189 - 10) + "\U0001F600" + string.Concat(Enumerable.Repeat("a,b\n", 2048));
+        File.WriteAllText(path, text, new UTF8Encoding(false));
+
+        var dialect = CsvSniffer.Detect(path);
+
+        Assert.Equal(65001, dialect.Encoding.CodePage);
+        Assert.Equal(',', dialect.Delimiter);
+    }
+
+    [Fact]
     public void SignatureInspector_ReportsUnsignedAndSignedFiles()
     {
         var unsigned = OfficeFiles.Pdf(InFolder("plain.pdf"), 1);
