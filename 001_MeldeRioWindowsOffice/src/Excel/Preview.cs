@@ -28,7 +28,7 @@ public static class SpreadsheetDisplay
     /// whole, and any other character is a one-character token.
     /// </summary>
     private static readonly Regex Tokens = new(
-        @"""[^""]*""|\\.|\[[^\]]*\]|AM/PM|A/P|[ymdhs]+|_.|\*.|.",
+        @"""[^""]*""|\\.|\[[^\]]*\]|AM/PM|A/P|y+|m+|d+|h+|s+|_.|\*.|.",
         RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
     /// <summary>
