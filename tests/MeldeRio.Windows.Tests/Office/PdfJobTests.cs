@@ -97,6 +97,29 @@ public sealed class PdfJobTests : OfficeTestBase
     }
 
     [Fact]
+    public void Flatten_PaintsTheMarkWhereItSits_WhenThePageLeavesAScaleActive()
+    {
+        var path = InFolder("flat.pdf");
+        using (var document = new PdfSharp.Pdf.PdfDocument())
+        {
+            var page = document.AddPage();
+            page.Width = PdfSharp.Drawing.XUnit.FromPoint(200);
+            page.Height = PdfSharp.Drawing.XUnit.FromPoint(200);
+            // The page's content ends with a doubling scale that no Q undoes.
+            ((PdfSharp.Pdf.PdfDictionary)page.Contents.AppendContent()).CreateStream("2 0 0 2 0 0 cm\n"u8.ToArray());
+            PdfAnnotationWriter.Add(page, new RectMark(new RectF(20, 20, 40, 40), Color.Red, 4));
+            PdfAnnotationWriter.Flatten(page);
+            document.Save(path);
+        }
+
+        using var flat = PdfiumDocument.Open(path);
+        var image = flat.Render(0, 72);
+        // The rectangle's left edge at x 20, halfway up at y 40, is row 160 counted from the top.
+        var pixel = 160 * image.Stride + 20 * 4;
+        Assert.Equal((0x00, 0xFF), (image.Bgra[pixel], image.Bgra[pixel + 2]));
+    }
+
+    [Fact]
     public void Pdfium_RendersAPageAndReadsItsText()
     {
         var path = OfficeFiles.Pdf(InFolder("render.pdf"), 1);

@@ -205,6 +205,13 @@ public static class PdfAnnotationWriter
                 return (annotation, appearance, name, content);
             })
             .ToArray();
+        // The page's own content is wrapped in q/Q once, so any transformation or graphics state
+        // it leaves active does not apply to the flattened marks painted after it.
+        if (appearances.Length > 0)
+        {
+            ((PdfDictionary)page.Contents.PrependContent()).CreateStream(Encoding.ASCII.GetBytes("q\n"));
+            ((PdfDictionary)page.Contents.AppendContent()).CreateStream(Encoding.ASCII.GetBytes("Q\n"));
+        }
         foreach (var (annotation, appearance, name, content) in appearances)
         {
             var resources = (PdfDictionary)page.Resources;
