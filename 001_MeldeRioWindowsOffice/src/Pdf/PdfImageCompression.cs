@@ -165,8 +165,17 @@ internal static class PdfImageCompression
             // check and is skipped.
             if (data.Length != (long)w * h * components) return null;
             byte[] rgba = new byte[checked(w * h * 4)];
+            // The Decode array maps each sample into its component range, so an inverting array
+            // is applied here before the samples are stored.
+            PdfArray? decode = image.Elements.GetArray("/Decode");
+            byte S(int k)
+            {
+                if (decode is null) return data[k];
+                int c = k % components; double lo = decode.Elements.GetReal(2 * c), hi = decode.Elements.GetReal(2 * c + 1);
+                return (byte)Math.Clamp(Math.Round((lo + data[k] / 255.0 * (hi - lo)) * 255), 0, 255);
+            }
             for (int i = 0; i < w * h; i++)
-            { rgba[i * 4] = data[i * components + (components == 3 ? 2 : 0)]; rgba[i * 4 + 1] = data[i * components + (components == 3 ? 1 : 0)]; rgba[i * 4 + 2] = data[i * components]; rgba[i * 4 + 3] = 255; }
+            { rgba[i * 4] = S(i * components + (components == 3 ? 2 : 0)); rgba[i * 4 + 1] = S(i * components + (components == 3 ? 1 : 0)); rgba[i * 4 + 2] = S(i * components); rgba[i * 4 + 3] = 255; }
             using MemoryStream png = new(); await PictureEncoding.EncodeAsync(png, rgba, w, h, 96, 96, false, false, ct, 0.9f).ConfigureAwait(false); source = png.ToArray();
         }
         else return null;
