@@ -49,9 +49,10 @@ public static class PicturesToPdf
             using Picture picture = await LoadAsync(inputs[index], token).ConfigureAwait(false);
             int rotation = rotations?[index] ?? 0;
             // A quarter turn swaps the picture's extent, so a 400 by 300 point picture rotated 90
-            // is laid out as 300 by 400.
-            double width = rotation is 90 or 270 ? picture.Height : picture.Width;
-            double height = rotation is 90 or 270 ? picture.Width : picture.Height;
+            // is laid out as 300 by 400. Stored orientations 5 to 8 also swap the extent.
+            bool transposed = picture.Orientation is >= 5 and <= 8;
+            double width = (rotation is 90 or 270) != transposed ? picture.Height : picture.Width;
+            double height = (rotation is 90 or 270) != transposed ? picture.Width : picture.Height;
             PdfPage page = document.AddPage();
             double pageWidth = width;
             double pageHeight = height;
@@ -81,8 +82,8 @@ public static class PicturesToPdf
             // Scaling uses the rotated extent against the space inside the margins, so the picture
             // fits after turning; with FitPicture the margin is zero and the scale is 1.
             double scale = Math.Min((pageWidth - 2 * margin) / width, (pageHeight - 2 * margin) / height);
-            double drawWidth = picture.Width * scale;
-            double drawHeight = picture.Height * scale;
+            double drawWidth = (transposed ? picture.Height : picture.Width) * scale;
+            double drawHeight = (transposed ? picture.Width : picture.Height) * scale;
             using XGraphics graphics = XGraphics.FromPdfPage(page);
             // The origin moves to the page centre so the rotation and the orientation flip below
             // turn the picture about its middle.
@@ -124,13 +125,21 @@ public static class PicturesToPdf
     {
         string extension = Path.GetExtension(path).ToLowerInvariant();
         ImagingBitmapDecoder decoder;
+        FileStream file;
         try
         {
-            using FileStream file = File.OpenRead(path);
-            using IRandomAccessStream stream = file.AsRandomAccessStream();
-            // The stream is only needed while the decoder is created; later reads use the decoder
-            // or reopen the file.
-            decoder = await ImagingBitmapDecoder.CreateAsync(stream).AsTask(token).ConfigureAwait(false);
+            file = File.OpenRead(path);
+            try
+            {
+                IRandomAccessStream stream = file.AsRandomAccessStream();
+                // The stream stays open while the decoder is in use; other reads reopen the file.
+                decoder = await ImagingBitmapDecoder.CreateAsync(stream).AsTask(token).ConfigureAwait(false);
+            }
+            catch
+            {
+                file.Dispose();
+                throw;
+            }
         }
         catch (Exception exception) when (exception.HResult == unchecked((int)0x80004005))
         {
@@ -164,6 +173,7 @@ public static class PicturesToPdf
             throw;
         }
 
+        using FileStream openFile = file;
         (double dpiX, double dpiY) = await ResolutionAsync(decoder, path, extension, token).ConfigureAwait(false);
         int orientation = await OrientationAsync(decoder, token).ConfigureAwait(false);
         // Sizes are in points: 3000 pixels at 300 dpi give 3000 * 72 / 300 = 720 points.
