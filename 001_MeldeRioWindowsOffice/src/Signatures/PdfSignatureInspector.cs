@@ -306,8 +306,9 @@ public sealed class PdfSignatureInspector
                     TimeSource = TimeSource.Claimed,
                     SigningTime = PdfTime(signature.Time) ?? info.SigningTime };
             }
-            // Without any signing time, the chain is checked at the current time.
-            var verification = info.SigningTime ?? DateTimeOffset.UtcNow;
+            // Without a verified timestamp, the chain is checked at the current time.
+            var verification = info.TimeSource == TimeSource.Timestamp
+                ? info.SigningTime ?? DateTimeOffset.UtcNow : DateTimeOffset.UtcNow;
             step = "X509Chain.Build (signer, offline)";
             var chain = Chain(certificate, content.Certificates, verification);
             info = info with

@@ -24,14 +24,14 @@ internal static class OfficeFiles
     }
 
     /// <summary>A one-page PDF signed with a fresh self-signed certificate.</summary>
-    public static string SignedPdf(string path)
+    public static string SignedPdf(string path, IDigitalSigner? signer = null)
     {
         using var key = RSA.Create(2048);
         var request = new CertificateRequest("CN=Office Test Signer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30));
         using var exportable = X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx, "x"), "x", X509KeyStorageFlags.Exportable);
         using var document = Build(1, false);
-        DigitalSignatureHandler.ForDocument(document, new PdfSharpDefaultSigner(exportable, PdfMessageDigestType.SHA256, null),
+        DigitalSignatureHandler.ForDocument(document, signer ?? new PdfSharpDefaultSigner(exportable, PdfMessageDigestType.SHA256, null),
             new DigitalSignatureOptions { Reason = "Test", Rectangle = new XRect(50, 50, 200, 50), AppearanceHandler = new BoxAppearance() });
         document.Save(path);
         return path;

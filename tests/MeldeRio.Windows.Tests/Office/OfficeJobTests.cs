@@ -1,4 +1,7 @@
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using DocumentFormat.OpenXml.Packaging;
 using ExcelDataReader;
@@ -6,6 +9,7 @@ using MeldeRio.Windows.Office.Excel;
 using MeldeRio.Windows.Office.Jobs;
 using MeldeRio.Windows.Office.Signatures;
 using MeldeRio.Windows.Office.Word;
+using PdfSharp.Pdf.Signatures;
 
 namespace MeldeRio.Windows.Tests.Office;
 
@@ -125,6 +129,43 @@ public sealed class OfficeJobTests : OfficeTestBase
         // The widget's area comes back in view space, the size it was drawn at.
         var area = Assert.IsType<SignatureArea>(signature.Area);
         Assert.Equal((0, 200.0, 50.0), (area.Page, Math.Round(area.Rect.Width), Math.Round(area.Rect.Height)));
+    }
+
+    [Fact]
+    public void SignatureInspector_ChecksAnUntimestampedSignatureAtTheCurrentTime()
+    {
+        using var key = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=Expired Signer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-30), DateTimeOffset.UtcNow.AddDays(-10));
+        // The signer claims a time inside the certificate's validity, but no timestamp proves it.
+        var signed = OfficeFiles.SignedPdf(InFolder("expired.pdf"), new ClaimedTimeSigner(certificate, DateTime.UtcNow.AddDays(-20)));
+
+        var report = new PdfSignatureInspector(policy =>
+        {
+            policy.TrustMode = X509ChainTrustMode.CustomRootTrust;
+            policy.CustomTrustStore.Add(certificate);
+        }).Inspect(signed);
+
+        Assert.Equal(SignatureStatus.Invalid, Assert.Single(report.Signatures).Status);
+    }
+
+    private sealed class ClaimedTimeSigner(X509Certificate2 certificate, DateTime claimed) : IDigitalSigner
+    {
+        public string CertificateName => certificate.GetNameInfo(X509NameType.SimpleName, false);
+
+        public Task<int> GetSignatureSizeAsync() => Task.FromResult(8192);
+
+        public Task<byte[]> GetSignatureAsync(Stream stream)
+        {
+            // The signed ranges cannot seek, so they are read whole at their length.
+            var content = new byte[stream.Length];
+            stream.ReadExactly(content);
+            var cms = new SignedCms(new ContentInfo(content), true);
+            var signer = new CmsSigner(certificate) { DigestAlgorithm = new Oid("2.16.840.1.101.3.4.2.1") };
+            signer.SignedAttributes.Add(new Pkcs9SigningTime(claimed));
+            cms.ComputeSignature(signer);
+            return Task.FromResult(cms.Encode());
+        }
     }
 
     [Fact]
