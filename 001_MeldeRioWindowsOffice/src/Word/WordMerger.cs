@@ -418,7 +418,8 @@ public static class WordMerger
             }
             foreach (OpenXmlElement element in root.Descendants().Where(e =>
                 e is ParagraphStyleId or RunStyle or TableStyle or BasedOn or
-                    NextParagraphStyle or LinkedStyle or StyleLink or NumberingStyleLink))
+                    NextParagraphStyle or LinkedStyle or StyleLink or NumberingStyleLink or
+                    ParagraphStyleIdInLevel))
             {
                 // Only values that were style ids in this document are renamed. Any other value is
                 // left unchanged.

@@ -4,6 +4,7 @@ using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
 using ExcelDataReader;
 using MeldeRio.Windows.Office.Excel;
 using MeldeRio.Windows.Office.Jobs;
@@ -80,6 +81,25 @@ public sealed class OfficeJobTests : OfficeTestBase
         }));
         Assert.Contains("First part", text);
         Assert.Contains("Second part", text);
+    }
+
+    [Fact]
+    public void MergeWord_RenamesTheStyleANumberingLevelIsLinkedTo()
+    {
+        var path = OfficeFiles.Docx(InFolder("headings.docx"), "Title");
+        using (var document = WordprocessingDocument.Open(path, true))
+        {
+            var main = document.MainDocumentPart!;
+            main.AddNewPart<StyleDefinitionsPart>().Styles = new Styles(new Style { Type = StyleValues.Paragraph, StyleId = "Heading1" });
+            main.AddNewPart<NumberingDefinitionsPart>().Numbering = new Numbering(new AbstractNum(
+                new Level(new ParagraphStyleIdInLevel { Val = "Heading1" }) { LevelIndex = 0 }) { AbstractNumberId = 1 });
+        }
+
+        WordMerger.IsolateFormatting(path, 0);
+
+        using var merged = WordprocessingDocument.Open(path, false);
+        var level = merged.MainDocumentPart!.NumberingDefinitionsPart!.Numbering!.Descendants<ParagraphStyleIdInLevel>().Single();
+        Assert.Equal("CB1_Heading1", level.Val!.Value);
     }
 
     [Fact]
