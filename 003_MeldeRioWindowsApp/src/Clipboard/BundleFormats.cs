@@ -53,7 +53,7 @@ internal static class BundleFormats
 
     public static string Rtf(BundleContent content)
     {
-        var rtf = new StringBuilder(@"{\rtf1\ansi");
+        var rtf = new StringBuilder(@"{\rtf1\ansi ");
         if (content.HasText)
         {
             AppendRtfText(rtf, content.Text);
@@ -124,7 +124,7 @@ internal static class BundleFormats
                 case '\\': rtf.Append(@"\\"); break;
                 case '{': rtf.Append(@"\{"); break;
                 case '}': rtf.Append(@"\}"); break;
-                case '\n': rtf.Append(@"\par"); break;
+                case '\n': rtf.Append(@"\par "); break;
                 case '\t': rtf.Append(@"\tab "); break;
                 default:
                     // Other control characters are dropped since they have no plain RTF form.
