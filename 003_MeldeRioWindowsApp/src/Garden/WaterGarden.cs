@@ -196,6 +196,10 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
             data.Device = local_.Device;
             data.LastReminderAt = local_.LastReminderAt;
             data.Settings.WeightKg = local_.Settings.WeightKg;
+            // The account's page is moved to today first, so today's changes land on it.
+            data.Account = uid;
+            Data = data;
+            Roll(local);
             // the active clock is about this desk, so the device's own minutes are not
             // set back by whatever another desk of the account added today.
             if (data.Today.Day == local_.Today.Day) data.Today.MyActiveSeconds = local_.Today.MyActiveSeconds;

@@ -180,4 +180,21 @@ public class GardenTests
         Assert.NotNull((string?)ops[GardenOp.Close]["day"]);
         Assert.Equal(GardenPolicy.Sunset, (string?)ops[GardenOp.Configure]["settings"]!["ground"]);
     }
+
+    [Fact]
+    public void Adopting_an_account_with_yesterdays_page_keeps_todays_cups()
+    {
+        var garden = NewGarden();
+        garden.Syncing = true;
+        garden.Start(2000, 250, null, At(2, 8).LocalDateTime);
+        garden.Drink(At(2, 9));
+        var account = new GardenData { Version = 3 };
+        GardenPolicy.Start(account);
+        account.Today.Day = GardenPolicy.DayOf(At(1, 9).LocalDateTime, 4);
+
+        garden.Adopt(account, "uid", [], At(2, 10).LocalDateTime);
+
+        Assert.Equal(GardenPolicy.DayOf(At(2, 10).LocalDateTime, 4), garden.Data.Today.Day);
+        Assert.Single(garden.Data.Today.Cups);
+    }
 }
