@@ -256,8 +256,8 @@ internal sealed class IncenseStage : Canvas
         _tip.Visibility = Visibility.Visible;
         _tip.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
         var foot = stick.Y;
-        // Centred on the stick and kept 4 inside both edges.
-        SetLeft(_tip, Math.Clamp(stick.X + 1 - _tip.DesiredSize.Width / 2, 4, Width - _tip.DesiredSize.Width - 4));
+        // Centred on the stick and kept 4 inside both edges; a tip too wide for both sits 4 from the left.
+        SetLeft(_tip, Math.Max(4, Math.Min(stick.X + 1 - _tip.DesiredSize.Width / 2, Width - _tip.DesiredSize.Width - 4)));
         // The tip sits 10 above the stick's top (24 tall) but never above y 4.
         SetTop(_tip, Math.Max(4, foot - TotalHeight(stick) - _cutTop - 10 - 24));
     }
