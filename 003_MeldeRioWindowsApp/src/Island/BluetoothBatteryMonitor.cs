@@ -255,7 +255,7 @@ namespace MeldeRio.Windows.App.Island
 
         private async Task FollowGattAsync(string id)
         {
-            if (!id.StartsWith("Bluetooth#Bluetooth", StringComparison.OrdinalIgnoreCase) ||
+            if (!id.StartsWith("BluetoothLE#BluetoothLE", StringComparison.OrdinalIgnoreCase) ||
                 !_gatt.TryAdd(id, null)) return;
             try
             {
