@@ -449,9 +449,10 @@ internal sealed partial class HubPanel : UserControl
     private async void OnCodeChanged(object sender, TextChangedEventArgs e)
     {
         // Editing the code after a result or error returns to Idle once the text no longer forms a
-        // valid code, so a new lookup can start.
-        if ((_state is Receive.Found or Receive.Done or Receive.Error) &&
-            FileTransfer.NormalizeCode(CodeInput.Text) is null)
+        // valid code, so a new lookup can start; an error stays shown while the box is empty and
+        // leaves on any new input, so a pasted full code still starts a lookup.
+        if (_state is Receive.Found or Receive.Done && FileTransfer.NormalizeCode(CodeInput.Text) is null ||
+            _state == Receive.Error && CodeInput.Text.Length > 0)
         {
             Show(Receive.Idle);
         }
