@@ -214,6 +214,10 @@ internal sealed partial class IslandWindow
         _uploads?.Cancel();
         _files?.Cancel();
         _collapseTimer.Stop();
+        // Stops zipping left from an earlier pick. That run then deletes its own zips.
+        _lanZipCancel?.Cancel();
+        _lanZipCancel = null;
+        _lanZipping = null;
         var folders = paths.Where(Directory.Exists).ToList();
         // This is not awaited. Finished zips are appended to the same list that _lanFiles holds,
         // so the pending files grow while picking is shown.
