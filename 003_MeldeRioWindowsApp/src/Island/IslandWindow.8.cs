@@ -85,9 +85,9 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         if (note.Checklist.Count > 0)
             meta.Add(Strings.Format(Strings.Note_Progress,
                 note.Checklist.Count(i => i.Done), note.Checklist.Count));
-        // A daily reminder is shown only when RemindAt is also set; otherwise a one-off RemindAt
+        // A daily reminder shows its time of day; otherwise a one-off RemindAt
         // shows its own time.
-        if (note.DailyAt is not null && note.RemindAt is not null) meta.Add($"\u23F0 {Strings.Format(Strings.Note_Daily, ReminderWhen(note))}"); else if (note.RemindAt is { } at) meta.Add($"\u23F0 {ReminderTime(at)}");
+        if (note.DailyAt is not null) meta.Add($"\u23F0 {Strings.Format(Strings.Note_Daily, ReminderWhen(note))}"); else if (note.RemindAt is { } at) meta.Add($"\u23F0 {ReminderTime(at)}");
         return new NoteRow(note,
             string.IsNullOrWhiteSpace(note.Title) ? Strings.Note_Untitled : note.Title,
             NotePreview(note),
