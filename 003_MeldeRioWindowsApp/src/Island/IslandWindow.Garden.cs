@@ -336,7 +336,7 @@ internal sealed partial class IslandWindow : INoteHost
             // slot so it can sparkle; MinValue marks the sparkle as not yet started.
             var (done, page, index) = data.Pages.SelectMany((p, i) => p.Select((plot, j) => (plot, i, j)))
                 .Where(x => x.plot.State == PlotState.Bloomed)
-                .MaxBy(x => x.plot.EndedOn);
+                .OrderByDescending(x => x.plot.EndedOn).FirstOrDefault();
             // With no bloomed plot found the sparkle is cleared.
             _sparkle = done is not null ? (page, index, DateTimeOffset.MinValue) : null;
         }
