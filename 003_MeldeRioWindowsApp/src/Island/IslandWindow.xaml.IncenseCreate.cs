@@ -72,7 +72,7 @@ internal sealed partial class IslandWindow
         var submit = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right,
                                       Margin = new Thickness(0, PillTop, 0, 0) };
         submit.Children.Add(IncButton(Strings.Incense_Cancel,
-            () => IncGo(IncenseScreen.List), Ink.Container, null, enabled: false, padded: false));
+            () => IncGo(IncenseScreen.List), Ink.Container, null, enabled: true, padded: false));
         go = IncButton(_incBusy ? Strings.Incense_Creating : Strings.Incense_CreateButton,
             () => CreateRoomAsync(), IslandVisual.Brass, null, enabled: false, padded: false);
         go.Margin = new Thickness(8, 0, 0, 0);
@@ -131,7 +131,7 @@ internal sealed partial class IslandWindow
         body.Children.Add(link);
 
         var enter = IncButton(Strings.Incense_OpenRoom,
-            () => OpenRoom(code, name), IslandVisual.Brass, Glyphs.ChevronRight, enabled: false, padded: true);
+            () => OpenRoom(code, name), IslandVisual.Brass, Glyphs.ChevronRight, enabled: true, padded: true);
         enter.HorizontalAlignment = HorizontalAlignment.Right;
         body.Children.Add(enter);
         return body;
