@@ -31,9 +31,13 @@ namespace MeldeRio.Windows.App.Island
             InitializeComponent();
             _received = received;
             _drop = new DropCard(this, Stage, Blob, BlobShadow, Card, host, 62);
-            // Copy-all from the text view goes through the same handler as the main button, so the
-            // same guards apply.
-            TextView.CopyAllRequested += () => OnDownloadClick(this, new RoutedEventArgs());
+            // Copy-all from the text view goes through the same handler as the matching copy
+            // button, so the same guards apply.
+            TextView.CopyAllRequested += () =>
+            {
+                if (Offer != null && !IsText(Offer)) OnCopyTextClick(this, new RoutedEventArgs());
+                else OnDownloadClick(this, new RoutedEventArgs());
+            };
             // This constructor starts the timer at once, so it is stopped here. It runs only after
             // a copy.
             _closeAfterCopy = new System.Windows.Threading.DispatcherTimer(
