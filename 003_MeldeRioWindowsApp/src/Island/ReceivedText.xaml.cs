@@ -56,8 +56,8 @@ internal sealed partial class ReceivedText: UserControl
   public static string? CodeDigits(string text)
   {
     Match m = Regex.Match(text.Trim(), CodePattern);
-    // Only groups 1 and 2 make up the digits, with separators dropped.
-    string? digits = m.Success ? m.Groups[1].Value + m.Groups[2].Value : null;
+    // The whole match makes up the digits, with separators dropped.
+    string? digits = m.Success ? Regex.Replace(m.Value, @"[\s-]", string.Empty) : null;
     // A match outside 4 to 8 digits is not treated as a code.
     return digits is { Length: >= 4 and <= 8 } ? digits : null;
   }
