@@ -24,12 +24,19 @@ internal sealed partial class PdfChangesDialog : Window
             SizeToContent = SizeToContent.Manual;
             Left = owner.Left;
             Top = owner.Top + 40;
+            // A maximized owner reports its restored Left/Top, so its on-screen origin is used instead.
+            if (owner.WindowState == WindowState.Maximized && PresentationSource.FromVisual(owner)?.CompositionTarget is { } target)
+            {
+                Point origin = target.TransformFromDevice.Transform(owner.PointToScreen(new Point(0, 0)));
+                Left = origin.X;
+                Top = origin.Y + 40;
+            }
             Width = owner.ActualWidth;
             Height = owner.ActualHeight - 40;
         }
         // Both replace kinds use the replace wording; only ReplaceSigned adds the line about lost
         // signatures.
-        var replace = kind is PdfLeaveDialog.ReplaceNormal or PdfLeaveDialog.ReplaceSigned;
+        var replace = kind is PdfLeaveDialog.Replace or PdfLeaveDialog.ReplaceNormal or PdfLeaveDialog.ReplaceSigned;
         Title = TitleText.Text = replace ? Strings.Tools_ReplaceTitle : Strings.Tools_UnsavedTitle;
         MessageText.Text = Strings.Format(replace ? Strings.Tools_ReplaceMessage : Strings.Tools_UnsavedMessage, Path.GetFileName(path));
         if (kind == PdfLeaveDialog.ReplaceSigned)
