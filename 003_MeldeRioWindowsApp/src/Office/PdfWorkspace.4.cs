@@ -180,7 +180,7 @@ internal sealed partial class PdfWorkspace
         // The thumbnail range comes from the scroll offset, plus one spare row. For example, with
         // 150-unit rows, offset 450 and viewport 600, rows 3 through 3 + 4 + 1 = 8 are shown,
         // capped at the last page.
-        var firstThumb = Math.Clamp((int)(ThumbnailScroll.VerticalOffset / ThumbnailRowHeight), 0, _sizes.Length - 1);
+        var firstThumb = Math.Clamp((int)(ThumbnailScroll.VerticalOffset / ThumbnailRowHeight), 0, Math.Max(0, _sizes.Length - 1));
         var lastThumb = Math.Min(_sizes.Length - 1, firstThumb + (int)Math.Ceiling(ThumbnailScroll.ViewportHeight / ThumbnailRowHeight) + 1);
         foreach (var page in _thumbnails.Keys.Where(p => p < firstThumb || p > lastThumb).ToArray())
         {
