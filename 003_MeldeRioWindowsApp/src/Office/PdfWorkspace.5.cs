@@ -507,7 +507,7 @@ sealed partial class PdfWorkspace
         var scale = _zoom * 96 / 72;
         // The match is placed one third of the way down the viewport rather than at the very top
         // edge.
-        PageScroll.ScrollToVerticalOffset(_layout[page].Y + rect.Y * scale - PageScroll.ViewportHeight / 3);
+        PageScroll.ScrollToVerticalOffset(_layout[page].Bottom - (rect.Y + rect.Height) * scale - PageScroll.ViewportHeight / 3);
         PageScroll.ScrollToHorizontalOffset(Math.Max(0, _layout[page].X + rect.X * scale - PageScroll.ViewportWidth / 3));
     }
 

@@ -292,7 +292,7 @@ sealed partial class PdfWorkspace : UserControl, IDisposable
         // The copy button is clamped inside the page. The margins of 150 and 36 keep it from
         // running off the right and bottom edges.
         Canvas.SetLeft(copy, Math.Max(0, Math.Min(last.X * scale, visual.Root.Width - 150)));
-        Canvas.SetTop(copy, Math.Max(0, Math.Min((last.Y + last.Height) * scale + 8, visual.Root.Height - 36)));
+        Canvas.SetTop(copy, Math.Max(0, Math.Min(visual.Root.Height - last.Y * scale + 8, visual.Root.Height - 36)));
         visual.Overlay.Children.Add(copy);
     }
 
