@@ -278,6 +278,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 		// Inserting at index 0 keeps the ink below every other overlay child, and the clip stops a
 		// preview from painting past the page edges.
 		overlay.Children.Insert(0, new PdfMarkLayer(slot, marks, _zoom) {
+			Uid = "pdf-mark:layer",
 			IsHitTestVisible = false,
 			Clip = new RectangleGeometry(new Rect(0, 0, visual.Root.Width, visual.Root.Height))
 		});
@@ -331,6 +332,7 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
 
 		void PlaceShape(UIElement element, double left, double top)
 		{
+			element.Uid = "pdf-mark:selection";
 			Canvas.SetLeft(element, left);
 			Canvas.SetTop(element, top);
 			overlay.Children.Add(element);
