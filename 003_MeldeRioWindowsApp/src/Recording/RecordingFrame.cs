@@ -44,7 +44,7 @@ internal sealed class RecordingFrame
     private readonly Border _grip;
 
     /// <summary>两块窗口都按同一个 dpi 换算,取横向那一份就够了。</summary>
-    private readonly double _scale;
+    private double _scale;
 
     private Int32Rect _area;
     private FrameEdges _dragging;
@@ -68,7 +68,7 @@ internal sealed class RecordingFrame
         // 控制窗口必须能吃鼠标,否则在停止之前没有任何东西可点
         OverlayNative.MakeOverlay(OverlayNative.Handle(_controls), false, false);
 
-        // Measured once, when the window is created. Every later conversion uses this same value.
+        // Measured here first, and again each time the control window is placed.
         _scale = VisualTreeHelper.GetDpi(_controls).DpiScaleX;
 
         // Each handle's key is the set of edges it moves. Place looks them up by these exact
@@ -250,6 +250,7 @@ internal sealed class RecordingFrame
         var right = area.X + area.Width;
         var bottom = area.Y + area.Height;
         SetBounds(_controls, left, top, area.Width + 2 * spaceSide, area.Height + spaceTop + spaceBottom);
+        _scale = VisualTreeHelper.GetDpi(_controls).DpiScaleX;
 
         var l = area.X - margin - handle;
         var t = area.Y - margin - handle;
