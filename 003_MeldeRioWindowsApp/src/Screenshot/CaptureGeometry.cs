@@ -81,14 +81,14 @@ internal static class CaptureGeometry
 
         // Only the edges the handle owns move; Inside or None leaves the rectangle as it is.
         if (handle is SelectionHandle.TopLeft or SelectionHandle.Left or SelectionHandle.BottomLeft)
-            left = Math.Clamp(p.X, bounds.Left, right - MinSize);
+            left = Math.Clamp(p.X, bounds.Left, Math.Max(bounds.Left, right - MinSize));
         else if (handle is SelectionHandle.TopRight or SelectionHandle.Right or SelectionHandle.BottomRight)
-            right = Math.Clamp(p.X, left + MinSize, bounds.Right);
+            right = Math.Clamp(p.X, Math.Min(left + MinSize, bounds.Right), bounds.Right);
 
         if (handle is SelectionHandle.TopLeft or SelectionHandle.Top or SelectionHandle.TopRight)
-            top = Math.Clamp(p.Y, bounds.Top, bottom - MinSize);
+            top = Math.Clamp(p.Y, bounds.Top, Math.Max(bounds.Top, bottom - MinSize));
         else if (handle is SelectionHandle.BottomLeft or SelectionHandle.Bottom or SelectionHandle.BottomRight)
-            bottom = Math.Clamp(p.Y, top + MinSize, bounds.Bottom);
+            bottom = Math.Clamp(p.Y, Math.Min(top + MinSize, bounds.Bottom), bounds.Bottom);
 
         return new Rect(new Point(left, top), new Point(right, bottom));
     }
