@@ -31,7 +31,8 @@ internal sealed class ReceivedFile : IDisposable
     readonly LanFileOffer _offer;
 
     /// <summary>
-    /// Set once by FetchAsync and never cleared, so every later caller awaits the same download.
+    /// Set by FetchAsync, and pointed at the saved file when a save moves the download away, so
+    /// every later caller awaits the same download.
     /// </summary>
     Task<string?>? _fetch;
 
@@ -126,7 +127,7 @@ internal sealed class ReceivedFile : IDisposable
         FetchProgress += OnBytes;
         try
         {
-            var temp = await _fetch;
+            var temp = await _fetch is null ? null : Path;
             if (temp is null)
             {
                 return null;
@@ -141,9 +142,10 @@ internal sealed class ReceivedFile : IDisposable
 
             var saved = FileTransfer.FreePath(FileTransfer.DownloadsFolder(), System.IO.Path.GetFileName(temp));
             // Moving rather than copying leaves the fetch's result pointing at a path that no
-            // longer exists, which is why Path is cleared.
+            // longer exists, which is why Path is cleared and the fetch now yields the saved file.
             System.IO.File.Move(temp, saved);
             Path = null;
+            _fetch = Task.FromResult<string?>(saved);
             return [saved];
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
@@ -237,7 +239,7 @@ internal sealed class ReceivedFile : IDisposable
             return (link, null!);
         }
 
-        var saved = await FetchAsync();
+        var saved = await FetchAsync() is { } fetched ? Path ?? fetched : null;
         if (saved is null)
         {
             return (null, null!);
