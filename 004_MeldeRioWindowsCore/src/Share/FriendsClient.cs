@@ -56,8 +56,9 @@ public sealed partial class FriendsClient : IAsyncDisposable {
     // Start is a no-op while a run exists, and StopAsync clears the run, so the client can be
     // started again after it has been stopped.
     if (this._run != null) return;
-    this._run = new CancellationTokenSource();
-    this._loop = Task.Run(() => this.RunAsync(this._run.Token));
+    var run = new CancellationTokenSource();
+    this._run = run;
+    this._loop = Task.Run(() => this.RunAsync(run.Token));
   }
 
   public async Task StopAsync() {

@@ -91,8 +91,9 @@ public sealed class IncenseRoomSocket : IAsyncDisposable
         // Start is idempotent: a second call while running does nothing.
         if (_run is null)
         {
-            _run = new CancellationTokenSource();
-            _loop = Task.Run(() => RunAsync(_run.Token));
+            var run = new CancellationTokenSource();
+            _run = run;
+            _loop = Task.Run(() => RunAsync(run.Token));
         }
     }
 

@@ -76,4 +76,18 @@ public class FriendsClientParseTests
         Assert.Equal((2, 1, "doctor"), (whole.Garden!.Plots.Count, whole.Garden.Current, whole.Garden.Ground));
         Assert.Null(broken.Garden);
     }
+
+    [Fact]
+    public async Task StopRightAfterStart_StopsCleanly()
+    {
+        var offline = new HttpClient(new SocketsHttpHandler { ConnectCallback = (_, _) => throw new HttpRequestException("offline") });
+        var origin = new Uri("http://127.0.0.1:9/");
+        var share = new ShareClient(offline, origin, "key", new MeldeRio.Windows.Core.Storage.LocalFiles(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))), TimeProvider.System);
+        var client = new FriendsClient(share, origin, TimeProvider.System);
+        for (var i = 0; i < 20; i++)
+        {
+            client.Start();
+            await client.StopAsync();
+        }
+    }
 }
