@@ -7,7 +7,7 @@ using System.Windows.Media;
 namespace MeldeRio.Windows.App.Island;
 
 /// <summary>
-/// Places the named parts of <c>IslandWindow.16.cs</c> in the window's tree: the stage with the
+/// Places the named parts of <c>IslandWindow.NamedParts.cs</c> in the window's tree: the stage with the
 /// shell and its overlays, one root per view inside the shell, and each view's parts inside it.
 /// </summary>
 internal sealed partial class IslandWindow
@@ -160,7 +160,7 @@ internal sealed partial class IslandWindow
             new ScrollViewer { Content = QuestionPanel, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
 
         // ── Expanded surface ──
-        // The tools button is the one toolbar part 16.cs leaves unwired.
+        // The tools button is the one toolbar part IslandWindow.NamedParts.cs leaves unwired.
         ToolsButton.Click += OnToolsMenuClick;
         ToolsMenuPopup.PlacementTarget = ToolsButton;
         ToolsMenuPopup.Placement = PlacementMode.Bottom;
