@@ -154,27 +154,27 @@ public sealed record LanQrPayload(
             json.WriteStartObject();
             // FromJson accepts version 1 only, so this number and the field set must change
             // together.
-            json.WriteNumber(F.Version, 1);
-            json.WriteString(F.Mode, LanProtocol.QrMode);
-            json.WriteString(F.PairId, PairId);
-            json.WriteString(F.ReceiverDeviceId, ReceiverDeviceId);
-            json.WriteStartArray(F.Hosts);
+            json.WriteNumber(LanFieldNames.Version, 1);
+            json.WriteString(LanFieldNames.Mode, LanProtocol.QrMode);
+            json.WriteString(LanFieldNames.PairId, PairId);
+            json.WriteString(LanFieldNames.ReceiverDeviceId, ReceiverDeviceId);
+            json.WriteStartArray(LanFieldNames.Hosts);
             // Hosts are written as given. FromJson accepts 1 to MaxHosts entries, so a list
             // outside that range produces a code the parser rejects.
             foreach (var host in Hosts)
                 json.WriteStringValue(host);
             json.WriteEndArray();
-            json.WriteString(F.HostName, HostName);
-            json.WriteNumber(F.Port, Port);
-            json.WriteString(F.ClaimSecret, ClaimSecret);
+            json.WriteString(LanFieldNames.HostName, HostName);
+            json.WriteNumber(LanFieldNames.Port, Port);
+            json.WriteString(LanFieldNames.ClaimSecret, ClaimSecret);
             // Keys are written as base64url; FromJson requires them to decode to 32 and 65 bytes
             // respectively.
-            json.WriteString(F.PairingKey, Base64Url.Encode(PairingKey));
-            json.WriteString(F.ReceiverPublicKey, Base64Url.Encode(ReceiverPublicKey));
-            json.WriteString(F.DisplayName, DisplayName);
+            json.WriteString(LanFieldNames.PairingKey, Base64Url.Encode(PairingKey));
+            json.WriteString(LanFieldNames.ReceiverPublicKey, Base64Url.Encode(ReceiverPublicKey));
+            json.WriteString(LanFieldNames.DisplayName, DisplayName);
             // Whole Unix seconds: the fraction is dropped, so an ExpiresAt of x.9 s reads back as
             // x s, up to one second earlier.
-            json.WriteNumber(F.ExpiresAt, ExpiresAt.ToUnixTimeSeconds());
+            json.WriteNumber(LanFieldNames.ExpiresAt, ExpiresAt.ToUnixTimeSeconds());
             json.WriteEndObject();
         }
         return Encoding.UTF8.GetString(buffer.ToArray());
@@ -191,10 +191,10 @@ public sealed record LanQrPayload(
 
         // Version and mode are checked first, so a payload of another version or mode fails as
         // InvalidPairingPayload before any other field is read.
-        if (JsonFields.GetInt64(root, F.Version) != 1
-            || JsonFields.GetString(root, F.Mode) != LanProtocol.QrMode)
+        if (JsonFields.GetInt64(root, LanFieldNames.Version) != 1
+            || JsonFields.GetString(root, LanFieldNames.Mode) != LanProtocol.QrMode)
             throw new ProtocolException(ProtocolError.InvalidPairingPayload);
-        if (!root.TryGetProperty(F.Hosts, out var hostsElement) || hostsElement.ValueKind != JsonValueKind.Array)
+        if (!root.TryGetProperty(LanFieldNames.Hosts, out var hostsElement) || hostsElement.ValueKind != JsonValueKind.Array)
             throw new ProtocolException(ProtocolError.InvalidPairingPayload);
         // Every element must be a JSON string; a single number or null rejects the whole payload.
         // Order and duplicates are kept as sent.
@@ -208,7 +208,7 @@ public sealed record LanQrPayload(
         }).ToList();
         // The port is read as a 64-bit value, so 70000 or -1 reaches the range check below instead
         // of wrapping; after that check the int cast cannot truncate.
-        var port = JsonFields.GetInt64(root, F.Port);
+        var port = JsonFields.GetInt64(root, LanFieldNames.Port);
         // Bounds are inclusive: 1 to 4 hosts and ports 1 to 65535. An empty list or port 0 fails.
         if (hosts.Count is < 1 or > LanProtocol.MaxHosts || port is < 1 or > 65535)
             throw new ProtocolException(ProtocolError.InvalidPairingPayload);
@@ -217,15 +217,15 @@ public sealed record LanQrPayload(
         // the other strings are taken as sent. ExpiresAt is only converted here, not compared with
         // the clock.
         return new LanQrPayload(
-            JsonFields.GetIdentifier(root, F.PairId),
-            JsonFields.GetIdentifier(root, F.ReceiverDeviceId),
+            JsonFields.GetIdentifier(root, LanFieldNames.PairId),
+            JsonFields.GetIdentifier(root, LanFieldNames.ReceiverDeviceId),
             hosts,
-            JsonFields.GetString(root, F.HostName),
+            JsonFields.GetString(root, LanFieldNames.HostName),
             (int)port,
-            JsonFields.GetString(root, F.ClaimSecret),
-            Base64Url.Decode(JsonFields.GetString(root, F.PairingKey), F.PairingKey, 32),
-            Base64Url.Decode(JsonFields.GetString(root, F.ReceiverPublicKey), F.ReceiverPublicKey, 65),
-            DisplayNames.Sanitize(JsonFields.GetString(root, F.DisplayName)),
-            DateTimeOffset.FromUnixTimeSeconds(JsonFields.GetInt64(root, F.ExpiresAt)));
+            JsonFields.GetString(root, LanFieldNames.ClaimSecret),
+            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.PairingKey), LanFieldNames.PairingKey, 32),
+            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.ReceiverPublicKey), LanFieldNames.ReceiverPublicKey, 65),
+            DisplayNames.Sanitize(JsonFields.GetString(root, LanFieldNames.DisplayName)),
+            DateTimeOffset.FromUnixTimeSeconds(JsonFields.GetInt64(root, LanFieldNames.ExpiresAt)));
     }
 }

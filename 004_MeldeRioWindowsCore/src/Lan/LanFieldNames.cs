@@ -4,7 +4,7 @@ namespace MeldeRio.Windows.Core.Lan;
 /// JSON field names of the LAN frames and the LAN QR payload (camelCase, as <see cref="LanFrameParser"/>
 /// reads the phone's frames; the version field is "v" as in the relay QR payload).
 /// </summary>
-internal static class F
+internal static class LanFieldNames
 {
     public const string Type = "type";
     public const string Version = "v";
