@@ -19,14 +19,14 @@ public static class LanFrameWriter
         var mac = Base64Url.Encode(acceptedMac);
         return Build(w =>
         {
-            w.WriteString(LanFieldNames.Type, Type.PairAccepted);
+            w.WriteString(LanFieldNames.Type, LanFrameTypes.PairAccepted);
             w.WriteString(LanFieldNames.ReceiverDisplayName, receiverDisplayName);
             w.WriteString(LanFieldNames.AcceptedMac, mac);
         });
     }
 
     public static string PairRejected(string reason)
-        => Build(w => { w.WriteString(LanFieldNames.Type, Type.PairRejected); w.WriteString(LanFieldNames.Reason, reason); });
+        => Build(w => { w.WriteString(LanFieldNames.Type, LanFrameTypes.PairRejected); w.WriteString(LanFieldNames.Reason, reason); });
 
     /// <summary>The server's answer to Proof: its own nonce and the MAC over the exchange
     /// (docs/design.md section 7).</summary>
@@ -38,32 +38,32 @@ public static class LanFrameWriter
         var mac = Base64Url.Encode(serverMac);
         return Build(w =>
         {
-            w.WriteString(LanFieldNames.Type, Type.Challenge);
+            w.WriteString(LanFieldNames.Type, LanFrameTypes.Challenge);
             w.WriteString(LanFieldNames.ServerNonce, nonce);
             w.WriteString(LanFieldNames.ServerMac, mac);
         });
     }
 
     /// <summary>The sender may now send Message frames on this connection.</summary>
-    public static string Ready() => Build(w => w.WriteString(LanFieldNames.Type, Type.Ready));
+    public static string Ready() => Build(w => w.WriteString(LanFieldNames.Type, LanFrameTypes.Ready));
 
     /// <summary>Keepalive.</summary>
-    public static string Pong() => Build(w => w.WriteString(LanFieldNames.Type, Type.Pong));
+    public static string Pong() => Build(w => w.WriteString(LanFieldNames.Type, LanFrameTypes.Pong));
 
     /// <summary>The sender was removed; the receiver has already forgotten it (section 3.3).</summary>
-    public static string Unpaired() => Build(w => w.WriteString(LanFieldNames.Type, Type.Unpaired));
+    public static string Unpaired() => Build(w => w.WriteString(LanFieldNames.Type, LanFrameTypes.Unpaired));
 
     /// <summary>Closes the connection with a stable <see cref="ProtocolError"/> code.</summary>
-    public static string Error(string code) => Build(w => { w.WriteString(LanFieldNames.Type, Type.Error); w.WriteString(LanFieldNames.ErrorCode, code); });
+    public static string Error(string code) => Build(w => { w.WriteString(LanFieldNames.Type, LanFrameTypes.Error); w.WriteString(LanFieldNames.ErrorCode, code); });
 
     /// <summary>Proves the sender holds a Premium right (section 8.5.3).</summary>
     public static string Premium(string token)
-        => Build(w => { w.WriteString(LanFieldNames.Type, Type.Premium); w.WriteString(LanFieldNames.Token, token); });
+        => Build(w => { w.WriteString(LanFieldNames.Type, LanFrameTypes.Premium); w.WriteString(LanFieldNames.Token, token); });
 
     /// <summary>A clipboard message: a discriminator plus the shared ClipboardEnvelope object.</summary>
     public static string Message(ClipboardEnvelope envelope) => Build(w =>
     {
-        w.WriteString(LanFieldNames.Type, Type.Message);
+        w.WriteString(LanFieldNames.Type, LanFrameTypes.Message);
         // WriteJson must write exactly one value after this property name; otherwise the writer
         // rejects WriteEndObject and no frame is produced.
         w.WritePropertyName(LanFieldNames.Envelope);

@@ -4,7 +4,7 @@ namespace MeldeRio.Windows.Core.Lan;
 /// Values of the "type" field of the frames the desktop sends on a LAN connection (snake_case, as the
 /// phone's frames <c>pair_claim</c>, <c>hello</c>, <c>auth</c> are spelled).
 /// </summary>
-internal static class Type
+internal static class LanFrameTypes
 {
     public const string PairAccepted = "pair_accepted";
     public const string PairRejected = "pair_rejected";
