@@ -90,18 +90,18 @@ public static class LanCrypto
     /// sender_device_id)</c> (section 8.3). The exact sender identifier is bound into it.
     /// </summary>
     public static byte[] AcceptedMac(ReadOnlySpan<byte> authKey, string pairId, string senderDeviceId)
-        => Mac(authKey, $"{CbProtocol.LanAccepted}\n{pairId}\n{senderDeviceId}");
+        => Mac(authKey, $"{LanMacLabels.LanAccepted}\n{pairId}\n{senderDeviceId}");
 
     /// <summary>SrvMac = HMAC-SHA256(auth_key, "ServerHello\n" + pair_id + "\n" + base64url(client_nonce)
     /// + "\n" + base64url(server_nonce)) (section 8.3). Nonces bind in their wire (base64url) form.</summary>
     public static byte[] ServerMac(ReadOnlySpan<byte> authKey, string pairId, ReadOnlySpan<byte> clientNonce, ReadOnlySpan<byte> serverNonce)
-        => Mac(authKey, $"{CbProtocol.LanServerHello}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
+        => Mac(authKey, $"{LanMacLabels.LanServerHello}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
 
     /// <summary>CliMac = HMAC-SHA256(auth_key, "ClientReady\n" + pair_id + "\n" + base64url(client_nonce)
     /// + "\n" + base64url(server_nonce)) (section 8.3). Identical to <see cref="ServerMac"/> except
     /// the domain string names the sender as the producer.</summary>
     public static byte[] ClientMac(ReadOnlySpan<byte> authKey, string pairId, ReadOnlySpan<byte> clientNonce, ReadOnlySpan<byte> serverNonce)
-        => Mac(authKey, $"{CbProtocol.LanClientReady}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
+        => Mac(authKey, $"{LanMacLabels.LanClientReady}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
 
     /// <summary>
     /// Constant-time comparison for every authenticator above. A wrong-length value is simply

@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.Core.Lan;
 /// <summary>
 /// Domain labels that open the LAN authenticator MACs of <see cref="LanCrypto"/> (section 8.3).
 /// </summary>
-internal static class CbProtocol
+internal static class LanMacLabels
 {
     public const string LanAccepted = "AcceptedMac";
     public const string LanServerHello = "ServerHello";
