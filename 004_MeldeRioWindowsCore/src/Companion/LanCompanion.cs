@@ -99,7 +99,7 @@ public sealed class LanCompanion : ICompanion
         if (hosts.Count == 0)
         {
             // A code without a host is refused by the phone.
-            throw new LanUnavailableException(Phrases.LanNoAddress);
+            throw new LanUnavailableException(LanErrorMessages.LanNoAddress);
         }
 
         byte[] receiverPublicKey;

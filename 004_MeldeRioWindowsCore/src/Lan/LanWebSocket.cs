@@ -168,14 +168,14 @@ internal sealed class WebSocketLanSocket : ILanSocket
                 }
                 if (result.MessageType != WebSocketMessageType.Text)
                 {
-                    throw new ProtocolException(Phrases.LanBinaryNotSupported);
+                    throw new ProtocolException(LanErrorMessages.LanBinaryNotSupported);
                 }
                 message.Write(rented, 0, result.Count);
                 // The check runs after each fragment, so buffered data can exceed the 512 KiB
                 // limit by up to one 8 KiB receive before the message is rejected.
                 if (message.Length > 512 * 1024)
                 {
-                    throw new ProtocolException(Phrases.LanMessageTooLarge);
+                    throw new ProtocolException(LanErrorMessages.LanMessageTooLarge);
                 }
                 if (result.EndOfMessage)
                 {
@@ -192,7 +192,7 @@ internal sealed class WebSocketLanSocket : ILanSocket
             }
             catch (DecoderFallbackException)
             {
-                throw new ProtocolException(Phrases.LanNonUtf8Message);
+                throw new ProtocolException(LanErrorMessages.LanNonUtf8Message);
             }
         }
         catch (WebSocketException)
@@ -277,7 +277,7 @@ public sealed class LanWebSocketServer : IAsyncDisposable
             }
         }
 
-        throw new LanUnavailableException(Phrases.LanNoPort);
+        throw new LanUnavailableException(LanErrorMessages.LanNoPort);
     }
 
     private async Task AcceptLoopAsync()

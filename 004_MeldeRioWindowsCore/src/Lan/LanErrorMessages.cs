@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.Core.Lan;
 /// <summary>
 /// Messages of the exceptions the LAN WebSocket transport throws.
 /// </summary>
-internal static class Phrases
+internal static class LanErrorMessages
 {
     public const string LanBinaryNotSupported = "Binary LAN messages are not supported.";
     public const string LanMessageTooLarge = "The LAN message is too large.";
