@@ -227,13 +227,13 @@ public sealed class AgentHookInstaller
                            AllowTrailingCommas = true,
                        })
                    as JsonObject
-                   ?? throw new HookInstallException(Ls.HTNotObject);
+                   ?? throw new HookInstallException(HookInstallMessages.SettingsNotObject);
         }
         catch (JsonException ex)
         {
             // Only JSON parse failures are wrapped. GetState maps this exception, and the
             // not-an-object case, to SettingsUnreadable.
-            throw new HookInstallException(Ls.HTUnreadable, ex);
+            throw new HookInstallException(HookInstallMessages.SettingsUnreadable, ex);
         }
     }
 
