@@ -32,7 +32,7 @@ internal static class LibreOfficeProcess
         internal nuint PeakJobMemory;
     }
 
-    private struct Accounting
+    private struct BasicAccountingInfo
     {
         internal long UserTime;
         internal long KernelTime;
@@ -82,7 +82,7 @@ internal static class LibreOfficeProcess
     private static extern bool SetInformationJobObject(SafeFileHandle job, int kind, ref ExtendedLimits information, int size);
 
     [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true)]
-    private static extern bool QueryInformationJobObject(SafeFileHandle job, int kind, out Accounting information, int size, nint returned);
+    private static extern bool QueryInformationJobObject(SafeFileHandle job, int kind, out BasicAccountingInfo information, int size, nint returned);
 
     [System.Runtime.InteropServices.DllImport("kernel32.dll", SetLastError = true)]
     private static extern bool QueryInformationJobObject(SafeFileHandle job, int kind, nint information, int size, nint returned);
@@ -201,7 +201,7 @@ internal static class LibreOfficeProcess
     private static uint ActiveProcesses(SafeFileHandle job)
     {
         // Info class 1 is basic accounting information.
-        if (!QueryInformationJobObject(job, 1, out var accounting, System.Runtime.InteropServices.Marshal.SizeOf<Accounting>(), nint.Zero)) throw new System.ComponentModel.Win32Exception();
+        if (!QueryInformationJobObject(job, 1, out var accounting, System.Runtime.InteropServices.Marshal.SizeOf<BasicAccountingInfo>(), nint.Zero)) throw new System.ComponentModel.Win32Exception();
         return accounting.ActiveProcesses;
     }
 
