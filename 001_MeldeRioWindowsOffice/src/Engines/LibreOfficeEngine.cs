@@ -218,9 +218,9 @@ public sealed class LibreOfficeEngine : IConversionEngine, IDisposable
             export["ExportNotesPages"] = new { type = "boolean", value };
             export["ExportOnlyNotesPages"] = new { type = "boolean", value };
         }
-        var export_name = family == OfficeFamily.Word ? "writer" : family == OfficeFamily.Excel ? "calc" : "impress";
+        var filterApp = family == OfficeFamily.Word ? "writer" : family == OfficeFamily.Excel ? "calc" : "impress";
         // For example, a Word input gives "pdf:writer_pdf_Export:{}".
-        return $"pdf:{export_name}_pdf_Export:" + System.Text.Json.JsonSerializer.Serialize(export);
+        return $"pdf:{filterApp}_pdf_Export:" + System.Text.Json.JsonSerializer.Serialize(export);
     }
     internal static ProcessStartInfo Command(string executable, string profile, string input, string outputFolder, string filter)
     {
