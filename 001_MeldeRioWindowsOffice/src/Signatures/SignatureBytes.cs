@@ -3,7 +3,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.Filters;
-using Decoding = PdfSharp.Pdf.Filters.Filtering;
 
 namespace MeldeRio.Windows.Office.Signatures;
 /// <summary>Parses the PDF cross-reference and signature byte structures.</summary>
@@ -66,7 +65,7 @@ internal sealed class SignatureBytes(byte[] data, int position)
             if ((long)parser._position + bytes > data.Length) throw new InvalidDataException("Cross-reference stream extends outside the file.");
             var body = data.AsSpan(parser._position, bytes).ToArray();
             parser._position += bytes;
-            if (trailer.TryGetValue("/Filter", out var filter)) body = Decoding.Decode(body, PdfValue(filter), trailer.TryGetValue("/DecodeParms", out var parms) ? PdfValue(parms) : null) ?? throw new InvalidDataException("Cross-reference stream could not be decoded.");
+            if (trailer.TryGetValue("/Filter", out var filter)) body = Filtering.Decode(body, PdfValue(filter), trailer.TryGetValue("/DecodeParms", out var parms) ? PdfValue(parms) : null) ?? throw new InvalidDataException("Cross-reference stream could not be decoded.");
             var widths = trailer["/W"].Array?.Select(Number).ToArray();
             if (widths is null || widths.Length != 3 || widths.Any(width => width > 8) || widths.Sum() == 0) throw new InvalidDataException("Invalid cross-reference stream widths.");
             var subsections = !trailer.TryGetValue("/Index", out var index) ? [0, Number(trailer["/Size"])] : index.Array?.Select(Number).ToArray();
