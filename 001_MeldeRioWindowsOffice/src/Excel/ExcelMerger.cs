@@ -407,7 +407,7 @@ public static class ExcelMerger
         /// Index 0 is the default "General" cell format; each new format code gets the next index,
         /// in first-seen order.
         /// </summary>
-        public uint Index(string? format) { if (format is null or "" or "General") return 0; if (_indices.TryGetValue(format, out var index)) return index; if (_indices.Count >= 64_000) throw new OfficeException(OfficeErrorKind.Unsupported, null, null, "Too many XLSX number formats."); return (uint)(_indices[format] = (uint)_indices.Count + 1); }
+        public uint Index(string? format) { if (format is null or "" or "General") return 0; if (_indices.TryGetValue(format, out var index)) return index; if (_indices.Count >= 64_000) throw new OfficeException(OfficeErrorKind.Unsupported, null, null, "Too many XLSX number formats."); return _indices[format] = (uint)_indices.Count + 1; }
         /// <summary>
         /// Custom number format ids start at 164 (163 + index) because lower ids are reserved for
         /// built-in formats. The two fills, none and gray125, are the defaults Excel expects to

@@ -256,14 +256,14 @@ public static class PdfCompressor
     private static void ClearSignatures(PdfDocument document)
     {
         HashSet<PdfDictionary> seen = [];
-        PdfDictionary? form = ((PdfDictionary)document.Internals.Catalog).Elements.GetDictionary("/AcroForm");
+        PdfDictionary? form = document.Internals.Catalog.Elements.GetDictionary("/AcroForm");
         Walk(form?.Elements.GetArray("/Fields"), "");
         if (form is not null)
         {
             form.Elements.Remove("/SigFlags");
         }
 
-        ((PdfDictionary)document.Internals.Catalog).Elements.Remove("/Perms");
+        document.Internals.Catalog.Elements.Remove("/Perms");
 
         void Walk(PdfArray? fields, string inheritedType)
         {

@@ -205,8 +205,8 @@ public static class PicturesToPdf
             converter.SetPixelData(
                 BitmapPixelFormat.Bgra8,
                 BitmapAlphaMode.Premultiplied,
-                (uint)decoder.PixelWidth,
-                (uint)decoder.PixelHeight,
+                decoder.PixelWidth,
+                decoder.PixelHeight,
                 dpiX,
                 dpiY,
                 pixels.DetachPixelData());

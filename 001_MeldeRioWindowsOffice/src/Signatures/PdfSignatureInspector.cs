@@ -384,7 +384,7 @@ public sealed class PdfSignatureInspector
                     || rect.Elements is not { Count: 4 } coordinates) continue;
                 var points = coordinates.Select(Resolve).Select(item => item switch
                 {
-                    PdfInteger integer => (double)integer.Value,
+                    PdfInteger integer => integer.Value,
                     PdfLongInteger integer => integer.Value,
                     PdfReal real => real.Value,
                     _ => double.NaN,

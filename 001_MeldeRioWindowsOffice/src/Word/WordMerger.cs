@@ -204,7 +204,7 @@ public static class WordMerger
                                 mergedBody.Append(
                                     i == copies.Length - 1
                                         ? copied
-                                        : (OpenXmlElement)new Paragraph(new ParagraphProperties(copied)));
+                                        : new Paragraph(new ParagraphProperties(copied)));
                             }
                         }
                         // Sections are removed from the chunk because the merged body supplies

@@ -818,7 +818,7 @@ public sealed class ShareClient
         return new IncenseRoomList(
             (body.Rooms ?? Array.Empty<RoomRowResponse>())
                 .Select(r => new IncenseRoomRow(r.Code, r.Name, r.Admin, r.People, r.Burning,
-                    r.MineLitAt is { } lit ? DateTimeOffset.FromUnixTimeMilliseconds(lit) : (DateTimeOffset?)null))
+                    r.MineLitAt is { } lit ? DateTimeOffset.FromUnixTimeMilliseconds(lit) : null))
                 .ToList(),
             DateTimeOffset.FromUnixTimeMilliseconds(body.Now), TimeSpan.FromMilliseconds(body.BurnMs));
     }
@@ -1103,7 +1103,7 @@ public sealed class ShareClient
             if (text.StartsWith('{')) 
                 return JsonSerializer.Deserialize<StoredAccount>(text);
             
-            return new StoredAccount(text, (string?)null);
+            return new StoredAccount(text, null);
         }
         catch (Exception ex) when (ex is System.Security.Cryptography.CryptographicException or JsonException)
         {

@@ -209,8 +209,8 @@ public static class PdfAnnotationWriter
         // it leaves active does not apply to the flattened marks painted after it.
         if (appearances.Length > 0)
         {
-            ((PdfDictionary)page.Contents.PrependContent()).CreateStream(Encoding.ASCII.GetBytes("q\n"));
-            ((PdfDictionary)page.Contents.AppendContent()).CreateStream(Encoding.ASCII.GetBytes("Q\n"));
+            page.Contents.PrependContent().CreateStream(Encoding.ASCII.GetBytes("q\n"));
+            page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes("Q\n"));
         }
         foreach (var (annotation, appearance, name, content) in appearances)
         {
@@ -222,7 +222,7 @@ public static class PdfAnnotationWriter
             if (appearance.Reference is null)
                 page.Owner.Internals.AddObject(appearance);
             xObjects.Elements[name] = appearance.Reference;
-            ((PdfDictionary)page.Contents.AppendContent()).CreateStream(Encoding.ASCII.GetBytes(content));
+            page.Contents.AppendContent().CreateStream(Encoding.ASCII.GetBytes(content));
             // Removal comes after the content is appended, so the painted copy replaces the
             // interactive one. The appearance stays in the document and is still referenced from
             // the resources.
@@ -304,11 +304,11 @@ public static class PdfAnnotationWriter
         // Multiply blending for translucent ink lets text underneath stay visible, which gives a
         // highlighter look. The same rule sets /BM on the annotation itself.
         graphicsState.Elements.SetName("/BM", mark is InkMark && mark.Opacity < 1 ? "/Multiply" : "/Normal");
-        ((PdfDictionary)appearancePage.Resources).Elements["/ExtGState"] = new PdfDictionary(document)
+        appearancePage.Resources.Elements["/ExtGState"] = new PdfDictionary(document)
         {
             Elements = { ["/GalmelinGS"] = graphicsState }
         };
-        byte[] content = ((PdfDictionary)appearancePage.Contents.CreateSingleContent()).Stream.UnfilteredValue;
+        byte[] content = appearancePage.Contents.CreateSingleContent().Stream.UnfilteredValue;
         // The drawn content is wrapped so that the opacity state applies to every operator, and
         // q/Q keeps that state from leaking out of the form.
         appearance.CreateStream(Encoding.ASCII.GetBytes("q\n/GalmelinGS gs\n")
