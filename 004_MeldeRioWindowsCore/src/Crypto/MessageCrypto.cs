@@ -17,8 +17,8 @@ public static class MessageCrypto
     {
         EnsureKey(contentKey);
         // A fresh random nonce per message is required; reusing one under the same key breaks GCM.
-        nonce ??= RandomNumberGenerator.GetBytes(12);
-        if (nonce.Length != 12)
+        nonce ??= RandomNumberGenerator.GetBytes(ProtocolConstants.NonceLength);
+        if (nonce.Length != ProtocolConstants.NonceLength)
         {
             throw new CryptographicException(CompanionStrings.NonceInvalid);
         }
@@ -29,8 +29,8 @@ public static class MessageCrypto
             1, pairId, messageId, senderDeviceId, createdAtMs, expiresAtMs);
         // Output layout is ciphertext followed by the 16-byte tag, e.g. 5 plaintext bytes give 21
         // bytes.
-        var combined = new byte[plaintext.Length + 16];
-        using var gcm = new AesGcm(contentKey, 16);
+        var combined = new byte[plaintext.Length + ProtocolConstants.TagLength];
+        using var gcm = new AesGcm(contentKey, ProtocolConstants.TagLength);
         gcm.Encrypt(nonce, plaintext, combined.AsSpan(0, plaintext.Length),
             combined.AsSpan(plaintext.Length), associatedData);
         return new ClipboardEnvelope(
@@ -42,24 +42,24 @@ public static class MessageCrypto
     public static byte[] Decrypt(ReadOnlySpan<byte> contentKey, ClipboardEnvelope envelope)
     {
         EnsureKey(contentKey);
-        if (envelope.Nonce.Length != 12)
+        if (envelope.Nonce.Length != ProtocolConstants.NonceLength)
         {
             throw new CryptographicException(CompanionStrings.NonceInvalid);
         }
 
         // Anything shorter than the tag cannot be split; an empty body with only a tag is still
         // valid.
-        if (envelope.Ciphertext.Length < 16)
+        if (envelope.Ciphertext.Length < ProtocolConstants.TagLength)
         {
             throw new CryptographicException(CompanionStrings.CiphertextInvalid);
         }
 
         // This splits the tag off the end, matching the layout Encrypt writes.
-        var cipherLength = envelope.Ciphertext.Length - 16;
+        var cipherLength = envelope.Ciphertext.Length - ProtocolConstants.TagLength;
         var ciphertext = envelope.Ciphertext.AsSpan(0, cipherLength);
         var tag = envelope.Ciphertext.AsSpan(cipherLength);
         var plaintext = new byte[cipherLength];
-        using var gcm = new AesGcm(contentKey, 16);
+        using var gcm = new AesGcm(contentKey, ProtocolConstants.TagLength);
         // Associated data is rebuilt from the received envelope, so a tag mismatch raises
         // CryptographicException, which the caller turns into a discard.
         gcm.Decrypt(envelope.Nonce, ciphertext, tag, plaintext, envelope.BuildAssociatedData());
@@ -69,7 +69,7 @@ public static class MessageCrypto
     /// <summary>Rejects content keys that are not exactly 32 bytes.</summary>
     private static void EnsureKey(ReadOnlySpan<byte> contentKey)
     {
-        if (contentKey.Length != 32)
+        if (contentKey.Length != ProtocolConstants.SymmetricKeyLength)
         {
             throw new CryptographicException(CompanionStrings.ContentKeyInvalidLength);
         }

@@ -14,7 +14,7 @@ public static class PairingCrypto
     /// <summary>Creates the 256-bit pairing secret.</summary>
     public static byte[] GeneratePairingKey()
     {
-        return RandomNumberGenerator.GetBytes(32);
+        return RandomNumberGenerator.GetBytes(ProtocolConstants.PairingKeyLength);
     }
 
     /// <summary>Derives K_content from validated peer public-key bytes.</summary>
@@ -30,7 +30,7 @@ public static class PairingCrypto
             var salt = BuildSalt(pairId, pairingKey);
             var info = Encoding.UTF8.GetBytes(ProtocolConstants.ContentKeyInfo);
             return HKDF.DeriveKey(HashAlgorithmName.SHA256, rawSecret,
-                32, salt, info);
+                ProtocolConstants.SymmetricKeyLength, salt, info);
         }
         finally
         {
@@ -109,7 +109,7 @@ public static class PairingCrypto
     /// <summary>Fails closed if the caller supplies a wrong-size pairing secret.</summary>
     private static void EnsurePairingKey(ReadOnlySpan<byte> pairingKey)
     {
-        if (pairingKey.Length != 32)
+        if (pairingKey.Length != ProtocolConstants.PairingKeyLength)
         {
             throw new CryptographicException(CompanionStrings.PairingKeyInvalidLength);
         }

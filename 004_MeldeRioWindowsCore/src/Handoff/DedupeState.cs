@@ -39,13 +39,13 @@ public sealed class DedupeState
             _applied.Remove(stale);
         }
 
-        if (_applied.Count <= 512)
+        if (_applied.Count <= ProtocolConstants.DedupeCapacity)
         {
             return;
         }
 
         // Keep the newest 512 - drop the oldest overflow.
-        foreach (var oldest in _applied.OrderBy(static entry => entry.Value).Take(_applied.Count - 512).Select(static entry => entry.Key).ToList())
+        foreach (var oldest in _applied.OrderBy(static entry => entry.Value).Take(_applied.Count - ProtocolConstants.DedupeCapacity).Select(static entry => entry.Key).ToList())
         {
             _applied.Remove(oldest);
         }

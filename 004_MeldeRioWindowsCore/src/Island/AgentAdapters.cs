@@ -68,9 +68,9 @@ public static class AgentHookPayload
             toolInput = Describe(input);
             // Cuts at 65536 UTF-16 chars and flags it. For example, a 70000-char description keeps
             // 65536 and sets truncated. The cut can split a surrogate pair.
-            if (toolInput.Length > 65536)
+            if (toolInput.Length > IslandProtocol.MaxToolInputChars)
             {
-                toolInput = toolInput[..65536];
+                toolInput = toolInput[..IslandProtocol.MaxToolInputChars];
                 truncated = true;
             }
         }

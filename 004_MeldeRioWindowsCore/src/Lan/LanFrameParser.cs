@@ -12,7 +12,7 @@ public static class LanFrameParser
     {
         // The size cap is checked on raw bytes before any JSON parsing, so an oversized frame is
         // rejected without building a document.
-        if (utf8Json.Length > 524288)
+        if (utf8Json.Length > LanProtocol.MaxFrameBytes)
             throw new ProtocolException("LAN frame exceeds 524288 bytes");
 
         using JsonDocument document = JsonFields.Parse(utf8Json);
@@ -27,7 +27,7 @@ public static class LanFrameParser
                 JsonFields.GetIdentifier(el, "pairId"),
                 JsonFields.GetString(el, "claimSecret"),
                 JsonFields.GetIdentifier(el, "senderDeviceId"),
-                Base64Url.Decode(JsonFields.GetString(el, "senderPublicKey"), "senderPublicKey", 65),
+                Base64Url.Decode(JsonFields.GetString(el, "senderPublicKey"), "senderPublicKey", ProtocolConstants.PublicKeyLength),
                 Base64Url.Decode(JsonFields.GetString(el, "senderKeyProof"), "senderKeyProof", 32),
                 el.TryGetProperty("senderDisplayName", out JsonElement nameEl)
                 && nameEl.ValueKind == JsonValueKind.String
@@ -36,7 +36,7 @@ public static class LanFrameParser
             "hello" => new HelloFrame(
                 JsonFields.GetIdentifier(el, "pairId"),
                 JsonFields.GetIdentifier(el, "senderDeviceId"),
-                Base64Url.Decode(JsonFields.GetString(el, "clientNonce"), "clientNonce", 32)),
+                Base64Url.Decode(JsonFields.GetString(el, "clientNonce"), "clientNonce", LanProtocol.NonceLength)),
             "auth" => new AuthFrame(
                 Base64Url.Decode(JsonFields.GetString(el, "clientMac"), "clientMac", 32)),
             "message" => new MessageFrameFromPhone(

@@ -9,6 +9,6 @@ namespace MeldeRio.Windows.Core.Lan;
 public sealed record LanOptions(
     string DeviceDisplayName,
     string HostName,
-    int PreferredPort = 47291,
+    int PreferredPort = LanProtocol.DefaultPort,
     IPAddress? BindAddress = null,
     TimeSpan? DeadAfter = null);

@@ -76,7 +76,7 @@ public static class LanCrypto
     public static byte[] DeriveAuthKey(ReadOnlySpan<byte> contentKey)
     {
         // Only a 32-byte content key is accepted; any other length throws before derivation.
-        if (contentKey.Length != 32)
+        if (contentKey.Length != ProtocolConstants.SymmetricKeyLength)
             throw new CryptographicException("The LAN authenticator key must be derived from a 32-byte content key.");
         // Expand only, with no Extract step: the content key itself serves as the pseudorandom
         // key. The info string is part of the wire contract; changing it changes every MAC on a
@@ -223,8 +223,8 @@ public sealed record LanQrPayload(
             JsonFields.GetString(root, LanFieldNames.HostName),
             (int)port,
             JsonFields.GetString(root, LanFieldNames.ClaimSecret),
-            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.PairingKey), LanFieldNames.PairingKey, 32),
-            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.ReceiverPublicKey), LanFieldNames.ReceiverPublicKey, 65),
+            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.PairingKey), LanFieldNames.PairingKey, ProtocolConstants.PairingKeyLength),
+            Base64Url.Decode(JsonFields.GetString(root, LanFieldNames.ReceiverPublicKey), LanFieldNames.ReceiverPublicKey, ProtocolConstants.PublicKeyLength),
             DisplayNames.Sanitize(JsonFields.GetString(root, LanFieldNames.DisplayName)),
             DateTimeOffset.FromUnixTimeSeconds(JsonFields.GetInt64(root, LanFieldNames.ExpiresAt)));
     }

@@ -173,7 +173,7 @@ internal sealed class WebSocketLanSocket : ILanSocket
                 message.Write(rented, 0, result.Count);
                 // The check runs after each fragment, so buffered data can exceed the 512 KiB
                 // limit by up to one 8 KiB receive before the message is rejected.
-                if (message.Length > 512 * 1024)
+                if (message.Length > LanProtocol.MaxFrameBytes)
                 {
                     throw new ProtocolException(LanErrorMessages.LanMessageTooLarge);
                 }
@@ -381,7 +381,7 @@ public sealed class LanWebSocketServer : IAsyncDisposable
         using CancellationTokenSource timeout = CancellationTokenSource.CreateLinkedTokenSource(_stop.Token);
         timeout.CancelAfter(UpgradeTimeout);
 
-        byte[] buffer = new byte[8 * 1024];
+        byte[] buffer = new byte[LanHandshake.MaxHeaderBytes];
         int length = 0;
         try
         {

@@ -46,7 +46,7 @@ public sealed record ClipboardEnvelope(
         var ciphertext = Base64Url.Decode(JsonFields.GetString(obj, "ciphertext"), "ciphertext");
         // 16 is the smallest allowed length, so an empty plaintext still needs 16 bytes. 393488 is
         // the 393472-byte plaintext limit in ClipboardPlaintext.Parse plus 16.
-        if (ciphertext.Length < 16 || ciphertext.Length > 393488)
+        if (ciphertext.Length < ProtocolConstants.TagLength || ciphertext.Length > ProtocolConstants.MaxCiphertextLength)
             throw new ProtocolException("ciphertext length is invalid.");
 
         // The version is already known to be 1, so the int cast cannot lose data.
@@ -57,7 +57,7 @@ public sealed record ClipboardEnvelope(
             JsonFields.GetIdentifier(obj, "senderDeviceId"),
             JsonFields.GetInt64(obj, "createdAtMs"),
             JsonFields.GetInt64(obj, "expiresAtMs"),
-            Base64Url.Decode(JsonFields.GetString(obj, "nonce"), "nonce", 12),
+            Base64Url.Decode(JsonFields.GetString(obj, "nonce"), "nonce", ProtocolConstants.NonceLength),
             ciphertext);
     }
 

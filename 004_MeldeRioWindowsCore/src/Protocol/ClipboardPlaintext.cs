@@ -27,7 +27,7 @@ public static class ClipboardPlaintext
 
     public static string Parse(ReadOnlySpan<byte> plaintext)
     {
-        if (plaintext.Length > 393472)
+        if (plaintext.Length > ProtocolConstants.MaxPlaintextJsonBytes)
             throw new ProtocolException("plaintext envelope is too large.");
         if (!Utf8.IsValid(plaintext))
             throw new ProtocolException("plaintext envelope is not valid UTF-8.");
@@ -62,7 +62,7 @@ public static class ClipboardPlaintext
             throw new ProtocolException("text contains invalid UTF-16.");
         }
 
-        if (textByteCount > 65536)
+        if (textByteCount > ProtocolConstants.MaxTextUtf8Bytes)
             throw new ProtocolException("text exceeds 64 KiB.");
     }
 }

@@ -27,7 +27,7 @@ public static class DisplayNames
             // The cap is 64 UTF-16 units. A rune that would go over it stops the loop, so a
             // surrogate pair is never split. Trimming happens afterwards and can make the result
             // shorter than 64.
-            if (builder.Length + rune.Utf16SequenceLength > 64)
+            if (builder.Length + rune.Utf16SequenceLength > ProtocolConstants.MaxDisplayNameLength)
                 break;
             builder.Append(rune);
         }

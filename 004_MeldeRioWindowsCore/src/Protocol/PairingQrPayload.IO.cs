@@ -46,7 +46,7 @@ public sealed partial record PairingQrPayload
             Origin: JsonFields.GetString(root, "origin"),
             PairId: JsonFields.GetIdentifier(root, "pairId"),
             ClaimSecret: JsonFields.GetString(root, "claimSecret"),
-            PairingKey: Base64Url.Decode(JsonFields.GetString(root, "pairingKey"), "pairingKey", 32),
+            PairingKey: Base64Url.Decode(JsonFields.GetString(root, "pairingKey"), "pairingKey", ProtocolConstants.PairingKeyLength),
             ReceiverPublicKey: Base64Url.Decode(
                 JsonFields.GetString(root, "receiverPublicKey"),
                 "receiverPublicKey",
