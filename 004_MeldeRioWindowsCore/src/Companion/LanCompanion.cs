@@ -14,8 +14,8 @@ namespace MeldeRio.Windows.Core.Companion;
 
 /// <summary>
 /// The phone companion over the local network: this machine listens, the phone pairs by scanning
-/// the LAN pairing code and later reconnects through hello, challenge and auth
-/// (docs/wire-protocol.md section 8). One phone is linked at a time; a newer link replaces it.
+/// the LAN pairing code and later reconnects through hello, challenge and auth.
+/// One phone is linked at a time; a newer link replaces it.
 /// </summary>
 public sealed class LanCompanion : ICompanion
 {

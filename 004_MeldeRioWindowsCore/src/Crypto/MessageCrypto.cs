@@ -4,7 +4,7 @@ using MeldeRio.Windows.Core.Protocol;
 
 namespace MeldeRio.Windows.Core.Crypto;
 
-/// <summary>AES-256-GCM framing with the associated data from §5.1 and a 16-byte tag.</summary>
+/// <summary>AES-256-GCM framing with the associated data and a 16-byte tag.</summary>
 public static class MessageCrypto
 {
     /// <summary>
@@ -38,7 +38,7 @@ public static class MessageCrypto
             createdAtMs, expiresAtMs, nonce, combined);
     }
 
-    /// <summary>Decrypts one frame using the transport field order from §5.1.</summary>
+    /// <summary>Decrypts one frame using the transport field order.</summary>
     public static byte[] Decrypt(ReadOnlySpan<byte> contentKey, ClipboardEnvelope envelope)
     {
         EnsureKey(contentKey);

@@ -49,7 +49,7 @@ public static class PairingCrypto
         return localHandle.DeriveRawSecretAgreement(publicKey);
     }
 
-    /// <summary>Builds the UTF-8 pairId plus K_pair salt required by §5.1.</summary>
+    /// <summary>Builds the UTF-8 pairId plus K_pair salt.</summary>
     public static byte[] BuildSalt(string pairId, ReadOnlySpan<byte> pairingKey)
     {
         EnsurePairingKey(pairingKey);

@@ -6,7 +6,7 @@ using MeldeRio.Windows.Core.Protocol;
 namespace MeldeRio.Windows.Core.Handoff;
 
 /// <summary>
-/// Executes the §5.6 guard order: envelope and pairing checks, expiry, duplicate and
+/// Executes the guard order: envelope and pairing checks, expiry, duplicate and
 /// supersede checks, AES-GCM decryption, strict schema, clipboard write, then dedupe update.
 /// </summary>
 public sealed class MessageProcessor(IClipboardWriter clipboard, DedupeState dedupe,
@@ -108,7 +108,7 @@ public sealed class MessageProcessor(IClipboardWriter clipboard, DedupeState ded
         }
         catch (ClipboardWriteException ex)
         {
-            // UC-18: clipboard failure is Failed; dedupe state is left untouched.
+            // Clipboard failure is Failed; dedupe state is left untouched.
             log.Warn(CompanionLogEvents.HandoffClipboardFailed, ex);
             return new HandoffResult(HandoffOutcome.Failed);
         }
@@ -122,7 +122,7 @@ public sealed class MessageProcessor(IClipboardWriter clipboard, DedupeState ded
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
-            // UC-22: persistence is best effort.
+            // Persistence is best effort.
             log.Warn(CompanionLogEvents.HandoffDedupePersist, ex);
         }
         log.Info(CompanionLogEvents.HandoffApplied);

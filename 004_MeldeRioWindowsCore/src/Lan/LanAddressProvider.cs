@@ -19,7 +19,7 @@ public sealed class NullLanAdvertiser : ILanAdvertiser
 ///
 /// Listing several hosts is how VPN and container coexistence is solved without guessing which
 /// interface the user wants: <see cref="LanQrPayload"/> carries at most four hosts and the sender
-/// tries them in order (docs/design.md section 4.5). This type decides which addresses are worth
+/// tries them in order. This type decides which addresses are worth
 /// spending one of those four slots on and in what order.
 /// </summary>
 public sealed partial class LanAddressProvider : ILanAddressProvider

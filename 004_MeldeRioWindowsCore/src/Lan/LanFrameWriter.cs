@@ -28,8 +28,8 @@ public static class LanFrameWriter
     public static string PairRejected(string reason)
         => Build(w => { w.WriteString(LanFieldNames.Type, LanFrameTypes.PairRejected); w.WriteString(LanFieldNames.Reason, reason); });
 
-    /// <summary>The server's answer to Proof: its own nonce and the MAC over the exchange
-    /// (docs/design.md section 7).</summary>
+    /// <summary>The server's answer to Proof: its own nonce and the MAC over the exchange.
+    /// </summary>
     public static string Challenge(ReadOnlySpan<byte> serverNonce, ReadOnlySpan<byte> serverMac)
     {
         // Both spans are encoded before Build for the same reason: a ReadOnlySpan cannot be
@@ -50,7 +50,7 @@ public static class LanFrameWriter
     /// <summary>Keepalive.</summary>
     public static string Pong() => Build(w => w.WriteString(LanFieldNames.Type, LanFrameTypes.Pong));
 
-    /// <summary>The sender was removed; the receiver has already forgotten it (section 3.3).</summary>
+    /// <summary>The sender was removed; the receiver has already forgotten it.</summary>
     public static string Unpaired() => Build(w => w.WriteString(LanFieldNames.Type, LanFrameTypes.Unpaired));
 
     /// <summary>Closes the connection with a stable <see cref="ProtocolError"/> code.</summary>

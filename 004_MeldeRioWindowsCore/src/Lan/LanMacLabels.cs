@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.Core.Lan;
 
 /// <summary>
-/// Domain labels that open the LAN authenticator MACs of <see cref="LanCrypto"/> (section 8.3).
+/// Domain labels that open the LAN authenticator MACs of <see cref="LanCrypto"/>.
 /// </summary>
 internal static class LanMacLabels
 {

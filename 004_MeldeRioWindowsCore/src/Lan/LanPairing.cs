@@ -7,13 +7,12 @@ using MeldeRio.Windows.Core.Protocol;
 namespace MeldeRio.Windows.Core.Lan;
 
 /// <summary>
-/// Constants of the LAN pairing and sync protocol. Reference:
-/// docs/wire-protocol.md section 8 (LAN mode).
+/// Constants of the LAN pairing and sync protocol.
 /// </summary>
 public static class LanProtocol
 {
     /// <summary>
-    /// mDNS/DNS-SD service type (section 8.2). The listener registers an instance whose name is
+    /// mDNS/DNS-SD service type. The listener registers an instance whose name is
     /// derived from the pairing (see <see cref="LanCrypto.BonjourInstanceName"/>).
     /// </summary>
     public const string ServiceType = "_melderio._tcp";
@@ -25,53 +24,53 @@ public static class LanProtocol
     public const int DefaultPort = 47291;
 
     /// <summary>
-    /// Wrong claim secrets after which a pairing is retired (docs/design.md section 7.2).
+    /// Wrong claim secrets after which a pairing is retired.
     /// </summary>
     public const int MaxWrongClaimSecrets = 5;
 
-    /// <summary>Receiver-side bound on the whole handshake before Ready (section 8.4).</summary>
+    /// <summary>Receiver-side bound on the whole handshake before Ready.</summary>
     public static readonly TimeSpan HandshakeTimeout = TimeSpan.FromSeconds(10);
 
     /// <summary>A connection that sends nothing for this long after handshake completion is
-    /// considered dead (section 8.6).</summary>
+    /// considered dead.</summary>
     public static readonly TimeSpan DeadAfter = TimeSpan.FromSeconds(30);
 
-    /// <summary>A pairing code is not usable after this long, whatever else is still true
-    /// (section 8.1). The codes themselves carry the absolute ExpiresAt.</summary>
+    /// <summary>A pairing code is not usable after this long, whatever else is still true.
+    /// The codes themselves carry the absolute ExpiresAt.</summary>
     public static readonly TimeSpan PairingLifetime = TimeSpan.FromSeconds(120);
 
-    /// <summary>Size of every handshake nonce (section 8.1).</summary>
+    /// <summary>Size of every handshake nonce.</summary>
     public const int NonceLength = 32;
 
     /// <summary>
-    /// The QR and Bonjour host lists carry at most four hosts (section 8.2), which is how a VPN
-    /// path and a Wi-Fi path coexist (docs/design.md section 4.5).
+    /// The QR and Bonjour host lists carry at most four hosts, which is how a VPN
+    /// path and a Wi-Fi path coexist.
     /// </summary>
     public const int MaxHosts = 4;
 
-    /// <summary>Concurrent unauthenticated connection cap enforced by the listener (section 8.4).</summary>
+    /// <summary>Concurrent unauthenticated connection cap enforced by the listener.</summary>
     public const int MaxPendingConnections = 8;
 
     /// <summary>Frames must be at most 512 KiB.</summary>
     public const int MaxFrameBytes = 512 * 1024;
 
     /// <summary>HKDF-SHA256 info for every authenticator on a LAN connection: <c>AcceptedMac</c>,
-    /// the two handshake MACs, and anything after Ready (section 8.3).</summary>
+    /// the two handshake MACs, and anything after Ready.</summary>
     internal const string AuthKeyInfo = "melderio-lan-auth-key-v1";
 
-    /// <summary>UTF-8 domain separator for the Bonjour instance name (section 8.3).</summary>
+    /// <summary>UTF-8 domain separator for the Bonjour instance name.</summary>
     internal const string BonjourLabel = "melderio-lan-bonjour-v1|";
 }
 
 /// <summary>
 /// LAN cryptography: the HKDF derivation of the authenticator key, the three HMAC constructions,
-/// and the Bonjour instance name. Reference: docs/wire-protocol.md section 8.3.
+/// and the Bonjour instance name.
 /// </summary>
 public static class LanCrypto
 {
     /// <summary>
     /// <c>auth_key = HKDF-Expand-SHA256(content_key, info="melderio-lan-auth-key-v1")</c> with a
-    /// 32-byte output (section 8.3).
+    /// 32-byte output.
     /// </summary>
     public static byte[] DeriveAuthKey(ReadOnlySpan<byte> contentKey)
     {
@@ -87,48 +86,48 @@ public static class LanCrypto
 
     /// <summary>
     /// <c>AcceptedMac</c> is <c>HMAC-SHA256(auth_key, "AcceptedMac\n" + pair_id + "\n" +
-    /// sender_device_id)</c> (section 8.3). The exact sender identifier is bound into it.
+    /// sender_device_id)</c>. The exact sender identifier is bound into it.
     /// </summary>
     public static byte[] AcceptedMac(ReadOnlySpan<byte> authKey, string pairId, string senderDeviceId)
         => Mac(authKey, $"{LanMacLabels.LanAccepted}\n{pairId}\n{senderDeviceId}");
 
     /// <summary>SrvMac = HMAC-SHA256(auth_key, "ServerHello\n" + pair_id + "\n" + base64url(client_nonce)
-    /// + "\n" + base64url(server_nonce)) (section 8.3). Nonces bind in their wire (base64url) form.</summary>
+    /// + "\n" + base64url(server_nonce)). Nonces bind in their wire (base64url) form.</summary>
     public static byte[] ServerMac(ReadOnlySpan<byte> authKey, string pairId, ReadOnlySpan<byte> clientNonce, ReadOnlySpan<byte> serverNonce)
         => Mac(authKey, $"{LanMacLabels.LanServerHello}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
 
     /// <summary>CliMac = HMAC-SHA256(auth_key, "ClientReady\n" + pair_id + "\n" + base64url(client_nonce)
-    /// + "\n" + base64url(server_nonce)) (section 8.3). Identical to <see cref="ServerMac"/> except
+    /// + "\n" + base64url(server_nonce)). Identical to <see cref="ServerMac"/> except
     /// the domain string names the sender as the producer.</summary>
     public static byte[] ClientMac(ReadOnlySpan<byte> authKey, string pairId, ReadOnlySpan<byte> clientNonce, ReadOnlySpan<byte> serverNonce)
         => Mac(authKey, $"{LanMacLabels.LanClientReady}\n{pairId}\n{Base64Url.Encode(clientNonce)}\n{Base64Url.Encode(serverNonce)}");
 
     /// <summary>
     /// Constant-time comparison for every authenticator above. A wrong-length value is simply
-    /// unequal; lengths are public, the bytes never are early-exited on (section 9.1).
+    /// unequal; lengths are public, the bytes never are early-exited on.
     /// </summary>
     public static bool Equal(ReadOnlySpan<byte> expected, ReadOnlySpan<byte> actual)
         => expected.Length == actual.Length && CryptographicOperations.FixedTimeEquals(expected, actual);
 
     /// <summary>
     /// Bonjour instance name: <c>melderio-lan-bonjour-v1|</c> + the first 12 characters of the
-    /// unpadded base64url encoding of <c>SHA-256("melderio-lan-bonjour-v1|" + pair_id)</c>
-    /// (section 8.3). The label is not secret and carries neither account nor device identity; it
+    /// unpadded base64url encoding of <c>SHA-256("melderio-lan-bonjour-v1|" + pair_id)</c>.
+    /// The label is not secret and carries neither account nor device identity; it
     /// stays inside DNS-SD's 63-byte instance limit.
     /// </summary>
     public static string BonjourInstanceName(string pairId)
         => LanProtocol.BonjourLabel + Base64Url.Encode(SHA256.HashData(Encoding.UTF8.GetBytes(LanProtocol.BonjourLabel + pairId))).Substring(0, 12);
 
-    /// <summary>32 random bytes for a handshake nonce (section 8.1).</summary>
+    /// <summary>32 random bytes for a handshake nonce.</summary>
     public static byte[] RandomNonce() => RandomNumberGenerator.GetBytes(LanProtocol.NonceLength);
 
-    /// <summary>Lines join with a single LF and carry no trailing newline (section 8.3).</summary>
+    /// <summary>Lines join with a single LF and carry no trailing newline.</summary>
     private static byte[] Mac(ReadOnlySpan<byte> authKey, params string[] lines)
         => HMACSHA256.HashData(authKey, Encoding.UTF8.GetBytes(string.Join('\n', lines)));
 }
 
 /// <summary>
-/// The LAN pairing code (section 8.2): a QR payload and the Bonjour TXT record completing the
+/// The LAN pairing code: a QR payload and the Bonjour TXT record completing the
 /// same pairing share the same modelling object.
 /// </summary>
 public sealed record LanQrPayload(
@@ -143,7 +142,7 @@ public sealed record LanQrPayload(
     string DisplayName,
     DateTimeOffset ExpiresAt) : IPairingCode
 {
-    /// <summary>The compact version-1 payload of section 8.2; string fields are emitted as-is and
+    /// <summary>The compact version-1 payload; string fields are emitted as-is and
     /// validated by <see cref="FromJson"/> on the receiving side.</summary>
     public string ToJson()
     {
@@ -181,7 +180,7 @@ public sealed record LanQrPayload(
     }
 
     /// <summary>
-    /// Parses a version-1 QR payload (section 8.2). Version, mode, the host-list bounds, the port
+    /// Parses a version-1 QR payload. Version, mode, the host-list bounds, the port
     /// range and the decoded key lengths are all checked.
     /// </summary>
     public static LanQrPayload FromJson(string json)
