@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.App.Island;
 
 /// <summary>Icon names (for <see cref="Icons.Get"/>) of the upload result rows.</summary>
-internal static class BrilaNix
+internal static class UploadResultIcons
 {
     public static class Lucide
     {

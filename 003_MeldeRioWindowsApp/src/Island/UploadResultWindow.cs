@@ -45,7 +45,7 @@ internal sealed record UploadRow(UploadResult Result)
         _ => Strings.Upload_Failed
     };
 
-    public Geometry Glyph => Icons.Get(Result.Url == null ? BrilaNix.Lucide.App.Close : (Result.Video ? BrilaNix.Lucide.App.Video : BrilaNix.Lucide.App.Copy));
+    public Geometry Glyph => Icons.Get(Result.Url == null ? UploadResultIcons.Lucide.App.Close : (Result.Video ? UploadResultIcons.Lucide.App.Video : UploadResultIcons.Lucide.App.Copy));
     public Brush GlyphBrush => Theme(Result.Url == null ? AppKeys.Error : AppKeys.Success);
     public Brush DetailBrush => Theme(Result.Url == null ? AppKeys.Error : AppKeys.Success);
 
