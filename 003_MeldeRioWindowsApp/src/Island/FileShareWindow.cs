@@ -142,7 +142,7 @@ internal sealed partial class FileShareWindow : Window
         SendPanel.Visibility = Visibility.Collapsed;
         StatusText.Visibility = Visibility.Visible;
         StatusText.Text = reason;
-        StatusText.SetResourceReference(TextBlock.ForegroundProperty, MochiTokens.Red);
+        StatusText.SetResourceReference(TextBlock.ForegroundProperty, FileShareCardKeys.FailureText);
         DoneButton.Content = Strings.File_Done;
         Present();
     }
@@ -230,7 +230,7 @@ internal sealed partial class FileShareWindow : Window
                 VerticalAlignment = VerticalAlignment.Center,
             };
             System.Windows.Documents.Typography.SetNumeralAlignment(digit, FontNumeralAlignment.Tabular);
-            digit.SetResourceReference(TextBlock.ForegroundProperty, MochiTokens.Graphite);
+            digit.SetResourceReference(TextBlock.ForegroundProperty, FileShareCardKeys.CodeInk);
 
             var cell = new Border
             {
@@ -241,7 +241,7 @@ internal sealed partial class FileShareWindow : Window
                 RenderTransformOrigin = new Point(.5, .5),
                 RenderTransform = new ScaleTransform(),
             };
-            cell.SetResourceReference(Border.BackgroundProperty, MochiTokens.Wash);
+            cell.SetResourceReference(Border.BackgroundProperty, FileShareCardKeys.DigitCellFill);
             _digits.Add(digit);
             DigitCells.Children.Add(cell);
         }
@@ -298,9 +298,9 @@ internal sealed partial class FileShareWindow : Window
     {
         CopyLinkButton.Content = copied ? Strings.File_Copied : Strings.File_CopyShort;
         if (copied)
-            CopyLinkButton.SetResourceReference(Control.ForegroundProperty, MochiTokens.Mint);
+            CopyLinkButton.SetResourceReference(Control.ForegroundProperty, FileShareCardKeys.CopiedInk);
         else
-            CopyLinkButton.SetResourceReference(Control.ForegroundProperty, MochiTokens.Graphite);
+            CopyLinkButton.SetResourceReference(Control.ForegroundProperty, FileShareCardKeys.CodeInk);
     }
 
     private void OnCopyLinkClick(object sender, RoutedEventArgs e)
