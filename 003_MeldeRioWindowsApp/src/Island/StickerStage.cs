@@ -175,42 +175,42 @@ internal sealed class StickerStage : Canvas
         image.RenderTransform = new TransformGroup { Children = { size, spin, move } };
         switch (face)
         {
-            case CodePet.FaceLove:
+            case StickerFaceIds.FaceLove:
                 Frame(move, delay, (0, 0), (14, -10), (28, 0), (42, -10), (56, 0), (100, 0));
                 Frame(size, delay, (0, 1), (14, 1.04), (28, 1), (42, 1.04), (56, 1), (100, 1));
                 break;
-            case CodePet.FaceHappy:
+            case StickerFaceIds.FaceCheering:
                 Frame(spin, delay, (0, 0), (6, -7), (12, 7), (18, -7), (24, 7), (30, -6),
                     (36, 6), (42, -5), (48, 4), (56, 0), (100, 0));
                 Frame(move, delay, (0, 0), (6, -2), (12, 0), (18, -2), (24, 0), (30, -2), (36, 0), (100, 0));
                 break;
-            case CodePet.FaceShy:
+            case StickerFaceIds.FacePeek:
                 Frame(move, delay, (0, 0), (18, 5), (78, 5), (100, 0));
                 FrameX(size, delay, (0, 1), (18, 1.03), (78, 1.03), (100, 1));
                 FrameY(size, delay, (0, 1), (18, 0.94), (78, 0.94), (100, 1));
                 Frame(spin, delay, (0, 0), (18, 0), (48, -2), (78, 0), (100, 0));
                 break;
-            case CodePet.FaceSleepy:
+            case StickerFaceIds.FaceSleepy:
                 Frame(size, delay, (0, 1), (16, 1.13), (26, 0.97), (34, 1), (100, 1));
                 Frame(spin, delay, (0, 0), (34, 0), (46, -9), (56, 9), (66, -7), (76, 0), (100, 0));
                 break;
-            case CodePet.FaceSurprised:
+            case StickerFaceIds.FaceJump:
                 Frame(move, delay, (0, 0), (7, -22), (20, 0), (30, -6), (40, 0), (100, 0));
                 FrameX(size, delay, (0, 1), (7, 0.96), (20, 1.06), (40, 1), (100, 1));
                 FrameY(size, delay, (0, 1), (7, 1.08), (20, 0.94), (40, 1), (100, 1));
                 break;
-            case CodePet.FaceKiss:
+            case StickerFaceIds.FaceWink:
                 Frame(spin, delay, (0, 0), (25, -8), (50, 8), (75, -4), (100, 0));
                 Frame(size, delay, (0, 1), (25, 1), (50, 1.03), (75, 1), (100, 1));
                 break;
-            case CodePet.FaceApology:
+            case StickerFaceIds.FaceHug:
                 Frame(move, delay, (0, 0), (12, -16), (24, 0), (36, -16), (48, 0), (100, 0));
                 Frame(spin, delay, (0, 0), (12, -6), (24, 4), (36, 6), (48, 0), (100, 0));
                 break;
-            case CodePet.FaceWave:
+            case StickerFaceIds.FaceWave:
                 Frame(spin, delay, (0, 0), (30, -4), (70, 4), (100, 0));
                 break;
-            case CodePet.FaceThinking:
+            case StickerFaceIds.FaceSit:
                 Frame(move, delay, (0, 0), (13, -8), (26, 0), (40, 0), (62, 0), (74, 0), (86, -6), (100, 0));
                 Frame(size, delay, (0, 1), (13, 1.03), (26, 1), (100, 1));
                 Frame(spin, delay, (0, 0), (40, -7), (62, -7), (74, 0), (100, 0));
@@ -297,28 +297,28 @@ internal sealed class StickerStage : Canvas
             });
         switch (face)
         {
-            case CodePet.FaceLove:
+            case StickerFaceIds.FaceLove:
             {
                 // little hearts rising
                 foreach (var (dx, i) in new[] { -26.0, 22, -6, 30 }.Select((v, i) => (v, i)))
                     Bubble(Glyph("💕", Heart, 18), dx, 500 + i * 220, 1300);
                 break;
             }
-            case CodePet.FaceHappy:
+            case StickerFaceIds.FaceCheering:
             {
                 // sparkles popping and soaring
                 foreach (var (sp, i) in new[] { (-50.0, -20.0), (48.0, -36.0), (-40.0, -56.0) }.Select((v, i) => (v, i)))
                     Pop(Glyph("✦", Gold, 12, FontWeights.ExtraBold), sp.Item1, sp.Item2, 500 + i * 220, 900);
                 break;
             }
-            case CodePet.FaceThinking:
+            case StickerFaceIds.FaceSit:
             {
                 // drops sliding down
                 foreach (var (dx, i) in new[] { -10.0, 8, -2 }.Select((v, i) => (v, i)))
                     Drip(TearDrop(), dx, 630 + i * 200, 900);
                 break;
             }
-            case CodePet.FaceShy:
+            case StickerFaceIds.FacePeek:
             {
                 // two tears down each cheek
                 foreach (var (sp, i) in new[] { (-16.0, -8.0), (14, -8), (-16, 6), (14, 6) }.Select((v, i) => (v, i)))
@@ -331,7 +331,7 @@ internal sealed class StickerStage : Canvas
                     });
                 break;
             }
-            case CodePet.FaceSleepy:
+            case StickerFaceIds.FaceSleepy:
             {
                 // rising z's
                 foreach (var (dx, i) in new[] { -44.0, 44 }.Select((v, i) => (v, i)))
@@ -345,13 +345,13 @@ internal sealed class StickerStage : Canvas
                     });
                 break;
             }
-            case CodePet.FaceSurprised:
+            case StickerFaceIds.FaceJump:
             {
                 // one orange "!" snaps up
                 Pop(Glyph("!", Orange, 26, FontWeights.Black), 46, -64, 500, 700);
                 break;
             }
-            case CodePet.FaceKiss:
+            case StickerFaceIds.FaceWink:
             {
                 // a ring of kisses
                 foreach (var (sp, i) in new[] { (-52.0, -50.0), (50, -40), (-36, -80), (40, -82), (0, -96) }.Select((v, i) => (v, i)))
@@ -366,7 +366,7 @@ internal sealed class StickerStage : Canvas
                     });
                 break;
             }
-            case CodePet.FaceApology:
+            case StickerFaceIds.FaceHug:
             {
                 // six little confetti rectangles fountain and fall
                 foreach (var (sp, i) in new[] { (-58.0, -18.0, -160.0), (-76, -34, -90), (-94, -50, -20), (58, -18, 50), (76, -34, 120), (94, -50, 190) }.Select((v, i) => (v, i)))
@@ -389,7 +389,7 @@ internal sealed class StickerStage : Canvas
                 }
                 break;
             }
-            case CodePet.FaceWave:
+            case StickerFaceIds.FaceWave:
             {
                 foreach (var (v, i) in new[] { (18.0, "❤"), (30.0, "❤"), (42.0, "★") }.Select((v, i) => (v, i)))
                     Bubble(Glyph(v.Item2, Sky, 14, FontWeights.ExtraBold), v.Item1, 500 + i * 220, 1500);
