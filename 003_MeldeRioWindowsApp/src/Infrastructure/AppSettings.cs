@@ -159,7 +159,7 @@ internal sealed class AppSettings
     /// S030 — four presets and 自定义 (client/S028). Unset on an old machine reads as 电音, the
     /// default; the two 换肤 skins swap their own cover, which 自定义 does not.
     /// </summary>
-    public string MusicTheme { get; set; } = Island.MusicFx.Bars;
+    public string MusicTheme { get; set; } = Island.MusicFx.Neon;
 
     public string MusicThemeColors { get; set; } = Island.MusicColors.Skin;
 

@@ -9,7 +9,7 @@ internal sealed partial class IslandWindow
     /// <summary>Wanted, not yet proven settled: what decides the fill to carry (#75).</summary>
     private bool EdgeWanted
         => !_notch && _view == IslandView.Expanded && _mode != IslandMode.Hidden
-           && SkinNow() is not null && _music is not null && MusicThemes.Effective(_musicTheme) != MusicFx.Bg
+           && SkinNow() is not null && _music is not null && MusicThemes.Effective(_musicTheme) != MusicFx.None
            && !EnergySaverOn();
 
     /// <summary>(#75) Switches the edge on or off, starting it afresh on each switch-on.</summary>

@@ -69,7 +69,7 @@ internal sealed partial class IslandWindow
     private (Color First, Color Second) _toneFrom, _toneTo;
     private double _toneMs, _saverCheck;
     private DispatcherTimer? _toneTimer, _stripLyricsTick;
-    private string _musicTheme = MusicFx.Bars;
+    private string _musicTheme = MusicFx.Neon;
     private int _logBeats, _logFake, _logFrames, _logReal;
     private StripPlay _stripPlay;
     private IReadOnlyList<LyricLine>? _lyrics;

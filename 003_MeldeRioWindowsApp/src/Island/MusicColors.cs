@@ -17,7 +17,7 @@ internal static class MusicColors
     /// <summary>The themes that draw in the picked pair; the others keep their own colours.</summary>
     public static readonly IReadOnlySet<string> Themes = new HashSet<string>(StringComparer.Ordinal)
     {
-        MusicFx.Lotus, MusicFx.Halo, MusicFx.Bars, MusicFx.Aurora, MusicFx.Marquee,
+        MusicFx.Eq, MusicFx.Breathe, MusicFx.Neon, MusicFx.Aurora, MusicFx.Marquee,
     };
 
     /// <summary>Reads stored cover tones, written as two colours such as <c>#8B5CF6,#F97316</c>; null when there are none.</summary>

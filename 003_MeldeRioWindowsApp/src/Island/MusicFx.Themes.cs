@@ -4,16 +4,16 @@ namespace MeldeRio.Windows.App.Island;
 internal sealed partial class MusicFx
 {
     /// <summary>No animation: the island keeps its plain backdrop.</summary>
-    public const string Bg = "none";
-    public const string Lotus = "eq";
-    public const string Halo = "breathe";
-    public const string Vu = "retro";
-    public const string Ripple = "drop";
-    public const string Bars = "neon";
+    public const string None = "none";
+    public const string Eq = "eq";
+    public const string Breathe = "breathe";
+    public const string Retro = "retro";
+    public const string Drop = "drop";
+    public const string Neon = "neon";
     public const string Aurora = "aurora";
     public const string Bolt = "bolt";
     public const string Wave = "wave";
     public const string Marquee = "marquee";
-    public const string Sparkle = "spark";
-    public const string Heart = "pulse";
+    public const string Spark = "spark";
+    public const string Pulse = "pulse";
 }

@@ -15,7 +15,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     private readonly MusicFxParts _p = parts;
     private readonly double[] _bars = new double[4];
     private readonly List<(double At, double Beat)> _swells = [];
-    private string _theme = Bars;
+    private string _theme = Neon;
     private MusicFxPalette _palette = MusicFxPalette.Dark;
     private (Color A, Color B) _cover = (Colors.MediumPurple, Colors.Orange);
     private MusicFrame _frame;
@@ -63,7 +63,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         get => _theme;
         set
         {
-            string id = MusicThemes.Find(value)?.Id ?? Bars;
+            string id = MusicThemes.Find(value)?.Id ?? Neon;
             if (id != _theme) { _theme = id; _dirtyTheme = true; }
         }
     }
@@ -86,7 +86,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         }
     }
 
-    public bool Animates => _theme != Bg;
+    public bool Animates => _theme != None;
 
     public bool Settled => !_wanted && _on < 0.004;
 
@@ -133,7 +133,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         (double atk, double rel) = e;
         double beat = fake ? Math.Min(frame.Beat, 0.55) : frame.Beat;     // 假拍子压低
         if (beat > 0) { _envPeak = Math.Max(beat, _env); _envUp = true; }        // 新的敲击: 重新抬
-        // Attack rises linearly toward the latched peak at _envPeak per atk seconds; atk of 0 (Vu)
+        // Attack rises linearly toward the latched peak at _envPeak per atk seconds; atk of 0 (Retro)
         // jumps straight to the peak. A new beat takes the larger of the beat and the current
         // envelope, so a weaker beat never pulls the envelope down.
         if (_envUp) { _env = atk > 0 ? Math.Min(_envPeak, _env + dt / atk * _envPeak) : _envPeak; _envUp = _env < _envPeak; }
@@ -217,25 +217,25 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         Place(_p.BgCopy, w, h, radius, 0);
         _p.BgFill.CornerRadius = _p.BgTint.CornerRadius = radius;
 
-        double scale = _theme switch { Halo => 1 + (lv * 0.025 + pulse * 0.015) * on, Ripple => 1 + 0.05 * pulse * on, _ => 1 };
+        double scale = _theme switch { Breathe => 1 + (lv * 0.025 + pulse * 0.015) * on, Drop => 1 + 0.05 * pulse * on, _ => 1 };
         var bgScale = (ScaleTransform)_p.BgCopy.RenderTransform;
         bgScale.ScaleY = bgScale.ScaleX = scale;
         // Flicker is measured from the last real strong beat; _boltAt starts at -9, far past the
         // fade-out, so it reads 0.
         double flicker = _theme == Bolt ? BoltVisibility(_t - _boltAt) : 0;   // 闪电: 明暗二态
-        double tint = _theme switch { Ripple => bass * 0.14 * on, Bolt => (flicker * 0.6 + (_frame.Fake ? Math.Min(0.3, _env) * on * 0.4 : 0)) * on, _ => 0 };
+        double tint = _theme switch { Drop => bass * 0.14 * on, Bolt => (flicker * 0.6 + (_frame.Fake ? Math.Min(0.3, _env) * on * 0.4 : 0)) * on, _ => 0 };
         _p.BgTint.Opacity = _p.InnerTint.Opacity = tint;
         double iw = inner.Width, ih = inner.Height;
         _p.InnerTint.Width = iw; _p.InnerTint.Height = ih;
 
         switch (_theme)
         {
-            case Halo:   // 呼吸光圈
+            case Breathe: // 呼吸光圈
                 Glow(w, h, radius, 4 + 8 * pulse, 1 + 3 * pulse, (0.18 + 0.5 * pulse + 0.15 * lv) * on);
                 ((ScaleTransform)_p.Dot.RenderTransform).ScaleY = ((ScaleTransform)_p.Dot.RenderTransform).ScaleX = 1 + lv * 0.8 * on;
                 _p.Dot.Opacity = 0.55 + 0.45 * lv;
                 break;
-            case Bars:   // 荧光管 + 绕行光带
+            case Neon:   // 荧光管 + 绕行光带
                 Glow(w, h, radius, 4 + 6 * lv + 4 * pulse, 0, (0.3 + 0.5 * pulse) * on);
                 Place(_p.Tube, w, h, radius, 1); _p.Tube.Opacity = (0.55 + 0.45 * lv) * (0.35 + 0.65 * on);
                 _p.Tube.BorderBrush = _flash > 0 ? _tubeBright : _tubeBrush;      // 强拍时管子闪亮
@@ -254,7 +254,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 }
                 _p.Bolt.Opacity = flicker * on;
                 break;
-            case Ripple: // 涟漪环, 0.42 秒扩完
+            case Drop:   // 涟漪环, 0.42 秒扩完
                 double grown = Math.Min(1, _ring / 0.42);
                 Place(_p.Ring, w, h, radius, grown * 14);
                 _p.Ring.Opacity = (1 - grown) * 0.8 * on;
@@ -272,18 +272,18 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 var wp = WavePaths(_t, _waveLevel * on, _swells.Select(s => ((_t - s.At) / 0.9, s.Beat * on)), iw, ih);
                 _p.WaveBack.Data = wp.Back; _p.WaveFront.Data = wp.Front; _p.WaveCrest.Data = wp.Crest;
                 break;
-            case Vu:     // 逐格敲出来, 顶端的峰停一会再落
+            case Retro:  // 逐格敲出来, 顶端的峰停一会再落
                 DrawVu();
                 break;
             case Marquee:  // 跑马灯沿内容区外圈走
                 LayOutRim(iw, ih);
                 DrawMarquee(on);
                 break;
-            case Sparkle: // 繁星闪烁
+            case Spark:  // 繁星闪烁
                 LayOutRim(iw, ih);
                 DrawSparkle(lv, on);
                 break;
-            case Heart:  // 心电图
+            case Pulse:  // 心电图
                 var heart = HeartPath(_t, _heartBeats.Select(b => (b.At, b.Beat * on)), iw);
                 _p.HeartGlow.Data = _p.HeartLine.Data = heart.Line;
                 Canvas.SetLeft(_p.HeartPen, iw - 10); Canvas.SetTop(_p.HeartPen, heart.Y - 2);
@@ -292,9 +292,9 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 break;
         }
 
-        // Vu hides the equalizer, and Bg keeps the fixed RestBars heights set in ShowLayers, so
+        // Retro hides the equalizer, and None keeps the fixed RestBars heights set in ShowLayers, so
         // neither is scaled here.
-        if (_theme != Bg && _theme != Vu && _p.Eq.Visibility == Visibility.Visible)
+        if (_theme != None && _theme != Retro && _p.Eq.Visibility == Visibility.Visible)
             for (int i = 0; i < _p.Bars.Length; i++)
                 ((ScaleTransform)_p.Bars[i].RenderTransform).ScaleY = 0.22 + 0.78 * _bars[i] * on;
         _p.Inner.Width = iw; _p.Inner.Height = ih;
@@ -506,18 +506,18 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         p.BgTint.Background = p.InnerTint.Background = Frozen(new SolidColorBrush(bg));
         p.BgTint.Opacity = p.InnerTint.Opacity = 0;
 
-        p.Glow.Visibility = Visible(t is Halo or Bars or Bolt);
-        p.Glow.Background = Frozen(new SolidColorBrush(t is Bars or Halo ? _cover.A : t == Bolt ? pal.BoltGlow : pal.Sky));
+        p.Glow.Visibility = Visible(t is Breathe or Neon or Bolt);
+        p.Glow.Background = Frozen(new SolidColorBrush(t is Neon or Breathe ? _cover.A : t == Bolt ? pal.BoltGlow : pal.Sky));
         p.Glow.Opacity = 0;
-        p.Ring.Visibility = Visible(t == Ripple);
+        p.Ring.Visibility = Visible(t == Drop);
         p.Ring.BorderBrush = sky;
         p.Ring.Opacity = 0;
 
-        p.Tube.Visibility = Visible(t == Bars);
+        p.Tube.Visibility = Visible(t == Neon);
         for (int i = 0; i < p.Bands.Length; i++)
         {
             var c = i == 0 ? _cover.A : _cover.B;
-            p.Bands[i].Visibility = Visible(t == Bars);
+            p.Bands[i].Visibility = Visible(t == Neon);
             p.BandGlows[i].Stroke = Frozen(new SolidColorBrush(Brighten(c)));
             for (int j = 0; j < 14; j++)
             {
@@ -563,35 +563,35 @@ internal sealed partial class MusicFx(MusicFxParts parts)
             p.Bulbs[i].Fill = Frozen(new SolidColorBrush(Mix(_cover.A, _cover.B, r)));
         }
 
-        p.Sparkle.Visibility = Visible(t == Sparkle);
+        p.Sparkle.Visibility = Visible(t == Spark);
         ((DropShadowEffect)p.Sparkle.Effect).Color = pal.SparkGlow;
         var starFill = Frozen(new SolidColorBrush(pal.Spark));
         foreach (var s in p.Stars) s.Fill = starFill;
 
-        bool heart = t == Heart;
+        bool heart = t == Pulse;
         p.Heart.Visibility = Visible(heart);
         p.HeartGlow.Stroke = Frozen(new SolidColorBrush(pal.HeartGlow));
         p.HeartLine.Stroke = p.HeartPen.Fill = Frozen(new SolidColorBrush(pal.Heart));
-        p.Eq.Visibility = Visible(t is not (Halo or Vu or Aurora or Wave or Heart));
-        p.Vu.Visibility = Visible(t == Vu);              // VU 接班时均衡条让出来
-        p.Dot.Visibility = Visible(t == Halo);
+        p.Eq.Visibility = Visible(t is not (Breathe or Retro or Aurora or Wave or Pulse));
+        p.Vu.Visibility = Visible(t == Retro);           // VU 接班时均衡条让出来
+        p.Dot.Visibility = Visible(t == Breathe);
         p.Dot.Fill = sky;
         _fill2Brush = Frozen(new SolidColorBrush(pal.Fill2));
         _peakBrush = Frozen(new SolidColorBrush(pal.Peak));
         Brush bar = t switch
         {
-            Bg => Frozen(new SolidColorBrush(pal.Light ? Color.FromRgb(91, 107, 128) : Color.FromRgb(161, 161, 170))),
-            Bars or Marquee => Frozen(new LinearGradientBrush(_cover.A, _cover.B, new Point(0.5, 1), new Point(0.5, 0))),
+            None => Frozen(new SolidColorBrush(pal.Light ? Color.FromRgb(91, 107, 128) : Color.FromRgb(161, 161, 170))),
+            Neon or Marquee => Frozen(new LinearGradientBrush(_cover.A, _cover.B, new Point(0.5, 1), new Point(0.5, 0))),
             Bolt => pal.Light ? core : glow,
-            Sparkle => Frozen(new SolidColorBrush(pal.Light ? pal.Spark : pal.SparkGlow)),
+            Spark => Frozen(new SolidColorBrush(pal.Light ? pal.Spark : pal.SparkGlow)),
             _ => sky,
         };
         for (int i = 0; i < p.Bars.Length; i++)
         {
-            // Lotus grades the four bars from cover B to cover A; index 0 gives Mix weight 0, so
+            // Eq grades the four bars from cover B to cover A; index 0 gives Mix weight 0, so
             // pure B.
-            p.Bars[i].Fill = t == Lotus ? Frozen(new SolidColorBrush(Mix(_cover.B, _cover.A, i / (double)(p.Bars.Length - 1)))) : bar;
-            ((ScaleTransform)p.Bars[i].RenderTransform).ScaleY = t == Bg ? RestBars[i] : 0.22;   // 静态主题用固定高度
+            p.Bars[i].Fill = t == Eq ? Frozen(new SolidColorBrush(Mix(_cover.B, _cover.A, i / (double)(p.Bars.Length - 1)))) : bar;
+            ((ScaleTransform)p.Bars[i].RenderTransform).ScaleY = t == None ? RestBars[i] : 0.22;   // 静态主题用固定高度
         }
 
         var ink = bolt || aur || heart ? new DropShadowEffect   // 亮背景的主题给文字加一圈底色阴影
@@ -755,24 +755,24 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     /// <summary>各主题的节拍包络: (起音秒数, 回落秒数).</summary>
     private static readonly Dictionary<string, (double Atk, double Rel)> Envelopes = new()
     {
-        [Bg]      = (0.03, 0.2),
-        [Lotus]   = (0.03, 0.18),
-        [Halo]    = (0.08, 0.6),
-        [Vu]      = (0, 0.2),
-        [Ripple]  = (0.03, 0.28),
-        [Bars]    = (0.02, 0.42),
+        [None]    = (0.03, 0.2),
+        [Eq]      = (0.03, 0.18),
+        [Breathe] = (0.08, 0.6),
+        [Retro]   = (0, 0.2),
+        [Drop]    = (0.03, 0.28),
+        [Neon]    = (0.02, 0.42),
         [Aurora]  = (0.12, 0.9),
         [Bolt]    = (0.01, 0.3),
         [Wave]    = (0.12, 0.6),
         [Marquee] = (0.02, 0.35),
-        [Sparkle] = (0.01, 0.45),
-        [Heart]   = (0.02, 0.3),
+        [Spark]   = (0.01, 0.45),
+        [Pulse]   = (0.02, 0.3),
     };
 
     /// <summary>
     /// Themes not listed here drive a frame on every Step call.
     /// </summary>
-    static readonly HashSet<string> Thirty = [Lotus, Vu, Aurora, Marquee, Sparkle];   // 逐帧在动的主题, 限到约 30 帧/秒
+    static readonly HashSet<string> Thirty = [Eq, Retro, Aurora, Marquee, Spark];   // 逐帧在动的主题, 限到约 30 帧/秒
 
     static readonly double[] RestBars = [0.5, 0.8, 0.6, 0.35];
 

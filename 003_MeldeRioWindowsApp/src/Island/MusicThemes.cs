@@ -7,22 +7,22 @@ internal static class MusicThemes
 {
     public static readonly IReadOnlyList<MusicTheme> All =
     [
-        new(MusicFx.Bg, () => Strings.MusicTheme_None),
-        new(MusicFx.Lotus, () => Strings.MusicTheme_Eq),
-        new(MusicFx.Halo, () => Strings.MusicTheme_Breathe),
-        new(MusicFx.Vu, () => Strings.MusicTheme_Retro),
-        new(MusicFx.Ripple, () => Strings.MusicTheme_Drop),
-        new(MusicFx.Bars, () => Strings.MusicTheme_Neon),
+        new(MusicFx.None, () => Strings.MusicTheme_None),
+        new(MusicFx.Eq, () => Strings.MusicTheme_Eq),
+        new(MusicFx.Breathe, () => Strings.MusicTheme_Breathe),
+        new(MusicFx.Retro, () => Strings.MusicTheme_Retro),
+        new(MusicFx.Drop, () => Strings.MusicTheme_Drop),
+        new(MusicFx.Neon, () => Strings.MusicTheme_Neon),
         new(MusicFx.Aurora, () => Strings.MusicTheme_Aurora),
         new(MusicFx.Bolt, () => Strings.MusicTheme_Bolt),
         new(MusicFx.Wave, () => Strings.MusicTheme_Wave),
         new(MusicFx.Marquee, () => Strings.MusicTheme_Marquee),
-        new(MusicFx.Sparkle, () => Strings.MusicTheme_Spark),
-        new(MusicFx.Heart, () => Strings.MusicTheme_Pulse),
+        new(MusicFx.Spark, () => Strings.MusicTheme_Spark),
+        new(MusicFx.Pulse, () => Strings.MusicTheme_Pulse),
     ];
 
     public static MusicTheme? Find(string? id) => All.FirstOrDefault(t => t.Id == id);
 
     /// <summary>The theme id to play for a stored id: an unknown or old id plays the neon theme.</summary>
-    public static string Effective(string? id) => Find(id)?.Id ?? MusicFx.Bars;
+    public static string Effective(string? id) => Find(id)?.Id ?? MusicFx.Neon;
 }

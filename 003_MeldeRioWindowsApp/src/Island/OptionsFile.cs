@@ -5,7 +5,7 @@ namespace MeldeRio.Windows.App.Island;
 internal static class OptionsFile
 {
     /// <summary>The neon theme: an unset or unknown theme plays it (see <see cref="MusicThemes.Effective"/>).</summary>
-    public const string DefaultMusicTheme = MusicFx.Bars;
+    public const string DefaultMusicTheme = MusicFx.Neon;
 
     /// <summary>No skin: the plain island.</summary>
     public const string DefaultSkin = IslandSkins.NoneId;

@@ -50,7 +50,7 @@ internal sealed class StripFx
     public bool Settled { get; private set; }   // 已静止
 
     /// <summary>各 theme 的帧预算。</summary>
-    internal static int Fps(string theme) => theme is StripThemes.VU or StripThemes.Drop or StripThemes.Bolt ? 30 : 20;
+    internal static int Fps(string theme) => theme is StripThemes.Retro or StripThemes.Drop or StripThemes.Bolt ? 30 : 20;
 
     public double NotchWidth { get; set; } = 202;
 
@@ -191,7 +191,7 @@ internal sealed class StripFx
         switch (_theme)
         {
             case StripThemes.EQ: BuildEq(); break;
-            case StripThemes.VU: BuildVu(); break;
+            case StripThemes.Retro: BuildVu(); break;
             case StripThemes.Breathe: BuildBreathe(); break;
             case StripThemes.Wave: BuildWave(); break;
             case StripThemes.Drop: BuildDrop(); break;

@@ -7,16 +7,16 @@ namespace MeldeRio.Windows.App.Island;
 /// </summary>
 internal static class ThemeIds
 {
-    public const string Off = MusicFx.Bg;
-    public const string Surf = MusicFx.Lotus;
-    public const string Ocean = MusicFx.Halo;
-    public const string Fort = MusicFx.Vu;
-    public const string Heartbeat = MusicFx.Ripple;
-    public const string Orbit = MusicFx.Bars;
+    public const string Off = MusicFx.None;
+    public const string Surf = MusicFx.Eq;
+    public const string Ocean = MusicFx.Breathe;
+    public const string Fort = MusicFx.Retro;
+    public const string Heartbeat = MusicFx.Drop;
+    public const string Orbit = MusicFx.Neon;
     public const string Twinkle = MusicFx.Aurora;
     public const string Aurora = MusicFx.Bolt;
     public const string Bioluminescence = MusicFx.Wave;
     public const string Parading = MusicFx.Marquee;
-    public const string Comet = MusicFx.Sparkle;
-    public const string Glow = MusicFx.Heart;
+    public const string Comet = MusicFx.Spark;
+    public const string Glow = MusicFx.Pulse;
 }
