@@ -40,7 +40,7 @@ internal static partial class WallpaperTone
                 // only the background colour.
                 var path = monitor is null ? null : wallpaper.GetWallpaper(monitor);
                 path = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : path;
-                var fit = (Fit)wallpaper.GetPosition();
+                var fit = (WallpaperPosition)wallpaper.GetPosition();
                 // The key holds every input Make reads, so a cache hit gives exactly what a
                 // rebuild would; the file time stands for the picture's content, and a missing
                 // path keys as default.
@@ -79,7 +79,7 @@ internal static partial class WallpaperTone
     /// Built here rather than handed over: WPF objects may only be frozen by the thread that made
     /// them, and this runs on the tick timer's thread while the pane reads them at render.
     /// </remarks>
-    private static Backdrop Make(string? path, Size monitor, int top, int strip, Fit fit, Color background)
+    private static Backdrop Make(string? path, Size monitor, int top, int strip, WallpaperPosition fit, Color background)
     {
         // Wide enough that the blur leaves no seam at the horizontal ends.
         var width = Math.Max(1, monitor.Width / Shrink);
@@ -116,7 +116,7 @@ internal static partial class WallpaperTone
                 var area = new RectangleF(drawn.X / Shrink, (drawn.Y - top) / Shrink, drawn.Width / Shrink, drawn.Height / Shrink);
                 // For Tile the step is one picture width, so copies repeat to the right edge; for
                 // every other fit the step is float.MaxValue, so the loop draws once.
-                for (var x = area.X; x < width; x += fit == Fit.Tile ? Math.Max(1, area.Width) : float.MaxValue)
+                for (var x = area.X; x < width; x += fit == WallpaperPosition.Tile ? Math.Max(1, area.Width) : float.MaxValue)
                     g.DrawImage(image, new RectangleF(x, area.Y, area.Width, area.Height));
             }
         }
@@ -157,7 +157,7 @@ internal static partial class WallpaperTone
     }
 
     /// <summary>How a wallpaper lays out on a monitor's desktop.</summary>
-    internal enum Fit
+    internal enum WallpaperPosition
     {
         /// <summary>
         /// The order matches the integer the shell returns from GetPosition, which is cast straight
@@ -168,26 +168,26 @@ internal static partial class WallpaperTone
 
     /// <summary>Where the picture lands on a monitor — for Fit, the whole of it.</summary>
     /// <remarks>Pure function.</remarks>
-    internal static RectangleF PictureRect(SizeF picture, SizeF monitor, Fit fit)
+    internal static RectangleF PictureRect(SizeF picture, SizeF monitor, WallpaperPosition fit)
     {
         // One factor on both axes keeps the picture's aspect ratio; only Stretch scales the axes
         // separately.
         static (float X, float Y) Same(float k) => (k, k);
         var (x, y) = fit switch
         {
-            Fit.Stretch => (monitor.Width / picture.Width, monitor.Height / picture.Height),
+            WallpaperPosition.Stretch => (monitor.Width / picture.Width, monitor.Height / picture.Height),
 
             // Less than the screen leaves bars — what Windows does when the chosen image is not
             // the desktop's shape.
-            Fit.Fit => Same(Math.Min(monitor.Width / picture.Width, monitor.Height / picture.Height)),
-            Fit.Center or Fit.Tile => Same(1),
+            WallpaperPosition.Fit => Same(Math.Min(monitor.Width / picture.Width, monitor.Height / picture.Height)),
+            WallpaperPosition.Center or WallpaperPosition.Tile => Same(1),
             _ => Same(Math.Max(monitor.Width / picture.Width, monitor.Height / picture.Height)),
         };
         var width = picture.Width * x;
         var height = picture.Height * y;
         // Tiles start at the top-left corner; every other fit is centred, so an oversized picture
         // gets negative offsets.
-        return fit == Fit.Tile
+        return fit == WallpaperPosition.Tile
             ? new RectangleF(0, 0, width, height)
             : new RectangleF((monitor.Width - width) / 2, (monitor.Height - height) / 2, width, height);
     }
