@@ -20,7 +20,7 @@ internal sealed class StripFx
     const double H = 37;
     readonly Canvas _right;
     readonly Canvas _left;
-    Half _r, _l;
+    StripHalf _rightHalf, _leftHalf;
     string _theme = "";
     StripColors _colors = StripColors.Default;
     double _width, _center;
@@ -31,7 +31,7 @@ internal sealed class StripFx
     double _opacity;
     double _restFor;     // 已静止秒数;settled 判定需稳定 >0.6s
     int _beats;
-    readonly List<Action<Half, double>> _steps = new();
+    readonly List<Action<StripHalf, double>> _steps = new();
     readonly StripNeon _neon;
     readonly DrawingHost _neonHost;
     Action<double, bool>? _onBeat;
@@ -149,7 +149,7 @@ internal sealed class StripFx
         if (_since < 1.0 / Fps(_theme)) return;
         // The right half always runs before the left half. The shared decay state in each theme is
         // advanced on only one half per frame, so it decays once per frame rather than twice.
-        foreach (var s in _steps) { s(_r, _since); s(_l, _since); }
+        foreach (var s in _steps) { s(_rightHalf, _since); s(_leftHalf, _since); }
         _since = 0;
     }
 
@@ -186,8 +186,8 @@ internal sealed class StripFx
         if (_width <= 0 || _theme == StripThemes.Off) return;
         // The right half spans from the center to the right edge, and the left half spans from 0
         // to the center. Each half's Length is its own side's extent.
-        _r = new Half(_right, _width - _center, false);
-        _l = new Half(_left, _center, true);
+        _rightHalf = new StripHalf(_right, _width - _center, false);
+        _leftHalf = new StripHalf(_left, _center, true);
         switch (_theme)
         {
             case StripThemes.EQ: BuildEq(); break;
@@ -204,11 +204,11 @@ internal sealed class StripFx
         }
         // The steps are run once with elapsed 0 so the new visuals start in their resting pose
         // instead of their build defaults.
-        foreach (var s in _steps) { s(_r, 0); s(_l, 0); }
+        foreach (var s in _steps) { s(_rightHalf, 0); s(_leftHalf, 0); }
     }
 
     // --- 构建工具 ---
-    static T Add<T>(Half half, T element, double x, double y) where T : UIElement
+    static T Add<T>(StripHalf half, T element, double x, double y) where T : UIElement
     {
         Canvas.SetLeft(element, x);
         Canvas.SetTop(element, y);
@@ -244,7 +244,7 @@ internal sealed class StripFx
         });
         double hit = 0;   // 节拍冲击,约 0.45s 衰减
 
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var bars = new List<(ScaleTransform T, double Phase)>();
             // Bars begin 104 dip from the center, with a 24 dip pitch for a 22 dip width. A half
@@ -297,7 +297,7 @@ internal sealed class StripFx
             Viewbox = new Rect(0, 0, 13, 5), ViewboxUnits = BrushMappingMode.Absolute,
             Drawing = new GeometryDrawing(Brushes.Black, null, new RectangleGeometry(new Rect(0, 0, 10, 5))),
         });
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             // maxWidth is at least one 13 dip segment, even when the half is shorter than 112.
             double maxWidth = Math.Max(13, half.Length - 112);
@@ -356,7 +356,7 @@ internal sealed class StripFx
         var wave = Frozen(new LinearGradientBrush(new GradientStopCollection
         { new(Fade(_colors.A, .55), 0), new(Colors.Transparent, .7) }, 0));
         double wavePos = 0;
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var glowT = new ScaleTransform(.55, 1, 0, 0);
             half.Parts["glow"] = Add(half, new Rectangle { Width = 900, Height = 77, Fill = glow, RenderTransform = glowT }, -320, -20);
@@ -390,7 +390,7 @@ internal sealed class StripFx
         };
         var sweep = Frozen(new LinearGradientBrush(sweepStops, 0));
         double glowTarget = 0, rise = 0, run = 1, runAmp = 0;
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             half.Parts["glow"] = Add(half, new Rectangle { Width = half.Length, Height = H, Fill = glowB, Opacity = 0 }, 0, 0);
             var warpT = new TranslateTransform();
@@ -427,7 +427,7 @@ internal sealed class StripFx
     void BuildAurora()
     {
         double bloom = 0;
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var ta = new TranslateTransform();
             var tb = new TranslateTransform();
@@ -466,7 +466,7 @@ internal sealed class StripFx
         int seed = 0;
         var white = Brush(_colors.Bolt);
         var scenic = Brush(_colors.Sky);
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             half.Parts[StripThemes.Bolt] = Add(half, new Canvas { Opacity = 0, Children = { Stroke(scenic, 5, .35), Stroke(white, 1.5, 1), Stroke(scenic, 2.5, .3), Stroke(white, .8, .9) } }, 92, 0);
             half.Parts["flash"] = Add(half, new Rectangle { Width = half.Length, Height = H,
@@ -478,7 +478,7 @@ internal sealed class StripFx
             // The side alternates on each accent. seed cycles through 1..997 so each bolt gets a
             // different shape.
             side = !side; since = 0; flash = 0; seed = seed % 997 + 1;
-            Half drawn = side ? _r : _l;
+            StripHalf drawn = side ? _rightHalf : _leftHalf;
             // The bolt length is clamped to 40..600 dip, starting 92 dip out from the center.
             var (body, light) = MusicFx.BoltPaths(seed, Math.Clamp(drawn.Length - 92, 40, 600), H);
             var children = drawn.Get<Canvas>(StripThemes.Bolt).Children;
@@ -489,7 +489,7 @@ internal sealed class StripFx
         {
             if (!half.Left) { since += elapsed; flash += elapsed; }
             // Only the side that drew the last bolt shows it, and the other side is held at 0.
-            half.Get<Canvas>(StripThemes.Bolt).Opacity = half == (side ? _r : _l) ? MusicFx.BoltVisibility(since) : 0;
+            half.Get<Canvas>(StripThemes.Bolt).Opacity = half == (side ? _rightHalf : _leftHalf) ? MusicFx.BoltVisibility(since) : 0;
             // 冲击闪光:20ms 升 / 80ms 降,峰值 0.1
             double flashMs = flash * 1000;
             // With flash at .05 s, flashMs is 50, giving an intensity of 1 − 30/80 = .625.
@@ -519,7 +519,7 @@ internal sealed class StripFx
             Center = new(.5, 1), GradientOrigin = new(.5, 1), RadiusX = .5, RadiusY = 1,
         });
         double backX = 0, frontX = 0, swell = 1, swellAmp = 0;   // swell 初始 1:无扩散
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var tBack = new TranslateTransform();
             var tFront = new TranslateTransform();
@@ -564,7 +564,7 @@ internal sealed class StripFx
         var bulbOn = Brush(_colors.Strength < 1 ? _colors.Bulb : Color.FromRgb(255, 244, 200));
         var halo = Frozen(new RadialGradientBrush(Fade(Color.FromRgb(255, 216, 107), .8), Colors.Transparent));
         double offset = 0, flash = 0;
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var bulbs = new List<(Ellipse Dot, Ellipse Hot, Ellipse Halo, double Dist)>();
             // Bulbs sit every 12 dip from 102 dip outward. Dist is measured from the first bulb.
@@ -626,7 +626,7 @@ internal sealed class StripFx
         // Starting at 1 means no flare until the first qualifying beat.
         double flare = 1;
         int flared = 5;
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             var stars = new List<(Path Path, ScaleTransform T, double Phase)>();
             int i = 0;
@@ -676,7 +676,7 @@ internal sealed class StripFx
         var heart = Geometry.Parse("M3.5 6.1C2.6 5.3 .8 3.8 .8 1.9 .8 .9 1.6 .3 2.5 .3c.5 0 .8.2 1 .5.2-.3.5-.5 1-.5.9 0 1.7.6 1.7 1.6 0 1.9-1.8 3.4-2.7 4.2Z");
         heart.Freeze();
         var heartBrush = Brush(_colors.Sky);
-        foreach (Half half in new[] { _r, _l })
+        foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
         {
             Add(half, new Rectangle { Width = Math.Max(0, half.Length - 96), Height = 1.5, Fill = Brush(_colors.Sky, .3) }, 96, 25);
             var pool = new List<(Path Path, TranslateTransform T)>();
@@ -691,7 +691,7 @@ internal sealed class StripFx
         }
         _onBeat = (strength, accent) =>
         {
-            foreach (Half half in new[] { _r, _l })
+            foreach (StripHalf half in new[] { _rightHalf, _leftHalf })
             {
                 var starts = half.Get<List<double>>("starts");
                 // A new heart is launched only once the last one has moved more than 30 dip, so
@@ -721,9 +721,9 @@ internal sealed class StripFx
         });
     }
 
-    sealed class Half
+    sealed class StripHalf
     {
-        public Half(Canvas canvas, double length, bool left)
+        public StripHalf(Canvas canvas, double length, bool left)
         {
             Canvas = canvas; Length = length; Left = left;
             Parts = new();
