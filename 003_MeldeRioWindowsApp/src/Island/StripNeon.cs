@@ -14,7 +14,7 @@ internal sealed class StripNeon
     /// Strip height; the glow bitmaps are sized to reach from the tube down to this edge.
     /// </summary>
     public const double H = 37;
-    private const double TY = 35.4; // tube surface
+    private const double TubeY = 35.4; // tube surface
 
     /// <summary>
     /// One dash cycle is 250 units: a 140-unit lit dash and a 110-unit gap.
@@ -177,10 +177,10 @@ internal sealed class StripNeon
                 {
                     // The glow bitmap carries Margin padding on each side, so it is shifted back
                     // by Margin to line up with the tube.
-                    dc.DrawRectangle(Picture(tubeGlow, 0.5 * level), null, new Rect(-Margin, TY - (Tube / 2) - Margin, tubeGlow.Width, tubeGlow.Height));
+                    dc.DrawRectangle(Picture(tubeGlow, 0.5 * level), null, new Rect(-Margin, TubeY - (Tube / 2) - Margin, tubeGlow.Width, tubeGlow.Height));
                 }
 
-                dc.DrawRectangle(tube, null, new Rect(0, TY - (Tube / 2), width, Tube));
+                dc.DrawRectangle(tube, null, new Rect(0, TubeY - (Tube / 2), width, Tube));
 
                 BitmapSource? dash0 = DashGlow(0);
                 Size dashSize = dash0 != null ? new Size(dash0.Width, dash0.Height) : default;
@@ -209,10 +209,10 @@ internal sealed class StripNeon
                         Brush? glow = dashGlow[s];
                         if (glow != null)
                         {
-                            dc.DrawRectangle(glow, null, new Rect(new Point(x - Margin, TY - (GlowThick / 2) - Margin), dashSize));
+                            dc.DrawRectangle(glow, null, new Rect(new Point(x - Margin, TubeY - (GlowThick / 2) - Margin), dashSize));
                         }
 
-                        dc.DrawRoundedRectangle(bands[s], null, new Rect(x, TY - (Thick / 2), Lit, Thick), 1.5, 1.5);
+                        dc.DrawRoundedRectangle(bands[s], null, new Rect(x, TubeY - (Thick / 2), Lit, Thick), 1.5, 1.5);
                     }
 
                     dc.Pop();
@@ -286,7 +286,7 @@ internal sealed class StripNeon
 
             // Height covers only the top margin, half the shape and the distance down to H, so the
             // glow below the strip's bottom edge is cropped off.
-            var bmp = new RenderTargetBitmap((int)Math.Ceiling((w + (Margin * 2)) * scale), (int)Math.Ceiling((Margin + (h / 2) + (H - TY)) * scale), 96 * scale, 96 * scale, System.Windows.Media.PixelFormats.Pbgra32);
+            var bmp = new RenderTargetBitmap((int)Math.Ceiling((w + (Margin * 2)) * scale), (int)Math.Ceiling((Margin + (h / 2) + (H - TubeY)) * scale), 96 * scale, 96 * scale, System.Windows.Media.PixelFormats.Pbgra32);
             bmp.Render(v);
             bmp.Freeze();
             return bmp;
