@@ -12,7 +12,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
 {
     private const double HeartSpeed = 110;
 
-    private readonly MusicFxParts _p = parts;
+    private readonly MusicFxParts _parts = parts;
     private readonly double[] _bars = new double[4];
     private readonly List<(double At, double Beat)> _swells = [];
     private string _theme = Neon;
@@ -214,31 +214,31 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         double lv = _frame.Level * on, bass = _frame.Bass * on, pulse = _env * on;   // pulse = 包络成形后的拍子
 
         double w = size.Width, h = size.Height;
-        Place(_p.BgCopy, w, h, radius, 0);
-        _p.BgFill.CornerRadius = _p.BgTint.CornerRadius = radius;
+        Place(_parts.BgCopy, w, h, radius, 0);
+        _parts.BgFill.CornerRadius = _parts.BgTint.CornerRadius = radius;
 
         double scale = _theme switch { Breathe => 1 + (lv * 0.025 + pulse * 0.015) * on, Drop => 1 + 0.05 * pulse * on, _ => 1 };
-        var bgScale = (ScaleTransform)_p.BgCopy.RenderTransform;
+        var bgScale = (ScaleTransform)_parts.BgCopy.RenderTransform;
         bgScale.ScaleY = bgScale.ScaleX = scale;
         // Flicker is measured from the last real strong beat; _boltAt starts at -9, far past the
         // fade-out, so it reads 0.
         double flicker = _theme == Bolt ? BoltVisibility(_t - _boltAt) : 0;   // 闪电: 明暗二态
         double tint = _theme switch { Drop => bass * 0.14 * on, Bolt => (flicker * 0.6 + (_frame.Fake ? Math.Min(0.3, _env) * on * 0.4 : 0)) * on, _ => 0 };
-        _p.BgTint.Opacity = _p.InnerTint.Opacity = tint;
+        _parts.BgTint.Opacity = _parts.InnerTint.Opacity = tint;
         double iw = inner.Width, ih = inner.Height;
-        _p.InnerTint.Width = iw; _p.InnerTint.Height = ih;
+        _parts.InnerTint.Width = iw; _parts.InnerTint.Height = ih;
 
         switch (_theme)
         {
             case Breathe: // 呼吸光圈
                 Glow(w, h, radius, 4 + 8 * pulse, 1 + 3 * pulse, (0.18 + 0.5 * pulse + 0.15 * lv) * on);
-                ((ScaleTransform)_p.Dot.RenderTransform).ScaleY = ((ScaleTransform)_p.Dot.RenderTransform).ScaleX = 1 + lv * 0.8 * on;
-                _p.Dot.Opacity = 0.55 + 0.45 * lv;
+                ((ScaleTransform)_parts.Dot.RenderTransform).ScaleY = ((ScaleTransform)_parts.Dot.RenderTransform).ScaleX = 1 + lv * 0.8 * on;
+                _parts.Dot.Opacity = 0.55 + 0.45 * lv;
                 break;
             case Neon:   // 荧光管 + 绕行光带
                 Glow(w, h, radius, 4 + 6 * lv + 4 * pulse, 0, (0.3 + 0.5 * pulse) * on);
-                Place(_p.Tube, w, h, radius, 1); _p.Tube.Opacity = (0.55 + 0.45 * lv) * (0.35 + 0.65 * on);
-                _p.Tube.BorderBrush = _flash > 0 ? _tubeBright : _tubeBrush;      // 强拍时管子闪亮
+                Place(_parts.Tube, w, h, radius, 1); _parts.Tube.Opacity = (0.55 + 0.45 * lv) * (0.35 + 0.65 * on);
+                _parts.Tube.BorderBrush = _flash > 0 ? _tubeBright : _tubeBrush;      // 强拍时管子闪亮
                 // The bands run one unit outside the edge, so size and corners grow by 1 to match
                 // the tube placed with by = 1.
                 DrawBands(w + 2, h + 2, ExpandCorners(radius, 1), bass, on);
@@ -248,29 +248,29 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 if (_dirtyBolt)
                 {
                     var (main, twigs) = BoltPaths(_seed, iw, ih);
-                    _p.BoltGlow.Data = _p.BoltCore.Data = main;
-                    _p.TwigGlow.Data = _p.TwigCore.Data = twigs;
+                    _parts.BoltGlow.Data = _parts.BoltCore.Data = main;
+                    _parts.TwigGlow.Data = _parts.TwigCore.Data = twigs;
                     _dirtyBolt = false;
                 }
-                _p.Bolt.Opacity = flicker * on;
+                _parts.Bolt.Opacity = flicker * on;
                 break;
             case Drop:   // 涟漪环, 0.42 秒扩完
                 double grown = Math.Min(1, _ring / 0.42);
-                Place(_p.Ring, w, h, radius, grown * 14);
-                _p.Ring.Opacity = (1 - grown) * 0.8 * on;
+                Place(_parts.Ring, w, h, radius, grown * 14);
+                _parts.Ring.Opacity = (1 - grown) * 0.8 * on;
                 break;
             case Aurora: // 两团软色块相向漂移
                 // p runs 0..2 and folds into a triangle wave x in 0..1, so the blobs drift back
                 // and forth with an 8 s half period; positions are laid out for a 360-wide area
                 // and scaled by sx.
                 double p = (_t / 8 + _frame.Mid * 0.04) % 2, x = p < 1 ? p : 2 - p, sx = iw / 360;
-                Canvas.SetLeft(_p.Aurora1, (-40 + x * 240) * sx);
-                Canvas.SetLeft(_p.Aurora2, (200 - x * 220) * sx);
-                _p.Aurora2.Opacity = _p.Aurora1.Opacity = Math.Min(1, (0.5 + 0.3 * lv + 0.25 * pulse) * on * _palette.AuroraK);
+                Canvas.SetLeft(_parts.Aurora1, (-40 + x * 240) * sx);
+                Canvas.SetLeft(_parts.Aurora2, (200 - x * 220) * sx);
+                _parts.Aurora2.Opacity = _parts.Aurora1.Opacity = Math.Min(1, (0.5 + 0.3 * lv + 0.25 * pulse) * on * _palette.AuroraK);
                 break;
             case Wave:   // 流波, 起落跟着音量走
                 var wp = WavePaths(_t, _waveLevel * on, _swells.Select(s => ((_t - s.At) / 0.9, s.Beat * on)), iw, ih);
-                _p.WaveBack.Data = wp.Back; _p.WaveFront.Data = wp.Front; _p.WaveCrest.Data = wp.Crest;
+                _parts.WaveBack.Data = wp.Back; _parts.WaveFront.Data = wp.Front; _parts.WaveCrest.Data = wp.Crest;
                 break;
             case Retro:  // 逐格敲出来, 顶端的峰停一会再落
                 DrawVu();
@@ -285,19 +285,19 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 break;
             case Pulse:  // 心电图
                 var heart = HeartPath(_t, _heartBeats.Select(b => (b.At, b.Beat * on)), iw);
-                _p.HeartGlow.Data = _p.HeartLine.Data = heart.Line;
-                Canvas.SetLeft(_p.HeartPen, iw - 10); Canvas.SetTop(_p.HeartPen, heart.Y - 2);
-                _p.Heart.Opacity = 0.35 + 0.65 * on;
-                _p.Heart.Width = iw; _p.Heart.Height = ih;
+                _parts.HeartGlow.Data = _parts.HeartLine.Data = heart.Line;
+                Canvas.SetLeft(_parts.HeartPen, iw - 10); Canvas.SetTop(_parts.HeartPen, heart.Y - 2);
+                _parts.Heart.Opacity = 0.35 + 0.65 * on;
+                _parts.Heart.Width = iw; _parts.Heart.Height = ih;
                 break;
         }
 
         // Retro hides the equalizer, and None keeps the fixed RestBars heights set in ShowLayers, so
         // neither is scaled here.
-        if (_theme != None && _theme != Retro && _p.Eq.Visibility == Visibility.Visible)
-            for (int i = 0; i < _p.Bars.Length; i++)
-                ((ScaleTransform)_p.Bars[i].RenderTransform).ScaleY = 0.22 + 0.78 * _bars[i] * on;
-        _p.Inner.Width = iw; _p.Inner.Height = ih;
+        if (_theme != None && _theme != Retro && _parts.Eq.Visibility == Visibility.Visible)
+            for (int i = 0; i < _parts.Bars.Length; i++)
+                ((ScaleTransform)_parts.Bars[i].RenderTransform).ScaleY = 0.22 + 0.78 * _bars[i] * on;
+        _parts.Inner.Width = iw; _parts.Inner.Height = ih;
     }
 
     /// <summary>两道光带沿外缘绕行, 越往前越亮越白.</summary>
@@ -305,7 +305,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     {
         double arc = 0.24 + 0.12 * bass;                    // 光带长度占周长的比例
         double r = Math.Max(radius.TopRight, radius.BottomRight);
-        for (int k = 0; k < _p.Bands.Length; k++)
+        for (int k = 0; k < _parts.Bands.Length; k++)
         {
             double from = _orbit + k * 0.5;
             var pts = new Point[15];
@@ -318,23 +318,23 @@ internal sealed partial class MusicFx(MusicFxParts parts)
             }
             for (int j = 0; j < 14; j++)
             {
-                ((LineGeometry)_p.BandSegments[k][j].Data).StartPoint = pts[j];
-                ((LineGeometry)_p.BandSegments[k][j].Data).EndPoint = pts[j + 1];
+                ((LineGeometry)_parts.BandSegments[k][j].Data).StartPoint = pts[j];
+                ((LineGeometry)_parts.BandSegments[k][j].Data).EndPoint = pts[j + 1];
             }
             var geo = new StreamGeometry();
             // Fifteen points give 14 segments; the glow is one polyline over the same points.
             using (var dc = geo.Open()) { dc.BeginFigure(pts[0], false, false); dc.PolyLineTo(pts.Skip(1).ToList(), true, true); }
             geo.Freeze();
-            _p.BandGlows[k].Data = geo;
-            _p.BandGlows[k].Opacity = 0.35 + 0.65 * bass;
-            _p.Bands[k].Opacity = (0.55 + 0.45 * bass) * on;
+            _parts.BandGlows[k].Data = geo;
+            _parts.BandGlows[k].Opacity = 0.35 + 0.65 * bass;
+            _parts.Bands[k].Opacity = (0.55 + 0.45 * bass) * on;
         }
     }
 
     /// <summary>跑马灯: 每盏灯的亮度由两个亮点的距离与拍子包络给出, 熄灭时保留 MarqueeOff 的底亮.</summary>
     private void DrawMarquee(double on)
     {
-        var p = _p;
+        var p = _parts;
         double off = _palette.MarqueeOff;
         double bulse = _frame.Fake ? 0 : 0.4 * _env * on;   // 拍子让全部灯一起亮一下
         for (int i = 0; i < p.Bulbs.Length; i++)
@@ -352,7 +352,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         // on size alone.
         if (_rimFor == new Size(iw, ih)) return;
         _rimFor = new Size(iw, ih);
-        var p = _p;
+        var p = _parts;
         for (int i = 0; i < p.Bulbs.Length; i++)
         {
             // Bulbs sit on a rim inset 3 units on each side; the extra -1.6 centres a bulb,
@@ -384,9 +384,9 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     /// <summary>闪烁星光: 每颗星有自己的闪烁周期, 高音加快, 节拍让几颗星闪一下.</summary>
     private void DrawSparkle(double lv, double on)
     {
-        for (int i = 0; i < _p.Stars.Length; i++)
+        for (int i = 0; i < _parts.Stars.Length; i++)
         {
-            var s = _p.Stars[i];
+            var s = _parts.Stars[i];
             double twinkle = 0.5 + 0.5 * Math.Sin(_t * (2 + i % 5 * 0.7) * (0.6 + _frame.Treble) + i * 2.1);
             double flare = _starFlare[i];
             s.Opacity = Math.Min(1, (0.15 + 0.45 * twinkle * (0.4 + 0.6 * lv)) * (0.3 + 0.7 * on) + flare);
@@ -480,9 +480,9 @@ internal sealed partial class MusicFx(MusicFxParts parts)
 
     void Glow(double w, double h, CornerRadius radius, double blur, double spread, double alpha)
     {
-        Place(_p.Glow, w, h, radius, spread);
-        ((BlurEffect)_p.Glow.Effect).Radius = blur * 1.5;
-        _p.Glow.Opacity = Math.Clamp(alpha, 0, 1);
+        Place(_parts.Glow, w, h, radius, spread);
+        ((BlurEffect)_parts.Glow.Effect).Radius = blur * 1.5;
+        _parts.Glow.Opacity = Math.Clamp(alpha, 0, 1);
     }
 
     void DrawVu()
@@ -490,14 +490,14 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         // Cells are repainted only when the bar or peak actually changes.
         if (_vu == _shownVu && _peak == _shownPeak) return;
         _shownVu = _vu; _shownPeak = _peak;
-        for (int i = 0; i < _p.Cells.Length; i++)
-            _p.Cells[i].Fill = i < _vu ? _cellBrushes[i] : i == _peak - 1 && _peak > _vu ? _peakBrush : _fill2Brush;
+        for (int i = 0; i < _parts.Cells.Length; i++)
+            _parts.Cells[i].Fill = i < _vu ? _cellBrushes[i] : i == _peak - 1 && _peak > _vu ? _peakBrush : _fill2Brush;
     }
 
     /// <summary>换主题/换配色: 设置各渲染层的可见性与画刷, 配色从调色板与封面两色读出.</summary>
     void ShowLayers()
     {
-        var p = _p;
+        var p = _parts;
         string t = _theme;
         var pal = _palette;
         var sky = Frozen(new SolidColorBrush(pal.Sky));
