@@ -336,10 +336,10 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     {
         var p = _parts;
         double off = _palette.MarqueeOff;
-        double bulse = _frame.Fake ? 0 : 0.4 * _env * on;   // 拍子让全部灯一起亮一下
+        double beatFlash = _frame.Fake ? 0 : 0.4 * _env * on;   // 拍子让全部灯一起亮一下
         for (int i = 0; i < p.Bulbs.Length; i++)
         {
-            double g = Math.Min(1, MarqueeGlow(i, _marquee) * on + bulse);
+            double g = Math.Min(1, MarqueeGlow(i, _marquee) * on + beatFlash);
             p.Bulbs[i].Opacity = off + (1 - off) * g;
             var s = (ScaleTransform)p.Bulbs[i].RenderTransform; s.ScaleX = s.ScaleY = 0.75 + 0.6 * g;
         }

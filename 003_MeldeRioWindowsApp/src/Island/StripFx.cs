@@ -570,10 +570,10 @@ internal sealed class StripFx
             // Bulbs sit every 12 dip from 102 dip outward. Dist is measured from the first bulb.
             for (double x = 102; x < half.Length; x += 12)
             {
-                var htBulb = Add(half, new Ellipse { Width = 9, Height = 9, Fill = halo, Opacity = 0 }, x - 4.5, 27.5);
+                var haloBulb = Add(half, new Ellipse { Width = 9, Height = 9, Fill = halo, Opacity = 0 }, x - 4.5, 27.5);
                 var dot = Add(half, new Ellipse { Width = 3.2, Height = 3.2, Fill = bulb, Opacity = .25 }, x - 1.6, 30.4);
                 var hot = Add(half, new Ellipse { Width = 3.2, Height = 3.2, Fill = bulbOn, Opacity = 0 }, x - 1.6, 30.4);
-                bulbs.Add((dot, hot, htBulb, x - 102));
+                bulbs.Add((dot, hot, haloBulb, x - 102));
             }
             half.Parts["bulbs"] = bulbs;
         }

@@ -202,13 +202,13 @@ internal static class ToolsMenu
         burger.Background = Brushes.Transparent;
         burger.Margin = new Thickness(0, 0, 10, 0);
         DockPanel.SetDock(burger, Dock.Left);
-        var lock_ = ToolsVisual.Icon(System.Linq.Enumerable.First(ToolsVisual.Mark[ToolsIcon.Lock]), 13, ToolsVisual.Accent, 13);
-        lock_.Background = Brushes.Transparent;
-        lock_.Margin = new Thickness(0);
-        DockPanel.SetDock(lock_, Dock.Right);
+        var lockIcon = ToolsVisual.Icon(System.Linq.Enumerable.First(ToolsVisual.Mark[ToolsIcon.Lock]), 13, ToolsVisual.Accent, 13);
+        lockIcon.Background = Brushes.Transparent;
+        lockIcon.Margin = new Thickness(0);
+        DockPanel.SetDock(lockIcon, Dock.Right);
         var content = new DockPanel();
         content.Children.Add(burger);
-        content.Children.Add(lock_);
+        content.Children.Add(lockIcon);
         content.Children.Add(ToolsVisual.Text(Strings.Tools_OpenTools, 13, ToolsVisual.Ink, FontWeights.SemiBold));
         var window = new System.Windows.Controls.Button
         {
