@@ -21,14 +21,14 @@ internal sealed class IncenseStage : Canvas
     private readonly bool _still;
     private readonly DispatcherTimer _timer;
     private readonly Border _tip;
-    private readonly Border _you;
+    private readonly Border _youTag;
     private readonly Border _more;
     private readonly TextBlock _moreText;
     private readonly StackPanel _empty;
     private readonly Border _notice;
     private readonly TextBlock _noticeText;
 
-    private Dictionary<long, long> _lit = new();
+    private Dictionary<long, long> _litAt = new();
     private Dictionary<long, long> _stubFlash = new();
     private List<(Core.Share.IncenseScene.PlacedStick Stick, long Since)> _going = new();
     private Dictionary<long, Border> _hits = new();
@@ -69,10 +69,10 @@ internal sealed class IncenseStage : Canvas
 
         var tipText = new TextBlock { FontSize = 9.5, FontWeight = FontWeights.ExtraBold, VerticalAlignment = VerticalAlignment.Center };
         tipText.SetResourceReference(TextBlock.ForegroundProperty, "TooltipText");
-        _you = new Border { Height = 16, Padding = new Thickness(6, 0, 6, 0), CornerRadius = new CornerRadius(8), Child = tipText, Visibility = Visibility.Collapsed, IsHitTestVisible = false };
-        _you.SetResourceReference(Border.BackgroundProperty, "AccentBrush");
-        Panel.SetZIndex(_you, 800);
-        Children.Add(_you);
+        _youTag = new Border { Height = 16, Padding = new Thickness(6, 0, 6, 0), CornerRadius = new CornerRadius(8), Child = tipText, Visibility = Visibility.Collapsed, IsHitTestVisible = false };
+        _youTag.SetResourceReference(Border.BackgroundProperty, "AccentBrush");
+        Panel.SetZIndex(_youTag, 800);
+        Children.Add(_youTag);
 
         _moreText = new TextBlock { FontSize = 11, FontWeight = FontWeights.Bold, Foreground = Brushes.White, VerticalAlignment = VerticalAlignment.Center };
         var moreInner = new StackPanel { Orientation = Orientation.Horizontal };
@@ -164,16 +164,16 @@ internal sealed class IncenseStage : Canvas
             // light-up, and stubs whose id was a stick before keep their old placement in _going
             // to animate burning out. ToDictionary throws if the old scene repeats an id.
             var before = _scene.Sticks.ToDictionary(s => s.Stick.Id);
-            foreach (var stick in scene.Sticks.Where(s => !before.ContainsKey(s.Stick.Id))) _lit[stick.Stick.Id] = now;
+            foreach (var stick in scene.Sticks.Where(s => !before.ContainsKey(s.Stick.Id))) _litAt[stick.Stick.Id] = now;
             foreach (var stub in scene.Stubs)
                 if (before.TryGetValue(stub.Stick.Id, out var prior)) _going.Add((prior, now));
         }
-        else { _lit.Clear(); _going.Clear(); _stubFlash.Clear(); }
+        else { _litAt.Clear(); _going.Clear(); _stubFlash.Clear(); }
 
         _scene = scene;
         _describe = describe;
 
-        ((TextBlock)_you.Child).Text = you;
+        ((TextBlock)_youTag.Child).Text = you;
         _moreText.Text = more ?? string.Empty;
         _more.Visibility = more is null ? Visibility.Collapsed : Visibility.Visible;
         if (more is not null)
@@ -233,13 +233,13 @@ internal sealed class IncenseStage : Canvas
 
     private void PlaceYou()
     {
-        if (_still || _scene.Mine is not { } mine) { _you.Visibility = Visibility.Collapsed; return; }
-        SetLeft(_you, mine.X + 8);
-        SetTop(_you, mine.Y - TotalHeight(mine) - _cutTop - 6);
+        if (_still || _scene.Mine is not { } mine) { _youTag.Visibility = Visibility.Collapsed; return; }
+        SetLeft(_youTag, mine.X + 8);
+        SetTop(_youTag, mine.Y - TotalHeight(mine) - _cutTop - 6);
         // The badge stays hidden for the first 300 ms after the viewer's stick lights, while it is
         // still lifting in; Tick calls this again so it reappears.
-        var burst = _lit.TryGetValue(mine.Stick.Id, out var at) && Now - at < 300;
-        _you.Visibility = burst ? Visibility.Collapsed : Visibility.Visible;
+        var burst = _litAt.TryGetValue(mine.Stick.Id, out var at) && Now - at < 300;
+        _youTag.Visibility = burst ? Visibility.Collapsed : Visibility.Visible;
     }
 
     private void ShowTip(long id)
@@ -269,10 +269,10 @@ internal sealed class IncenseStage : Canvas
     private void Tick()
     {
         var now = Now;
-        if (_lit.Count > 0 || _going.Count > 0 || _stubFlash.Count > 0)
+        if (_litAt.Count > 0 || _going.Count > 0 || _stubFlash.Count > 0)
         {
             // The light-up effect lasts 1000 ms from the moment a stick appeared.
-            foreach (var id in _lit.Where(p => now - p.Value >= 1000).Select(p => p.Key).ToList()) _lit.Remove(id);
+            foreach (var id in _litAt.Where(p => now - p.Value >= 1000).Select(p => p.Key).ToList()) _litAt.Remove(id);
             // Walked backwards so RemoveAt does not skip entries. A burning-out stick lasts 1200
             // ms with motion (then its stub flashes) and 200 ms without.
             for (var i = _going.Count - 1; i >= 0; i--)
@@ -362,7 +362,7 @@ internal sealed class IncenseStage : Canvas
         if (!Motion.Enabled)
         {
             // Without motion a new stick fades in over 200 ms instead of lifting.
-            var opacity = _lit.TryGetValue(stick.Stick.Id, out var giftAt) ? Math.Min(1, (Now - giftAt) / 200.0) : 1;
+            var opacity = _litAt.TryGetValue(stick.Stick.Id, out var giftAt) ? Math.Min(1, (Now - giftAt) / 200.0) : 1;
             dc.PushOpacity(opacity);
             DrawStick(dc, stick.X, stick.Y, stick.BodyDip, look, ms, going: going);
             dc.Pop();
@@ -373,7 +373,7 @@ internal sealed class IncenseStage : Canvas
         long? age = null;
         // A new stick drops into place in steps of 2 every 60 ms: age 0 is 8 up, 120 ms is 4 up,
         // and at 240 ms it rests.
-        if (_lit.TryGetValue(stick.Stick.Id, out var at)) { age = Now - at; if (age is < 240) lift = -8 + 2 * (int)(age.Value / 60); }
+        if (_litAt.TryGetValue(stick.Stick.Id, out var at)) { age = Now - at; if (age is < 240) lift = -8 + 2 * (int)(age.Value / 60); }
         DrawStick(dc, stick.X, stick.Y + lift, stick.BodyDip, look, ms, age, going);
     }
 
