@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.App;
 
 /// <summary>Resource keys of the garden's shop and ground tiles; the key is the member's name.</summary>
-internal static class IslandTheme
+internal static class GardenTileKeys
 {
     public const string AccentDot = nameof(AccentDot);
     public const string Body = nameof(Body);

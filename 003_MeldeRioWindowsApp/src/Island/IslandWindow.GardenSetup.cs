@@ -147,14 +147,14 @@ sealed partial class IslandWindow
         var stage = new Border { Height = 104, CornerRadius = new CornerRadius(11), ClipToBounds = true, Child = new Image { Width = 84, Height = 168, VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, -2), Stretch = Stretch.Fill } };
         RenderOptions.SetBitmapScalingMode((DependencyObject)stage.Child, BitmapScalingMode.HighQuality);
         var name = new TextBlock { FontSize = 12.5, LineHeight = 15, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap, Height = LyricRow, Margin = new Thickness(3, 6, 0, 0), VerticalAlignment = VerticalAlignment.Bottom };
-        name.SetResourceReference(TextBlock.ForegroundProperty, nameof(IslandTheme.Deep));
+        name.SetResourceReference(TextBlock.ForegroundProperty, nameof(GardenTileKeys.Deep));
         var cost = new TextBlock { FontSize = 11, Margin = new Thickness(3, 1, 0, 0) };
-        cost.SetResourceReference(TextBlock.ForegroundProperty, nameof(IslandTheme.Body));
+        cost.SetResourceReference(TextBlock.ForegroundProperty, nameof(GardenTileKeys.Body));
 
         var badge = new Grid { Width = 22, Height = 21, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 4, 4, 0) };
         var tile = new Button
         {
-            Style = (Style)FindResource(nameof(IslandTheme.CutoutButton)),
+            Style = (Style)FindResource(nameof(GardenTileKeys.CutoutButton)),
             Tag = new CornerRadius(16),
             Width = 88, Height = 172,
             Padding = new Thickness(4, 4, 4, 7),
@@ -191,8 +191,8 @@ sealed partial class IslandWindow
         SetBadge(badge, locked, on, dark);
         // the picked tile takes the selected fill and the accent border
         tile.SetResourceReference(Control.BackgroundProperty,
-            on ? nameof(IslandTheme.SelectedFill) : tile.IsMouseOver ? nameof(IslandTheme.KeyFill) : nameof(IslandTheme.Field));
-        tile.BorderBrush = on ? (Brush)FindResource(nameof(IslandTheme.AccentDot)) : Brushes.Transparent;
+            on ? nameof(GardenTileKeys.SelectedFill) : tile.IsMouseOver ? nameof(GardenTileKeys.KeyFill) : nameof(GardenTileKeys.Field));
+        tile.BorderBrush = on ? (Brush)FindResource(nameof(GardenTileKeys.AccentDot)) : Brushes.Transparent;
         AutomationProperties.SetName((DependencyObject)tile, locked ? Strings.Format(Strings.Garden_LockedSeed, SpeciesName(species)) : on ? Strings.Format(Strings.Garden_Selected, SpeciesName(species)) : SpeciesName(species));
     }
 
@@ -200,7 +200,7 @@ sealed partial class IslandWindow
     {
         // The picked tile keeps its selected fill through hover; only the lift animates.
         var fill = (string)tile.CommandParameter! == _pick;
-        if (!fill) tile.SetResourceReference(Control.BackgroundProperty, over ? nameof(IslandTheme.KeyFill) : nameof(IslandTheme.Field));
+        if (!fill) tile.SetResourceReference(Control.BackgroundProperty, over ? nameof(GardenTileKeys.KeyFill) : nameof(GardenTileKeys.Field));
         // The lift runs only when motion is enabled, and the same eased animation brings the tile
         // back to 0.
         if (Motion.Enabled && tile.RenderTransform is TranslateTransform t)        // hover lift, slide back with the same ease
@@ -337,8 +337,8 @@ sealed partial class IslandWindow
         var hover = GardenGroundButton.IsMouseOver;
         if (_groundOpen)
         {
-            GardenGroundButton.SetResourceReference(Control.BackgroundProperty, nameof(IslandTheme.Seagreen));
-            GardenGroundIcon.SetResourceReference(Shape.StrokeProperty, nameof(IslandTheme.WarmWhite));
+            GardenGroundButton.SetResourceReference(Control.BackgroundProperty, nameof(GardenTileKeys.Seagreen));
+            GardenGroundIcon.SetResourceReference(Shape.StrokeProperty, nameof(GardenTileKeys.WarmWhite));
         }
         else
         {
@@ -362,11 +362,11 @@ sealed partial class IslandWindow
     {
         var strip = new Border { Height = 58, CornerRadius = new CornerRadius(8) };
         var name = new TextBlock { FontSize = ZoneGap, FontWeight = FontWeights.SemiBold, Margin = new Thickness(2, 5, 0, 0) };
-        name.SetResourceReference(TextBlock.ForegroundProperty, nameof(IslandTheme.Deep));
+        name.SetResourceReference(TextBlock.ForegroundProperty, nameof(GardenTileKeys.Deep));
         var badge = new Grid { Width = 22, Height = 21, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 4, 4, 0) };
         var card = new Button
         {
-            Style = (Style)FindResource(nameof(IslandTheme.CutoutButton)),
+            Style = (Style)FindResource(nameof(GardenTileKeys.CutoutButton)),
             Tag = new CornerRadius(ZoneGap),
             Padding = new Thickness(4, 4, 4, 6),
             Margin = new Thickness(4, 0, 4, 0),
@@ -401,8 +401,8 @@ sealed partial class IslandWindow
             ((TextBlock)stack.Children[1]).Text = GroundName(ground);
             var badge = (Grid)content.Children[1];
             SetBadge(badge, locked, on, dark);
-            card.SetResourceReference(Control.BackgroundProperty, on ? nameof(IslandTheme.SelectedFill) : nameof(IslandTheme.Field));
-            card.BorderBrush = on ? (Brush)FindResource(nameof(IslandTheme.AccentDot)) : Brushes.Transparent;
+            card.SetResourceReference(Control.BackgroundProperty, on ? nameof(GardenTileKeys.SelectedFill) : nameof(GardenTileKeys.Field));
+            card.BorderBrush = on ? (Brush)FindResource(nameof(GardenTileKeys.AccentDot)) : Brushes.Transparent;
             AutomationProperties.SetName((DependencyObject)card, locked ? Strings.Format(Strings.Garden_GroundLocked, GroundName(ground)) : on ? Strings.Format(Strings.Garden_GroundInUse, GroundName(ground)) : GroundName(ground));
         }
         PaintGroundButton();
