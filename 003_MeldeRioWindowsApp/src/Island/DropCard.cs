@@ -262,14 +262,14 @@ internal sealed class DropCard
         // flag collapses repeated requests into one pass.
         _window.Dispatcher.BeginInvoke(
             DispatcherPriority.Loaded,
-            (Action)(() =>
+            () =>
             {
                 _relayoutQueued = false;
                 if (_phase != Phase.Hidden)
                 {
                     Relayout();
                 }
-            }));
+            });
     }
 
     private void Relayout()

@@ -486,7 +486,7 @@ internal sealed class StickerStage : Canvas
     /// </summary>
     static DoubleAnimationUsingKeyFrames Keys(double delay, double total,
         (double Ms, double V) a, (double Ms, double V, IEasingFunction Ease) b, (double Ms, double V) c, (double Ms, double V, IEasingFunction Ease) d) =>
-        Keys(delay, total, new[] { (a.Ms, a.V, (IEasingFunction?)null), (b.Ms, b.V, (IEasingFunction?)b.Ease), (c.Ms, c.V, (IEasingFunction?)null), (d.Ms, d.V, (IEasingFunction?)d.Ease) });
+        Keys(delay, total, new[] { (a.Ms, a.V, (IEasingFunction?)null), (b.Ms, b.V, b.Ease), (c.Ms, c.V, (IEasingFunction?)null), (d.Ms, d.V, d.Ease) });
 
     static DoubleAnimationUsingKeyFrames Pct(double delay, params (double P, double V)[] frames) =>
         Pct(delay, FaceMs, frames);
