@@ -74,7 +74,7 @@ internal sealed class StripNeon
     public bool Step(double dt, MusicFrame frame, bool playing, bool fake)
     {
         _since += dt;
-        if (playing == false)
+        if (!playing)
         {
             // 0.6 秒かけて流れを止める
             _pause = Math.Min(1, _pause + dt / 0.6);
