@@ -12,10 +12,10 @@ internal sealed partial class MusicFx(MusicFxParts parts)
 {
     private const double HeartSpeed = 110;
 
-    private readonly MusicFxParts _p = parts;
+    private readonly MusicFxParts _parts = parts;
     private readonly double[] _bars = new double[4];
     private readonly List<(double At, double Beat)> _swells = [];
-    private string _theme = Bars;
+    private string _theme = Neon;
     private MusicFxPalette _palette = MusicFxPalette.Dark;
     private (Color A, Color B) _cover = (Colors.MediumPurple, Colors.Orange);
     private MusicFrame _frame;
@@ -63,7 +63,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         get => _theme;
         set
         {
-            string id = MusicThemes.Find(value)?.Id ?? Bars;
+            string id = MusicThemes.Find(value)?.Id ?? Neon;
             if (id != _theme) { _theme = id; _dirtyTheme = true; }
         }
     }
@@ -86,7 +86,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         }
     }
 
-    public bool Animates => _theme != Bg;
+    public bool Animates => _theme != None;
 
     public bool Settled => !_wanted && _on < 0.004;
 
@@ -133,7 +133,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         (double atk, double rel) = e;
         double beat = fake ? Math.Min(frame.Beat, 0.55) : frame.Beat;     // 假拍子压低
         if (beat > 0) { _envPeak = Math.Max(beat, _env); _envUp = true; }        // 新的敲击: 重新抬
-        // Attack rises linearly toward the latched peak at _envPeak per atk seconds; atk of 0 (Vu)
+        // Attack rises linearly toward the latched peak at _envPeak per atk seconds; atk of 0 (Retro)
         // jumps straight to the peak. A new beat takes the larger of the beat and the current
         // envelope, so a weaker beat never pulls the envelope down.
         if (_envUp) { _env = atk > 0 ? Math.Min(_envPeak, _env + dt / atk * _envPeak) : _envPeak; _envUp = _env < _envPeak; }
@@ -214,31 +214,31 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         double lv = _frame.Level * on, bass = _frame.Bass * on, pulse = _env * on;   // pulse = 包络成形后的拍子
 
         double w = size.Width, h = size.Height;
-        Place(_p.BgCopy, w, h, radius, 0);
-        _p.BgFill.CornerRadius = _p.BgTint.CornerRadius = radius;
+        Place(_parts.BgCopy, w, h, radius, 0);
+        _parts.BgFill.CornerRadius = _parts.BgTint.CornerRadius = radius;
 
-        double scale = _theme switch { Halo => 1 + (lv * 0.025 + pulse * 0.015) * on, Ripple => 1 + 0.05 * pulse * on, _ => 1 };
-        var bgScale = (ScaleTransform)_p.BgCopy.RenderTransform;
+        double scale = _theme switch { Breathe => 1 + (lv * 0.025 + pulse * 0.015) * on, Drop => 1 + 0.05 * pulse * on, _ => 1 };
+        var bgScale = (ScaleTransform)_parts.BgCopy.RenderTransform;
         bgScale.ScaleY = bgScale.ScaleX = scale;
         // Flicker is measured from the last real strong beat; _boltAt starts at -9, far past the
         // fade-out, so it reads 0.
         double flicker = _theme == Bolt ? BoltVisibility(_t - _boltAt) : 0;   // 闪电: 明暗二态
-        double tint = _theme switch { Ripple => bass * 0.14 * on, Bolt => (flicker * 0.6 + (_frame.Fake ? Math.Min(0.3, _env) * on * 0.4 : 0)) * on, _ => 0 };
-        _p.BgTint.Opacity = _p.InnerTint.Opacity = tint;
+        double tint = _theme switch { Drop => bass * 0.14 * on, Bolt => (flicker * 0.6 + (_frame.Fake ? Math.Min(0.3, _env) * on * 0.4 : 0)) * on, _ => 0 };
+        _parts.BgTint.Opacity = _parts.InnerTint.Opacity = tint;
         double iw = inner.Width, ih = inner.Height;
-        _p.InnerTint.Width = iw; _p.InnerTint.Height = ih;
+        _parts.InnerTint.Width = iw; _parts.InnerTint.Height = ih;
 
         switch (_theme)
         {
-            case Halo:   // 呼吸光圈
+            case Breathe: // 呼吸光圈
                 Glow(w, h, radius, 4 + 8 * pulse, 1 + 3 * pulse, (0.18 + 0.5 * pulse + 0.15 * lv) * on);
-                ((ScaleTransform)_p.Dot.RenderTransform).ScaleY = ((ScaleTransform)_p.Dot.RenderTransform).ScaleX = 1 + lv * 0.8 * on;
-                _p.Dot.Opacity = 0.55 + 0.45 * lv;
+                ((ScaleTransform)_parts.Dot.RenderTransform).ScaleY = ((ScaleTransform)_parts.Dot.RenderTransform).ScaleX = 1 + lv * 0.8 * on;
+                _parts.Dot.Opacity = 0.55 + 0.45 * lv;
                 break;
-            case Bars:   // 荧光管 + 绕行光带
+            case Neon:   // 荧光管 + 绕行光带
                 Glow(w, h, radius, 4 + 6 * lv + 4 * pulse, 0, (0.3 + 0.5 * pulse) * on);
-                Place(_p.Tube, w, h, radius, 1); _p.Tube.Opacity = (0.55 + 0.45 * lv) * (0.35 + 0.65 * on);
-                _p.Tube.BorderBrush = _flash > 0 ? _tubeBright : _tubeBrush;      // 强拍时管子闪亮
+                Place(_parts.Tube, w, h, radius, 1); _parts.Tube.Opacity = (0.55 + 0.45 * lv) * (0.35 + 0.65 * on);
+                _parts.Tube.BorderBrush = _flash > 0 ? _tubeBright : _tubeBrush;      // 强拍时管子闪亮
                 // The bands run one unit outside the edge, so size and corners grow by 1 to match
                 // the tube placed with by = 1.
                 DrawBands(w + 2, h + 2, ExpandCorners(radius, 1), bass, on);
@@ -248,56 +248,56 @@ internal sealed partial class MusicFx(MusicFxParts parts)
                 if (_dirtyBolt)
                 {
                     var (main, twigs) = BoltPaths(_seed, iw, ih);
-                    _p.BoltGlow.Data = _p.BoltCore.Data = main;
-                    _p.TwigGlow.Data = _p.TwigCore.Data = twigs;
+                    _parts.BoltGlow.Data = _parts.BoltCore.Data = main;
+                    _parts.TwigGlow.Data = _parts.TwigCore.Data = twigs;
                     _dirtyBolt = false;
                 }
-                _p.Bolt.Opacity = flicker * on;
+                _parts.Bolt.Opacity = flicker * on;
                 break;
-            case Ripple: // 涟漪环, 0.42 秒扩完
+            case Drop:   // 涟漪环, 0.42 秒扩完
                 double grown = Math.Min(1, _ring / 0.42);
-                Place(_p.Ring, w, h, radius, grown * 14);
-                _p.Ring.Opacity = (1 - grown) * 0.8 * on;
+                Place(_parts.Ring, w, h, radius, grown * 14);
+                _parts.Ring.Opacity = (1 - grown) * 0.8 * on;
                 break;
             case Aurora: // 两团软色块相向漂移
                 // p runs 0..2 and folds into a triangle wave x in 0..1, so the blobs drift back
                 // and forth with an 8 s half period; positions are laid out for a 360-wide area
                 // and scaled by sx.
                 double p = (_t / 8 + _frame.Mid * 0.04) % 2, x = p < 1 ? p : 2 - p, sx = iw / 360;
-                Canvas.SetLeft(_p.Aurora1, (-40 + x * 240) * sx);
-                Canvas.SetLeft(_p.Aurora2, (200 - x * 220) * sx);
-                _p.Aurora2.Opacity = _p.Aurora1.Opacity = Math.Min(1, (0.5 + 0.3 * lv + 0.25 * pulse) * on * _palette.AuroraK);
+                Canvas.SetLeft(_parts.Aurora1, (-40 + x * 240) * sx);
+                Canvas.SetLeft(_parts.Aurora2, (200 - x * 220) * sx);
+                _parts.Aurora2.Opacity = _parts.Aurora1.Opacity = Math.Min(1, (0.5 + 0.3 * lv + 0.25 * pulse) * on * _palette.AuroraK);
                 break;
             case Wave:   // 流波, 起落跟着音量走
                 var wp = WavePaths(_t, _waveLevel * on, _swells.Select(s => ((_t - s.At) / 0.9, s.Beat * on)), iw, ih);
-                _p.WaveBack.Data = wp.Back; _p.WaveFront.Data = wp.Front; _p.WaveCrest.Data = wp.Crest;
+                _parts.WaveBack.Data = wp.Back; _parts.WaveFront.Data = wp.Front; _parts.WaveCrest.Data = wp.Crest;
                 break;
-            case Vu:     // 逐格敲出来, 顶端的峰停一会再落
+            case Retro:  // 逐格敲出来, 顶端的峰停一会再落
                 DrawVu();
                 break;
             case Marquee:  // 跑马灯沿内容区外圈走
                 LayOutRim(iw, ih);
                 DrawMarquee(on);
                 break;
-            case Sparkle: // 繁星闪烁
+            case Spark:  // 繁星闪烁
                 LayOutRim(iw, ih);
                 DrawSparkle(lv, on);
                 break;
-            case Heart:  // 心电图
+            case Pulse:  // 心电图
                 var heart = HeartPath(_t, _heartBeats.Select(b => (b.At, b.Beat * on)), iw);
-                _p.HeartGlow.Data = _p.HeartLine.Data = heart.Line;
-                Canvas.SetLeft(_p.HeartPen, iw - 10); Canvas.SetTop(_p.HeartPen, heart.Y - 2);
-                _p.Heart.Opacity = 0.35 + 0.65 * on;
-                _p.Heart.Width = iw; _p.Heart.Height = ih;
+                _parts.HeartGlow.Data = _parts.HeartLine.Data = heart.Line;
+                Canvas.SetLeft(_parts.HeartPen, iw - 10); Canvas.SetTop(_parts.HeartPen, heart.Y - 2);
+                _parts.Heart.Opacity = 0.35 + 0.65 * on;
+                _parts.Heart.Width = iw; _parts.Heart.Height = ih;
                 break;
         }
 
-        // Vu hides the equalizer, and Bg keeps the fixed RestBars heights set in ShowLayers, so
+        // Retro hides the equalizer, and None keeps the fixed RestBars heights set in ShowLayers, so
         // neither is scaled here.
-        if (_theme != Bg && _theme != Vu && _p.Eq.Visibility == Visibility.Visible)
-            for (int i = 0; i < _p.Bars.Length; i++)
-                ((ScaleTransform)_p.Bars[i].RenderTransform).ScaleY = 0.22 + 0.78 * _bars[i] * on;
-        _p.Inner.Width = iw; _p.Inner.Height = ih;
+        if (_theme != None && _theme != Retro && _parts.Eq.Visibility == Visibility.Visible)
+            for (int i = 0; i < _parts.Bars.Length; i++)
+                ((ScaleTransform)_parts.Bars[i].RenderTransform).ScaleY = 0.22 + 0.78 * _bars[i] * on;
+        _parts.Inner.Width = iw; _parts.Inner.Height = ih;
     }
 
     /// <summary>两道光带沿外缘绕行, 越往前越亮越白.</summary>
@@ -305,7 +305,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     {
         double arc = 0.24 + 0.12 * bass;                    // 光带长度占周长的比例
         double r = Math.Max(radius.TopRight, radius.BottomRight);
-        for (int k = 0; k < _p.Bands.Length; k++)
+        for (int k = 0; k < _parts.Bands.Length; k++)
         {
             double from = _orbit + k * 0.5;
             var pts = new Point[15];
@@ -318,28 +318,28 @@ internal sealed partial class MusicFx(MusicFxParts parts)
             }
             for (int j = 0; j < 14; j++)
             {
-                ((LineGeometry)_p.BandSegments[k][j].Data).StartPoint = pts[j];
-                ((LineGeometry)_p.BandSegments[k][j].Data).EndPoint = pts[j + 1];
+                ((LineGeometry)_parts.BandSegments[k][j].Data).StartPoint = pts[j];
+                ((LineGeometry)_parts.BandSegments[k][j].Data).EndPoint = pts[j + 1];
             }
             var geo = new StreamGeometry();
             // Fifteen points give 14 segments; the glow is one polyline over the same points.
             using (var dc = geo.Open()) { dc.BeginFigure(pts[0], false, false); dc.PolyLineTo(pts.Skip(1).ToList(), true, true); }
             geo.Freeze();
-            _p.BandGlows[k].Data = geo;
-            _p.BandGlows[k].Opacity = 0.35 + 0.65 * bass;
-            _p.Bands[k].Opacity = (0.55 + 0.45 * bass) * on;
+            _parts.BandGlows[k].Data = geo;
+            _parts.BandGlows[k].Opacity = 0.35 + 0.65 * bass;
+            _parts.Bands[k].Opacity = (0.55 + 0.45 * bass) * on;
         }
     }
 
     /// <summary>跑马灯: 每盏灯的亮度由两个亮点的距离与拍子包络给出, 熄灭时保留 MarqueeOff 的底亮.</summary>
     private void DrawMarquee(double on)
     {
-        var p = _p;
+        var p = _parts;
         double off = _palette.MarqueeOff;
-        double bulse = _frame.Fake ? 0 : 0.4 * _env * on;   // 拍子让全部灯一起亮一下
+        double beatFlash = _frame.Fake ? 0 : 0.4 * _env * on;   // 拍子让全部灯一起亮一下
         for (int i = 0; i < p.Bulbs.Length; i++)
         {
-            double g = Math.Min(1, MarqueeGlow(i, _marquee) * on + bulse);
+            double g = Math.Min(1, MarqueeGlow(i, _marquee) * on + beatFlash);
             p.Bulbs[i].Opacity = off + (1 - off) * g;
             var s = (ScaleTransform)p.Bulbs[i].RenderTransform; s.ScaleX = s.ScaleY = 0.75 + 0.6 * g;
         }
@@ -352,7 +352,7 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         // on size alone.
         if (_rimFor == new Size(iw, ih)) return;
         _rimFor = new Size(iw, ih);
-        var p = _p;
+        var p = _parts;
         for (int i = 0; i < p.Bulbs.Length; i++)
         {
             // Bulbs sit on a rim inset 3 units on each side; the extra -1.6 centres a bulb,
@@ -384,9 +384,9 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     /// <summary>闪烁星光: 每颗星有自己的闪烁周期, 高音加快, 节拍让几颗星闪一下.</summary>
     private void DrawSparkle(double lv, double on)
     {
-        for (int i = 0; i < _p.Stars.Length; i++)
+        for (int i = 0; i < _parts.Stars.Length; i++)
         {
-            var s = _p.Stars[i];
+            var s = _parts.Stars[i];
             double twinkle = 0.5 + 0.5 * Math.Sin(_t * (2 + i % 5 * 0.7) * (0.6 + _frame.Treble) + i * 2.1);
             double flare = _starFlare[i];
             s.Opacity = Math.Min(1, (0.15 + 0.45 * twinkle * (0.4 + 0.6 * lv)) * (0.3 + 0.7 * on) + flare);
@@ -480,9 +480,9 @@ internal sealed partial class MusicFx(MusicFxParts parts)
 
     void Glow(double w, double h, CornerRadius radius, double blur, double spread, double alpha)
     {
-        Place(_p.Glow, w, h, radius, spread);
-        ((BlurEffect)_p.Glow.Effect).Radius = blur * 1.5;
-        _p.Glow.Opacity = Math.Clamp(alpha, 0, 1);
+        Place(_parts.Glow, w, h, radius, spread);
+        ((BlurEffect)_parts.Glow.Effect).Radius = blur * 1.5;
+        _parts.Glow.Opacity = Math.Clamp(alpha, 0, 1);
     }
 
     void DrawVu()
@@ -490,14 +490,14 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         // Cells are repainted only when the bar or peak actually changes.
         if (_vu == _shownVu && _peak == _shownPeak) return;
         _shownVu = _vu; _shownPeak = _peak;
-        for (int i = 0; i < _p.Cells.Length; i++)
-            _p.Cells[i].Fill = i < _vu ? _cellBrushes[i] : i == _peak - 1 && _peak > _vu ? _peakBrush : _fill2Brush;
+        for (int i = 0; i < _parts.Cells.Length; i++)
+            _parts.Cells[i].Fill = i < _vu ? _cellBrushes[i] : i == _peak - 1 && _peak > _vu ? _peakBrush : _fill2Brush;
     }
 
     /// <summary>换主题/换配色: 设置各渲染层的可见性与画刷, 配色从调色板与封面两色读出.</summary>
     void ShowLayers()
     {
-        var p = _p;
+        var p = _parts;
         string t = _theme;
         var pal = _palette;
         var sky = Frozen(new SolidColorBrush(pal.Sky));
@@ -506,18 +506,18 @@ internal sealed partial class MusicFx(MusicFxParts parts)
         p.BgTint.Background = p.InnerTint.Background = Frozen(new SolidColorBrush(bg));
         p.BgTint.Opacity = p.InnerTint.Opacity = 0;
 
-        p.Glow.Visibility = Visible(t is Halo or Bars or Bolt);
-        p.Glow.Background = Frozen(new SolidColorBrush(t is Bars or Halo ? _cover.A : t == Bolt ? pal.BoltGlow : pal.Sky));
+        p.Glow.Visibility = Visible(t is Breathe or Neon or Bolt);
+        p.Glow.Background = Frozen(new SolidColorBrush(t is Neon or Breathe ? _cover.A : t == Bolt ? pal.BoltGlow : pal.Sky));
         p.Glow.Opacity = 0;
-        p.Ring.Visibility = Visible(t == Ripple);
+        p.Ring.Visibility = Visible(t == Drop);
         p.Ring.BorderBrush = sky;
         p.Ring.Opacity = 0;
 
-        p.Tube.Visibility = Visible(t == Bars);
+        p.Tube.Visibility = Visible(t == Neon);
         for (int i = 0; i < p.Bands.Length; i++)
         {
             var c = i == 0 ? _cover.A : _cover.B;
-            p.Bands[i].Visibility = Visible(t == Bars);
+            p.Bands[i].Visibility = Visible(t == Neon);
             p.BandGlows[i].Stroke = Frozen(new SolidColorBrush(Brighten(c)));
             for (int j = 0; j < 14; j++)
             {
@@ -563,35 +563,35 @@ internal sealed partial class MusicFx(MusicFxParts parts)
             p.Bulbs[i].Fill = Frozen(new SolidColorBrush(Mix(_cover.A, _cover.B, r)));
         }
 
-        p.Sparkle.Visibility = Visible(t == Sparkle);
+        p.Sparkle.Visibility = Visible(t == Spark);
         ((DropShadowEffect)p.Sparkle.Effect).Color = pal.SparkGlow;
         var starFill = Frozen(new SolidColorBrush(pal.Spark));
         foreach (var s in p.Stars) s.Fill = starFill;
 
-        bool heart = t == Heart;
+        bool heart = t == Pulse;
         p.Heart.Visibility = Visible(heart);
         p.HeartGlow.Stroke = Frozen(new SolidColorBrush(pal.HeartGlow));
         p.HeartLine.Stroke = p.HeartPen.Fill = Frozen(new SolidColorBrush(pal.Heart));
-        p.Eq.Visibility = Visible(t is not (Halo or Vu or Aurora or Wave or Heart));
-        p.Vu.Visibility = Visible(t == Vu);              // VU 接班时均衡条让出来
-        p.Dot.Visibility = Visible(t == Halo);
+        p.Eq.Visibility = Visible(t is not (Breathe or Retro or Aurora or Wave or Pulse));
+        p.Vu.Visibility = Visible(t == Retro);           // VU 接班时均衡条让出来
+        p.Dot.Visibility = Visible(t == Breathe);
         p.Dot.Fill = sky;
         _fill2Brush = Frozen(new SolidColorBrush(pal.Fill2));
         _peakBrush = Frozen(new SolidColorBrush(pal.Peak));
         Brush bar = t switch
         {
-            Bg => Frozen(new SolidColorBrush(pal.Light ? Color.FromRgb(91, 107, 128) : Color.FromRgb(161, 161, 170))),
-            Bars or Marquee => Frozen(new LinearGradientBrush(_cover.A, _cover.B, new Point(0.5, 1), new Point(0.5, 0))),
+            None => Frozen(new SolidColorBrush(pal.Light ? Color.FromRgb(91, 107, 128) : Color.FromRgb(161, 161, 170))),
+            Neon or Marquee => Frozen(new LinearGradientBrush(_cover.A, _cover.B, new Point(0.5, 1), new Point(0.5, 0))),
             Bolt => pal.Light ? core : glow,
-            Sparkle => Frozen(new SolidColorBrush(pal.Light ? pal.Spark : pal.SparkGlow)),
+            Spark => Frozen(new SolidColorBrush(pal.Light ? pal.Spark : pal.SparkGlow)),
             _ => sky,
         };
         for (int i = 0; i < p.Bars.Length; i++)
         {
-            // Lotus grades the four bars from cover B to cover A; index 0 gives Mix weight 0, so
+            // Eq grades the four bars from cover B to cover A; index 0 gives Mix weight 0, so
             // pure B.
-            p.Bars[i].Fill = t == Lotus ? Frozen(new SolidColorBrush(Mix(_cover.B, _cover.A, i / (double)(p.Bars.Length - 1)))) : bar;
-            ((ScaleTransform)p.Bars[i].RenderTransform).ScaleY = t == Bg ? RestBars[i] : 0.22;   // 静态主题用固定高度
+            p.Bars[i].Fill = t == Eq ? Frozen(new SolidColorBrush(Mix(_cover.B, _cover.A, i / (double)(p.Bars.Length - 1)))) : bar;
+            ((ScaleTransform)p.Bars[i].RenderTransform).ScaleY = t == None ? RestBars[i] : 0.22;   // 静态主题用固定高度
         }
 
         var ink = bolt || aur || heart ? new DropShadowEffect   // 亮背景的主题给文字加一圈底色阴影
@@ -755,24 +755,24 @@ internal sealed partial class MusicFx(MusicFxParts parts)
     /// <summary>各主题的节拍包络: (起音秒数, 回落秒数).</summary>
     private static readonly Dictionary<string, (double Atk, double Rel)> Envelopes = new()
     {
-        [Bg]      = (0.03, 0.2),
-        [Lotus]   = (0.03, 0.18),
-        [Halo]    = (0.08, 0.6),
-        [Vu]      = (0, 0.2),
-        [Ripple]  = (0.03, 0.28),
-        [Bars]    = (0.02, 0.42),
+        [None]    = (0.03, 0.2),
+        [Eq]      = (0.03, 0.18),
+        [Breathe] = (0.08, 0.6),
+        [Retro]   = (0, 0.2),
+        [Drop]    = (0.03, 0.28),
+        [Neon]    = (0.02, 0.42),
         [Aurora]  = (0.12, 0.9),
         [Bolt]    = (0.01, 0.3),
         [Wave]    = (0.12, 0.6),
         [Marquee] = (0.02, 0.35),
-        [Sparkle] = (0.01, 0.45),
-        [Heart]   = (0.02, 0.3),
+        [Spark]   = (0.01, 0.45),
+        [Pulse]   = (0.02, 0.3),
     };
 
     /// <summary>
     /// Themes not listed here drive a frame on every Step call.
     /// </summary>
-    static readonly HashSet<string> Thirty = [Lotus, Vu, Aurora, Marquee, Sparkle];   // 逐帧在动的主题, 限到约 30 帧/秒
+    static readonly HashSet<string> Thirty = [Eq, Retro, Aurora, Marquee, Spark];   // 逐帧在动的主题, 限到约 30 帧/秒
 
     static readonly double[] RestBars = [0.5, 0.8, 0.6, 0.35];
 
