@@ -68,7 +68,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             SendTitle.Text = _sendTitle ?? (_sendFile is { } dropped
                 ? Strings.Format(_zipping ? Strings.Folder_Zipping : Strings.File_Sending, _zipping ? FolderZip.Name(dropped) : System.IO.Path.GetFileName(dropped))
                 : Strings.Format(Strings.Upload_Progress, Math.Min(done + 1, all), all));
-            SendPercent.Text = $"{(int)Math.Round(part * 100)}{CB.Percent}";
+            SendPercent.Text = $"{(int)Math.Round(part * 100)}{IslandUnits.Percent}";
             // Dash offset shrinks from the full ring length to 0 as progress fills. The value is
             // clamped so a percent outside 0..100 cannot overdraw or reverse the ring.
             SendRing.BeginAnimation(Shape.StrokeDashOffsetProperty, Motion.To(SendRingDash * (1 - Math.Clamp(part, 0, 1)), 200));
@@ -267,7 +267,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         // Dash array: the first entry is the filled arc, proportional to percent left. The gap is
         // one longer than the ring, so the dash never repeats around the circle. Integer math:
         // with a ring length of 100 and 37 left, the arc is 37.
-        return new UsageGauge(label, reset, $"{left}{CB.Percent}", [RingLength * left / 100, RingLength + 1],
+        return new UsageGauge(label, reset, $"{left}{IslandUnits.Percent}", [RingLength * left / 100, RingLength + 1],
             (Brush)FindResource(RingKey(left)),
             Strings.Format(Strings.Usage_Tip, name, longLabel, left, brief));
     }
@@ -284,10 +284,10 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     /// 1, so a reset 20 seconds away still reads 1 minute rather than 0.
     /// </summary>
     internal static string ResetText(TimeSpan untilReset, DateTimeOffset localResetAt, CultureInfo culture) => untilReset >= TimeSpan.FromDays(1)
-        ? localResetAt.ToString(CB.Usage.ResetDate, culture)
+        ? localResetAt.ToString(IslandUnits.Usage.ResetDate, culture)
         : untilReset.TotalHours >= 1
-            ? string.Create(culture, $"{(int)untilReset.TotalHours}{CB.Hour}{untilReset.Minutes:00}{CB.Minute}")
-            : string.Create(culture, $"{Math.Max(1, untilReset.Minutes)}{CB.Minute}");
+            ? string.Create(culture, $"{(int)untilReset.TotalHours}{IslandUnits.Hour}{untilReset.Minutes:00}{IslandUnits.Minute}")
+            : string.Create(culture, $"{Math.Max(1, untilReset.Minutes)}{IslandUnits.Minute}");
 
     private VisitView CurrentVisitView()
     {
@@ -382,7 +382,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
                 if (_visit is { } current) _visit = current with { NudgedAt = nudge.At };
                 // The note expires after VisitNoteFor. A nudge that was not sent clears the note.
                 _visitNote = nudge.Sent
-                    ? (nudge.Seen is true ? CB.Visit.NudgedSeen : nudge.Seen is false ? CB.Visit.NudgedUnseen : CB.Visit.Nudged, DateTimeOffset.UtcNow + VisitNoteFor)
+                    ? (nudge.Seen is true ? IslandUnits.NudgeNote.NudgedSeen : nudge.Seen is false ? IslandUnits.NudgeNote.NudgedUnseen : IslandUnits.NudgeNote.Nudged, DateTimeOffset.UtcNow + VisitNoteFor)
                     : null;
                 break;
             case FriendsError { Code: StoryCodes.FriendsAccessRequired } error when error.To == uid:

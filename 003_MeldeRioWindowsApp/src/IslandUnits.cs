@@ -3,7 +3,7 @@ using MeldeRio.Windows.App.Resources;
 namespace MeldeRio.Windows.App;
 
 /// <summary>The units of the island's send and usage texts, and the kinds of a garden visit's nudge note.</summary>
-internal static class CB
+internal static class IslandUnits
 {
     public static string Percent => Strings.Percent;
     public static string Hour => Strings.Usage_HourUnit;
@@ -17,7 +17,7 @@ internal static class CB
     }
 
     /// <summary>The kinds of the note a sent nudge leaves on the visit card.</summary>
-    internal static class Visit
+    internal static class NudgeNote
     {
         /// <summary>Sent; whether the friend saw it is not known.</summary>
         public const string Nudged = "nudged";
