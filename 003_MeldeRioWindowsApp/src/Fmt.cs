@@ -6,5 +6,5 @@ namespace MeldeRio.Windows.App;
 internal static class Fmt
 {
     /// <summary>The clock time of a garden visit's nudge (the next one is minutes away, so the time of day).</summary>
-    public static string K_ => Strings.Fmt_TimeOfDay;
+    public static string TimeOfDay => Strings.Fmt_TimeOfDay;
 }

@@ -117,7 +117,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         }
     }
 
-    static string VisitClock(DateTimeOffset at) => at.ToLocalTime().ToString(Fmt.K_, CultureInfo.CurrentCulture);
+    static string VisitClock(DateTimeOffset at) => at.ToLocalTime().ToString(Fmt.TimeOfDay, CultureInfo.CurrentCulture);
 
     static MeldeRio.Windows.App.Garden.Plot VisitPlot(GardenPlotView view) => new()
     {
