@@ -18,7 +18,7 @@ namespace MeldeRio.Windows.App.Island;
 internal sealed class PhoneFileRow : INotifyPropertyChanged
 {
     private static readonly HashSet<string> Pictures =
-        new(StringComparer.OrdinalIgnoreCase) { Cdu.Png, Cdu.Jpg, Cdu.Gif, Cdu.Bmp, Cdu.Jpeg, Cdu.Tif, Cdu.Tiff, Cdu.Webp };
+        new(StringComparer.OrdinalIgnoreCase) { PhoneFileRowTexts.Png, PhoneFileRowTexts.Jpg, PhoneFileRowTexts.Gif, PhoneFileRowTexts.Bmp, PhoneFileRowTexts.Jpeg, PhoneFileRowTexts.Tif, PhoneFileRowTexts.Tiff, PhoneFileRowTexts.Webp };
 
     private static readonly Brush PictureTile = Gradient(0xF2A65A, 0xC9506B);
     private static readonly Brush VideoTile = Gradient(0x8E7CF0, 0x4F5BD5);
@@ -47,7 +47,7 @@ internal sealed class PhoneFileRow : INotifyPropertyChanged
             var ext = Path.GetExtension(file.Name);
             // Only extensions of 1 to 4 characters after the dot become the label; others fall
             // back to the generic file text.
-            return ext is { Length: > 1 and <= 5 } ? ext[1..].ToUpperInvariant() : Cdu.File;
+            return ext is { Length: > 1 and <= 5 } ? ext[1..].ToUpperInvariant() : PhoneFileRowTexts.File;
         }
     }
 
@@ -58,8 +58,8 @@ internal sealed class PhoneFileRow : INotifyPropertyChanged
             var ext = Path.GetExtension(file.Name);
             var suffix = ext;
             return Pictures.Contains(ext) ? PictureTile
-                : FileTransfer.IsVideo(Cdu.Dot + suffix) ? VideoTile
-                : ext.Equals(Cdu.Pdf, System.StringComparison.OrdinalIgnoreCase) ? PdfTile
+                : FileTransfer.IsVideo(PhoneFileRowTexts.NameStem + suffix) ? VideoTile
+                : ext.Equals(PhoneFileRowTexts.Pdf, System.StringComparison.OrdinalIgnoreCase) ? PdfTile
                 : OtherTile;
         }
     }
@@ -76,7 +76,7 @@ internal sealed class PhoneFileRow : INotifyPropertyChanged
         get
         {
             if (_receiving && !Done)
-                return _received <= 0 ? Fa.Phone_FileWaiting : $"{_received * 100 / Math.Max(file.Size, 1)}{Cdu.Pct}";
+                return _received <= 0 ? Fa.Phone_FileWaiting : $"{_received * 100 / Math.Max(file.Size, 1)}{PhoneFileRowTexts.Pct}";
             return Plan.Size(file.Size);
         }
     }
@@ -106,7 +106,7 @@ internal sealed class PhoneFileRow : INotifyPropertyChanged
         // total minus offset, clamped to 0..Size. Example: offset 1000, Size 500, total 1200 gives
         // 200; a total of 1800 gives 500.
         _received = Math.Clamp(total - offset, 0, file.Size);
-        foreach (var p in new[] { Cdu.Progress, Cdu.Bar, Cdu.Bv, Cdu.Tv, Cdu.RowOpacity })
+        foreach (var p in new[] { PhoneFileRowTexts.Progress, PhoneFileRowTexts.Meta, PhoneFileRowTexts.BarVisibility, PhoneFileRowTexts.TickVisibility, PhoneFileRowTexts.RowOpacity })
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(p));
     }
 

@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.App.Island;
 
 /// <summary>The fixed texts of a phone file row (<see cref="PhoneFileRow"/>): extensions, its badge and the names of the properties it announces.</summary>
-internal static class Cdu
+internal static class PhoneFileRowTexts
 {
     public const string Png = ".png";
     public const string Jpg = ".jpg";
@@ -19,14 +19,14 @@ internal static class Cdu
     public const string Pct = "%";
 
     /// <summary>A file name stem, so an extension alone reads as a file name.</summary>
-    public const string Dot = "file";
+    public const string NameStem = "file";
 
     public const string Progress = nameof(PhoneFileRow.Progress);
 
     /// <summary>The row's text, which turns into the percentage while receiving.</summary>
-    public const string Bar = nameof(PhoneFileRow.Meta);
+    public const string Meta = nameof(PhoneFileRow.Meta);
 
-    public const string Bv = nameof(PhoneFileRow.BarVisibility);
-    public const string Tv = nameof(PhoneFileRow.TickVisibility);
+    public const string BarVisibility = nameof(PhoneFileRow.BarVisibility);
+    public const string TickVisibility = nameof(PhoneFileRow.TickVisibility);
     public const string RowOpacity = nameof(PhoneFileRow.RowOpacity);
 }
