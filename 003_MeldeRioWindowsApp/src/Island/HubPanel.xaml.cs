@@ -73,23 +73,23 @@ internal sealed partial class HubPanel : UserControl
     // ── Send to phone ───────────────────────────────────────────────────────────────────────────
     private const int CountFrom = 9000;
 
-    private enum Tp
+    private enum ToPhoneState
     {
         Idle,
         Sending,
         Sent,
     }
 
-    private Tp _tp;
-    private bool _tpSignedIn;
-    private bool _tpReady;
-    private string? _tpName;
-    private string _tpSentText = string.Empty;
+    private ToPhoneState _toPhone;
+    private bool _toPhoneSignedIn;
+    private bool _phoneReady;
+    private string? _phoneName;
+    private string _toPhoneSentText = string.Empty;
 
     public Func<string?, string?, IProgress<double>?, Task<bool>>? SendToPhone { get; set; }
 
     /// <summary>Height the phone section needs: taller while signed in, idle and without a ready phone.</summary>
-    public double PhoneExtraHeight => _tpSignedIn && !_tpReady && _tp == Tp.Idle ? NoPhoneHeight : PhoneHeight;
+    public double PhoneExtraHeight => _toPhoneSignedIn && !_phoneReady && _toPhone == ToPhoneState.Idle ? NoPhoneHeight : PhoneHeight;
 
     public event Action? SignInRequested;
     public event Action? QrChanged;
@@ -115,10 +115,10 @@ internal sealed partial class HubPanel : UserControl
     {
         // Unchanged phone status skips the refill, which rebuilds the file button content each
         // time.
-        if (signedIn == _tpSignedIn && ready == _tpReady && name == _tpName) return;
-        _tpSignedIn = signedIn;
-        _tpReady = ready;
-        _tpName = name;
+        if (signedIn == _toPhoneSignedIn && ready == _phoneReady && name == _phoneName) return;
+        _toPhoneSignedIn = signedIn;
+        _phoneReady = ready;
+        _phoneName = name;
         FillPhone();
     }
 
@@ -155,20 +155,20 @@ internal sealed partial class HubPanel : UserControl
         TpSignIn.Content = Strings.Personal_SignInShort;
         AutomationProperties.SetName(TpText, Strings.Hub_TextName);
 
-        TpStatus.Visibility = Visible(_tpSignedIn);
-        TpDot.Fill = _tpReady
+        TpStatus.Visibility = Visible(_toPhoneSignedIn);
+        TpDot.Fill = _phoneReady
             ? new SolidColorBrush(Color.FromRgb(48, 209, 88))
             : (Brush)FindResource("TextTertiary");
-        TpDot.Opacity = _tpReady ? 1 : 0.6;
-        TpStatusText.Text = _tpReady ? (string.IsNullOrEmpty(_tpName) ? Strings.Personal_Phone : _tpName) : Strings.Hub_NoPhone;
+        TpDot.Opacity = _phoneReady ? 1 : 0.6;
+        TpStatusText.Text = _phoneReady ? (string.IsNullOrEmpty(_phoneName) ? Strings.Personal_Phone : _phoneName) : Strings.Hub_NoPhone;
 
-        TpOut.Visibility = Visible(!_tpSignedIn);
-        TpIdle.Visibility = Visible(_tpSignedIn && _tp == Tp.Idle);
-        TpHint.Visibility = Visible(_tpSignedIn && !_tpReady && _tp == Tp.Idle);
-        TpSending.Visibility = Visible(_tpSignedIn && _tp == Tp.Sending);
-        TpSent.Visibility = Visible(_tpSignedIn && _tp == Tp.Sent);
-        TpSentText.Text = _tpSentText;
-        TpText.IsEnabled = TpFile.IsEnabled = _tpReady;
+        TpOut.Visibility = Visible(!_toPhoneSignedIn);
+        TpIdle.Visibility = Visible(_toPhoneSignedIn && _toPhone == ToPhoneState.Idle);
+        TpHint.Visibility = Visible(_toPhoneSignedIn && !_phoneReady && _toPhone == ToPhoneState.Idle);
+        TpSending.Visibility = Visible(_toPhoneSignedIn && _toPhone == ToPhoneState.Sending);
+        TpSent.Visibility = Visible(_toPhoneSignedIn && _toPhone == ToPhoneState.Sent);
+        TpSentText.Text = _toPhoneSentText;
+        TpText.IsEnabled = TpFile.IsEnabled = _phoneReady;
 
         FillCount();
     }
@@ -185,7 +185,7 @@ internal sealed partial class HubPanel : UserControl
         TpCount.Foreground = TryFindResource("AccentWarning") is SolidColorBrush warning && warning.Color.R < 128
             ? new SolidColorBrush(Color.FromRgb(255, 159, 10))
             : new SolidColorBrush(Color.FromRgb(180, 83, 9));
-        TpSend.IsEnabled = _tpReady && !string.IsNullOrWhiteSpace(TpText.Text);
+        TpSend.IsEnabled = _phoneReady && !string.IsNullOrWhiteSpace(TpText.Text);
     }
 
     private void OnTpTextChanged(object sender, TextChangedEventArgs e) => FillCount();
@@ -207,7 +207,7 @@ internal sealed partial class HubPanel : UserControl
 
     private void OnTpAgain(object sender, RoutedEventArgs e)
     {
-        _tp = Tp.Idle;
+        _toPhone = ToPhoneState.Idle;
         FillPhone();
         QrChanged?.Invoke();
     }
@@ -217,8 +217,8 @@ internal sealed partial class HubPanel : UserControl
     private async Task RunToPhoneAsync(string? path, string? text)
     {
         // Only one send runs at a time, and a send needs either a file path or non-blank text.
-        if (SendToPhone is null || _tp == Tp.Sending || path is null && string.IsNullOrWhiteSpace(text)) return;
-        _tp = Tp.Sending;
+        if (SendToPhone is null || _toPhone == ToPhoneState.Sending || path is null && string.IsNullOrWhiteSpace(text)) return;
+        _toPhone = ToPhoneState.Sending;
         TpSendingText.Text = Strings.Format(Strings.ToPhone_Sending,
             path is not null ? System.IO.Path.GetFileName(path) : IslandWindow.Quoted(text, 26));
         TpPercent.Text = "0%";
@@ -230,10 +230,10 @@ internal sealed partial class HubPanel : UserControl
         // The text box is cleared only after a successful text send, so a failed send keeps the
         // user's text for a retry.
         if (ok && path is null) TpText.Text = string.Empty;
-        _tpSentText = path is null ? Strings.ToPhone_TextSent : Strings.ToPhone_Sent;
+        _toPhoneSentText = path is null ? Strings.ToPhone_TextSent : Strings.ToPhone_Sent;
         // A failed send returns to Idle rather than Sent, and the failure is reported through
         // Activity.
-        _tp = ok ? Tp.Sent : Tp.Idle;
+        _toPhone = ok ? ToPhoneState.Sent : ToPhoneState.Idle;
         FillPhone();
         QrChanged?.Invoke();
         if (!ok) Activity?.Invoke(Strings.ToPhone_Failed);
