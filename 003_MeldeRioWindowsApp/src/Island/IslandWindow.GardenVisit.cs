@@ -158,9 +158,9 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         bool adult = now.Stage == 0 && garden.Plots.Where((_, i) => i != garden.Current)
             .All(p => p.State == nameof(PlotState.Bloomed));
         bool thirsty = garden.Today == SharePace.Thirsty;
-        VisitChip.Background = thirsty ? (Brush)FindResource(VisitKeys.A31FF9E)
+        VisitChip.Background = thirsty ? (Brush)FindResource(VisitKeys.ThirstyChipFill)
             : new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58));
-        var ink = (Brush)FindResource(thirsty ? VisitKeys.A30D1B2 : VisitKeys.A30D7A2);
+        var ink = (Brush)FindResource(thirsty ? VisitKeys.ThirstyChipInk : VisitKeys.OnTrackChipInk);
         VisitChipText.Foreground = ink;
         VisitChipIcon.Stroke = ink;
         VisitChipIcon.Data = (Geometry)FindResource(thirsty ? Glyph.Thirsty : Glyph.Checkmark);
@@ -192,7 +192,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         VisitGrowing.Inlines.Clear();
         VisitGrowing.Inlines.Add(new Run(Strings.Visit_GrowingNow));
         var growRun = new Run(grow) { FontWeight = FontWeights.SemiBold };
-        growRun.SetResourceReference(TextElement.ForegroundProperty, VisitKeys.A20F18A);
+        growRun.SetResourceReference(TextElement.ForegroundProperty, VisitKeys.GrowInk);
         VisitGrowing.Inlines.Add(growRun);
     }
 
@@ -206,9 +206,9 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
             ShareService.NoteNudge => ((Brush)new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58)),
                 (Brush)new SolidColorBrush(Color.FromRgb(0x30, 0xD1, 0x58)), Glyph.Eye,
                 Strings.Format(Strings.Friends_SawIt, name)),
-            ShareService.NoteNudgeQuiet => ((Brush)FindResource(VisitKeys.THFIWDB), (Brush)FindResource(VisitKeys.THFIWDC),
+            ShareService.NoteNudgeQuiet => ((Brush)FindResource(VisitKeys.NoteFill), (Brush)FindResource(VisitKeys.QuietNoteInk),
                 Glyph.BellSlash, Strings.Format(Strings.Visit_RemindAway, name)),
-            _ => ((Brush)FindResource(VisitKeys.THFIWDB), (Brush)FindResource(VisitKeys.A20F18A), Glyph.Checkmark,
+            _ => ((Brush)FindResource(VisitKeys.NoteFill), (Brush)FindResource(VisitKeys.GrowInk), Glyph.Checkmark,
                 Strings.Format(Strings.Friends_SentTo, name)),
         };
         VisitSentText.Foreground = ink;

@@ -36,12 +36,12 @@ internal sealed partial class IslandWindow
     /// <summary>The theme keys of the garden visit chip and note (their brushes live in the theme).</summary>
     private static class VisitKeys
     {
-        public const string A31FF9E = nameof(A31FF9E);
-        public const string A30D1B2 = nameof(A30D1B2);
-        public const string A30D7A2 = nameof(A30D7A2);
-        public const string A20F18A = nameof(A20F18A);
-        public const string THFIWDB = nameof(THFIWDB);
-        public const string THFIWDC = nameof(THFIWDC);
+        public const string ThirstyChipFill = "A31FF9E";
+        public const string ThirstyChipInk = "A30D1B2";
+        public const string OnTrackChipInk = "A30D7A2";
+        public const string GrowInk = "A20F18A";
+        public const string NoteFill = "THFIWDB";
+        public const string QuietNoteInk = "THFIWDC";
     }
 
     /// <summary>The names of the activities the island reports through <see cref="ActivityCompleted"/>.</summary>
