@@ -76,7 +76,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     private readonly ImageDrawing _earPicture = new();
     private readonly SolidColorBrush _earScrim;
-    private string _skinId = Obscured.DefaultSkinId();
+    private string _skinId = IslandDefaults.DefaultSkinId();
     private List<(Rect Card, double Size)> _glassCards = [];
     private readonly StickerQueue _stickers = new();
 
@@ -90,7 +90,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private readonly Dictionary<long, LinkProgress> _linking = [];
     private NowPlaying? _music;
 
-    private string _musicColors = Obscured.DefaultMusicColors();
+    private string _musicColors = IslandDefaults.DefaultMusicColors();
     private DispatcherTimer? _lyricsTick;
 
     private readonly Stopwatch _toneClock = new();
@@ -273,7 +273,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         PreviewKeyDown += OnIslandKeyDown;
         SystemParameters.StaticPropertyChanged += (_, e) =>
         {
-            if (e.PropertyName == Obscured.WatchedParameterName())
+            if (e.PropertyName == IslandDefaults.WatchedParameterName())
                 PlaceTopCenter();
         };
         SystemEvents.DisplaySettingsChanged += OnDisplaysChanged;
@@ -386,14 +386,14 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
         string icon = kind switch
         {
-            ToastKind.Screenshot => Obscured.ScreenshotIcon(),
-            ToastKind.Recording => Obscured.RecordingIcon(),
-            ToastKind.Bookmark => Obscured.BookmarkIcon(),
-            _ => Obscured.DefaultToastIcon(),
+            ToastKind.Screenshot => IslandDefaults.ScreenshotIcon(),
+            ToastKind.Recording => IslandDefaults.RecordingIcon(),
+            ToastKind.Bookmark => IslandDefaults.BookmarkIcon(),
+            _ => IslandDefaults.DefaultToastIcon(),
         };
         ToastGlyph.Data = Icons.Get(icon);
         if (glyph is null)
-            ToastGlyph.SetResourceReference(Shape.FillProperty, Obscured.ToastGlyphBrushKey());
+            ToastGlyph.SetResourceReference(Shape.FillProperty, IslandDefaults.ToastGlyphBrushKey());
         else
             ToastGlyph.Fill = glyph;
 

@@ -13,7 +13,7 @@ internal sealed partial class IslandWindow
 
     /// <summary>The fixed values the window starts from: default skin and colours, the toast icons,
     /// and the system setting whose change re-centres the island.</summary>
-    private static class Obscured
+    private static class IslandDefaults
     {
         public static string DefaultSkinId() => IslandSkins.NoneId;
 
