@@ -56,7 +56,7 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>The app's id, as temporary file names carry it.</summary>
-    private static class Versions
+    private static class AppIdentity
     {
         public const string AppId = "MeldeRio";
     }

@@ -235,7 +235,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
     private async Task OpenVideoAsync(string uid, bool mine, IPhotoStatuses photos, int token)
     {
         // A fresh GUID per open means two views never share, or delete, each other's file.
-        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Versions.AppId + "-" + Guid.NewGuid().ToString("N") + ".mp4");
+        string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), AppIdentity.AppId + "-" + Guid.NewGuid().ToString("N") + ".mp4");
         bool saved;
 
         try
