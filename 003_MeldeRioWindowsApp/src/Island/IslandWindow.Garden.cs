@@ -379,7 +379,7 @@ internal sealed partial class IslandWindow : INoteHost
                 break;
             case WaterPill.TurnedOn:
                 WaterText.Inlines.Add(new Run(Strings.Garden_TurnedOn));
-                var goal = new Run(MonitorLayout.Bullet + Strings.Format(Strings.Garden_TurnedOnToday,
+                var goal = new Run(Separators.Bullet + Strings.Format(Strings.Garden_TurnedOnToday,
                     Litres(garden.Data.Today.Ml), Litres(garden.Settings.GoalMl))) { FontWeight = FontWeights.Medium };
                 goal.SetResourceReference(TextElement.ForegroundProperty, ThemeKeys.IslandText);
                 WaterText.Inlines.Add(goal);

@@ -62,7 +62,7 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>The separator between parts of one line.</summary>
-    private static class MonitorLayout
+    private static class Separators
     {
         public const string Bullet = " · ";
     }
