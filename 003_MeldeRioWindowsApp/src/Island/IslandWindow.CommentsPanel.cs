@@ -182,7 +182,7 @@ internal sealed partial class IslandWindow
 			var draft = ToRow(new StoryComment(0, me, null, null, pending.Text, pending.At));
 			rows.Add(draft with
 			{
-				Key = FriendKeys.Comment + pending.Nonce, Id = null,
+				Key = CommentKeys.Comment + pending.Nonce, Id = null,
 				When = pending.Failed ? string.Empty : Strings.Comments_Sending, Opacity = pending.Failed ? 1 : 0.6,
 				FailedShown = Visible(pending.Failed), DeleteShown = Visibility.Collapsed
 			});
@@ -204,7 +204,7 @@ internal sealed partial class IslandWindow
 		// The name makes "delete" unambiguous when several rows hold the same verb.
 		var deleteLabel = mine ? Strings.Comments_DeleteMine : Strings.Format(Strings.Comments_DeleteTheirs, (sender ?? Strings.Friends_Unnamed).Split(' ')[0]);
 		// Who, when, and the words: read whole, the way one row is read on its own.
-		return new CommentRow(FriendKeys.Comment + comment.Id, comment.Id, comment.Uid, name, sender, avatar, when, comment.Text, emoji ? 20 : 12.5, emoji ? 26 : 17.5, 1, Visibility.Collapsed, Strings.Comments_SendFailed, Strings.Opened_Retry, Strings.Comments_Discard, Visible(mayDelete), Strings.Comments_Delete, deleteLabel, Strings.Format(Strings.Comments_Row, sender ?? name, when, comment.Text));
+		return new CommentRow(CommentKeys.Comment + comment.Id, comment.Id, comment.Uid, name, sender, avatar, when, comment.Text, emoji ? 20 : 12.5, emoji ? 26 : 17.5, 1, Visibility.Collapsed, Strings.Comments_SendFailed, Strings.Opened_Retry, Strings.Comments_Discard, Visible(mayDelete), Strings.Comments_Delete, deleteLabel, Strings.Format(Strings.Comments_Row, sender ?? name, when, comment.Text));
 	}
 
 	/// Brought to the rows as they are, only what changed: an avatar that arrived later lands on its own row without
@@ -263,7 +263,7 @@ internal sealed partial class IslandWindow
 				// not yet measured, so the new row pushes in instead of jumping.
 				item.BeginAnimation(MaxHeightProperty, Motion.FromTo(0, Math.Max(item.ActualHeight, LyricRow), 220, Motion.ListIn));
 				item.ApplyTemplate();
-				(item.Template.FindName(FriendKeys.CommentBox, item) as Border)?.BeginAnimation(OpacityProperty, Motion.FromTo(1, 0, 1400, null, 220));
+				(item.Template.FindName(CommentKeys.CommentBox, item) as Border)?.BeginAnimation(OpacityProperty, Motion.FromTo(1, 0, 1400, null, 220));
 			}
 			item.BeginAnimation(OpacityProperty, Motion.FromTo(0, 1, Motion.Enabled ? 220 : CommentMax, Motion.ListIn));
 		}
@@ -316,7 +316,7 @@ internal sealed partial class IslandWindow
 		if (text.Length == 0 || Photos == null || _viewing == null || _commentLimitDay == DateOnly.FromDateTime(DateTime.UtcNow)) return;
 		// Cleared before sending; the text lives on in the pending row.
 		CommentInput.Text = string.Empty;
-		Send(new PendingComment(Guid.NewGuid().ToString(FriendKeys.CommentNonceFormat), text, DateTimeOffset.UtcNow, false));
+		Send(new PendingComment(Guid.NewGuid().ToString(CommentKeys.CommentNonceFormat), text, DateTimeOffset.UtcNow, false));
 		FillComments();
 		_commentsScroller?.ScrollToEnd();
 	}
@@ -338,11 +338,11 @@ internal sealed partial class IslandWindow
 
 	void OnCommentRetry(object sender, RoutedEventArgs e)
 	{
-		if (RowOf(sender) is not { Key: var key } || _pending.Find(p => FriendKeys.Comment + p.Nonce == key) is not { } pending) return;
+		if (RowOf(sender) is not { Key: var key } || _pending.Find(p => CommentKeys.Comment + p.Nonce == key) is not { } pending) return;
 		_pending.Remove(pending);
 		// A retry is sent under a fresh nonce; the failed row is removed first, so the thread
 		// never holds both keys for one sentence.
-		Send(pending with { Nonce = Guid.NewGuid().ToString(FriendKeys.CommentNonceFormat), Failed = false });
+		Send(pending with { Nonce = Guid.NewGuid().ToString(CommentKeys.CommentNonceFormat), Failed = false });
 		FillComments();
 	}
 
@@ -351,7 +351,7 @@ internal sealed partial class IslandWindow
 		if (RowOf(sender) is not { Key: var key }) return;
 		// Removing by key drops the failed row only; it was never sent, so nothing goes to the
 		// server.
-		_pending.RemoveAll(p => FriendKeys.Comment + p.Nonce == key);
+		_pending.RemoveAll(p => CommentKeys.Comment + p.Nonce == key);
 		FillComments();
 	}
 

@@ -13,7 +13,7 @@ namespace MeldeRio.Windows.App.Island;
 internal sealed partial class IslandWindow
 {
     /// <summary>Keys and part names of the comments column.</summary>
-    private static class FriendKeys
+    private static class CommentKeys
     {
         /// <summary>The row-key prefix of a comment; a pending one carries its nonce after it.</summary>
         public const string Comment = "comment:";
@@ -105,7 +105,7 @@ internal sealed partial class IslandWindow
     {
         var presenter = Factory<Border>(f =>
         {
-            f.Name = FriendKeys.CommentBox;
+            f.Name = CommentKeys.CommentBox;
             f.SetValue(Border.BackgroundProperty, Brushes.Transparent);
             f.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
         });
