@@ -88,7 +88,7 @@ internal sealed partial class IslandWindow
             BmFolders.PremiumRequested += RequestPremium;
             BmFolders.FolderDrop += (id, e) =>
             {
-                if (_bookmarks is { } book && e.Data.GetData(WmCustom.External) is string bookmarkId)
+                if (_bookmarks is { } book && e.Data.GetData(BookmarkDragFormat.Name) is string bookmarkId)
                 {
                     book.Move(bookmarkId, id);
                     e.Handled = true;
@@ -290,9 +290,9 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>The custom drag format that carries a bookmark's id inside the island.</summary>
-    private static class WmCustom
+    private static class BookmarkDragFormat
     {
-        public const string External = "MeldeRio.Bookmark";
+        public const string Name = "MeldeRio.Bookmark";
     }
 
     /// <summary>Whether a point lies over a strip of the given width.</summary>

@@ -35,7 +35,7 @@ internal sealed partial class IslandWindow
         var data = new DataObject();
         // The Id is always attached. A file drop list is attached only when the path still exists,
         // so a missing bookmark can still be dragged onto zones inside the island.
-        data.SetData(WmCustom.External, b.Id);   // 带上入口 Id
+        data.SetData(BookmarkDragFormat.Name, b.Id);   // 带上入口 Id
         if (present) data.SetFileDropList(new System.Collections.Specialized.StringCollection { b.Path });
         _dragging = true;
         _collapseTimer.Stop();
