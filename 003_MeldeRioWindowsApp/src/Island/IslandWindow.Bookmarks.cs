@@ -396,12 +396,12 @@ internal sealed partial class IslandWindow
         // A crossing records the zone under the pointer, the tick it was entered and whether the
         // move was heading down. It is reset only when the zone changes, so the dwell time counts
         // from the first frame over the new zone.
-        if (under != _crossing.U) _crossing = (under, Environment.TickCount64, HeadingDown(pos - _dragLast));
+        if (under != _crossing.Strip) _crossing = (under, Environment.TickCount64, HeadingDown(pos - _dragLast));
         _dragLast = pos;
         // When the pointer moves downward toward an open strip it may pass over a neighbouring
         // zone. The current strip is kept until the pointer has rested there for StripSwitchMs, so
         // a diagonal move does not swap the strip away.
-        if (_crossing.D && KeepStrip(_stripShown, under, Environment.TickCount64 - _crossing.T)) return;
+        if (_crossing.HeadingDown && KeepStrip(_stripShown, under, Environment.TickCount64 - _crossing.Since)) return;
         // Hit tests run in priority order: bookmark, edit, tools, personal, friend, LAN. Each
         // later test excludes the earlier hits, and since only X is checked, the first visible
         // zone to the left of the pointer wins.

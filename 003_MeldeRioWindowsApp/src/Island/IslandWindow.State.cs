@@ -122,7 +122,7 @@ internal sealed partial class IslandWindow
     private int _stripScroll;
     private ScrollViewer? _scrolling;
     private DispatcherTimer? _stripTimer;
-    private (DropStrip U, long T, bool D) _crossing;
+    private (DropStrip Strip, long Since, bool HeadingDown) _crossing;
 
     // ── Drag and drop, uploads, sent pills ────────────────────
     private bool _uploadHover, _draggingText, _dragCloud, _dragLan, _dragBookmark, _dragFriend, _dragPersonal,
