@@ -413,7 +413,7 @@ internal sealed partial class IslandWindow
     {
         // Editing after a success clears the Posted state. The check on focus ignores text set by
         // code during a refresh.
-        if (Post == StatusPost.Posted && FriendsStatusBox.IsKeyboardFocused) ShowPost(StatusPost.None);
+        if (_statusPost == StatusPost.Posted && FriendsStatusBox.IsKeyboardFocused) ShowPost(StatusPost.None);
         FillStatusPost();
     }
 
@@ -430,7 +430,7 @@ internal sealed partial class IslandWindow
     private void OnFriendsPostRetry(object sender, RoutedEventArgs e)
     {
         // Retry sends exactly the text that failed, not whatever the box now holds.
-        if (Post == StatusPost.Failed) PostStatus(_postText);
+        if (_statusPost == StatusPost.Failed) PostStatus(_postText);
     }
 
     internal void PostStatus(string text)
@@ -441,7 +441,7 @@ internal sealed partial class IslandWindow
         // still goes through while a photo or video is up, because clearing must remove the media.
         // After a failure the same text is sent again so that a retry works.
         if (text == (state.MyStatus ?? string.Empty) && (!state.MyPhoto && !state.MyVideo || text.Length != 0)
-            && Post != StatusPost.Failed)
+            && _statusPost != StatusPost.Failed)
         {
             ShowPost(StatusPost.None);
             return;   // nothing to say, so saying nothing
@@ -460,7 +460,7 @@ internal sealed partial class IslandWindow
 
     private void ShowPost(StatusPost post)
     {
-        Post = post;
+        _statusPost = post;
         // Each state replaces the previous timer, so a stale Posting timeout can never turn a
         // later Posted or None into Failed.
         _postTimer?.Stop();
@@ -481,7 +481,7 @@ internal sealed partial class IslandWindow
                     _postTimer.Stop();
                     // A Posting timeout that nobody answered becomes Failed; a Posted timeout
                     // fades back to None.
-                    ShowPost(Post == StatusPost.Posting ? StatusPost.Failed : StatusPost.None);
+                    ShowPost(_statusPost == StatusPost.Posting ? StatusPost.Failed : StatusPost.None);
                 }, Dispatcher);
         }
 

@@ -22,7 +22,7 @@ internal sealed partial class IslandWindow
         // A text post is done once the state comes back with its text in place of the status it
         // was posted over (_postFrom); an empty post over an empty status clears the photo or video.
         var status = state.MyStatus ?? string.Empty;
-        if (Post == StatusPost.Posting && status == _postText && (status != _postFrom || !state.MyPhoto && !state.MyVideo))
+        if (_statusPost == StatusPost.Posting && status == _postText && (status != _postFrom || !state.MyPhoto && !state.MyVideo))
             ShowPost(StatusPost.Posted);
         CheckStoryGone();
         if (_viewing is not null && ViewingMine) SyncOpenerRows(state.Openers);

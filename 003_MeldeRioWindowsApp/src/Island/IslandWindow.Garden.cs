@@ -23,24 +23,24 @@ internal sealed partial class IslandWindow : INoteHost
         var text = FriendsStatusBox.Text.Trim();
         // A post counts as unsaved only while idle and when the trimmed text differs from the
         // status last known for this user; a null friends service compares against empty.
-        var unsaved = Post == StatusPost.None && text != (_friends?.MyStatus ?? string.Empty);
+        var unsaved = _statusPost == StatusPost.None && text != (_friends?.MyStatus ?? string.Empty);
         FriendsPostHint.Visibility = Visible(unsaved);
         FriendsPostHintText.Text = "⏎ " + Strings.Friends_Post;
         FriendsPostHint.ToolTip = Strings.Friends_PostHint;
         AutomationProperties.SetName(FriendsPostHint, Strings.Friends_Post);
         // The clear button shows only for a saved, non-empty status, so it never competes with the
         // post hint.
-        FriendsClearStatus.Visibility = Visible(Post == StatusPost.None && !unsaved && FriendsStatusBox.Text.Length > 0);
-        FriendsStatusBox.SetResourceReference(ForegroundProperty, Post == StatusPost.Posting
+        FriendsClearStatus.Visibility = Visible(_statusPost == StatusPost.None && !unsaved && FriendsStatusBox.Text.Length > 0);
+        FriendsStatusBox.SetResourceReference(ForegroundProperty, _statusPost == StatusPost.Posting
             ? ThemeKeys.IslandText : ThemeKeys.IslandTextSecondary);
-        FriendsPostPill.Visibility = Visible(Post != StatusPost.None);
+        FriendsPostPill.Visibility = Visible(_statusPost != StatusPost.None);
         // Only the failed pill reacts to clicks, acting as the retry control.
-        FriendsPostPill.IsHitTestVisible = Post == StatusPost.Failed;
-        FriendsPostSpinner.Visibility = Visible(Post == StatusPost.Posting);
-        FriendsPostIcon.Visibility = Visible(Post is StatusPost.Posted or StatusPost.Failed);
-        FriendsPostIcon.Data = Post == StatusPost.Failed ? PostAlert : PostTick;
-        FriendsPostIcon.StrokeThickness = Post == StatusPost.Failed ? 1.6 : 2.4;
-        var (bg, fg, text2) = Post switch
+        FriendsPostPill.IsHitTestVisible = _statusPost == StatusPost.Failed;
+        FriendsPostSpinner.Visibility = Visible(_statusPost == StatusPost.Posting);
+        FriendsPostIcon.Visibility = Visible(_statusPost is StatusPost.Posted or StatusPost.Failed);
+        FriendsPostIcon.Data = _statusPost == StatusPost.Failed ? PostAlert : PostTick;
+        FriendsPostIcon.StrokeThickness = _statusPost == StatusPost.Failed ? 1.6 : 2.4;
+        var (bg, fg, text2) = _statusPost switch
         {
             StatusPost.Posting => (ThemeKeys.PillAttention, ThemeKeys.IslandText, Strings.Friends_Posting),
             StatusPost.Posted => (ThemeKeys.PillFacingMe, ThemeKeys.PillFacingMeText, _postText.Length > 0
@@ -52,14 +52,14 @@ internal sealed partial class IslandWindow : INoteHost
         FriendsPostPill.SetResourceReference(BackgroundProperty, bg);
         FriendsPostPill.SetResourceReference(ForegroundProperty, fg);
         FriendsPostText.Text = text2;
-        FriendsPostPill.ToolTip = Post == StatusPost.Failed ? Strings.Friends_PostFailed : null;
-        AutomationProperties.SetName(FriendsPostPill, Post == StatusPost.Failed ? Strings.Friends_PostFailed : text2);
+        FriendsPostPill.ToolTip = _statusPost == StatusPost.Failed ? Strings.Friends_PostFailed : null;
+        AutomationProperties.SetName(FriendsPostPill, _statusPost == StatusPost.Failed ? Strings.Friends_PostFailed : text2);
         AutomationProperties.SetLiveSetting(FriendsPostPill, AutomationLiveSetting.Polite);
         // The border stays as last set while Posted, so the success state keeps its previous
         // border rather than switching to the focus colour.
-        if (Post == StatusPost.Failed) FriendsStatusField.SetResourceReference(BorderBrushProperty,
+        if (_statusPost == StatusPost.Failed) FriendsStatusField.SetResourceReference(BorderBrushProperty,
             ThemeKeys.IslandDanger);
-        else if (Post != StatusPost.Posted) FriendsStatusField.SetResourceReference(BorderBrushProperty,
+        else if (_statusPost != StatusPost.Posted) FriendsStatusField.SetResourceReference(BorderBrushProperty,
             FriendsStatusBox.IsKeyboardFocused ? ThemeKeys.IslandAccent : ThemeKeys.IslandFillSecondary);
     }
 

@@ -41,7 +41,7 @@ internal sealed partial class IslandWindow
     private List<QuestionInput>? _questions;
     private ToastWindow? _toast;
     private nint _keysFrom;
-    private StatusPost Post;
+    private StatusPost _statusPost;
     private DispatcherTimer? _yieldTimer;
     private bool _yieldEnabled;
 
