@@ -241,8 +241,8 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         _fxLast = now;
         // The music strip animates from the same frame as the music view.
         bool full = !Strip && _view == IslandView.Music && _mode != IslandMode.Hidden;
-        StripPlay togo = Strip && _bar is { IsVisible: true } ? StripPlayNow() : StripPlay.Idle;
-        bool playing = (full || _edgeOn || togo == StripPlay.Playing) && _music is { IsPlaying: true };
+        StripPlay stripPlay = Strip && _bar is { IsVisible: true } ? StripPlayNow() : StripPlay.Idle;
+        bool playing = (full || _edgeOn || stripPlay == StripPlay.Playing) && _music is { IsPlaying: true };
         bool heard = playing && Motion.Enabled; // no tap while motion is off
         _listener.Listen(heard);
         var frame = _listener.Next(dt, !heard);
@@ -256,7 +256,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             MusicFxOuter.Visibility = MusicFxTop.Visibility = Visibility.Collapsed;
         if (_edgeOn) StepEdge(dt, now, frame, playing);
         if (_bar != null && (Strip || !_bar.MusicSettled))
-            _bar.Music(dt, frame, togo, StripDim, Shell.ActualWidth);
+            _bar.Music(dt, frame, stripPlay, StripDim, Shell.ActualWidth);
         // Stop only once every part has settled.
         if (_fx.Settled && (!_edgeOn || _rim.Settled) && (_bar?.MusicSettled ?? true))
         {
