@@ -48,8 +48,8 @@ internal sealed partial class IslandWindow
             _dragGhost.Begin(Icons.Get(b.IsDirectory ? "Folder" : "File"), card.Name);
         var src = (DependencyObject)sender;
         // The handler is kept in a variable so that the same delegate can be removed in finally.
-        GiveFeedbackEventHandler gfb = (_, args) => _dragGhost.Feedback(args);
-        DragDrop.AddGiveFeedbackHandler(src, gfb);
+        GiveFeedbackEventHandler feedbackHandler = (_, args) => _dragGhost.Feedback(args);
+        DragDrop.AddGiveFeedbackHandler(src, feedbackHandler);
         try
         {
             var fx = DragDrop.DoDragDrop(src, data, DragDropEffects.Copy);
@@ -64,7 +64,7 @@ internal sealed partial class IslandWindow
         }
         finally
         {
-            DragDrop.RemoveGiveFeedbackHandler(src, gfb);
+            DragDrop.RemoveGiveFeedbackHandler(src, feedbackHandler);
             _dragGhost.End();
             _dragging = false;
             // This runs after _dragging is cleared; otherwise the island would stay held open.
