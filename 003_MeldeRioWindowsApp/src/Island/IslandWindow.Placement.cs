@@ -393,7 +393,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// The tools strip folds with the spring; folding back to the pill at a notch uses the
     /// standard ease.
-    private (double MilliSeconds, IEasingFunction Easing) MorphTiming(double toHeight) =>
+    private (double Milliseconds, IEasingFunction Easing) MorphTiming(double toHeight) =>
         _toolsFolding || ToolsStripOpen
             ? (620, Motion.SpringIsland)
             : _notch && toHeight <= PillHeight + 0.5 && _shellTarget.H > PillHeight + 0.5
