@@ -23,7 +23,6 @@ using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
 using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
-using SharePace = MeldeRio.Windows.Core.Share.GardenPace;
 using Point = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
@@ -96,7 +95,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
             FillVisitCard(garden, first);
             // Note, reminded state and remind button only appear on a Thirsty day; every other
             // pace leaves them collapsed from the reset above.
-            if (garden.Today != SharePace.Thirsty) return;
+            if (garden.Today != MeldeRio.Windows.Core.Share.GardenPace.Thirsty) return;
             // A server note replaces both the remind button and the reminded countdown, even
             // inside the nudge gap.
             if (_visitNote is (var noteKind, _)) { FillVisitNote(noteKind, first); return; }
@@ -145,7 +144,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // With motion off, time is pinned at zero so the field draws one still frame.
         double t = Motion.Enabled ? (now - _framesStart).TotalMilliseconds : 0;
         _field.Animate(t, Motion.Enabled,
-            new(Thirsty: garden?.Today == SharePace.Thirsty));
+            new(Thirsty: garden?.Today == MeldeRio.Windows.Core.Share.GardenPace.Thirsty));
     }
 
     void FillVisitCard(GardenSnapshot garden, string name)
@@ -157,7 +156,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // garden apart from Current also passes because All on no elements is true.
         bool adult = now.Stage == 0 && garden.Plots.Where((_, i) => i != garden.Current)
             .All(p => p.State == nameof(PlotState.Bloomed));
-        bool thirsty = garden.Today == SharePace.Thirsty;
+        bool thirsty = garden.Today == MeldeRio.Windows.Core.Share.GardenPace.Thirsty;
         VisitChip.Background = thirsty ? (Brush)FindResource(VisitKeys.ThirstyChipFill)
             : new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58));
         var ink = (Brush)FindResource(thirsty ? VisitKeys.ThirstyChipInk : VisitKeys.OnTrackChipInk);
@@ -166,16 +165,16 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         VisitChipIcon.Data = (Geometry)FindResource(thirsty ? Glyph.Thirsty : Glyph.Checkmark);
         VisitChipText.Text = garden.Today switch
         {
-            SharePace.Thirsty => Strings.Visit_ChipThirsty,
-            SharePace.Goal => Strings.Visit_ChipGoal,
+            MeldeRio.Windows.Core.Share.GardenPace.Thirsty => Strings.Visit_ChipThirsty,
+            MeldeRio.Windows.Core.Share.GardenPace.Goal => Strings.Visit_ChipGoal,
             _ => Strings.Visit_ChipOnTrack,
         };
 
         (VisitSentence.Text, VisitSub.Text) = garden.Today switch
         {
             { } _ when now.Wilt > 0 => (Strings.Format(Strings.Visit_Drooping, name), ""),
-            SharePace.Thirsty => (Strings.Format(Strings.Visit_Thirsty, name), ""),
-            SharePace.Goal => (Strings.Format(Strings.Visit_Goal, name), Strings.Visit_GoalSub),
+            MeldeRio.Windows.Core.Share.GardenPace.Thirsty => (Strings.Format(Strings.Visit_Thirsty, name), ""),
+            MeldeRio.Windows.Core.Share.GardenPace.Goal => (Strings.Format(Strings.Visit_Goal, name), Strings.Visit_GoalSub),
             _ when adult => (Strings.Format(Strings.Visit_New, name), Strings.Visit_NewSub),
             _ => (Strings.Format(Strings.Visit_Fine, name), Strings.Visit_FineSub),
         };

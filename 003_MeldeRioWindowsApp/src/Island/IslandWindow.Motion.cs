@@ -8,7 +8,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.Core.Island;
-using Resx = MeldeRio.Windows.App.Resources.Strings;
+using MeldeRio.Windows.App.Resources;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -16,23 +16,23 @@ internal sealed partial class IslandWindow
 {
     private static string ViewName(IslandView view) => view switch
     {
-        IslandView.Bar or IslandView.Rest => Resx.Island_View_Rest,
-        IslandView.Working => Resx.Island_State_Working,
-        IslandView.Needs => Resx.Island_State_NeedsInput,
-        IslandView.Done => Resx.Island_State_Done,
-        IslandView.Music => Resx.Island_View_Music,
-        IslandView.Expanded => Resx.Island_View_Expanded,
-        IslandView.Note => Resx.Island_Tab_Notes,
-        IslandView.Permission or IslandView.Question => Resx.Island_State_NeedsApproval,
-        IslandView.RecordSetup => Resx.RecSetup_Title,
-        IslandView.Countdown or IslandView.Recording => Resx.Rec_Label,
-        IslandView.Hub => Resx.File_HubTitle,
-        IslandView.Phone => Resx.Phone_Title,
+        IslandView.Bar or IslandView.Rest => Strings.Island_View_Rest,
+        IslandView.Working => Strings.Island_State_Working,
+        IslandView.Needs => Strings.Island_State_NeedsInput,
+        IslandView.Done => Strings.Island_State_Done,
+        IslandView.Music => Strings.Island_View_Music,
+        IslandView.Expanded => Strings.Island_View_Expanded,
+        IslandView.Note => Strings.Island_Tab_Notes,
+        IslandView.Permission or IslandView.Question => Strings.Island_State_NeedsApproval,
+        IslandView.RecordSetup => Strings.RecSetup_Title,
+        IslandView.Countdown or IslandView.Recording => Strings.Rec_Label,
+        IslandView.Hub => Strings.File_HubTitle,
+        IslandView.Phone => Strings.Phone_Title,
         IslandView.Drop or IslandView.Pick or IslandView.Sending or IslandView.Sent
-            or IslandView.FriendPick or IslandView.EditHeif => Resx.Island_View_Send,
-        IslandView.Sticker => Resx.Nav_Friends,
-        IslandView.Water => Resx.Garden_Tab,
-        _ => Resx.Island_View_Rest,
+            or IslandView.FriendPick or IslandView.EditHeif => Strings.Island_View_Send,
+        IslandView.Sticker => Strings.Nav_Friends,
+        IslandView.Water => Strings.Garden_Tab,
+        _ => Strings.Island_View_Rest,
     };
 
     /// <summary>Swaps views: blur + micro-scale + opacity, staggered.</summary>
@@ -208,7 +208,7 @@ internal sealed partial class IslandWindow
             // Despite its name, this counts all running sessions including the one shown; the
             // label only appears when more than one is running.
             var extra = running.Count(s => s.State == AgentSessionState.Working);
-            WorkingCount.Text = extra > 1 ? Resx.Format(Resx.Island_Sessions, extra) : string.Empty;
+            WorkingCount.Text = extra > 1 ? Strings.Format(Strings.Island_Sessions, extra) : string.Empty;
             WorkingCount.Visibility = Visible(extra > 1);
         }
         // The music view's agent logo spins only while a session is working and is hidden
@@ -221,7 +221,7 @@ internal sealed partial class IslandWindow
         if (pending.FirstOrDefault() is { } first)
         {
             SetMono(NeedsMono, first.Agent, false);
-            NeedsText.Text = Resx.Format(Resx.Island_NeedsAnswer, AgentLabel(first.Agent));
+            NeedsText.Text = Strings.Format(Strings.Island_NeedsAnswer, AgentLabel(first.Agent));
             NeedsCount.Text = pending.Count.ToString(CultureInfo.CurrentCulture);
         }
         var finished = sessions.Where(s => s.State == AgentSessionState.Done)

@@ -15,7 +15,6 @@ using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Island;
-using CoreS = MeldeRio.Windows.Core.Share;
 using Button = System.Windows.Controls.Button;
 using Color = System.Windows.Media.Color;
 using ColorConverter = System.Windows.Media.ColorConverter;
@@ -82,7 +81,7 @@ internal sealed partial class IslandWindow : INoteHost, IDropHost, IReceivedHost
     /// <summary>
     /// The last deletion, held back with its timer for the undo window.
     /// </summary>
-    private sealed record Undoable(CoreS.StoryComment Comment, string Owner,
+    private sealed record Undoable(MeldeRio.Windows.Core.Share.StoryComment Comment, string Owner,
         System.Windows.Threading.DispatcherTimer Timer);
 
     /// <summary>

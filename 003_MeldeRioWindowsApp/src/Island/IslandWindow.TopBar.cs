@@ -5,9 +5,8 @@ using MeldeRio.Windows.App.Recording;
 using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
-using WIF = System.Windows.Forms;
+using WinForms = System.Windows.Forms;
 using WM = System.Windows.Media;
-using WPF = System.Windows.Point;
 
 using R = pelbera.byw;
 
@@ -97,7 +96,7 @@ internal sealed partial class IslandWindow
         }
         _bar ??= CreateBar();
         _bar.ShowInCapture = _showInCapture;
-        _bar.Present(area, WIF.Screen.FromRectangle(area).Bounds);
+        _bar.Present(area, WinForms.Screen.FromRectangle(area).Bounds);
         // The bar is kept below the island window so the island stays on top.
         _bar.KeepUnder(new System.Windows.Interop.WindowInteropHelper(this).Handle);
         CenterBar();
@@ -184,7 +183,7 @@ internal sealed partial class IslandWindow
         _topBar = null;
     }
 
-    private static double MonitorScale(WIF.Screen screen)
+    private static double MonitorScale(WinForms.Screen screen)
     {
         var point = new NativePoint { X = screen.Bounds.X + screen.Bounds.Width / 2, Y = screen.Bounds.Y + screen.Bounds.Height / 2 };
         // MonitorFromPoint with 2 returns the nearest monitor. If the DPI query fails, the scale

@@ -7,7 +7,7 @@ using System.Windows.Media;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.Core.Lan;
-using Fa = MeldeRio.Windows.App.Resources.Strings;
+using MeldeRio.Windows.App.Resources;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -76,7 +76,7 @@ internal sealed class PhoneFileRow : INotifyPropertyChanged
         get
         {
             if (_receiving && !Done)
-                return _received <= 0 ? Fa.Phone_FileWaiting : $"{_received * 100 / Math.Max(file.Size, 1)}{PhoneFileRowTexts.Pct}";
+                return _received <= 0 ? Strings.Phone_FileWaiting : $"{_received * 100 / Math.Max(file.Size, 1)}{PhoneFileRowTexts.Pct}";
             return Plan.Size(file.Size);
         }
     }
