@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using Color = System.Windows.Media.Color;
 using MeldeRio.Windows.App.Clipboard;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Media;

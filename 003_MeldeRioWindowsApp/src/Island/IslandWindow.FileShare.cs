@@ -8,7 +8,6 @@ using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core.Lan;
-using MediaColor = System.Windows.Media.Color;
 
 namespace MeldeRio.Windows.App.Island;
 

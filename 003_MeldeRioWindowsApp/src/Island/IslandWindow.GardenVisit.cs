@@ -16,14 +16,11 @@ using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using Forms = System.Windows.Forms;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
-using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
-using Point = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
 

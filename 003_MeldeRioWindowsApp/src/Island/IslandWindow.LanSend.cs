@@ -23,11 +23,6 @@ using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
-using Brushes = System.Windows.Media.Brushes;
-using Color = System.Windows.Media.Color;
-using DataObject = System.Windows.DataObject;
-using DragDropEffects = System.Windows.DragDropEffects;
-using Vec = System.Windows.Vector;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -8,8 +8,6 @@ using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Resources;
 using WpfColor = System.Windows.Media.Color;
-using WpfPath = System.Windows.Shapes.Path;
-using WpfPoint = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
 

@@ -22,8 +22,6 @@ using MeldeRio.Windows.App.Screenshot;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.Core.Storage;
 using System.Windows.Shapes;
-using WinColor = System.Windows.Media.Color;
-using WinRect = System.Windows.Rect;
 
 namespace MeldeRio.Windows.App.Island;
 

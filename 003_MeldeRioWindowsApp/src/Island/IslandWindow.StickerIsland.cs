@@ -9,7 +9,6 @@ using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Share;
-using SystemPoint = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
 

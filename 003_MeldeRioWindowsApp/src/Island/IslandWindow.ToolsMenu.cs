@@ -9,9 +9,7 @@ using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.App.Office;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.App.Share;
-using WF = System.Windows.Forms;
 using WInput = System.Windows.Input;
-using WMedia = System.Windows.Media;
 
 using R = pelbera.byw;
 

@@ -2,10 +2,6 @@ using System.Windows.Threading;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Office;
 using MeldeRio.Windows.App.Share;
-using WAnim = System.Windows.Media.Animation;
-using WF = System.Windows.Forms;
-using WInput = System.Windows.Input;
-using WMedia = System.Windows.Media;
 
 using R = pelbera.byw;
 
