@@ -145,7 +145,7 @@ sealed partial class IslandWindow
         // The image is twice the stage height and bottom-aligned with a -2 margin, so only the
         // lower part of the bloom shows, sitting on the ground edge.
         var stage = new Border { Height = 104, CornerRadius = new CornerRadius(11), ClipToBounds = true, Child = new Image { Width = 84, Height = 168, VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Center, Margin = new Thickness(0, 0, 0, -2), Stretch = Stretch.Fill } };
-        RenderOptions.SetBitmapScalingMode((DependencyObject)stage.Child, BitmapScalingMode.HighQuality);
+        RenderOptions.SetBitmapScalingMode(stage.Child, BitmapScalingMode.HighQuality);
         var name = new TextBlock { FontSize = 12.5, LineHeight = 15, FontWeight = FontWeights.Bold, TextWrapping = TextWrapping.Wrap, Height = LyricRow, Margin = new Thickness(3, 6, 0, 0), VerticalAlignment = VerticalAlignment.Bottom };
         name.SetResourceReference(TextBlock.ForegroundProperty, nameof(IslandTheme.Deep));
         var cost = new TextBlock { FontSize = 11, Margin = new Thickness(3, 1, 0, 0) };
@@ -193,7 +193,7 @@ sealed partial class IslandWindow
         tile.SetResourceReference(Control.BackgroundProperty,
             on ? nameof(IslandTheme.SelectedFill) : tile.IsMouseOver ? nameof(IslandTheme.KeyFill) : nameof(IslandTheme.Field));
         tile.BorderBrush = on ? (Brush)FindResource(nameof(IslandTheme.AccentDot)) : Brushes.Transparent;
-        AutomationProperties.SetName((DependencyObject)tile, locked ? Strings.Format(Strings.Garden_LockedSeed, SpeciesName(species)) : on ? Strings.Format(Strings.Garden_Selected, SpeciesName(species)) : SpeciesName(species));
+        AutomationProperties.SetName(tile, locked ? Strings.Format(Strings.Garden_LockedSeed, SpeciesName(species)) : on ? Strings.Format(Strings.Garden_Selected, SpeciesName(species)) : SpeciesName(species));
     }
 
     private void HoverTile(Button tile, bool over)
@@ -350,7 +350,7 @@ sealed partial class IslandWindow
         // The label names the ground actually shown, which can differ from the saved one when
         // premium is missing; with no garden it names the first ground.
         var label = GroundName(_garden is { } garden ? GardenPolicy.ShownGround(garden.Settings.Ground, Plan.IsPremium) : GardenPolicy.Grounds[0]);
-        AutomationProperties.SetName((DependencyObject)GardenGroundButton, Strings.Format(Strings.Garden_GroundButton, label));
+        AutomationProperties.SetName(GardenGroundButton, Strings.Format(Strings.Garden_GroundButton, label));
     }
 
     /// <summary>
@@ -403,7 +403,7 @@ sealed partial class IslandWindow
             SetBadge(badge, locked, on, dark);
             card.SetResourceReference(Control.BackgroundProperty, on ? nameof(IslandTheme.SelectedFill) : nameof(IslandTheme.Field));
             card.BorderBrush = on ? (Brush)FindResource(nameof(IslandTheme.AccentDot)) : Brushes.Transparent;
-            AutomationProperties.SetName((DependencyObject)card, locked ? Strings.Format(Strings.Garden_GroundLocked, GroundName(ground)) : on ? Strings.Format(Strings.Garden_GroundInUse, GroundName(ground)) : GroundName(ground));
+            AutomationProperties.SetName(card, locked ? Strings.Format(Strings.Garden_GroundLocked, GroundName(ground)) : on ? Strings.Format(Strings.Garden_GroundInUse, GroundName(ground)) : GroundName(ground));
         }
         PaintGroundButton();
     }

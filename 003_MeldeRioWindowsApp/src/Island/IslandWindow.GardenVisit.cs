@@ -169,7 +169,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
 
         (VisitSentence.Text, VisitSub.Text) = garden.Today switch
         {
-            { } _ when now.Wilt > 0 => (Strings.Format(Strings.Visit_Drooping, name), ""),
+            { } when now.Wilt > 0 => (Strings.Format(Strings.Visit_Drooping, name), ""),
             MeldeRio.Windows.Core.Share.GardenPace.Thirsty => (Strings.Format(Strings.Visit_Thirsty, name), ""),
             MeldeRio.Windows.Core.Share.GardenPace.Goal => (Strings.Format(Strings.Visit_Goal, name), Strings.Visit_GoalSub),
             _ when adult => (Strings.Format(Strings.Visit_New, name), Strings.Visit_NewSub),
@@ -199,8 +199,8 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         VisitSentNote.Visibility = Visibility.Visible;
         (VisitSentNote.Background, Brush ink, string icon, string text) = kind switch
         {
-            ShareService.NoteNudge => ((Brush)new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58)),
-                (Brush)new SolidColorBrush(Color.FromRgb(0x30, 0xD1, 0x58)), Glyph.Eye,
+            ShareService.NoteNudge => (new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58)),
+                new SolidColorBrush(Color.FromRgb(0x30, 0xD1, 0x58)), Glyph.Eye,
                 Strings.Format(Strings.Friends_SawIt, name)),
             ShareService.NoteNudgeQuiet => ((Brush)FindResource(VisitKeys.NoteFill), (Brush)FindResource(VisitKeys.QuietNoteInk),
                 Glyph.BellSlash, Strings.Format(Strings.Visit_RemindAway, name)),

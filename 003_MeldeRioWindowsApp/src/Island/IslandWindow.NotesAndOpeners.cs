@@ -172,7 +172,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         if (!mine || !onScreen) { ShowOpenersList(false); return; }
 
         // Anything other than a confirmed connection counts as offline.
-        bool offline = state!.Connected != true;
+        bool offline = !state!.Connected;
         bool retrying = offline && _openersRetrying;
         var people = state.Openers;
         int count = people.Count;

@@ -376,7 +376,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         // The corner is fixed in visual pixels, so it is divided by the notch scale to turn it
         // into layout units.
         int corner = dims.Width <= Dims[IslandView.Rest].Width ? 10 : 14;
-        return (dims.Width, PillHeight, (double)corner / NotchCompactScale);
+        return (dims.Width, PillHeight, corner / NotchCompactScale);
     }
 
     internal static double ShoulderSize(double corner) =>

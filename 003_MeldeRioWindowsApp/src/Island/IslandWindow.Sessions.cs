@@ -165,7 +165,7 @@ internal sealed partial class IslandWindow
     }
 
     private static void SetArt(Border target, ImageBrush? art) =>
-        target.Background = art ?? (Brush)GrayPill;
+        target.Background = art ?? GrayPill;
 
     private void OnPrevious(object sender, RoutedEventArgs e) => MediaCommandRequested?.Invoke(MediaCommand.Previous);
 
