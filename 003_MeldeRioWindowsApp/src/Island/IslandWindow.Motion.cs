@@ -267,7 +267,6 @@ internal sealed partial class IslandWindow
             // The second z starts 1200 ms after the first, so the two drift up in turn rather than
             // together.
             var offset = TimeSpan.FromMilliseconds(1200 * i);
-            var ease = new QuadraticEase { EasingMode = EasingMode.EaseIn };
             var translate = new TranslateTransform();
             var scale = new ScaleTransform();
             // Scale comes before translate in the group, so the 8 px right and 16 px upward drift
