@@ -198,7 +198,7 @@ internal sealed partial class IslandWindow
         var wide = paths.Where(File.Exists).ToList();
         // Unreadable files count as long.MaxValue, so they fall out here with the oversized ones.
         // At most 100 files are kept, and everything dropped counts in _lanSkipped.
-        var files = wide.Where(p => SizeOf(p) <= Plan.LanFileBytes).Take(100).ToList();
+        var files = wide.Where(p => SizeOf(p) <= Plan.LanFileBytes).Take(LanFileService.MaxFiles).ToList();
         _lanSkipped = wide.Count - files.Count;
         _lanFolderFailed = 0;
         _lanFiles = files;

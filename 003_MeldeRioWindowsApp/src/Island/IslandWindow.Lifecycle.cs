@@ -572,7 +572,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         {
             // The QR panel adds a fixed 136 to the hub height. The phone section's extra height is
             // added after it.
-            height += (_hub?.QrOpen ?? false) ? 136 : 0;
+            height += (_hub?.QrOpen ?? false) ? HubPanel.QrExtraHeight : 0;
             _hub?.SetPhone(PersonalSignedIn, PhoneReady, _friends?.PhoneName);
             height += _hub?.PhoneExtraHeight ?? 0;
             HubView.Height = height;

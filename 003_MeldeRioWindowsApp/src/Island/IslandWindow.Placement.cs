@@ -357,7 +357,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// A size setting in percent: anything but 70..100 in steps of 5 reads as the 85 default.
     internal static double ScaleFor(int percent) =>
-        (percent is >= 70 and <= 100 && percent % 5 == 0 ? percent : 85) / 100.0;
+        (percent is >= 70 and <= 100 && percent % 5 == 0 ? percent : AppSettings.DefaultIslandScale) / 100.0;
 
     private static double PillHeight => Dims[IslandView.Rest].Height;
 
@@ -365,7 +365,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// The stage scale of a view: at a notch, compact views use the notch's own scale.
     internal static double StageScale(IslandView view, bool notch, double size) =>
-        notch ? (IsCompact(view) ? NotchCompactScale : ScaleFor(85)) : size;
+        notch ? (IsCompact(view) ? NotchCompactScale : ScaleFor(AppSettings.DefaultIslandScale)) : size;
 
     /// At a notch, pill-sized views take the pill's height and a corner of 10 or 14
     /// visual pixels, by width.

@@ -18,7 +18,7 @@ sealed partial class IslandWindow
     /// The 10000 limit here must match the one checked in DropText and shown in the texts.
     /// </summary>
     bool TextTooLong => _uploadHover && _draggingText
-        && _dragText is { } word && word.Length > 10000;
+        && _dragText is { } word && word.Length > ShareClient.MaxTextChars;
     static bool IsTextDrag(System.Windows.IDataObject data, out string? text)
     {
         text = null;
@@ -75,11 +75,11 @@ sealed partial class IslandWindow
         _dragText = null;
         // Blank text or a running upload ends the drop with nothing sent.
         if (string.IsNullOrWhiteSpace(text) || _uploadProgress != null) { Render(); CollapseUnlessHeld(); return; }
-        if (text.Length > 10000)
+        if (text.Length > ShareClient.MaxTextChars)
         {
             // The warning stays for 2.4 seconds, and the same deadline also times the warning
             // state.
-            _sent = (Strings.Format(Strings.Text_TooLongDropped, Count(10000)), string.Empty,
+            _sent = (Strings.Format(Strings.Text_TooLongDropped, Count(ShareClient.MaxTextChars)), string.Empty,
                 DateTimeOffset.UtcNow + TimeSpan.FromSeconds(2.4));
             _sentWarnUntil = _sent.Value.Until;
             Render(); CollapseUnlessHeld();
@@ -115,7 +115,7 @@ sealed partial class IslandWindow
             DropSize.Text = Strings.Text_Link;
         }
         else { DropHeader.Text = Strings.Format(Strings.Text_DropHeader, Excerpt(text, 34)); DropSize.Text = Strings.Format(Strings.Text_Characters, Count(text.Length)); }
-        TextTooLongText.Text = Strings.Format(Strings.Text_TooLong, Count(10000));
+        TextTooLongText.Text = Strings.Format(Strings.Text_TooLong, Count(ShareClient.MaxTextChars));
     }
     void FillTextZones()
     {

@@ -58,7 +58,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             UploadTitle.Text = Strings.Upload_DropZone;
             // The image hint is given in MiB: shifting the byte limit right by 20 divides it by
             // 1,048,576.
-            UploadHint.Text = Strings.Format(Strings.Upload_DropHint, 20, Plan.ImageBytes >> 20);
+            UploadHint.Text = Strings.Format(Strings.Upload_DropHint, ImageUploads.MaxPerDrop, Plan.ImageBytes >> 20);
         }
         if (_uploadProgress is var (done, all))
         {
