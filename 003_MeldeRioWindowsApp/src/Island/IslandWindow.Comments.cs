@@ -7,7 +7,7 @@ using MeldeRio.Windows.Core.Share;
 namespace MeldeRio.Windows.App.Island;
 
 /// <summary>
-/// The photo's comments, surfaced beside the popup (#68). Stopping keeps the draft and
+/// The photo's comments, surfaced beside the popup. Stopping keeps the draft and
 /// bumps the generation count <see cref="_commentsAsk"/>.
 /// </summary>
 internal sealed partial class IslandWindow
@@ -83,7 +83,7 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>
-    /// One line, whatever survives sync (#78): the Board's tap handler takes the
+    /// One line, whatever survives sync: the Board's tap handler takes the
     /// whole text after the first space as the sentence, so a newline would lose
     /// it; NBSP is whitespace there but Unicode's WS. The agreed direction leaves
     /// nothing behind, an emoji stays as what was sent.
@@ -92,8 +92,7 @@ internal sealed partial class IslandWindow
         => System.Text.RegularExpressions.Regex.Replace(text, @"[\s \u0085 ]*[\r\n\t]+[\s \u0085 ]*", " ");
 
     /// <summary>
-    /// Eight or fewer emoji and nothing else, so a reaction can suppress its sentence
-    /// (#79).
+    /// Eight or fewer emoji and nothing else, so a reaction can suppress its sentence.
     /// </summary>
     internal static bool EmojiOnly(string text)
     {

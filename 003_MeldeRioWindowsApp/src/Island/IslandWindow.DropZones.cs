@@ -47,7 +47,7 @@ internal sealed partial class IslandWindow
     /// <summary>
     /// Exactly one picture: the picture editor reads one file. A file the decoders
     /// cannot open is offered anyway, so that failure reads as what it is instead of
-    /// the file not being a picture (#67).
+    /// the file not being a picture.
     /// </summary>
     private bool CanEdit(IReadOnlyList<string>? paths)
         => PictureEditor is not null && paths is { Count: 1 } one
@@ -70,7 +70,7 @@ internal sealed partial class IslandWindow
         FitZones(DropZoneCount >= 5 || (_draggingText && DropZoneCount >= 4));
     }
 
-    /// <summary>Wraps while the zones fit, slides once they cannot (plan §3.5).</summary>
+    /// <summary>Wraps while the zones fit, slides once they cannot.</summary>
     private void ScrollZones(int count)
     {
         // Up to six zones wrap; from seven the row gets a fixed width and slides. For example,
@@ -141,8 +141,8 @@ internal sealed partial class IslandWindow
 
     /// <summary>
     /// Opens a dropped picture in the editor: a file that will not decode stops here
-    /// instead of painting a broken editor (#67). The pen pops first, and the read goes
-    /// to a thread (#77), so the 120 ms pop plays while the decode runs.
+    /// instead of painting a broken editor. The pen pops first, and the read goes
+    /// to a thread, so the 120 ms pop plays while the decode runs.
     /// </summary>
     private async Task EditDroppedAsync(string path)
     {

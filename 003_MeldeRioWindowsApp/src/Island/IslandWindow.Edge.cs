@@ -6,13 +6,13 @@ namespace MeldeRio.Windows.App.Island;
 
 internal sealed partial class IslandWindow
 {
-    /// <summary>Wanted, not yet proven settled: what decides the fill to carry (#75).</summary>
+    /// <summary>Wanted, not yet proven settled: what decides the fill to carry.</summary>
     private bool EdgeWanted
         => !_notch && _view == IslandView.Expanded && _mode != IslandMode.Hidden
            && SkinNow() is not null && _music is not null && MusicThemes.Effective(_musicTheme) != MusicFx.Bg
            && !EnergySaverOn();
 
-    /// <summary>(#75) Switches the edge on or off, starting it afresh on each switch-on.</summary>
+    /// <summary>Switches the edge on or off, starting it afresh on each switch-on.</summary>
     private void UpdateEdge()
     {
         // Theme and tones are set first, because Animates may depend on them.
@@ -47,10 +47,10 @@ internal sealed partial class IslandWindow
         _rim.Draw(true);
     }
 
-    /// <summary>(#75) One of the two clocks; a quiet shell rests a while before the fill is seated.</summary>
+    /// <summary>One of the two clocks; a quiet shell rests a while before the fill is seated.</summary>
     private void StepEdge(double dt, TimeSpan now, MusicFrame frame, bool playing)
     {
-        // Energy saver is polled every two seconds (#75).
+        // Energy saver is polled every two seconds.
         if ((_saverCheck += dt) >= 2)
         {
             _saverCheck = 0;
@@ -61,7 +61,7 @@ internal sealed partial class IslandWindow
         var moving = Math.Abs(size.Width - _shellTarget.W) > .5 || Math.Abs(size.Height - _shellTarget.H) > .5;
         if (moving || _edgeQuietSince == TimeSpan.MaxValue) _edgeQuietSince = now;
         var settled = !moving && now - _edgeQuietSince >= EdgeSettle;
-        // (#75) The fill is seated only once the shell has stopped resizing for a while.
+        // The fill is seated only once the shell has stopped resizing for a while.
         if (settled) _rim.Layout(size.Width, size.Height, ShellRadius, _notch);
         // Visibility eases toward 1 with a time constant of about 80 ms; at dt 0.016 it covers 20%
         // of the gap. When not settled it snaps to 0.
@@ -74,6 +74,6 @@ internal sealed partial class IslandWindow
         _rimSettled = _rim.Settled;
     }
 
-    /// <summary>(#75) The Dark fallback carries the title for as long as the edge has not vanished.</summary>
+    /// <summary>The Dark fallback carries the title for as long as the edge has not vanished.</summary>
     private bool EdgeHoldsSkin => EdgeWanted && !_rim.Settled;
 }

@@ -12,19 +12,19 @@ namespace MeldeRio.Windows.App.Island;
 
 /// <summary>
 /// <para>
-/// Sending to friends (#64): a drop zone and a pick below the drop view. The chosen
+/// Sending to friends: a drop zone and a pick below the drop view. The chosen
 /// targets are kept while the pick is open.
 /// </para>
 /// </summary>
 internal sealed partial class IslandWindow
 {
-    /// <summary>"Send this to a friend" (plan iOS §4.4/§4.5, #64).</summary>
+    /// <summary>"Send this to a friend".</summary>
     public event Action<string, string?>? FriendFileSendRequested;
 
-    /// <summary>A friend on the other end (#83), so remembering their targets means something.</summary>
+    /// <summary>A friend on the other end, so remembering their targets means something.</summary>
     private bool FriendsReady => _friends is { SignedIn: true, Connected: true, List.Count: > 0 };
 
-    /// <summary>True while a friend pick is collecting (photo or text; plan §2 rule 5).</summary>
+    /// <summary>True while a friend pick is collecting (photo or text).</summary>
     private bool FriendPicking => _friendFile is not null || _friendText is not null;
 
     /// <summary>The friends who can be sent to right now: not muted, the active ones first.</summary>
@@ -60,7 +60,7 @@ internal sealed partial class IslandWindow
     }
 
     /// <summary>
-    /// The zone's face: title, hint (with the friends count, plan §8), its state, and
+    /// The zone's face: title, hint (with the friends count), its state, and
     /// the pick below once a file is in.
     /// </summary>
     private void FillFriendZone()
