@@ -35,7 +35,7 @@ internal sealed partial class IslandWindow
         var data = new DataObject();
         // The Id is always attached. A file drop list is attached only when the path still exists,
         // so a missing bookmark can still be dragged onto zones inside the island.
-        data.SetData(WmCustom.External, b.Id);   // 带上入口 Id
+        data.SetData(BookmarkDragFormat.Name, b.Id);   // 带上入口 Id
         if (present) data.SetFileDropList(new System.Collections.Specialized.StringCollection { b.Path });
         _dragging = true;
         _collapseTimer.Stop();
@@ -48,8 +48,8 @@ internal sealed partial class IslandWindow
             _dragGhost.Begin(Icons.Get(b.IsDirectory ? "Folder" : "File"), card.Name);
         var src = (DependencyObject)sender;
         // The handler is kept in a variable so that the same delegate can be removed in finally.
-        GiveFeedbackEventHandler gfb = (_, args) => _dragGhost.Feedback(args);
-        DragDrop.AddGiveFeedbackHandler(src, gfb);
+        GiveFeedbackEventHandler feedbackHandler = (_, args) => _dragGhost.Feedback(args);
+        DragDrop.AddGiveFeedbackHandler(src, feedbackHandler);
         try
         {
             var fx = DragDrop.DoDragDrop(src, data, DragDropEffects.Copy);
@@ -64,7 +64,7 @@ internal sealed partial class IslandWindow
         }
         finally
         {
-            DragDrop.RemoveGiveFeedbackHandler(src, gfb);
+            DragDrop.RemoveGiveFeedbackHandler(src, feedbackHandler);
             _dragGhost.End();
             _dragging = false;
             // This runs after _dragging is cleared; otherwise the island would stay held open.
@@ -396,12 +396,12 @@ internal sealed partial class IslandWindow
         // A crossing records the zone under the pointer, the tick it was entered and whether the
         // move was heading down. It is reset only when the zone changes, so the dwell time counts
         // from the first frame over the new zone.
-        if (under != _crossing.U) _crossing = (under, Environment.TickCount64, HeadingDown(pos - _dragLast));
+        if (under != _crossing.Strip) _crossing = (under, Environment.TickCount64, HeadingDown(pos - _dragLast));
         _dragLast = pos;
         // When the pointer moves downward toward an open strip it may pass over a neighbouring
         // zone. The current strip is kept until the pointer has rested there for StripSwitchMs, so
         // a diagonal move does not swap the strip away.
-        if (_crossing.D && KeepStrip(_stripShown, under, Environment.TickCount64 - _crossing.T)) return;
+        if (_crossing.HeadingDown && KeepStrip(_stripShown, under, Environment.TickCount64 - _crossing.Since)) return;
         // Hit tests run in priority order: bookmark, edit, tools, personal, friend, LAN. Each
         // later test excludes the earlier hits, and since only X is checked, the first visible
         // zone to the left of the pointer wins.

@@ -16,15 +16,11 @@ using MeldeRio.Windows.App.Garden;
 using MeldeRio.Windows.App.Friends;
 using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
-using Forms = System.Windows.Forms;
 using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Share;
 using Microsoft.Win32;
-using WinDrawing = System.Drawing;
 using GardenPolicy = MeldeRio.Windows.App.Garden.GardenPolicy;
-using SharePace = MeldeRio.Windows.Core.Share.GardenPace;
-using Point = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -96,7 +92,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
             FillVisitCard(garden, first);
             // Note, reminded state and remind button only appear on a Thirsty day; every other
             // pace leaves them collapsed from the reset above.
-            if (garden.Today != SharePace.Thirsty) return;
+            if (garden.Today != MeldeRio.Windows.Core.Share.GardenPace.Thirsty) return;
             // A server note replaces both the remind button and the reminded countdown, even
             // inside the nudge gap.
             if (_visitNote is (var noteKind, _)) { FillVisitNote(noteKind, first); return; }
@@ -117,7 +113,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         }
     }
 
-    static string VisitClock(DateTimeOffset at) => at.ToLocalTime().ToString(Fmt.K_, CultureInfo.CurrentCulture);
+    static string VisitClock(DateTimeOffset at) => at.ToLocalTime().ToString(Fmt.TimeOfDay, CultureInfo.CurrentCulture);
 
     static MeldeRio.Windows.App.Garden.Plot VisitPlot(GardenPlotView view) => new()
     {
@@ -145,7 +141,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // With motion off, time is pinned at zero so the field draws one still frame.
         double t = Motion.Enabled ? (now - _framesStart).TotalMilliseconds : 0;
         _field.Animate(t, Motion.Enabled,
-            new(Thirsty: garden?.Today == SharePace.Thirsty));
+            new(Thirsty: garden?.Today == MeldeRio.Windows.Core.Share.GardenPace.Thirsty));
     }
 
     void FillVisitCard(GardenSnapshot garden, string name)
@@ -157,25 +153,25 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         // garden apart from Current also passes because All on no elements is true.
         bool adult = now.Stage == 0 && garden.Plots.Where((_, i) => i != garden.Current)
             .All(p => p.State == nameof(PlotState.Bloomed));
-        bool thirsty = garden.Today == SharePace.Thirsty;
-        VisitChip.Background = thirsty ? (Brush)FindResource(VisitKeys.A31FF9E)
+        bool thirsty = garden.Today == MeldeRio.Windows.Core.Share.GardenPace.Thirsty;
+        VisitChip.Background = thirsty ? (Brush)FindResource(VisitKeys.ThirstyChipFill)
             : new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58));
-        var ink = (Brush)FindResource(thirsty ? VisitKeys.A30D1B2 : VisitKeys.A30D7A2);
+        var ink = (Brush)FindResource(thirsty ? VisitKeys.ThirstyChipInk : VisitKeys.OnTrackChipInk);
         VisitChipText.Foreground = ink;
         VisitChipIcon.Stroke = ink;
         VisitChipIcon.Data = (Geometry)FindResource(thirsty ? Glyph.Thirsty : Glyph.Checkmark);
         VisitChipText.Text = garden.Today switch
         {
-            SharePace.Thirsty => Strings.Visit_ChipThirsty,
-            SharePace.Goal => Strings.Visit_ChipGoal,
+            MeldeRio.Windows.Core.Share.GardenPace.Thirsty => Strings.Visit_ChipThirsty,
+            MeldeRio.Windows.Core.Share.GardenPace.Goal => Strings.Visit_ChipGoal,
             _ => Strings.Visit_ChipOnTrack,
         };
 
         (VisitSentence.Text, VisitSub.Text) = garden.Today switch
         {
-            { } _ when now.Wilt > 0 => (Strings.Format(Strings.Visit_Drooping, name), ""),
-            SharePace.Thirsty => (Strings.Format(Strings.Visit_Thirsty, name), ""),
-            SharePace.Goal => (Strings.Format(Strings.Visit_Goal, name), Strings.Visit_GoalSub),
+            { } when now.Wilt > 0 => (Strings.Format(Strings.Visit_Drooping, name), ""),
+            MeldeRio.Windows.Core.Share.GardenPace.Thirsty => (Strings.Format(Strings.Visit_Thirsty, name), ""),
+            MeldeRio.Windows.Core.Share.GardenPace.Goal => (Strings.Format(Strings.Visit_Goal, name), Strings.Visit_GoalSub),
             _ when adult => (Strings.Format(Strings.Visit_New, name), Strings.Visit_NewSub),
             _ => (Strings.Format(Strings.Visit_Fine, name), Strings.Visit_FineSub),
         };
@@ -192,7 +188,7 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         VisitGrowing.Inlines.Clear();
         VisitGrowing.Inlines.Add(new Run(Strings.Visit_GrowingNow));
         var growRun = new Run(grow) { FontWeight = FontWeights.SemiBold };
-        growRun.SetResourceReference(TextElement.ForegroundProperty, VisitKeys.A20F18A);
+        growRun.SetResourceReference(TextElement.ForegroundProperty, VisitKeys.GrowInk);
         VisitGrowing.Inlines.Add(growRun);
     }
 
@@ -203,12 +199,12 @@ sealed partial class IslandWindow : Window, INoteHost, IDropHost, IReceivedHost
         VisitSentNote.Visibility = Visibility.Visible;
         (VisitSentNote.Background, Brush ink, string icon, string text) = kind switch
         {
-            ShareService.NoteNudge => ((Brush)new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58)),
-                (Brush)new SolidColorBrush(Color.FromRgb(0x30, 0xD1, 0x58)), Glyph.Eye,
+            ShareService.NoteNudge => (new SolidColorBrush(Color.FromArgb(0x29, 0x30, 0xD1, 0x58)),
+                new SolidColorBrush(Color.FromRgb(0x30, 0xD1, 0x58)), Glyph.Eye,
                 Strings.Format(Strings.Friends_SawIt, name)),
-            ShareService.NoteNudgeQuiet => ((Brush)FindResource(VisitKeys.THFIWDB), (Brush)FindResource(VisitKeys.THFIWDC),
+            ShareService.NoteNudgeQuiet => ((Brush)FindResource(VisitKeys.NoteFill), (Brush)FindResource(VisitKeys.QuietNoteInk),
                 Glyph.BellSlash, Strings.Format(Strings.Visit_RemindAway, name)),
-            _ => ((Brush)FindResource(VisitKeys.THFIWDB), (Brush)FindResource(VisitKeys.A20F18A), Glyph.Checkmark,
+            _ => ((Brush)FindResource(VisitKeys.NoteFill), (Brush)FindResource(VisitKeys.GrowInk), Glyph.Checkmark,
                 Strings.Format(Strings.Friends_SentTo, name)),
         };
         VisitSentText.Foreground = ink;

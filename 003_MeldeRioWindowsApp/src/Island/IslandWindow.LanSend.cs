@@ -23,11 +23,6 @@ using MeldeRio.Windows.App.Share;
 using MeldeRio.Windows.App.Views;
 using MeldeRio.Windows.Core.Lan;
 using MeldeRio.Windows.Core.Share;
-using Brushes = System.Windows.Media.Brushes;
-using Color = System.Windows.Media.Color;
-using DataObject = System.Windows.DataObject;
-using DragDropEffects = System.Windows.DragDropEffects;
-using Vec = System.Windows.Vector;
 
 namespace MeldeRio.Windows.App.Island;
 
@@ -203,7 +198,7 @@ internal sealed partial class IslandWindow
         var wide = paths.Where(File.Exists).ToList();
         // Unreadable files count as long.MaxValue, so they fall out here with the oversized ones.
         // At most 100 files are kept, and everything dropped counts in _lanSkipped.
-        var files = wide.Where(p => SizeOf(p) <= Plan.LanFileBytes).Take(100).ToList();
+        var files = wide.Where(p => SizeOf(p) <= Plan.LanFileBytes).Take(LanFileService.MaxFiles).ToList();
         _lanSkipped = wide.Count - files.Count;
         _lanFolderFailed = 0;
         _lanFiles = files;

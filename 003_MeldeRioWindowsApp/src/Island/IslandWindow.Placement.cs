@@ -241,8 +241,8 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         _fxLast = now;
         // The music strip animates from the same frame as the music view.
         bool full = !Strip && _view == IslandView.Music && _mode != IslandMode.Hidden;
-        StripPlay togo = Strip && _bar is { IsVisible: true } ? StripPlayNow() : StripPlay.Idle;
-        bool playing = (full || _edgeOn || togo == StripPlay.Playing) && _music is { IsPlaying: true };
+        StripPlay stripPlay = Strip && _bar is { IsVisible: true } ? StripPlayNow() : StripPlay.Idle;
+        bool playing = (full || _edgeOn || stripPlay == StripPlay.Playing) && _music is { IsPlaying: true };
         bool heard = playing && Motion.Enabled; // no tap while motion is off
         _listener.Listen(heard);
         var frame = _listener.Next(dt, !heard);
@@ -256,7 +256,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
             MusicFxOuter.Visibility = MusicFxTop.Visibility = Visibility.Collapsed;
         if (_edgeOn) StepEdge(dt, now, frame, playing);
         if (_bar != null && (Strip || !_bar.MusicSettled))
-            _bar.Music(dt, frame, togo, StripDim, Shell.ActualWidth);
+            _bar.Music(dt, frame, stripPlay, StripDim, Shell.ActualWidth);
         // Stop only once every part has settled.
         if (_fx.Settled && (!_edgeOn || _rim.Settled) && (_bar?.MusicSettled ?? true))
         {
@@ -357,7 +357,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// A size setting in percent: anything but 70..100 in steps of 5 reads as the 85 default.
     internal static double ScaleFor(int percent) =>
-        (percent is >= 70 and <= 100 && percent % 5 == 0 ? percent : 85) / 100.0;
+        (percent is >= 70 and <= 100 && percent % 5 == 0 ? percent : AppSettings.DefaultIslandScale) / 100.0;
 
     private static double PillHeight => Dims[IslandView.Rest].Height;
 
@@ -365,7 +365,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// The stage scale of a view: at a notch, compact views use the notch's own scale.
     internal static double StageScale(IslandView view, bool notch, double size) =>
-        notch ? (IsCompact(view) ? NotchCompactScale : ScaleFor(85)) : size;
+        notch ? (IsCompact(view) ? NotchCompactScale : ScaleFor(AppSettings.DefaultIslandScale)) : size;
 
     /// At a notch, pill-sized views take the pill's height and a corner of 10 or 14
     /// visual pixels, by width.
@@ -376,7 +376,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
         // The corner is fixed in visual pixels, so it is divided by the notch scale to turn it
         // into layout units.
         int corner = dims.Width <= Dims[IslandView.Rest].Width ? 10 : 14;
-        return (dims.Width, PillHeight, (double)corner / NotchCompactScale);
+        return (dims.Width, PillHeight, corner / NotchCompactScale);
     }
 
     internal static double ShoulderSize(double corner) =>
@@ -393,7 +393,7 @@ internal sealed partial class IslandWindow : Window, INoteHost, IDropHost, IRece
 
     /// The tools strip folds with the spring; folding back to the pill at a notch uses the
     /// standard ease.
-    private (double MilliSeconds, IEasingFunction Easing) MorphTiming(double toHeight) =>
+    private (double Milliseconds, IEasingFunction Easing) MorphTiming(double toHeight) =>
         _toolsFolding || ToolsStripOpen
             ? (620, Motion.SpringIsland)
             : _notch && toHeight <= PillHeight + 0.5 && _shellTarget.H > PillHeight + 0.5

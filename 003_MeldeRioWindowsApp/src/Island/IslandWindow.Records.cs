@@ -15,27 +15,7 @@ using MeldeRio.Windows.App.Infrastructure;
 using MeldeRio.Windows.App.Notes;
 using MeldeRio.Windows.Core;
 using MeldeRio.Windows.Core.Island;
-using CoreS = MeldeRio.Windows.Core.Share;
-using Button = System.Windows.Controls.Button;
-using Color = System.Windows.Media.Color;
-using ColorConverter = System.Windows.Media.ColorConverter;
-using Brushes = System.Windows.Media.Brushes;
-using Control = System.Windows.Controls.Control;
-using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using Border = System.Windows.Controls.Border;
-using ContextMenu = System.Windows.Controls.ContextMenu;
-using DataFormats = System.Windows.DataFormats;
-using DataObject = System.Windows.DataObject;
-using DataFormat = System.Windows.DataFormat;
-using DragEventArgs = System.Windows.DragEventArgs;
-using DragDropEffects = System.Windows.DragDropEffects;
-using MessageBox = System.Windows.MessageBox;
-using ListBox = System.Windows.Controls.ListBox;
-using Application = System.Windows.Application;
-using Cursors = System.Windows.Input.Cursors;
 using TextBox = System.Windows.Controls.TextBox;
-using Panel = System.Windows.Controls.Panel;
-using PlatformBitmap = System.Windows.Media.Imaging.BitmapSource;
 using Point = System.Windows.Point;
 
 namespace MeldeRio.Windows.App.Island;
@@ -82,7 +62,7 @@ internal sealed partial class IslandWindow : INoteHost, IDropHost, IReceivedHost
     /// <summary>
     /// The last deletion, held back with its timer for the undo window.
     /// </summary>
-    private sealed record Undoable(CoreS.StoryComment Comment, string Owner,
+    private sealed record Undoable(MeldeRio.Windows.Core.Share.StoryComment Comment, string Owner,
         System.Windows.Threading.DispatcherTimer Timer);
 
     /// <summary>
