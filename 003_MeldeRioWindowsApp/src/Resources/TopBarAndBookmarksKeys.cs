@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.App.Resources
     internal static partial class Strings
     {
         /// <summary>The keys of this piece: each key is the name of the property that reads it.</summary>
-        private static class S
+        private static class TopBarAndBookmarksKeys
         {
             public const string Battery_MenuChoose = nameof(Battery_MenuChoose);
             public const string Battery_LowAria = nameof(Battery_LowAria);
