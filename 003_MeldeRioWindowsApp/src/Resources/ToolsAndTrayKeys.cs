@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.App.Resources;
 internal static partial class Strings
 {
     /// <summary>The keys of this piece: each key is the name of the property that reads it.</summary>
-    private static class meldeRioRes
+    private static class ToolsAndTrayKeys
     {
         public const string Tools_CompressDescription = nameof(Tools_CompressDescription);
         public const string Tools_SubPicturesSize = nameof(Tools_SubPicturesSize);
