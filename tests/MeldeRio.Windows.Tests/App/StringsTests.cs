@@ -10,7 +10,7 @@ public class StringsTests
     [Fact]
     public void EachKeyFormReadsItsEnglishText()
     {
-        // One property from each piece: ToolsAndTrayKeys, "X", Texts, TopBarAndBookmarksKeys, ResourceKeys() and nameof keys.
+        // One property from each piece: ToolsAndTrayKeys, "X", ThemesAndSharingKeys, TopBarAndBookmarksKeys, ResourceKeys() and nameof keys.
         (string Key, string Text)[] read =
         [
             (nameof(AppStrings.Tools_SavedAs), AppStrings.Tools_SavedAs),

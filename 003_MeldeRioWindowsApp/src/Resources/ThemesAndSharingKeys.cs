@@ -3,7 +3,7 @@ namespace MeldeRio.Windows.App.Resources;
 internal static partial class Strings
 {
     /// <summary>The keys of this piece: each key is the name of the property that reads it.</summary>
-    private static class Texts
+    private static class ThemesAndSharingKeys
     {
         public const string Shot_LinkDailyLimit = nameof(Shot_LinkDailyLimit);
         public const string Upload_Failed = nameof(Upload_Failed);
