@@ -37,7 +37,7 @@ internal sealed class GlassAction
         _labelled = labelled;
         _glyph = new Path { Data = icon, Width = 15, Height = 15, Stretch = Stretch.Uniform };
         _glyph.SetBinding(Shape.FillProperty, new Binding(Appearance.IsDarkMode) { Source = button });
-        _spinner.Style = (Style)button.FindResource(Stats.StatsSpinnerStyleKey);
+        _spinner.Style = (Style)button.FindResource(SpinnerStyles.Spinner);
         _spinner.Width = _spinner.Height = 15;
         var track = new Ellipse { StrokeThickness = 2, Opacity = 0.25 };
         track.SetBinding(Shape.StrokeProperty, new Binding(Appearance.IsDarkMode) { Source = button });

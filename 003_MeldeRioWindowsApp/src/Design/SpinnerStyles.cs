@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.App.Design;
 
 /// <summary>Style keys of busy indicators.</summary>
-internal static class Stats
+internal static class SpinnerStyles
 {
-    public const string StatsSpinnerStyleKey = "CBSpinner";
+    public const string Spinner = "CBSpinner";
 }
