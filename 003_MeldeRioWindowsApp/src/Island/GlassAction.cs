@@ -41,12 +41,12 @@ internal sealed class GlassAction
         _spinner.Width = _spinner.Height = 15;
         var track = new Ellipse { StrokeThickness = 2, Opacity = 0.25 };
         track.SetBinding(Shape.StrokeProperty, new Binding(Appearance.IsDarkMode) { Source = button });
-        _arc.SetResourceReference(Shape.StrokeProperty, MeldeRioBrushKeys.InformationBrushKey);
+        _arc.SetResourceReference(Shape.StrokeProperty, GlassActionBrushKeys.ProgressArc);
         _ring.Children.Add(track);
         _ring.Children.Add(_arc);
         _tick = new Path { Data = Geometry.Parse("M 3.5 7.8 L 6.4 10.7 L 11.5 4.2"), Width = 15, Height = 15, Stretch = Stretch.Uniform,
             StrokeThickness = 3, StrokeStartLineCap = PenLineCap.Round, StrokeEndLineCap = PenLineCap.Round, StrokeLineJoin = PenLineJoin.Round };
-        _tick.SetResourceReference(Shape.StrokeProperty, MeldeRioBrushKeys.WinUiBasicHighBrushKey);
+        _tick.SetResourceReference(Shape.StrokeProperty, GlassActionBrushKeys.DoneTick);
         _text = new TextBlock { FontSize = 12, FontWeight = FontWeights.SemiBold, VerticalAlignment = VerticalAlignment.Center, MaxWidth = 0, Opacity = 0 };
         _text.SetBinding(TextBlock.ForegroundProperty, new Binding(Appearance.IsDarkMode) { Source = button });
         button.Content = new StackPanel
@@ -67,7 +67,7 @@ internal sealed class GlassAction
         Reset();
     }
 
-    public bool OnPicture { set { if (value) { _button.ClearValue(Control.BackgroundProperty); _button.ClearValue(Control.ForegroundProperty); _button.ClearValue(Control.BorderThicknessProperty); } else { _button.SetResourceReference(Control.BackgroundProperty, MeldeRioBrushKeys.RibbonTabHoverBackgroundThemeBrushKey); _button.SetResourceReference(Control.ForegroundProperty, MeldeRioBrushKeys.RibbonLabelThemeBrushKey); _button.BorderThickness = new Thickness(0); } } }
+    public bool OnPicture { set { if (value) { _button.ClearValue(Control.BackgroundProperty); _button.ClearValue(Control.ForegroundProperty); _button.ClearValue(Control.BorderThicknessProperty); } else { _button.SetResourceReference(Control.BackgroundProperty, GlassActionBrushKeys.OffPictureBackground); _button.SetResourceReference(Control.ForegroundProperty, GlassActionBrushKeys.OffPictureText); _button.BorderThickness = new Thickness(0); } } }
 
     public void Reset()
     {
@@ -125,7 +125,7 @@ internal sealed class GlassAction
         _busy = !string.IsNullOrEmpty(label);
         Look(glyph: true);
         _text.Text = !string.IsNullOrEmpty(label) ? label : _label;
-        _text.SetResourceReference(TextBlock.ForegroundProperty, MeldeRioBrushKeys.ErrorBrushKey);
+        _text.SetResourceReference(TextBlock.ForegroundProperty, GlassActionBrushKeys.Failure);
         Slide();
     }
 
