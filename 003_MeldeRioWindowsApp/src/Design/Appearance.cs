@@ -4,5 +4,5 @@ namespace MeldeRio.Windows.App.Design;
 internal static class Appearance
 {
     /// <summary>The owner's foreground, which the theme sets for dark and light alike.</summary>
-    public const string IsDarkMode = "Foreground";
+    public const string OwnerForeground = "Foreground";
 }

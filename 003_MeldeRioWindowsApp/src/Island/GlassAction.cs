@@ -36,11 +36,11 @@ internal sealed class GlassAction
         _label = label;
         _labelled = labelled;
         _glyph = new Path { Data = icon, Width = 15, Height = 15, Stretch = Stretch.Uniform };
-        _glyph.SetBinding(Shape.FillProperty, new Binding(Appearance.IsDarkMode) { Source = button });
+        _glyph.SetBinding(Shape.FillProperty, new Binding(Appearance.OwnerForeground) { Source = button });
         _spinner.Style = (Style)button.FindResource(SpinnerStyles.Spinner);
         _spinner.Width = _spinner.Height = 15;
         var track = new Ellipse { StrokeThickness = 2, Opacity = 0.25 };
-        track.SetBinding(Shape.StrokeProperty, new Binding(Appearance.IsDarkMode) { Source = button });
+        track.SetBinding(Shape.StrokeProperty, new Binding(Appearance.OwnerForeground) { Source = button });
         _arc.SetResourceReference(Shape.StrokeProperty, GlassActionBrushKeys.ProgressArc);
         _ring.Children.Add(track);
         _ring.Children.Add(_arc);
@@ -48,7 +48,7 @@ internal sealed class GlassAction
             StrokeThickness = 3, StrokeStartLineCap = PenLineCap.Round, StrokeEndLineCap = PenLineCap.Round, StrokeLineJoin = PenLineJoin.Round };
         _tick.SetResourceReference(Shape.StrokeProperty, GlassActionBrushKeys.DoneTick);
         _text = new TextBlock { FontSize = 12, FontWeight = FontWeights.SemiBold, VerticalAlignment = VerticalAlignment.Center, MaxWidth = 0, Opacity = 0 };
-        _text.SetBinding(TextBlock.ForegroundProperty, new Binding(Appearance.IsDarkMode) { Source = button });
+        _text.SetBinding(TextBlock.ForegroundProperty, new Binding(Appearance.OwnerForeground) { Source = button });
         button.Content = new StackPanel
         {
             Orientation = Orientation.Horizontal,
@@ -78,7 +78,7 @@ internal sealed class GlassAction
         // Fail replaces the foreground with the error brush, so the binding has to be set again
         // here, otherwise the colour would stay red.
         _text.ClearValue(TextBlock.ForegroundProperty);
-        _text.SetBinding(TextBlock.ForegroundProperty, new Binding(Appearance.IsDarkMode) { Source = _button });
+        _text.SetBinding(TextBlock.ForegroundProperty, new Binding(Appearance.OwnerForeground) { Source = _button });
         Slide();
     }
 
