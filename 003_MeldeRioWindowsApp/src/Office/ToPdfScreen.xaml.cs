@@ -86,7 +86,7 @@ internal sealed partial class ToPdfScreen : UserControl
         // The engine buttons are cleared and rebuilt, so calling this again does not add a second
         // set.
         EngineActions.Children.Clear();
-        EngineActions.Children.Add(ToolsVisual.Button(Strings.Tools_GetLibreOffice, () => ToolsVisual.Launch(ToolsVisual.LibreOfficeSite), ToolsVisual.Accentish));
+        EngineActions.Children.Add(ToolsVisual.Button(Strings.Tools_GetLibreOffice, () => ToolsVisual.Launch(ToolsVisual.LibreOfficeSite), ToolsVisual.AccentLight));
         EngineActions.Children.Add(ToolsVisual.Button(Strings.Tools_CheckAgain, () => { _locator.Refresh(); CheckEngines(); }));
         foreach (var row in _files) row.Relocalize();
         RenderRejected();
