@@ -5,7 +5,7 @@ using System.Windows.Automation.Peers;
 using System.Windows.Controls;
 using System.Windows.Input;
 using MeldeRio.Windows.App.Resources;
-using Operations = MeldeRio.Windows.Office.Jobs.JobRunner;
+using MeldeRio.Windows.Office.Jobs;
 using LibraryJob = MeldeRio.Windows.Office.Jobs.OfficeJob;
 using Status = MeldeRio.Windows.Office.Jobs.JobStatus;
 
@@ -14,7 +14,7 @@ namespace MeldeRio.Windows.App.Office;
 /// <summary>The shared tool-job presentation: the full-page list and the compact drawer both render it.</summary>
 internal sealed class JobRow : Border
 {
-    private readonly Operations _runner;
+    private readonly JobRunner _runner;
     private readonly Action<JobRow> _remove;
     private readonly TextBlock _status;
     private readonly TextBlock _meta;
@@ -62,7 +62,7 @@ internal sealed class JobRow : Border
         else _runner.Retry(job.Id);
     }
 
-    internal JobRow(string file, Operations runner, Action<JobRow> remove, bool compact = false, bool showTool = false)
+    internal JobRow(string file, JobRunner runner, Action<JobRow> remove, bool compact = false, bool showTool = false)
     {
         _compact = compact;
         _runner = runner;

@@ -8,7 +8,6 @@ using System.Windows.Media;
 using pelbera;
 using MeldeRio.Windows.Office.Pdf;
 using MeldeRio.Windows.Office.Pdf.Annotations;
-using IponRect = MeldeRio.Windows.Office.Pdf.Annotations.RectF;
 
 namespace MeldeRio.Windows.App.Office;
 
@@ -33,7 +32,7 @@ internal sealed class PdfMarkLayer(
     /// </summary>
     internal static Rect ViewBounds(PageSlot page, PdfMark mark, double zoom)
     {
-        IponRect r = PdfDrawState.Bounds(mark);
+        RectF r = PdfDrawState.Bounds(mark);
         return new Rect(
             PdfDrawState.ToView(page, new PointF(r.X, r.Y), zoom),
             PdfDrawState.ToView(page, new PointF(r.X + r.Width, r.Y + r.Height), zoom));
@@ -91,7 +90,7 @@ internal sealed class PdfMarkLayer(
             dc.PushOpacity(mark.Opacity);
             if (mark is TextMark t)
             {
-                IponRect r = t.Rect;
+                RectF r = t.Rect;
                 Point o = PdfDrawState.ToView(page, new PointF(r.X, r.Y + r.Height), zoom);
                 // Unit vectors along page x and downward page y, so text is laid out in page units
                 // from the box's top-left corner and follows page rotation and zoom.

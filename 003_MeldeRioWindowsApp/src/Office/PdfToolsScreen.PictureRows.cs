@@ -12,7 +12,7 @@ using System.Windows.Input;
 using MeldeRio.Windows.Office.Jobs;
 using MeldeRio.Windows.Office.Pdf;
 using MeldeRio.Windows.Office.Pictures;
-using S = MeldeRio.Windows.App.Resources.Strings;
+using MeldeRio.Windows.App.Resources;
 
 /// <summary>The file list and its options, shared by Create PDF, Compress PDF, the picture
 /// tools and the Remove background / merge tools.</summary>
@@ -61,7 +61,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
 
         var size = input.Picture is { } picture ? ToolsVisual.Size(picture.Bytes) : ToolsVisual.FileSize(input.Path);
         var meta = input.Picture is { } p
-            ? S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_PictureMeta, FormatLabel(input.Path),
+            ? Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_PictureMeta, FormatLabel(input.Path),
                 size, Px(p.Width, p.Height))
             : FormatLabel(input.Path) + " · " + size;
         var trailing = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
@@ -79,7 +79,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                     ? MeldeRio.Windows.App.Resources.Strings.Tools_PictureDamaged
                     : ToolsCatalog.ErrorText(error);
             status = Line(MeldeRio.Windows.App.Resources.Strings.Icon_Warning, message, ToolsKeys.Amber, 13, 2.2);
-            description += S.Dot + message;
+            description += Strings.Dot + message;
             if (job != null && error != MeldeRio.Windows.Office.Jobs.OfficeErrorKind.Unsupported)
             {
                 trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Retry, () => _runner.Retry(job.Id), lightweight: true));
@@ -97,8 +97,8 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             if (AlreadyTarget(input))
             {
-                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Check, S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName), ToolsKeys.Blue, 13, 2.4, inline: true));
-                description += S.Dot + S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName);
+                trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Check, Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName), ToolsKeys.Blue, 13, 2.4, inline: true));
+                description += Strings.Dot + Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AlreadySkipped, TargetName);
             }
             else if (trashed)
             {
@@ -146,7 +146,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
                 12.5, ToolsKeys.TextSecondary));
             trailing.Children.Add(ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_Cancel, () => _runner.Cancel(job.Id), lightweight: true));
             status = Progress(job.Progress);
-            description += S.Dot + percent;
+            description += Strings.Dot + percent;
         }
         else if (job.Status == JobStatus.Cancelled)
         {
@@ -159,14 +159,14 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             {
                 trailing.Children.Add(Line(MeldeRio.Windows.App.Resources.Strings.Icon_Info, MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow, ToolsKeys.Blue, 13, 2.2, inline: true));
             }
-            description += S.Dot + MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow;
+            description += Strings.Dot + MeldeRio.Windows.App.Resources.Strings.Tools_KeptRow;
         }
         else if (job.Outputs.FirstOrDefault() is { } output && !CompressDone)
         {
             trailing.Children.Add(Done(output, ToolsVisual.Size(job.OutputBytes)));
             if (trashed && result is not null)
             {
-                meta = FormatLabel(input.Path) + " · " + ToolsVisual.Size(result.Before) + S.Connector + ToolsVisual.Size(result.After);
+                meta = FormatLabel(input.Path) + " · " + ToolsVisual.Size(result.Before) + Strings.Connector + ToolsVisual.Size(result.After);
                 var expectation = BecomesJpg(input.Path) ? MeldeRio.Windows.App.Resources.Strings.Tools_SavedJpg
                     : Ext(input.Path) == ".png" ? MeldeRio.Windows.App.Resources.Strings.Tools_PngSizeOnlyDone : null;
                 var line = new TextBlock { FontSize = 12.5 };
@@ -179,9 +179,9 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             }
             else
             {
-                status = ToolsVisual.Text(S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SavedAs, System.IO.Path.GetFileName(output)), 12.5, ToolsKeys.TextSecondary);
+                status = ToolsVisual.Text(Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_SavedAs, System.IO.Path.GetFileName(output)), 12.5, ToolsKeys.TextSecondary);
             }
-            description += S.Dot + S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes));
+            description += Strings.Dot + Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_Done, ToolsVisual.Size(job.OutputBytes));
         }
 
         var summary = ToolsVisual.Text(meta, 12.5, ToolsKeys.TextSecondary);
@@ -214,7 +214,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         row.SetResourceReference(Border.BorderBrushProperty, "MainBorder");
         row.SetResourceReference(FocusVisualStyleProperty, "WindowFocusVisual");
         KeyboardNavigation.SetIsTabStop(row, true);
-        AutomationProperties.SetName(row, name + S.Dot + description);
+        AutomationProperties.SetName(row, name + Strings.Dot + description);
         return row;
     }
 
@@ -298,7 +298,7 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
         {
             var action = ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_GetHeif, MeldeRio.Windows.App.Friends.PhotoFile.OpenHeifStore);
             TopBanners.Children.Add(Banner(true,
-                needsConvert == 1 ? MeldeRio.Windows.App.Resources.Strings.Tools_HeifTitleOne : S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_HeifTitle, needsConvert),
+                needsConvert == 1 ? MeldeRio.Windows.App.Resources.Strings.Tools_HeifTitleOne : Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_HeifTitle, needsConvert),
                 BatchFinished ? MeldeRio.Windows.App.Resources.Strings.Tools_HeifDetailDone : MeldeRio.Windows.App.Resources.Strings.Tools_HeifDetail,
                 action));
         }
@@ -311,12 +311,12 @@ sealed partial class PdfToolsScreen : UserControl, IDisposable
             var detail = _convertTarget == 1 ? MeldeRio.Windows.App.Resources.Strings.Tools_TargetJpg : MeldeRio.Windows.App.Resources.Strings.Tools_TargetPng;
             var message = good.Length switch
             {
-                1 => S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameOne, TargetName),
-                2 => S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameTwo, TargetName),
-                var n => S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSame, n, TargetName),
+                1 => Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameOne, TargetName),
+                2 => Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameTwo, TargetName),
+                var n => Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSame, n, TargetName),
             };
             var paths = good.Select(i => i.Path).ToArray();
-            TopBanners.Children.Add(Banner(false, message, S.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameDetail, detail),
+            TopBanners.Children.Add(Banner(false, message, Strings.Format(MeldeRio.Windows.App.Resources.Strings.Tools_AllSameDetail, detail),
                 ToolsVisual.Button(MeldeRio.Windows.App.Resources.Strings.Tools_CompressPicture, () => _host.Open(ToolIds.Compress, paths, false))));
         }
     }

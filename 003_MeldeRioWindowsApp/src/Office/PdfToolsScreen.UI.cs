@@ -13,7 +13,6 @@ using MeldeRio.Windows.App.Resources;
 using MeldeRio.Windows.Office;
 using MeldeRio.Windows.Office.Excel;
 using MeldeRio.Windows.Office.Jobs;
-using UiPath = System.IO.Path;
 
 namespace MeldeRio.Windows.App.Office;
 
@@ -111,7 +110,7 @@ internal sealed partial class PdfToolsScreen
             icon.Background = Brushes.Transparent;
             icon.Margin = new Thickness(0, 0, 6, 0); ((Shape)icon.Child).Width = ((Shape)icon.Child).Height = 14;
             row.Children.Add(icon);
-            row.Children.Add(ToolsVisual.Text(Strings.Format(Strings.Tools_ExcelMissing, missing.Column, UiPath.GetFileName(missing.File)),
+            row.Children.Add(ToolsVisual.Text(Strings.Format(Strings.Tools_ExcelMissing, missing.Column, System.IO.Path.GetFileName(missing.File)),
                 12.5, ToolsKeys.TextTertiary));
             body.Children.Add(row);
         }

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using MeldeRio.Windows.Core.Protocol;
 using MeldeRio.Windows.Core.Share;
 using MeldeRio.Windows.Core.Storage;
-using MediaFolders = System.Environment.SpecialFolder;
 
 namespace MeldeRio.Windows.App.Share;
 
@@ -235,7 +234,7 @@ internal static class FileTransfer
         }
 
         // Used only when the shell call fails or returns an empty path.
-        return Path.Combine(Environment.GetFolderPath(MediaFolders.UserProfile), "Downloads");
+        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
     }
 
     internal static string FreePath(string folder, string name)
