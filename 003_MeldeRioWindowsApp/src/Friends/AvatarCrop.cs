@@ -97,16 +97,16 @@ internal readonly record struct AvatarCrop(
     public AvatarCrop ZoomedAt(double width, double height, double frame, double zoom,
                                double px = 0, double py = 0)
     {
-        var start_ = Clamped(width, height);
+        var before = Clamped(width, height);
         zoom = Math.Clamp(zoom, 1, MostZoom(width, height));
         var (w, h) = Turned(width, height);
-        var now = frame / Math.Min(w, h) * start_.Zoom;
-        var then = now * zoom / start_.Zoom;
+        var now = frame / Math.Min(w, h) * before.Zoom;
+        var then = now * zoom / before.Zoom;
         // The frame point is first turned into a picture fraction at the current scale, then the
         // centre is placed so that fraction stays under it at the new scale.
         var centre = (
-            Cx: start_.Cx + px / (w * now),
-            Cy: start_.Cy + py / (h * now));
+            Cx: before.Cx + px / (w * now),
+            Cy: before.Cy + py / (h * now));
         return new AvatarCrop(
             centre.Cx - px / (w * then),
             centre.Cy - py / (h * then), zoom, Turn).Clamped(width, height);

@@ -182,27 +182,27 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
         // changes never carry into another's.
         if (Data.Account is { } tied && tied != uid) Data = new GardenData { Version = 3 };
 
-        var local_ = Data;
+        var localData = Data;
         // Only changes the server has not acknowledged are replayed; acknowledged ones are already
         // in the account's Data.
-        var unsaid = local_.Pending.Where(p => !acked.Contains(p.Id)).ToList();
+        var unsaid = localData.Pending.Where(p => !acked.Contains(p.Id)).ToList();
         // With no account Data the local Data is kept as it is, with its own unacknowledged
         // changes still pending.
-        var data = account ?? local_;
+        var data = account ?? localData;
         if (account is not null)
         {
             // Device, reminder time and weight belong to this desk and are carried over onto the
             // account's Data.
-            data.Device = local_.Device;
-            data.LastReminderAt = local_.LastReminderAt;
-            data.Settings.WeightKg = local_.Settings.WeightKg;
+            data.Device = localData.Device;
+            data.LastReminderAt = localData.LastReminderAt;
+            data.Settings.WeightKg = localData.Settings.WeightKg;
             // The account's page is moved to today first, so today's changes land on it.
             data.Account = uid;
             Data = data;
             Roll(local);
             // the active clock is about this desk, so the device's own minutes are not
             // set back by whatever another desk of the account added today.
-            if (data.Today.Day == local_.Today.Day) data.Today.MyActiveSeconds = local_.Today.MyActiveSeconds;
+            if (data.Today.Day == localData.Today.Day) data.Today.MyActiveSeconds = localData.Today.MyActiveSeconds;
             // Replayed after the merge so changes made while signed out land on the account's Data
             // rather than being lost.
             foreach (var op in unsaid) ApplyAgain(data, op);
@@ -335,13 +335,13 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
         {
             // Every save stamps version 3, matching what Load checks before upgrading.
             Data.Version = 3;
-            var protected_ = DpapiProtector.Protect(JsonSerializer.SerializeToUtf8Bytes(Data), Purpose);
+            var sealedBytes = DpapiProtector.Protect(JsonSerializer.SerializeToUtf8Bytes(Data), Purpose);
 
             Directory.CreateDirectory(Path.GetDirectoryName(file)!);
             // Written to a temporary file and moved over the old one, so a failed write leaves the
             // previous file whole.
             var tmp = file + ".tmp";
-            File.WriteAllBytes(tmp, protected_);
+            File.WriteAllBytes(tmp, sealedBytes);
             File.Move(tmp, file, true);
         }
         catch (Exception e) when (e is IOException or UnauthorizedAccessException or System.Security.Cryptography.CryptographicException)

@@ -259,9 +259,9 @@ internal sealed partial class PdfWorkspace : UserControl, IDisposable
             PageCanvas.Height = _layout.Height;
             if (source is PdfAnchor anchored)
             {
-                Point next_offset = _layout.OffsetFor(anchored, anchor);
-                PageScroll.ScrollToHorizontalOffset(next_offset.X);
-                PageScroll.ScrollToVerticalOffset(next_offset.Y);
+                Point nextOffset = _layout.OffsetFor(anchored, anchor);
+                PageScroll.ScrollToHorizontalOffset(nextOffset.X);
+                PageScroll.ScrollToVerticalOffset(nextOffset.Y);
             }
             ZoomInput.Text = (_zoom * 100).ToString("0.#", CultureInfo.CurrentCulture) + Strings.Tools_Percent;
             // The layout width carries the 96/72 factor, so the old scale is compared against

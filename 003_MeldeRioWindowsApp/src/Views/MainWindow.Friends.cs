@@ -258,10 +258,10 @@ internal sealed partial class MainWindow
             var presence = new System.Windows.Shapes.Ellipse { Width = 11, Height = 11, Fill = (Brush)FindResource("CBGood"), Stroke = (Brush)FindResource("CBPageBrush"), StrokeThickness = 2.5, HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Bottom, Margin = new(0, 0, -3, -3), Visibility = Visible(state.IsActive(friend.Uid)), ToolTip = Strings.Friends_ActiveNow };
             AutomationProperties.SetName(presence, Strings.Friends_ActiveNow);
             //name row: the name, then the muted pill when muted
-            var name_row = new StackPanel { Orientation = Orientation.Horizontal };
-            name_row.Children.Add(new TextBlock { Text = name, FontSize = 14.5, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("CBLabel") });
+            var nameRow = new StackPanel { Orientation = Orientation.Horizontal };
+            nameRow.Children.Add(new TextBlock { Text = name, FontSize = 14.5, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("CBLabel") });
             if (muted)
-                name_row.Children.Add(new Border { Margin = new(6, 0, 0, 0), Padding = new(8, 1, 8, 1), CornerRadius = new(999), Background = (Brush)FindResource("CBHoverBrush"), VerticalAlignment = VerticalAlignment.Center, Child = new TextBlock { Text = Strings.Friends_Muted, FontSize = 11.5, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("CBSecondary") } });
+                nameRow.Children.Add(new Border { Margin = new(6, 0, 0, 0), Padding = new(8, 1, 8, 1), CornerRadius = new(999), Background = (Brush)FindResource("CBHoverBrush"), VerticalAlignment = VerticalAlignment.Center, Child = new TextBlock { Text = Strings.Friends_Muted, FontSize = 11.5, FontWeight = FontWeights.SemiBold, Foreground = (Brush)FindResource("CBSecondary") } });
 
             var more = new Button { Style = (Style)FindResource("CBRowGearStyle"), Content = "…", Tag = friend.Uid };
             AutomationProperties.SetName(more, Strings.Format(Strings.Friends_More, name));
@@ -279,7 +279,7 @@ internal sealed partial class MainWindow
                 VerticalAlignment = VerticalAlignment.Center,
                 Children =
                 {
-                    name_row,
+                    nameRow,
                     new TextBlock { Text = StatusLine(friend), FontSize = 13, Foreground = (Brush)FindResource("CBSecondary"), TextTrimming = TextTrimming.CharacterEllipsis, Margin = new(0, 2, 0, 0) },
                 },
             });
