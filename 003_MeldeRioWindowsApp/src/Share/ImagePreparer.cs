@@ -42,7 +42,7 @@ internal static class ImagePreparer
         // quality and metadata.
         if (web is not null && data.Length <= maxBytes) return (new PreparedImage(data, web), UploadFailure.None);
         // A GIF over the limit fails here because re-encoding would keep only its first frame.
-        if (web == Web.Gif) return (null, UploadFailure.TooLarge);
+        if (web == ImageContentTypes.Gif) return (null, UploadFailure.TooLarge);
 
         try
         {
@@ -137,14 +137,14 @@ internal static class ImagePreparer
         if (trustSource)
         {
             var lossless = Fits(Encode(new PngBitmapEncoder(), image), maxBytes);
-            if (lossless is not null) return (new PreparedImage(lossless, Web.Png), UploadFailure.None);
+            if (lossless is not null) return (new PreparedImage(lossless, ImageContentTypes.Png), UploadFailure.None);
         }
 
         // JPEG has no alpha, so transparent pixels are laid on white first; otherwise they could
         // come out black.
         var flat = HasAlpha(image.Format) ? OnWhite(image) : image;
         var jpeg = Fits(Jpeg(flat), maxBytes);
-        if (jpeg is not null) return (new PreparedImage(jpeg, Web.Jpeg), UploadFailure.None);
+        if (jpeg is not null) return (new PreparedImage(jpeg, ImageContentTypes.Jpeg), UploadFailure.None);
 
         var longSide = Math.Max(flat.PixelWidth, flat.PixelHeight);
         if (longSide > maxLongSide)
@@ -154,7 +154,7 @@ internal static class ImagePreparer
             var scale = (double)maxLongSide / longSide;
             var smaller = Fits(Jpeg(new TransformedBitmap(
                 flat, new ScaleTransform(scale, scale))), maxBytes);
-            if (smaller is not null) return (new PreparedImage(smaller, Web.Jpeg), UploadFailure.None);
+            if (smaller is not null) return (new PreparedImage(smaller, ImageContentTypes.Jpeg), UploadFailure.None);
         }
         return (null, UploadFailure.TooLarge);
     }
@@ -175,14 +175,14 @@ internal static class ImagePreparer
 
     internal static string? WebType(ReadOnlySpan<byte> b)
     {
-        if (b.StartsWith(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 })) return Web.Png;
-        if (b.StartsWith(new byte[] { 255, 216, 255 })) return Web.Jpeg;
-        if (b.StartsWith("GIF87a"u8) || b.StartsWith("GIF89a"u8)) return Web.Gif;
+        if (b.StartsWith(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 })) return ImageContentTypes.Png;
+        if (b.StartsWith(new byte[] { 255, 216, 255 })) return ImageContentTypes.Jpeg;
+        if (b.StartsWith("GIF87a"u8) || b.StartsWith("GIF89a"u8)) return ImageContentTypes.Gif;
         // WebP needs at least 12 bytes, "RIFF" at the start and "WEBP" at offset 8.
         if (b.Length >= 12 && b.StartsWith("RIFF"u8) && b.Slice(8, 4).SequenceEqual("WEBP"u8))
-            return Web.Webp;
+            return ImageContentTypes.Webp;
         var brand = Brand(b);
-        return brand is "avif" or "avis" ? Web.Avif : null;
+        return brand is "avif" or "avis" ? ImageContentTypes.Avif : null;
     }
 
     /// <summary>

@@ -1,7 +1,7 @@
 namespace MeldeRio.Windows.App.Share;
 
 /// <summary>The picture types the share server takes, as the content types an upload names.</summary>
-internal static class Web
+internal static class ImageContentTypes
 {
     public const string Png = "image/png";
     public const string Jpeg = "image/jpeg";
