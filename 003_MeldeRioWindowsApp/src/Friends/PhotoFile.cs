@@ -37,7 +37,7 @@ internal static class PhotoFile
 		/// <summary>JFIF, Exif, SPIFF and EXIF all open FF D8 FF.</summary>
 		if (bytes.Length >= 3 && bytes[0] == 0xFF && bytes[1] == 0xD8 && bytes[2] == 0xFF) return true;
 
-		if (bytes.Length >= 8 && bytes[0] == 0x89 && Is(bytes, 1, "PNG"))
+		if (bytes.Length >= 8 && bytes[0] == 0x89 && HasAsciiAt(bytes, 1, "PNG"))
 		{
 			// Chunks start after the 8-byte signature; each takes 12 bytes plus its data length.
 			int k = 8;
@@ -45,19 +45,19 @@ internal static class PhotoFile
 			{
 				uint size = (uint)(bytes[k] << 24 | bytes[k + 1] << 16 | bytes[k + 2] << 8 | bytes[k + 3]);
 				// acTL must come before the first IDAT, so reaching IDAT without it means a still.
-				if (Is(bytes, k + 4, "acTL")) return false;
+				if (HasAsciiAt(bytes, k + 4, "acTL")) return false;
 				// The size check keeps k + 12 + size within int range before it is added.
-				if (Is(bytes, k + 4, "IDAT") || size > int.MaxValue - k - 12) break; /// past the first image: a still
+				if (HasAsciiAt(bytes, k + 4, "IDAT") || size > int.MaxValue - k - 12) break; /// past the first image: a still
 				k += 12 + (int)size;
 			}
 			return true;
 		}
 
-		if (Is(bytes, 0, "RIFF") && Is(bytes, 8, "WEBP"))
-			return !Is(bytes, 12, "VP8X") || bytes.Length <= 20 || (bytes[20] & 0x02) == 0;
+		if (HasAsciiAt(bytes, 0, "RIFF") && HasAsciiAt(bytes, 8, "WEBP"))
+			return !HasAsciiAt(bytes, 12, "VP8X") || bytes.Length <= 20 || (bytes[20] & 0x02) == 0;
 
 		// Only these brands count; other ftyp files fall through to the moving check.
-		return Is(bytes, 4, "ftyp") && (Is(bytes, 8, "heic") || Is(bytes, 8, "heix") || Is(bytes, 8, "mif1") || Is(bytes, 8, "heif") || Is(bytes, 8, "msf1"));
+		return HasAsciiAt(bytes, 4, "ftyp") && (HasAsciiAt(bytes, 8, "heic") || HasAsciiAt(bytes, 8, "heix") || HasAsciiAt(bytes, 8, "mif1") || HasAsciiAt(bytes, 8, "heif") || HasAsciiAt(bytes, 8, "msf1"));
 	}
 
 	public static BitmapSource? Decode(byte[] photo, int? width = null)
@@ -232,7 +232,7 @@ internal static class PhotoFile
 		return null;
 	}
 
-	internal static bool Is(ReadOnlySpan<byte> bytes, int offset, string text)
+	internal static bool HasAsciiAt(ReadOnlySpan<byte> bytes, int offset, string text)
 	{
 		if (bytes.Length < offset + text.Length) return false;
 		for (int i = 0; i < text.Length; i++)
