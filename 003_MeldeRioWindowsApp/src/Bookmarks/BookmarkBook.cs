@@ -40,7 +40,7 @@ internal sealed class BookmarkBook
     /// <param name="folderId">Küme numarası; kök için <c>null</c>.</param>
     public int CountIn(string? folderId) => _bookmarks.Count(b => b.FolderId == folderId);
 
-    public IEnumerable<Bookmark> In(string? folderId) => _bookmarks.Where(b => b.FolderId == folderId);
+    public IEnumerable<Bookmark> InFolder(string? folderId) => _bookmarks.Where(b => b.FolderId == folderId);
 
     /// <summary>
     /// A null cap from the plan means there is no limit.
@@ -92,7 +92,7 @@ internal sealed class BookmarkBook
         if (folderId is not null && _folders.All(f => f.Id != folderId))
             folderId = null;
 
-        var existing = new HashSet<string>(In(folderId).Select(b => b.Path), StringComparer.OrdinalIgnoreCase);
+        var existing = new HashSet<string>(InFolder(folderId).Select(b => b.Path), StringComparer.OrdinalIgnoreCase);
         var added = new List<Bookmark>();
         var refused = 0;
         foreach (var raw in paths)
@@ -143,7 +143,7 @@ internal sealed class BookmarkBook
         var mine = _bookmarks[idx];
         // Keeping both would break the one-path-per-folder rule, so the moved entry is dropped if
         // the target folder already holds its path.
-        if (In(folderId).Any(b => string.Equals(b.Path, mine.Path, StringComparison.OrdinalIgnoreCase)))
+        if (InFolder(folderId).Any(b => string.Equals(b.Path, mine.Path, StringComparison.OrdinalIgnoreCase)))
         {
             _bookmarks.RemoveAt(idx);
         }

@@ -121,7 +121,7 @@ internal sealed partial class IslandWindow
         BmFolders.Show(new FolderView(Strings.Bm_AllBookmarks, AllGlyph, book.Count.ToString(CultureInfo.CurrentCulture), folders,
             _bmFolderId ?? string.Empty, _bmFolderId is null));
         var query = _bmQuery.Trim();
-        var items = (_bmFolderId is null ? book.Bookmarks : book.In(_bmFolderId))
+        var items = (_bmFolderId is null ? book.Bookmarks : book.InFolder(_bmFolderId))
             .Where(b => query.Length == 0 || Path.GetFileName(b.Path).Contains(query, StringComparison.CurrentCultureIgnoreCase))
             .OrderByDescending(b => b.AddedAt)
             .ToList();

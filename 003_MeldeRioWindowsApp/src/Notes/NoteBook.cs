@@ -45,7 +45,7 @@ internal sealed class NoteBook(string path, ICompanionLog log)
     private List<Note> _notes = [];
 
     public Note? Find(string id) => _notes.Find(n => n.Id == id);
-    public IEnumerable<Note> In(string folderId) =>
+    public IEnumerable<Note> InFolder(string folderId) =>
         _notes.Where(n => n.FolderId == folderId).OrderByDescending(n => n.UpdatedAt);
     public int CountIn(string folderId) => _notes.Count(n => n.FolderId == folderId);
     /// <summary>
