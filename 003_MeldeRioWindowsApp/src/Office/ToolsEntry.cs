@@ -36,7 +36,7 @@ static class ToolsEntry
         if (files.Count == 0) return null;
 
         // Folders get no family, so a drop of only folders is turned away below.
-        var families = files.Select(f => isFolder(f) ? (MeldeRio.Windows.Office.Engines.OfficeFamily?)null
+        var families = files.Select(f => isFolder(f) ? null
             : MeldeRio.Windows.Office.Engines.OfficeFormats.FamilyOf(Path.GetExtension(f))).ToArray();
         var pdfs = files.Count(f => !isFolder(f) && Path.GetExtension(f)
             .Equals(pelbera.byw.ZA(), StringComparison.OrdinalIgnoreCase));

@@ -25,9 +25,9 @@ internal readonly record struct HotkeySpec(uint Modifiers, uint VirtualKey)
         // Translates the WPF key to a Win32 virtual-key code; the registered hotkey uses that
         // code.
         var vk = (uint)KeyInterop.VirtualKeyFromKey(key);
-        var mods = (uint)((modifiers.HasFlag(ModifierKeys.Control) ? ModControl : 0) |
-                          (modifiers.HasFlag(ModifierKeys.Alt) ? ModAlt : 0) |
-                          (modifiers.HasFlag(ModifierKeys.Shift) ? ModShift : 0));
+        var mods = (modifiers.HasFlag(ModifierKeys.Control) ? ModControl : 0) |
+                   (modifiers.HasFlag(ModifierKeys.Alt) ? ModAlt : 0) |
+                   (modifiers.HasFlag(ModifierKeys.Shift) ? ModShift : 0);
         var spec = new HotkeySpec(mods, vk);
         // A bare modifier or Escape is rejected here, so a caller sees null and can wait for the
         // next key.

@@ -327,7 +327,7 @@ internal sealed partial class RecipientPicker : UserControl
         // and layout is forced before looking again.
         if (container is null)
         {
-            (Descendant<VirtualizingStackPanel>(List) as VirtualizingStackPanel)?.BringIndexIntoViewPublic(index);
+            Descendant<VirtualizingStackPanel>(List)?.BringIndexIntoViewPublic(index);
             List.UpdateLayout();
             container = List.ItemContainerGenerator.ContainerFromIndex(index);
         }

@@ -273,7 +273,7 @@ internal sealed partial class AvatarCropDialog : System.Windows.Controls.UserCon
                 "M12 16v-4 M12 8h.01 M3 12a9 9 0 1 0 18 0a9 9 0 1 0 -18 0"),
             Phase.Limit => (Strings.Crop_Limit,
                 "M12 6v6l4 2 M3 12a9 9 0 1 0 18 0a9 9 0 1 0 -18 0"),
-            Phase.Expired => (Strings.Crop_PremiumOnly, (string?)null),
+            Phase.Expired => (Strings.Crop_PremiumOnly, null),
             _ => default((string? text, string? icon)),
         };
         Message.Visibility = text is null ? Visibility.Collapsed : Visibility.Visible;
