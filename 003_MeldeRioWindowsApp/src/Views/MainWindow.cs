@@ -280,13 +280,9 @@ internal sealed partial class MainWindow
             DrawStill(fx, island);
         }
 
-        StackPanel dotsPanel = _skinChoiceDots;
-        Border coverArt = _coverChoiceArt;
         Thickness gap = new(0, 0, 7, 0);
-        coverArt.Margin = gap;
-        dotsPanel.Margin = gap;
-        // These are the same objects as dotsPanel and coverArt above, so the margins set there
-        // apply here.
+        _coverChoiceArt.Margin = gap;
+        _skinChoiceDots.Margin = gap;
         ThemeColorsSkin.Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { _skinChoiceDots, _skinChoiceText } };
         ThemeColorsCover.Content = new StackPanel { Orientation = Orientation.Horizontal, Children = { _coverChoiceArt, _coverChoiceText } };
     }
