@@ -63,7 +63,7 @@ internal static class GardenWire
         // current shape.
         var d = new GardenData
         {
-            Version = 3,
+            Version = GardenData.CurrentVersion,
             SetUp = g.GetProperty("setUp").GetBoolean(),
             Settings = new GardenSettings
             {

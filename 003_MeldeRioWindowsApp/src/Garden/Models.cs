@@ -115,7 +115,7 @@ internal sealed class GardenData
         // Only pads: pages shorter than 32 get empty pots appended, and longer pages are left as
         // they are.
         foreach (var page in Pages)
-            while (page.Count < 32) page.Add(new());
+            while (page.Count < GardenPolicy.PlotsPerPage) page.Add(new());
         // Safe to run more than once, because padding a full page adds nothing.
         Version = CurrentVersion;
     }

@@ -30,7 +30,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
             {
                 // Files older than version 3 are upgraded in memory and written back at once, so
                 // the next load reads the current shape.
-                var @new = data.Version < 3;
+                var @new = data.Version < GardenData.CurrentVersion;
                 data.Upgrade();
                 Data = data;
                 if (@new) Save();
@@ -180,7 +180,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
     {
         // Data tied to a different uid is dropped first, so one account's garden and pending
         // changes never carry into another's.
-        if (Data.Account is { } tied && tied != uid) Data = new GardenData { Version = 3 };
+        if (Data.Account is { } tied && tied != uid) Data = new GardenData { Version = GardenData.CurrentVersion };
 
         var localData = Data;
         // Only changes the server has not acknowledged are replayed; acknowledged ones are already
@@ -219,7 +219,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
 
     public void Reset()
     {
-        Data = new GardenData { Version = 3 };
+        Data = new GardenData { Version = GardenData.CurrentVersion };
         // Cleared so the first tick after a reset credits no span measured against the old garden.
         _lastTick = null;
         Commit();
@@ -312,7 +312,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
 
         // Only an untied garden settles days here, and only after an hour of active time, so an
         // idle day is never judged.
-        if (!Tied && Active && today.ActiveSeconds >= 3600)
+        if (!Tied && Active && today.ActiveSeconds >= GardenPolicy.CountedAfterSeconds)
         {
             var result = GardenPolicy.ResultOf(today.Ml, Settings.GoalMl);
             var settled = GardenPolicy.Settle(Data, result, today.Day);
@@ -334,7 +334,7 @@ internal sealed class WaterGarden(string path, ICompanionLog log)
         try
         {
             // Every save stamps version 3, matching what Load checks before upgrading.
-            Data.Version = 3;
+            Data.Version = GardenData.CurrentVersion;
             var sealedBytes = DpapiProtector.Protect(JsonSerializer.SerializeToUtf8Bytes(Data), Purpose);
 
             Directory.CreateDirectory(Path.GetDirectoryName(file)!);

@@ -177,7 +177,7 @@ internal sealed class IslandController : IAsyncDisposable
     private string _musicTheme = OptionsFile.DefaultMusicTheme;
     private string _skin = OptionsFile.DefaultSkin;
     private string _musicColors = OptionsFile.DefaultMusicColors;
-    private double _scale = IslandWindow.ScaleFor(85);
+    private double _scale = IslandWindow.ScaleFor(Infrastructure.AppSettings.DefaultIslandScale);
     private bool _petRoamEnabled = true;
     private bool _petMusicEnabled = true;
     private bool _screenshotButton = true;

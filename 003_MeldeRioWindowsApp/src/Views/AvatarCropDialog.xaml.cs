@@ -449,7 +449,7 @@ internal sealed partial class AvatarCropDialog : System.Windows.Controls.UserCon
             Place(drawing, turn, _crop.Clamped(width, height).Layout(width, height, size, 0, false));
 
         // The note appears when the cropped side covers fewer than 144 source pixels.
-        SmallNote.Visibility = _crop.Clamped(width, height).Side(width, height) < 144 ? Visibility.Visible : Visibility.Collapsed;
+        SmallNote.Visibility = _crop.Clamped(width, height).Side(width, height) < AvatarCrop.SmallBelow ? Visibility.Visible : Visibility.Collapsed;
 
         // The slider carries the zoom as its share of what would fit; its own
         // change while it is written here asks for no new zoom.

@@ -18,8 +18,8 @@ internal sealed partial class MainWindow
         IslandSizeValue.Text = percent.ToString(CultureInfo.CurrentCulture) + pelbera.byw.Bs();
         // 85 is treated as the default: at 85 the reset link hides and the default marker shows
         // instead, so the two are never visible together.
-        IslandSizeReset.Visibility = percent == 85 ? Visibility.Collapsed : Visibility.Visible;
-        IslandSizeDefault.Visibility = percent == 85 ? Visibility.Visible : Visibility.Collapsed;
+        IslandSizeReset.Visibility = percent == AppSettings.DefaultIslandScale ? Visibility.Collapsed : Visibility.Visible;
+        IslandSizeDefault.Visibility = percent == AppSettings.DefaultIslandScale ? Visibility.Visible : Visibility.Collapsed;
         PreviewScale.ScaleX = PreviewScale.ScaleY = percent / 100d;
     }
 

@@ -473,5 +473,5 @@ internal sealed partial class MainWindow
     }
 
     private void OnIslandSizeReset(object sender, RoutedEventArgs e)
-        => IslandSizeSlider.Value = 85;
+        => IslandSizeSlider.Value = AppSettings.DefaultIslandScale;
 }

@@ -22,7 +22,7 @@ internal sealed record MainWindowState(
     string RecordingFolder, bool Busy, bool PetRoam = true, bool PetMusic = true, string PetId = "puff",
     bool CrashReporting = true, bool UsageTracking = true, bool QuickPaste = true, bool LanReceive = true,
     IReadOnlyDictionary<string, int>? FolderCounts = null,
-    bool IslandLight = false, bool IslandNotch = false, int IslandScale = 85,
+    bool IslandLight = false, bool IslandNotch = false, int IslandScale = AppSettings.DefaultIslandScale,
     bool RecordingMicrophone = false, string? RecordingMicrophoneDevice = null,
     bool RecordingSystemAudio = true, string? RecordingSpeakerDevice = null, bool RecordingCursorHighlight = false,
     bool IslandYield = false,
