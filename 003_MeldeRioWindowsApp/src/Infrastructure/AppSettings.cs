@@ -54,7 +54,7 @@ internal sealed class AppSettings
     /// <summary>
     /// Whatever the machine was before the notched Island existed: a WideTopBar user on a laptop
     /// finds the notch gone after the update, with nothing of theirs changed. From then on the
-    /// switch is the user's and an update leaves it alone — IslandYield's pattern (S031).
+    /// switch is the user's and an update leaves it alone — IslandYield's pattern.
     /// </summary>
     public bool IslandNotchDefaultApplied { get; set; }
 
@@ -94,12 +94,12 @@ internal sealed class AppSettings
     }
 
     /// <summary>
-    /// Device name of the picked display, null or empty for Automatic: the S025 contract — one picker, Sky pins
+    /// Device name of the picked display, null or empty for Automatic: one picker, Sky pins
     /// the Island to this display, and Automatic means the built-in one else the primary. The pane follows.
     /// </summary>
     public string? IslandScreen { get; set; }
 
-    /// <summary>client/S016 — AutoDetect defers to the desk (zh-CN here), Chinese/English are explicit.</summary>
+    /// <summary>AutoDetect defers to the desk (zh-CN here), Chinese/English are explicit.</summary>
     [JsonConverter(typeof(JsonStringEnumConverter))]
     public LanguagePreference Language { get; set; }
 
@@ -117,10 +117,10 @@ internal sealed class AppSettings
     /// <summary>The chosen pet.</summary>
     public string PetId { get; set; } = Island.PetFaces.DefaultPet;
 
-    /// <summary>client/S024: 动态旋律 amounts to nothing while 宠物 is 关闭, and the window says so.</summary>
+    /// <summary>动态旋律 amounts to nothing while 宠物 is 关闭, and the window says so.</summary>
     public bool PetMusicEnabled { get; set; } = true;
 
-    /// <summary>client/S026 — on from the first launch; a system hint carries the same night preference (S007).</summary>
+    /// <summary>On from the first launch; a system hint carries the same night preference.</summary>
     public bool NotificationsEnabled { get; set; } = true;
 
     /// <summary>Show device batteries; on by default.</summary>
@@ -139,34 +139,34 @@ internal sealed class AppSettings
     public const int DefaultIslandScale = 85;
 
     /// <summary>
-    /// S030: False stills the skin's own cover (大小中心 ship theirs) without turning the Island off —
+    /// False stills the skin's own cover (大小中心 ship theirs) without turning the Island off —
     /// the shell still follows the track for the bottom strip, 接管 and the share card.
     /// </summary>
     public bool MusicIslandEnabled { get; set; } = true;
 
     public bool PetEnabled { get; set; } = true;
 
-    /// <summary>A joint of its own: off just leaves 宠物 on its defaults (S024).</summary>
+    /// <summary>A joint of its own: off just leaves 宠物 on its defaults.</summary>
     public bool IncenseEnabled { get; set; } = true;
 
-    /// <summary>client/S025's own-state roaming — its toggle sits with 宠物. Off until turned on.</summary>
+    /// <summary>Own-state roaming — its toggle sits with 宠物. Off until turned on.</summary>
     public bool PetRoamEnabled { get; set; }
 
-    /// <summary>client/S028's one-time flag — set on the first run so an existing 电音 choice survives the update.</summary>
+    /// <summary>A one-time flag — set on the first run so an existing 电音 choice survives the update.</summary>
     public bool MusicThemeNeonApplied { get; set; }
 
     /// <summary>
-    /// S030 — four presets and 自定义 (client/S028). Unset on an old machine reads as 电音, the
+    /// Four presets and 自定义. Unset on an old machine reads as 电音, the
     /// default; the two 换肤 skins swap their own cover, which 自定义 does not.
     /// </summary>
     public string MusicTheme { get; set; } = Island.MusicFx.Bars;
 
     public string MusicThemeColors { get; set; } = Island.MusicColors.Skin;
 
-    /// <summary>The one value a cover reads to tint, whichever path got it there (S005 round 2).</summary>
+    /// <summary>The one value a cover reads to tint, whichever path got it there.</summary>
     public string? MusicThemeCoverTones { get; set; }
 
-    /// <summary>The lock-screen skin — client/S010's three; anything else it never wrote is the default.</summary>
+    /// <summary>The lock-screen skin — the client's three; anything else it never wrote is the default.</summary>
     public string IslandSkin { get; set; } = Island.IslandSkins.NoneId;
 
     /// <summary>On by default: screen clipboard records replace the built-in screenshot history.</summary>
@@ -200,8 +200,8 @@ internal sealed class AppSettings
     public uint ScreenshotKey { get; set; } = 44;
 
     /// <summary>
-    /// client/S011's hotkeys are two modifiers and a key — one pair was all it gave the
-    /// recorder, and only WinKit's default is that shape. The camel pair keeps reading (H018):
+    /// The client's hotkeys are two modifiers and a key — one pair was all it gave the
+    /// recorder, and only WinKit's default is that shape. The camel pair keeps reading:
     /// an absent pair falls back to the defaults the flat pair left behind.
     /// </summary>
     [JsonIgnore]
@@ -236,13 +236,13 @@ internal sealed class AppSettings
             : value == LegacyScreenshotShortcut ? new HotkeySpec(3, 65) /* Ctrl+Alt+A */ : HotkeySpec.Default;
     }
 
-    /// <summary>client/S029 — 截图 in front of the Island and screen recording below it; off back is the old pair.</summary>
+    /// <summary>截图 in front of the Island and screen recording below it; off back is the old pair.</summary>
     public bool IslandInCapture { get; set; }
 
     /// <summary>Screen recording; on by default.</summary>
     public bool RecordingEnabled { get; set; } = true;
 
-    /// <summary>client/S029 — the default chord and the one an updater's settings carry forward.</summary>
+    /// <summary>The default chord and the one an updater's settings carry forward.</summary>
     public uint RecordingModifiers { get; set; } = HotkeySpec.RecordingDefault.Modifiers;
 
     public uint RecordingKey { get; set; } = HotkeySpec.RecordingDefault.VirtualKey;
@@ -272,7 +272,7 @@ internal sealed class AppSettings
     public string? RecordingFolder { get; set; }
 
     /// <summary>
-    /// Set once the user has been asked about adding a comment to a capture (S018): after that a
+    /// Set once the user has been asked about adding a comment to a capture: after that a
     /// finished one goes straight away, and a miss stays in the client's own log rather than being
     /// asked for again.
     /// </summary>

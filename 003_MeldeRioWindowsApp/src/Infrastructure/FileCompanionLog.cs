@@ -3,7 +3,7 @@ using MeldeRio.Windows.Core.Diagnostics;
 
 namespace MeldeRio.Windows.App.Infrastructure;
 
-/// <summary>The install-wide companion log (§06): one file, agent-readable, ~1 MB, rolling.</summary>
+/// <summary>The install-wide companion log: one file, agent-readable, ~1 MB, rolling.</summary>
 internal sealed class FileCompanionLog : ICompanionLog
 {
     /// <summary>

@@ -3,7 +3,7 @@ using MeldeRio.Windows.App.Resources;
 
 namespace MeldeRio.Windows.App.Infrastructure;
 
-/// <summary>Resolves the language the setting asks for into a concrete culture (§76).</summary>
+/// <summary>Resolves the language the setting asks for into a concrete culture.</summary>
 internal static class LanguageManager
 {
     /// <summary>Windows UI language at first launch decides Default; an explicit choice overrides it.</summary>

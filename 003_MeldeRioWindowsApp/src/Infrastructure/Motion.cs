@@ -76,13 +76,13 @@ public sealed class CubicBezierEase : EasingFunctionBase
 }
 
 /// <summary>
-/// One vocabulary for the app's own UI motion (§127). The easing names and durations are
+/// One vocabulary for the app's own UI motion. The easing names and durations are
 /// contract: a surface animates through these values or not at all.
 /// </summary>
 public static class Motion
 {
     /// <summary>
-    /// The one toggle (§127): motion runs while the client-area-animation setting is on, and
+    /// The one toggle: motion runs while the client-area-animation setting is on, and
     /// always in a remote session. These read `SystemParameters` at each call, so a toggle at
     /// runtime takes effect on the next trigger.
     /// </summary>
@@ -208,7 +208,7 @@ public static class Motion
     public static readonly CubicBezierEase Standard = Frozen(new(0.4, 0, 0.2, 1));
 
     // The whole app agrees on these — a screen that picks its own number stands out the moment
-    // someone watches the app run (§163).
+    // someone watches the app run.
     public static readonly Duration D200 = Ms(!Enabled ? 0 : 200);
     /// <summary>
     /// These are read once when the type initialises, unlike Enabled; toggling the setting at
