@@ -273,7 +273,7 @@ internal sealed partial class AvatarCropDialog : System.Windows.Controls.UserCon
                 "M12 16v-4 M12 8h.01 M3 12a9 9 0 1 0 18 0a9 9 0 1 0 -18 0"),
             Phase.Limit => (Strings.Crop_Limit,
                 "M12 6v6l4 2 M3 12a9 9 0 1 0 18 0a9 9 0 1 0 -18 0"),
-            Phase.Expired => (Strings.Crop_PremiumOnly, (string?)null),
+            Phase.Expired => (Strings.Crop_PremiumOnly, null),
             _ => default((string? text, string? icon)),
         };
         Message.Visibility = text is null ? Visibility.Collapsed : Visibility.Visible;
@@ -449,7 +449,7 @@ internal sealed partial class AvatarCropDialog : System.Windows.Controls.UserCon
             Place(drawing, turn, _crop.Clamped(width, height).Layout(width, height, size, 0, false));
 
         // The note appears when the cropped side covers fewer than 144 source pixels.
-        SmallNote.Visibility = _crop.Clamped(width, height).Side(width, height) < 144 ? Visibility.Visible : Visibility.Collapsed;
+        SmallNote.Visibility = _crop.Clamped(width, height).Side(width, height) < AvatarCrop.SmallBelow ? Visibility.Visible : Visibility.Collapsed;
 
         // The slider carries the zoom as its share of what would fit; its own
         // change while it is written here asks for no new zoom.
