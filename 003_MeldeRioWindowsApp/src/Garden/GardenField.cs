@@ -92,7 +92,7 @@ internal sealed class GardenField : Canvas {
     /// </summary>
     public static (double X, double Y) SpriteAt(int index) {
         var (x, y) = SoilAt(index);
-        return (x - 26, y + Plot / 14 - 104);
+        return (x - 26, y + Plot / 14 - GardenSprites.SpriteH);
     }
 
     public void SetGround(string ground, bool fade = false) {
@@ -256,16 +256,16 @@ internal sealed class GardenField : Canvas {
         public Cell(int index) {
             Index = index;
             Box = new Grid {
-                Width = Plot * 52 / 40, Height = Plot * 104 / 40,
+                Width = Plot * GardenSprites.SpriteW / 40, Height = Plot * GardenSprites.SpriteH / 40,
                 Background = Brushes.Transparent, Focusable = false
             };
             Soil = new Image {
-                Width = Plot * 52 / 40, Height = Plot * 104 / 40,
-                Clip = new RectangleGeometry(new Rect(0, Plot * 1.898, Plot * 52 / 40, Plot * .702))
+                Width = Plot * GardenSprites.SpriteW / 40, Height = Plot * GardenSprites.SpriteH / 40,
+                Clip = new RectangleGeometry(new Rect(0, Plot * 1.898, Plot * GardenSprites.SpriteW / 40, Plot * .702))
             };
             Tree = new Image {
-                Width = Plot * 52 / 40, Height = Plot * 104 / 40,
-                Clip = new RectangleGeometry(new Rect(0, 0, Plot * 52 / 40, Plot * 1.911)),
+                Width = Plot * GardenSprites.SpriteW / 40, Height = Plot * GardenSprites.SpriteH / 40,
+                Clip = new RectangleGeometry(new Rect(0, 0, Plot * GardenSprites.SpriteW / 40, Plot * 1.911)),
                 RenderTransform = Turn, RenderTransformOrigin = new Point(.5, .74)
             };
             Dashes = new Ellipse {
