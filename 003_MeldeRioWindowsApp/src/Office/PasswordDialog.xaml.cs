@@ -19,17 +19,11 @@ internal sealed partial class PdfPasswordDialog : Window
             Owner = owner;
             WindowStartupLocation = WindowStartupLocation.Manual;
             SizeToContent = SizeToContent.Manual;
-            Left = owner.Left;
+            Point origin = OwnerOrigin.Of(owner);
+            Left = origin.X;
             // Sits 40 units below the owner's top edge and is shortened by the same 40, so it
             // covers the rest of the owner window.
-            Top = owner.Top + 40;
-            // A maximized owner reports its restored Left/Top, so its on-screen origin is used instead.
-            if (owner.WindowState == WindowState.Maximized && PresentationSource.FromVisual(owner)?.CompositionTarget is { } target)
-            {
-                Point origin = target.TransformFromDevice.Transform(owner.PointToScreen(new Point(0, 0)));
-                Left = origin.X;
-                Top = origin.Y + 40;
-            }
+            Top = origin.Y + 40;
             Width = owner.ActualWidth;
             Height = owner.ActualHeight - 40;
         }

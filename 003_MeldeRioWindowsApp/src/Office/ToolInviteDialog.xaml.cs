@@ -36,15 +36,9 @@ internal sealed partial class ToolInviteDialog : Window
             // from the content; the window then covers the owner except a 40-pixel band at its
             // top.
             SizeToContent = SizeToContent.Manual;
-            Left = owner.Left;
-            Top = owner.Top + 40;
-            // A maximized owner reports its restored Left/Top, so its on-screen origin is used instead.
-            if (owner.WindowState == WindowState.Maximized && PresentationSource.FromVisual(owner)?.CompositionTarget is { } target)
-            {
-                Point origin = target.TransformFromDevice.Transform(owner.PointToScreen(new Point(0, 0)));
-                Left = origin.X;
-                Top = origin.Y + 40;
-            }
+            Point origin = OwnerOrigin.Of(owner);
+            Left = origin.X;
+            Top = origin.Y + 40;
             Width = owner.ActualWidth;
             Height = owner.ActualHeight - 40;
         }
