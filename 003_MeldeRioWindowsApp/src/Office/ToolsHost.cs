@@ -256,7 +256,8 @@ internal sealed partial class ToolsHost : UserControl, IToolsHost, IDisposable, 
 		if (!workspace)
 			ToolsVisual.Enter((FrameworkElement)Screen.Content, offsetY: 12, duration: 500);
 
-		/* A start request on the to-PDF screen opens its file dialog at once. */
+		/* A start request on the to-PDF screen converts the dropped files at once,
+		   with the default settings, next to their originals. */
 		if (start && toolId is ToolIds.ToPdf)
 			_pdf.Start(useDefaults: true);
 
